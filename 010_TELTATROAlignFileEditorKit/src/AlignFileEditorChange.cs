@@ -1,0 +1,193 @@
+using System;
+using System.Windows.Forms;
+using System.Collections.Generic;
+
+using TELTATRO;
+using TELTATRO.AppKit;
+
+namespace TELTATRO.AlignFileEditorKit
+{
+	/// <summary>
+	/// Splits one cell's text at a character index and puts the right-hand part in the cell below.
+	/// Undo joins the two parts again and clears the lower cell.
+	/// </summary>
+	public class SplitAlignFileEditorChange : AlignFileEditorChange
+	{
+		DataGridCell mOriginalCell;
+		DataGridCell mNewCell;
+		int mSplitIndex;
+
+		public SplitAlignFileEditorChange(DataGridViewCell source, DataGridViewCell target, int splitindex)
+		{
+			mOriginalCell = ComputeAddress(source);
+			// Prefers the tokenized Tag over the display Value. Do casts this entry to
+			// ITokenizedString, so a cell without a tokenized Tag cannot be split.
+			CellData[mOriginalCell] = source.Tag ?? source.Value ?? string.Empty;
+			if (target == null)
+			{
+				mNewCell = new DataGridCell(mOriginalCell.RowNumber + 1, mOriginalCell.ColumnNumber);
+			}
+			else
+			{
+				mNewCell = ComputeAddress(target);
+			}
+			mSplitIndex = splitindex;
+
+			GridView = source.DataGridView as CustomDataGridView;
+		}
+
+		public override void Do()
+		{
+			ITokenizedString sourceS = CellData[mOriginalCell] as ITokenizedString;
+
+			ITokenizedString sourceLeft = sourceS.Substring(0, mSplitIndex);
+			// With length 10 and index 4, the left part is characters 0–3 and the right part is
+			// the 6 characters from 4 on.
+			ITokenizedString sourceRight = sourceS.Substring(mSplitIndex, sourceS.Length - mSplitIndex);
+
+			CellData[mOriginalCell] = sourceLeft;
+			CellData[mNewCell] = sourceRight;
+
+			this.SetCell(mOriginalCell, sourceLeft);
+			this.SetCell(mNewCell, sourceRight);
+			GridView.Invalidate();
+		}
+
+		public override void Undo()
+		{
+			ITokenizedString sourceLeft = CellData[mOriginalCell] as ITokenizedString;
+			ITokenizedString sourceRight = CellData[mNewCell] as ITokenizedString;
+
+			ITokenizedString sourceS = sourceLeft.Append(sourceRight);
+			this.SetCell(mOriginalCell, sourceS);
+			// The lower cell is cleared but not removed; removing a blank inserted by the same
+			// operation is left to that change's own undo.
+			this.SetCell(mNewCell, string.Empty);
+
+			GridView.Invalidate();
+		}
+	}
+
+	public interface ISegmentManipulator
+	{
+		string SourceLanguage { get;}
+		string TargetLanguage { get;}
+
+
+		void AddBlankRows(int count);
+		int RemoveBlankRows();
+	}
+
+	/// <summary>
+	/// Inserts blank rows and pushes every non-SortOrder column of the cells below the reference
+	/// row down by one. Undo runs the parent's removal Do.
+	/// </summary>
+	public class AddBlankAlignFileEditorChange : RemoveBlankAlignFileEditorChange
+	{
+		int mReferenceRow;
+
+		protected int ReferenceRow
+		{
+			get { return mReferenceRow; }
+			set { mReferenceRow = value; }
+		}
+
+		public AddBlankAlignFileEditorChange(int count, DataGridViewRow refrow)
+		{
+			this.GridView = refrow.DataGridView as CustomDataGridView;
+			BlankCount = count;
+			ReferenceRow = refrow.Index;
+		}
+		public override void Do()
+		{
+			Manipulator.AddBlankRows(BlankCount);
+
+			// Rebuilt on every Do, so a redo records the cells actually shifted this time.
+			CellsToDelete.Clear();
+
+			for (int i = 0; i < GridView.ColumnCount; i++)
+			{
+				// SortOrder keeps its row numbering and never moves with the content.
+				if (i == GridView.Columns["SortOrder"].Index)
+					continue; // skip it
+
+				DataGridCell fromCell = new DataGridCell(ReferenceRow, i);
+				CellData[fromCell] = GridView[i, ReferenceRow].Tag ?? GridView[i, ReferenceRow].Value ?? string.Empty;
+
+				CellsToShift = this.LowerNeighbors(fromCell, 1);
+
+				if (CellsToShift == null || CellsToShift.Count == 0)
+					continue; // this is it.
+
+				// The first shifted cell is the one that becomes blank, and it is what undo
+				// removes.
+				CellsToDelete.Add(CellsToShift[0]);
+
+				foreach (DataGridCell cell in CellsToShift)
+				{
+					DataGridViewCell dgv = GridView[cell.ColumnNumber, cell.RowNumber];
+					CellData[cell] = dgv.Tag ?? dgv.Value ?? string.Empty;
+				}
+
+				DoShift(1, false);
+			}
+		}
+		public override void Undo()
+		{
+			base.Do();
+		}
+	}
+
+	/// <summary>
+	/// Swaps two groups of cells in the same column row by row; applying it twice restores the
+	/// grid, so Undo simply runs Do again.
+	/// </summary>
+	public class SwapAlignFileEditorChange : AlignFileEditorChange
+	{
+		List<DataGridViewCell> mCells1;
+		List<DataGridViewCell> mCells2;
+
+		public SwapAlignFileEditorChange(DataGridViewCell c1, DataGridViewCell c2)
+		{
+			CustomDataGridView cdg = (CustomDataGridView)c1.DataGridView;
+
+			mCells1 = new List<DataGridViewCell>(cdg.GroupedCellsForCell(c1));
+			mCells2 = new List<DataGridViewCell>(cdg.GroupedCellsForCell(c2));
+		}
+
+		public override void Do()
+		{
+			DataGridView dgv = mCells1[0].DataGridView;
+
+			System.Diagnostics.Debug.Assert(mCells1.Count == mCells2.Count);
+
+			for (int i = 0; i < mCells1.Count; i++)
+			{
+				DataGridViewCell cell1 = mCells1[i];
+				DataGridViewCell cell2 = mCells2[i];
+
+				int col = cell1.ColumnIndex;
+				System.Diagnostics.Debug.Assert(col == cell2.ColumnIndex);
+
+				DataGridViewTextBoxCell tempCell = new DataGridViewTextBoxCell();
+				DataGridViewRow row1 = cell1.OwningRow;
+				DataGridViewRow row2 = cell2.OwningRow;
+
+				// A placeholder cell goes in first so that cell1 is detached from row1 before
+				// being placed in row2; a cell cannot belong to two rows at once.
+				row1.Cells[col] = tempCell;
+				row2.Cells[col] = cell1;
+				row1.Cells[col] = cell2;
+			}
+			dgv.Invalidate();
+		}
+
+		public override void Undo()
+		{
+			// do the same thing..
+			Do();
+		}
+	}
+
+	public delegate string Displayer(object obj);
+}

@@ -1,0 +1,8 @@
+using TELTATRO.AppKit;
+
+namespace TELTATRO.LingoMdiEditorApi {
+  //--------------------------------
+  [ToolsCommandGroup()]
+  public abstract class ToolsLingoServerCommand : Command {
+  }
+}
