@@ -2,9 +2,9 @@ using System;
 using System.Diagnostics;
 using System.Text;
 
-using B3.AppKit;
+using TELTATRO.AppKit;
 using B3.CheckForUpdatesKit;
-using B3.CoreKit;
+using TELTATRO.CoreKit;
 using B3.InstallLingoKit;
 using B3.LicensingKit;
 using TELTATRO.LingoMdiEditorKit;

@@ -1,13 +1,13 @@
 using System;
 using System.Diagnostics;
-using B3.AppKit;
-using B3.CoreKit;
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
 using AlignMdiEditorKit_Editor = B3.AlignMdiEditorKit.AlignMdiEditor;
 using AlignMdiEditorApi_Resources = TELTATRO.AlignMdiEditorApi.Resources;
 
 namespace App.Align
 {
-    public class AlignApplication : B3.AppKit.Application
+    public class AlignApplication : TELTATRO.AppKit.Application
     {
         #region Overrides
 
