@@ -103,6 +103,11 @@ namespace TELTATRO.AppKit {
 			get { return OwnerEditor == null ? null : OwnerEditor.PaneDock; }
 		}
 
+		/// <summary>The context that reports to the main window's status bar.</summary>
+		public virtual ExecContext ExecContext {
+			get { return OwnerEditor == null ? null : OwnerEditor.ExecContext; }
+		}
+
 		public object FindPaneView(string name) {
 			Pane pane = RootEditor.PaneDock == null ? null : RootEditor.PaneDock.FindPane(name);
 			return pane == null ? null : pane.View;

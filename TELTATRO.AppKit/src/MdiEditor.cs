@@ -50,6 +50,16 @@ namespace TELTATRO.AppKit {
 			mStatus.Text = text;
 		}
 
+		ExecContext mExecContext;
+
+		public override ExecContext ExecContext {
+			get {
+				if (mExecContext == null)
+					mExecContext = new ExecContext { StatusHandler = SetStatus };
+				return mExecContext;
+			}
+		}
+
 		public override PaneDock PaneDock {
 			get { return mPaneDock; }
 		}

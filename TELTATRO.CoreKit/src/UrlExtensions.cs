@@ -1,0 +1,19 @@
+using System;
+using System.IO;
+
+namespace TELTATRO.CoreKit {
+	/// <summary>Url helpers for moving paths between folders.</summary>
+	public static class UrlExtensions {
+		/// <summary>The same path below another folder: oldPrefix/a/b becomes newPrefix/a/b; other urls stay.</summary>
+		public static IUrl ToReplacedPrefix(this IUrl url, IUrl oldPrefix, IUrl newPrefix) {
+			string path = url.ToFileSystemPath();
+			string old = oldPrefix.ToFileSystemPath().TrimEnd('/', '\\');
+			if (path.Length > old.Length && path.StartsWith(old, StringComparison.OrdinalIgnoreCase)
+				&& (path[old.Length] == '/' || path[old.Length] == '\\'))
+				return new Url(Path.Combine(newPrefix.ToFileSystemPath(), path.Substring(old.Length + 1)));
+			if (string.Equals(path.TrimEnd('/', '\\'), old, StringComparison.OrdinalIgnoreCase))
+				return newPrefix.Clone();
+			return url;
+		}
+	}
+}

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Xml;
+using TELTATRO.CoreKit;
+
+namespace TELTATRO.XmlKit {
+	/// <summary>What an XML file holds, by its root element.</summary>
+	public enum KnownXmlFileType {
+		/// <summary>Not a readable XML file.</summary>
+		None,
+		Target,
+		Toc,
+		/// <summary>Any other XML.</summary>
+		Xml
+	}
+
+	/// <summary>Loading and saving XML documents from and to urls.</summary>
+	public static class XmlDocumentWrapper {
+		public const string XhtmlURI = "http://www.w3.org/1999/xhtml";
+
+		static XmlReaderSettings ReaderSettings {
+			get { return new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }; }
+		}
+
+		public static void Load(XmlDocument doc, IUrl url) {
+			doc.XmlResolver = null;
+			using (XmlReader reader = XmlReader.Create(url.ToFileSystemPath(), ReaderSettings))
+				doc.Load(reader);
+		}
+
+		/// <summary>Loads the document from text that stands for the file at url.</summary>
+		public static void Load(XmlDocument doc, IUrl url, string text) {
+			doc.XmlResolver = null;
+			using (XmlReader reader = XmlReader.Create(new StringReader(text), ReaderSettings, url.ToFileSystemPath()))
+				doc.Load(reader);
+		}
+
+		public static void Save(XmlDocument doc, IUrl url) {
+			string path = url.ToFileSystemPath();
+			string folder = Path.GetDirectoryName(path);
+			if (!string.IsNullOrEmpty(folder))
+				Directory.CreateDirectory(folder);
+			doc.Save(path);
+		}
+
+		/// <summary>Saves the document as XHTML: UTF-8, with its root in the XHTML namespace where it has none.</summary>
+		public static void SaveAsXhtml(XmlDocument doc, IUrl url) {
+			if (doc.DocumentElement != null && string.IsNullOrEmpty(doc.DocumentElement.NamespaceURI)
+				&& doc.DocumentElement.GetAttribute("xmlns") == string.Empty)
+				doc.DocumentElement.SetAttribute("xmlns", XhtmlURI);
+			string path = url.ToFileSystemPath();
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			XmlWriterSettings settings = new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true };
+			using (XmlWriter w = XmlWriter.Create(path, settings))
+				doc.Save(w);
+		}
+
+		/// <summary>True when the file is well-formed up to its root element.</summary>
+		public static bool IsXmlFile(IUrl url) {
+			return RootName(url) != null;
+		}
+
+		public static KnownXmlFileType GetFileType(IUrl url) {
+			string root = RootName(url);
+			if (root == null)
+				return KnownXmlFileType.None;
+			if (root == "CatapultTarget")
+				return KnownXmlFileType.Target;
+			if (root == "CatapultToc")
+				return KnownXmlFileType.Toc;
+			return KnownXmlFileType.Xml;
+		}
+
+		static string RootName(IUrl url) {
+			if (url == null || !url.DoesFileExist())
+				return null;
+			try {
+				using (XmlReader reader = XmlReader.Create(url.ToFileSystemPath(), ReaderSettings)) {
+					reader.MoveToContent();
+					return reader.NodeType == XmlNodeType.Element ? reader.LocalName : null;
+				}
+			} catch (XmlException) {
+				return null;
+			}
+		}
+	}
+
+	/// <summary>Load and Save of an XML document with urls.</summary>
+	public static class XmlDocumentExtensions {
+		public static void Load(this XmlDocument doc, IUrl url) {
+			XmlDocumentWrapper.Load(doc, url);
+		}
+
+		public static void Save(this XmlDocument doc, IUrl url) {
+			XmlDocumentWrapper.Save(doc, url);
+		}
+	}
+}
