@@ -7,6 +7,7 @@ using System.Text;
 using Microsoft.Win32;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using Registry = Microsoft.Win32.Registry;
 
 namespace B3.LicensingKit {
 	/// <summary>

@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+
+namespace TELTATRO.CoreKit {
+	/// <summary>
+	/// Values by path ("attribute_Name", "row/1/attribute/Source"), as the dialogs keep what their
+	/// controls hold.
+	/// </summary>
+	public class PropertyBag : Dictionary<string, object> {
+		public PropertyBag(char delimiter) {
+			Delimiter = delimiter;
+		}
+
+		public char Delimiter { get; private set; }
+
+		public new object this[string key] {
+			get {
+				object v;
+				return TryGetValue(key, out v) ? v : null;
+			}
+			set { base[key] = value; }
+		}
+
+		public string GetString(string key) {
+			return GetString(key, null);
+		}
+
+		public string GetString(string key, string defaultValue) {
+			object v = this[key];
+			return v == null ? defaultValue : v.ToString();
+		}
+
+		public bool GetBoolean(string key, bool defaultValue) {
+			object v = this[key];
+			if (v is bool)
+				return (bool)v;
+			bool b;
+			return v != null && bool.TryParse(v.ToString(), out b) ? b : defaultValue;
+		}
+	}
+}
