@@ -3,6 +3,27 @@ using System.Collections.Generic;
 
 namespace TELTATRO.CoreKit {
 	public class StringList : List<string> {
+		char mDelimiter = ';';
+
+		public StringList() {
+		}
+
+		public StringList(char delimiter) {
+			mDelimiter = delimiter;
+		}
+
+		public StringList(string list, char delimiter) : this(delimiter) {
+			AddRange((list ?? "").Split(new[] { delimiter }, StringSplitOptions.RemoveEmptyEntries));
+		}
+
+		public void AddUnique(string s) {
+			if (!Contains(s))
+				Add(s);
+		}
+
+		public override string ToString() {
+			return string.Join(mDelimiter.ToString(), this);
+		}
 	}
 
 	/// <summary>

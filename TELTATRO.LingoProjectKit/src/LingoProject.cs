@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
+
+namespace TELTATRO.LingoProjectKit {
+	/// <summary>A file of a project: its copy in Source, its translation in Target.</summary>
+	public class LingoProjectFile {
+		public IUrl Source { get; set; }
+		public IUrl Target { get; set; }
+		public int SegmentCount { get; set; }
+		public StringList Tags { get; set; }
+	}
+
+	/// <summary>Keyword or concept entries of a project with their translations (Key, NewValue).</summary>
+	public class LingoKeywordMap {
+		readonly XmlDocument mDocument = new XmlDocument();
+
+		public LingoKeywordMap(IUrl url, string rootName) {
+			Url = url;
+			if (url.DoesFileExist())
+				mDocument.Load(url);
+			else
+				mDocument.LoadXml("<" + rootName + "/>");
+		}
+
+		public IUrl Url { get; private set; }
+
+		public int Count {
+			get { return mDocument.DocumentElement.ChildNodes.Count; }
+		}
+
+		public void AddKey(string key) {
+			if (XmlNodeWrapper.LookupChildren(mDocument.DocumentElement, "Entry").Cast<XmlNode>().Any(n => n.LookupChild("Key").InnerText == key))
+				return;
+			XmlNode entry = mDocument.DocumentElement.AddChild("Entry");
+			entry.AquireChild("Key").InnerText = key;
+			entry.AquireChild("NewValue");
+		}
+
+		public void Save() {
+			mDocument.Save(Url);
+		}
+	}
+
+	/// <summary>
+	/// A Lingo project: the project file (&lt;LingoProject&gt; with a ProjectFile per file) in a
+	/// folder that holds the Source and Target copies, the logs and the keyword maps.
+	/// </summary>
+	public class LingoProject : IProject {
+		public const string Extension = "liproj";
+		public const string FolderExtension = "lingo";
+		public const string CurrentFileFormatVersion = "1.0";
+		public static readonly string[] OfficeDocumentExtensionList = { "doc", "docx", "xls", "xlsx", "ppt", "pptx", "rtf" };
+		public static readonly string[] FrameDocumentExtensionList = { "fm", "book", "mif" };
+		public static readonly string[] ImageExtensionList = { "png", "jpg", "jpeg", "gif", "bmp", "tif", "tiff" };
+		/// <summary>Topic files: segmented in place rather than turned into XLIFF.</summary>
+		public static readonly string[] TopicExtensionList = { "htm", "html", "xhtml" };
+		/// <summary>Files that get an XLIFF of their text.</summary>
+		public static readonly string[] XliffSourceExtensionList = { "txt", "xml" };
+
+		readonly XmlDocument mDocument = new XmlDocument();
+
+		LingoProject(IUrl url) {
+			SourceUrl = url;
+			mDocument.Load(url);
+		}
+
+		/// <summary>Opens the project file at url.</summary>
+		public static LingoProject Create(IUrl url) {
+			if (!url.DoesFileExist())
+				throw new FileNotFoundException("The project file does not exist.", url.ToFileSystemPath());
+			return new LingoProject(url);
+		}
+
+		/// <summary>All files a project may hold.</summary>
+		public static string[] TranslatableExtensionList {
+			get { return TopicExtensionList.Concat(XliffSourceExtensionList).Concat(ImageExtensionList).Concat(OfficeDocumentExtensionList).Concat(FrameDocumentExtensionList).ToArray(); }
+		}
+
+		#region Properties
+
+		public IUrl SourceUrl { get; private set; }
+
+		public XmlDocument Document {
+			get { return mDocument; }
+		}
+
+		public string Name {
+			get { return SourceUrl.NameWithoutExtension; }
+		}
+
+		public IUrl BaseUrl {
+			get { return SourceUrl.ToFolder(); }
+		}
+
+		public IUrl SourceFolder {
+			get { return BaseUrl.AddFolder("Source"); }
+		}
+
+		public IUrl TargetFolder {
+			get { return BaseUrl.AddFolder("Target"); }
+		}
+
+		public IUrl LogFolder {
+			get { return BaseUrl.AddFolder("Logs"); }
+		}
+
+		/// <summary>The target language.</summary>
+		public string Language {
+			get { return mDocument.DocumentElement.GetAttributeString("xml:lang", string.Empty); }
+			set { mDocument.DocumentElement.SetAttribute("xml:lang", value); }
+		}
+
+		public string SourceLanguage {
+			get { return mDocument.DocumentElement.GetAttributeString("SourceLanguage", string.Empty); }
+			set { mDocument.DocumentElement.SetAttribute("SourceLanguage", value); }
+		}
+
+		public IEnumerable<LingoProjectFile> Files {
+			get {
+				return from XmlNode n in XmlNodeWrapper.LookupChildren(mDocument.DocumentElement, "ProjectFile")
+					   select new LingoProjectFile {
+						   Source = n.GetAttributeUrl("Source", BaseUrl),
+						   Target = n.GetAttributeUrl("Target", BaseUrl),
+						   SegmentCount = n.GetAttributeInt("SegmentCount", 0),
+						   Tags = new StringList(n.GetAttributeString("Tags", null), ';')
+					   };
+			}
+		}
+
+		/// <summary>The original files the project was made from.</summary>
+		public UrlList BasisFiles {
+			get {
+				UrlList list = new UrlList();
+				foreach (XmlNode n in XmlNodeWrapper.LookupChildren(mDocument.DocumentElement, "BasisFile"))
+					list.Add(new Url(n.GetAttributeString("Url", "")));
+				return list;
+			}
+		}
+
+		/// <summary>Index and concept keywords are kept when a source is a topic file.</summary>
+		public bool SupportsKeywords {
+			get { return Files.Any(f => f.Source != null && f.Source.HasExtensionIn(TopicExtensionList)); }
+		}
+
+		public IUrl IndexMapUrl {
+			get { return BaseUrl.AddFile("IndexMap.xml"); }
+		}
+
+		public IUrl ConceptMapUrl {
+			get { return BaseUrl.AddFile("ConceptMap.xml"); }
+		}
+
+		public LingoKeywordMap IndexMap { get; private set; }
+
+		public LingoKeywordMap ConceptMap { get; private set; }
+
+		#endregion
+
+		#region Changes
+
+		/// <summary>Records the original files the project was made from.</summary>
+		public void SetBasisInformation(IEnumerable<IUrl> originals) {
+			foreach (XmlNode n in XmlNodeWrapper.LookupChildren(mDocument.DocumentElement, "BasisFile").Cast<XmlNode>().ToList())
+				mDocument.DocumentElement.RemoveChild(n);
+			foreach (IUrl u in originals)
+				mDocument.DocumentElement.AddChild("BasisFile").SetAttribute("Url", u.ToString());
+			Save();
+		}
+
+		XmlNode FindFileNode(IUrl url) {
+			string rel = XmlNodeWrapper.MakeRelative(BaseUrl, url);
+			return XmlNodeWrapper.LookupChildren(mDocument.DocumentElement, "ProjectFile").Cast<XmlNode>().FirstOrDefault(n =>
+				n.GetAttributeString("Source", null) == rel || n.GetAttributeString("Target", null) == rel);
+		}
+
+		/// <summary>
+		/// Records the segment counts and tags of files (copies in Source or Target); a file not yet
+		/// in the project is added with itself as its source.
+		/// </summary>
+		public void AddFiles(IUrl originalFolder, IEnumerable<KeyValuePair<IUrl, int>> counts, IDictionary<IUrl, StringList> tags) {
+			foreach (var kvp in counts) {
+				XmlNode node = FindFileNode(kvp.Key);
+				if (node == null) {
+					node = mDocument.DocumentElement.AddChild("ProjectFile");
+					node.SetAttribute("Source", BaseUrl, kvp.Key);
+				}
+				node.SetAttribute("SegmentCount", kvp.Value);
+				StringList t;
+				if (tags != null && tags.TryGetValue(kvp.Key, out t) && t.Count > 0)
+					node.SetAttribute("Tags", t.ToString());
+			}
+			Save();
+		}
+
+		static IEnumerable<string> Terms(IUrl topic, string elementName) {
+			XmlDocument doc = new XmlDocument();
+			try {
+				doc.Load(topic);
+			} catch (XmlException) {
+				yield break;
+			}
+			foreach (XmlNode n in doc.SelectNodes("//*[local-name()='" + elementName + "']"))
+				foreach (string term in n.GetAttributeString("term", "").Split(';'))
+					if (term.Trim().Length > 0)
+						yield return term.Trim();
+		}
+
+		/// <summary>Adds the index keywords of a topic to the index map.</summary>
+		public void UpdateIndexCache(IUrl topic) {
+			if (!topic.HasExtensionIn(TopicExtensionList))
+				return;
+			if (IndexMap == null)
+				IndexMap = new LingoKeywordMap(IndexMapUrl, "IndexMap");
+			foreach (string term in Terms(topic, "keyword"))
+				IndexMap.AddKey(term);
+			IndexMap.Save();
+		}
+
+		/// <summary>Adds the concept terms of a topic to the concept map.</summary>
+		public void UpdateAlinkCache(IUrl topic) {
+			if (!topic.HasExtensionIn(TopicExtensionList))
+				return;
+			if (ConceptMap == null)
+				ConceptMap = new LingoKeywordMap(ConceptMapUrl, "ConceptMap");
+			foreach (string term in Terms(topic, "concept"))
+				ConceptMap.AddKey(term);
+			ConceptMap.Save();
+		}
+
+		public void Save() {
+			mDocument.Save(SourceUrl);
+		}
+
+		#endregion
+	}
+}

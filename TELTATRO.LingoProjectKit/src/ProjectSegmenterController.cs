@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml;
+
+using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
+
+namespace TELTATRO.LingoProjectKit {
+	/// <summary>
+	/// Segments the topic files of a folder: the text of each block element is split into
+	/// sentences, and the segments of each file are counted.
+	/// </summary>
+	public class ProjectSegmenterController : Controller {
+		static readonly string[] BlockElements = { "title", "p", "li", "h1", "h2", "h3", "h4", "h5", "h6", "td", "th", "dt", "dd", "caption", "pre" };
+		static readonly Regex SentenceEnd = new Regex(@"(?<=[.!?\u3002])\s+");
+
+		readonly IUrl mFolder;
+		readonly List<IUrl> mBadFiles;
+
+		public ProjectSegmenterController(IUrl folder, string language, List<IUrl> badFiles) {
+			mFolder = folder;
+			Language = language;
+			mBadFiles = badFiles ?? new List<IUrl>();
+			SegmentedFiles = new Dictionary<IUrl, int>();
+		}
+
+		/// <summary>The patterns of the files the segmenter handles, which get no XLIFF.</summary>
+		public static StringList FilterList {
+			get { return new StringList(string.Join(";", LingoProject.TopicExtensionList.Select(e => "*." + e)), ';'); }
+		}
+
+		public string Language { get; private set; }
+
+		public Dictionary<IUrl, int> SegmentedFiles { get; private set; }
+
+		public void Segment() {
+			UrlList topics = FileSystem.Shared.CollectFiles(mFolder, FilterList.ToString(), FileTreeOperation.SkipHidden);
+			ExecContext.SetProgress2(0, topics.Count);
+			foreach (IUrl topic in topics) {
+				ExecContext.ThrowOnAborted();
+				ExecContext.IncProgress2(1);
+				if (mBadFiles.Contains(topic))
+					continue;
+				ExecContext.SetStatus2(topic.Name);
+				XmlDocument doc = new XmlDocument();
+				try {
+					doc.Load(topic);
+				} catch (XmlException e) {
+					ExecContext.LogException(string.Format("{0}: {1}", topic.ToUIString(), e.Message));
+					continue;
+				}
+				SegmentedFiles[topic] = Segments(doc).Count();
+			}
+		}
+
+		/// <summary>The sentences of the block elements that hold no other block element.</summary>
+		public static IEnumerable<string> Segments(XmlDocument doc) {
+			foreach (XmlNode n in doc.SelectNodes("//*"))
+				if (BlockElements.Contains(n.LocalName) && !n.ChildNodes.Cast<XmlNode>().Any(c => BlockElements.Contains(c.LocalName)))
+					foreach (string s in SentenceEnd.Split(Regex.Replace(n.InnerText, @"\s+", " ").Trim()))
+						if (s.Length > 0)
+							yield return s;
+		}
+	}
+}
