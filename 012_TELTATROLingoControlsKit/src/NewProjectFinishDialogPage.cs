@@ -8,7 +8,6 @@ namespace TELTATRO.LingoControlsKit
   using TELTATRO.AppKit;
   using TELTATRO.CoreKit;
   using TELTATRO.XmlKit;
-  using TELTATRO.XliffKit;
   using TELTATRO.LingoProjectKit;
 
 

@@ -7,7 +7,7 @@ using TELTATRO.CoreKit;
 using TELTATRO.XmlKit;
 
 namespace TELTATRO.LingoProjectKit {
-	/// <summary>Finds the markup tags each XML file of a list uses inside its text.</summary>
+	/// <summary>Finds the inline markup tags each XML file of a list uses inside its text.</summary>
 	public class FileTagScannerController : Controller {
 		readonly List<IUrl> mFiles;
 
@@ -33,8 +33,10 @@ namespace TELTATRO.LingoProjectKit {
 				}
 				XmlNode root = doc.DocumentElement.LookupChild("body") ?? doc.DocumentElement;
 				StringList tags = new StringList(';');
+				// Inline tags: elements that stand within text.
 				foreach (XmlNode n in root.SelectNodes(".//*"))
-					tags.AddUnique(n.Name);
+					if (n.ParentNode.ChildNodes.Cast<XmlNode>().Any(c => c.NodeType == XmlNodeType.Text && c.Value.Trim().Length > 0))
+						tags.AddUnique(n.Name);
 				if (tags.Count > 0)
 					TaggedFiles[file] = tags;
 			}
