@@ -1,0 +1,43 @@
+using System;
+
+namespace TELTATRO.XmlTextApi {
+	/// <summary>Kind of an inline tag. The second names are the ones the suggestion pane uses.</summary>
+	public enum TagType {
+		Open,
+		Close,
+		/// <summary>An empty placeholder element (x).</summary>
+		Empty,
+		/// <summary>A placeholder that carries its native code (ph).</summary>
+		Empty2,
+		OpeningTag = Open,
+		ClosingTag = Close,
+		Standalone = Empty,
+		OpeningClosingTag = Empty2
+	}
+
+	public interface ITagToken {
+		TagType Type { get; }
+		/// <summary>The tag as XLIFF inline markup.</summary>
+		string Xliff { get; }
+	}
+
+	public interface ISubTagToken : ITagToken {
+		int ID { get; }
+	}
+
+	/// <summary>One inline tag of a tokenized string.</summary>
+	public class TagToken : ISubTagToken {
+		public TagToken(int id, TagType type, string xliff, string native) {
+			ID = id;
+			Type = type;
+			Xliff = xliff;
+			Native = native;
+		}
+
+		public int ID { get; private set; }
+		public TagType Type { get; private set; }
+		public string Xliff { get; private set; }
+		/// <summary>The tag in the form it was read from (the native code of bpt/ept/ph/it).</summary>
+		public string Native { get; private set; }
+	}
+}
