@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.TextUtilitiesKit;
+
+namespace TELTATRO.XliffKit {
+	/// <summary>
+	/// An XLIFF 1.2 document: file elements holding trans-units, each with a source, a target and
+	/// the target's state. A project file's XLIFF lies next to it, named with the XLIFF extension
+	/// added; an XLIFF file is its own.
+	/// </summary>
+	public class XliffFile {
+		public const string Namespace = "urn:oasis:names:tc:xliff:document:1.2";
+
+		XmlDocument mDocument;
+
+		XliffFile(IUrl url, XmlDocument doc) {
+			Url = url;
+			mDocument = doc;
+		}
+
+		public static string Extension {
+			get { return "xlf"; }
+		}
+
+		public static string[] ExtensionList {
+			get { return new string[] { "xlf", "xliff" }; }
+		}
+
+		public static string SkeletonExtension {
+			get { return "skl"; }
+		}
+
+		/// <summary>Where the XLIFF of a project file is kept.</summary>
+		public static IUrl XliffUrlFor(IUrl url) {
+			return url.HasExtensionIn(ExtensionList) ? url : url.AddExtension(Extension);
+		}
+
+		/// <summary>The XLIFF of a file; null when there is none.</summary>
+		public static XliffFile GetXliff(IUrl url, string sourceLanguage, string targetLanguage) {
+			IUrl xliffUrl = XliffUrlFor(url);
+			if (!xliffUrl.DoesFileExist())
+				return null;
+			XliffFile file = new XliffFile(xliffUrl, Load(xliffUrl));
+			file.SourceLanguage = sourceLanguage;
+			file.TargetLanguage = targetLanguage;
+			return file;
+		}
+
+		static XmlDocument Load(IUrl url) {
+			XmlDocument doc = new XmlDocument();
+			doc.PreserveWhitespace = true;
+			doc.Load(url.ToFileSystemPath());
+			return doc;
+		}
+
+		public IUrl Url { get; private set; }
+		public string SourceLanguage { get; private set; }
+		public string TargetLanguage { get; private set; }
+
+		public XmlDocument Document {
+			get { return mDocument; }
+		}
+
+		IEnumerable<XmlElement> Files {
+			get { return mDocument.DocumentElement.ChildNodes.OfType<XmlElement>().Where(e => e.LocalName == "file"); }
+		}
+
+		/// <summary>The file the XLIFF was made from (the original attribute of its first file element).</summary>
+		public IUrl Original {
+			get {
+				XmlElement file = Files.FirstOrDefault();
+				string original = file == null ? "" : file.GetAttribute("original");
+				if (string.IsNullOrEmpty(original))
+					return new Url(Url.ToFileSystemPath().Substring(0, Url.ToFileSystemPath().Length - Url.Extension.Length - 1));
+				return Path.IsPathRooted(original) ? new Url(original) : new Url(Url.ToFolder(), original);
+			}
+		}
+
+		/// <summary>The skeleton of the first file: its internal-file text or its external-file href.</summary>
+		public string Skeleton {
+			get {
+				XmlElement skl = Files.SelectMany(f => Descendants(f, "skl")).FirstOrDefault();
+				if (skl == null)
+					return null;
+				XmlElement inner = Descendants(skl, "internal-file").FirstOrDefault();
+				if (inner != null)
+					return inner.InnerText;
+				XmlElement ext = Descendants(skl, "external-file").FirstOrDefault();
+				return ext == null ? null : ext.GetAttribute("href");
+			}
+		}
+
+		public IEnumerable<TranslationUnit> TranslationUnits {
+			get {
+				foreach (XmlElement file in Files)
+					foreach (XmlElement tu in Descendants(file, "trans-unit"))
+						if (tu.GetAttribute("translate") != "no")
+							yield return new TranslationUnit(tu, file.GetAttribute("target-language"));
+			}
+		}
+
+		internal static IEnumerable<XmlElement> Descendants(XmlElement e, string localName) {
+			foreach (XmlNode n in e.ChildNodes) {
+				XmlElement c = n as XmlElement;
+				if (c == null)
+					continue;
+				if (c.LocalName == localName)
+					yield return c;
+				else
+					foreach (XmlElement d in Descendants(c, localName))
+						yield return d;
+			}
+		}
+
+		public void Save() {
+			mDocument.Save(Url.ToFileSystemPath());
+		}
+
+		/// <summary>Drops the changes not saved: reads the file again.</summary>
+		public void Restore() {
+			mDocument = Load(Url);
+		}
+	}
+
+	/// <summary>A trans-unit. A unit without a target gets one holding a copy of the source.</summary>
+	public class TranslationUnit {
+		public TranslationUnit(XmlElement element, string targetLanguage) {
+			Element = element;
+			XmlElement source = Child(element, "source");
+			XmlElement segSource = Child(element, "seg-source");
+			XmlElement target = Child(element, "target");
+			if (target == null) {
+				target = element.OwnerDocument.CreateElement("target", element.NamespaceURI);
+				XmlElement from = segSource ?? source;
+				if (from != null)
+					target.InnerXml = from.InnerXml;
+				if (!string.IsNullOrEmpty(targetLanguage))
+					target.SetAttribute("xml:lang", targetLanguage);
+				XmlNode after = segSource ?? source;
+				if (after != null)
+					element.InsertAfter(target, after);
+				else
+					element.AppendChild(target);
+			}
+			Source = new TranslationUnitPart(segSource ?? source, segSource != null);
+			Target = new TranslationUnitPart(target, segSource != null);
+		}
+
+		internal static XmlElement Child(XmlElement e, string localName) {
+			return e.ChildNodes.OfType<XmlElement>().FirstOrDefault(c => c.LocalName == localName);
+		}
+
+		public XmlElement Element { get; private set; }
+
+		public string ID {
+			get { return Element.GetAttribute("id"); }
+		}
+
+		public TranslationUnitPart Source { get; private set; }
+		public TranslationUnitPart Target { get; private set; }
+
+		public string ToXml() {
+			return Element.OuterXml;
+		}
+	}
+
+	/// <summary>The source or target of a unit, cut into its segments.</summary>
+	public class TranslationUnitPart {
+		readonly bool mSegmented;
+
+		internal TranslationUnitPart(XmlElement element, bool segmented) {
+			Element = element;
+			mSegmented = segmented;
+		}
+
+		public XmlElement Element { get; private set; }
+
+		public TargetState State {
+			get { return Element == null ? TargetState.Neutral : TargetStates.FromXliff(Element.GetAttribute("state")); }
+			set {
+				string s = TargetStates.ToXliff(value);
+				if (s == null)
+					Element.RemoveAttribute("state");
+				else
+					Element.SetAttribute("state", s);
+			}
+		}
+
+		/// <summary>The mrk mtype="seg" elements of a segmented unit, else the whole element.</summary>
+		public IList<Segment> Segments {
+			get {
+				List<Segment> list = new List<Segment>();
+				if (Element == null)
+					return list;
+				if (mSegmented) {
+					foreach (XmlElement m in XliffFile.Descendants(Element, "mrk"))
+						if (m.GetAttribute("mtype") == "seg")
+							list.Add(new Segment(m));
+				}
+				if (list.Count == 0)
+					list.Add(new Segment(Element));
+				return list;
+			}
+		}
+	}
+
+	/// <summary>One segment: the inline content of an element.</summary>
+	public class Segment {
+		public Segment(XmlElement element) {
+			Element = element;
+		}
+
+		public XmlElement Element { get; private set; }
+
+		public string ID {
+			get { return Element.GetAttribute("mid"); }
+		}
+
+		public ITokenizedString TokenizedString {
+			get { return TELTATRO.TextUtilitiesKit.TokenizedString.CreateFromXliff(Element.InnerXml); }
+			set { Element.InnerXml = value == null ? string.Empty : value.XliffString; }
+		}
+
+		public string DisplayString {
+			get { return TokenizedString.DisplayString; }
+		}
+
+		/// <summary>Pairs source and target segments by mid, else by position; a missing target is added.</summary>
+		public static IEnumerable<KeyValuePair<Segment, Segment>> AlignSegments(IList<Segment> source, IList<Segment> target) {
+			for (int i = 0; i < source.Count; i++) {
+				Segment s = source[i];
+				Segment t = null;
+				if (!string.IsNullOrEmpty(s.ID))
+					t = target.FirstOrDefault(x => x.ID == s.ID);
+				if (t == null && i < target.Count && string.IsNullOrEmpty(s.ID))
+					t = target[i];
+				if (t == null && target.Count > 0) {
+					XmlElement parent = target[0].Element.LocalName == "mrk" ? (XmlElement)target[0].Element.ParentNode : target[0].Element;
+					XmlElement m = (XmlElement)parent.OwnerDocument.ImportNode(s.Element, true);
+					parent.AppendChild(m);
+					t = new Segment(m);
+				}
+				if (t != null)
+					yield return new KeyValuePair<Segment, Segment>(s, t);
+			}
+		}
+	}
+}
