@@ -37,6 +37,17 @@ namespace TELTATRO.AppKit {
 			return false;
 		}
 
+		OperationManager mOperationManager;
+
+		/// <summary>The undo history of the editor's document.</summary>
+		public OperationManager OperationManager {
+			get { return mOperationManager ?? (mOperationManager = new OperationManager(this as IModifiable)); }
+		}
+
+		public virtual Operation StartOperation(string name) {
+			return OperationManager.StartOperation(name);
+		}
+
 		public virtual IResponder GetNextResponder() {
 			return OwnerEditor;
 		}

@@ -29,7 +29,8 @@ namespace TELTATRO.AppKit {
 	/// </summary>
 	public class Operation {
 		readonly List<Change> mChanges = new List<Change>();
-		int mDone;
+		// The changes run so far, in the order they ran.
+		readonly List<Change> mDone = new List<Change>();
 
 		internal Operation(OperationManager manager, string name, Operation outer) {
 			Manager = manager;
@@ -52,9 +53,11 @@ namespace TELTATRO.AppKit {
 		/// <summary>Runs the changes not run yet and closes the operation.</summary>
 		public void Run() {
 			try {
-				while (mDone < mChanges.Count) {
-					mChanges[mDone].Do();
-					mDone++;
+				foreach (Change c in mChanges.ToArray()) {
+					if (mDone.Contains(c))
+						continue;
+					c.Do();
+					mDone.Add(c);
 				}
 			} finally {
 				Manager.Close(this);
@@ -73,18 +76,18 @@ namespace TELTATRO.AppKit {
 		}
 
 		internal void TakeOver(Operation inner) {
-			mChanges.AddRange(inner.mChanges);
-			mDone = mChanges.Count;
+			mChanges.AddRange(inner.mDone);
+			mDone.AddRange(inner.mDone);
 		}
 
 		internal void Undo() {
-			for (int i = mDone - 1; i >= 0; i--)
-				mChanges[i].Undo();
+			for (int i = mDone.Count - 1; i >= 0; i--)
+				mDone[i].Undo();
 		}
 
 		internal void Redo() {
-			for (int i = 0; i < mDone; i++)
-				mChanges[i].Redo();
+			foreach (Change c in mDone)
+				c.Redo();
 		}
 	}
 

@@ -201,6 +201,11 @@ namespace TELTATRO.TextUtilitiesKit {
 			return sb.ToString();
 		}
 
+		/// <summary>The text runs (strings) and tags (TagToken) in order.</summary>
+		public IEnumerable<object> Tokens {
+			get { return mTokens; }
+		}
+
 		public IList<ITagToken> Tags {
 			get { return mTokens.OfType<ITagToken>().ToList(); }
 		}

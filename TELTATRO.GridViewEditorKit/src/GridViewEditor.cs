@@ -1,0 +1,462 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+
+namespace TELTATRO.GridViewEditorKit {
+	/// <summary>A bar above the grid telling what the editor shows.</summary>
+	public class InfoBar : Label {
+		public InfoBar() {
+			Dock = DockStyle.Top;
+			AutoSize = false;
+			Height = 22;
+			BackColor = System.Drawing.SystemColors.Info;
+			ForeColor = System.Drawing.SystemColors.InfoText;
+			Padding = new Padding(4, 0, 0, 0);
+			TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+		}
+
+		public string InfoText {
+			get { return Text; }
+			set { Text = value; }
+		}
+	}
+
+	/// <summary>Toggles the editor's info bar.</summary>
+	[ViewCommandGroup]
+	public class ViewToggleShowInfoBarCommand : Command {
+		public override string MenuTitle { get { return "Show &Info Bar"; } }
+		public override string ToolTipText { get { return "Show or hide the info bar"; } }
+		public override bool HighlightCheckedState { get { return true; } }
+	}
+
+	/// <summary>
+	/// An editor that shows the rows of a document in a grid. Every change of a row runs as an
+	/// undoable operation; the editor counts its unsaved changes in Modified.
+	/// </summary>
+	public class GridViewEditor : Editor, IOperationOriginator, IModifiable {
+		readonly Dictionary<string, CustomToolStrip> mToolStrips = new Dictionary<string, CustomToolStrip>();
+		readonly List<KeyValuePair<Keys, Command>> mAccelerators = new List<KeyValuePair<Keys, Command>>();
+		readonly List<BackgroundWorker> mWorkers = new List<BackgroundWorker>();
+		readonly List<object> mRows = new List<object>();
+		Panel mBody;
+		InfoBar mInfoBar;
+		bool mEnableInfoBar;
+		int mModified;
+
+		public GridViewEditor() {
+		}
+
+		public virtual void Init() {
+			BuildDocks();
+			BuildInfoBar();
+			BuildToolStrips();
+			BuildAcceleratorTable();
+			GridView = CreateGridView();
+			if (GridView != null) {
+				GridView.Dock = DockStyle.Fill;
+				EditorBody.Controls.Add(GridView);
+				EditorBody.Controls.SetChildIndex(GridView, 0);
+			}
+			PostInitCapabilities();
+			ReloadToolStrips();
+		}
+
+		public GridViewPaneView GridView { get; set; }
+
+		/// <summary>One entry per row loaded, as the loader puts them.</summary>
+		public List<object> Rows {
+			get { return mRows; }
+		}
+
+		public XmlDocument Document { get; set; }
+
+		public new IUrl CurrentUrl {
+			get { return base.CurrentUrl; }
+			set { base.CurrentUrl = value; }
+		}
+
+		public int Modified {
+			get { return mModified; }
+			set {
+				mModified = value;
+				if (DisableUIUpdates == 0)
+					UpdateUI();
+			}
+		}
+
+		public int Loading { get; set; }
+		public int DisableUIUpdates { get; set; }
+		/// <summary>A headless editor doing work for another: it builds no tool strips and handles no UI events.</summary>
+		public bool IsWorker { get; set; }
+		public virtual bool UseRowNodes { get; set; }
+		public virtual string RegistryRoot { get; set; }
+		public virtual string TypeLabel { get; set; }
+		public string HelpSystemCSHID { get; set; }
+		public ExecContext ExecContext { get; set; }
+		public bool SkipLoadSettings { get; set; }
+		public bool Modal { get; set; }
+		public bool TopLevel { get; set; }
+
+		public virtual bool SupportsTranslationMemory { get { return false; } }
+		public virtual bool SupportsTermbase { get { return false; } }
+		public virtual bool SupportsHyphenation { get { return false; } }
+		public virtual bool CanUsePanes { get { return false; } }
+		public virtual bool CanUseMenuStrip { get { return false; } }
+		public virtual bool CanUseNotifyIcon { get { return false; } }
+
+		public Panel EditorBody {
+			get {
+				if (mBody == null)
+					BuildDocks();
+				return mBody;
+			}
+		}
+
+		public InfoBar InfoBar {
+			get {
+				if (mInfoBar == null)
+					BuildInfoBar();
+				return mInfoBar;
+			}
+		}
+
+		public bool EnableInfoBar {
+			get { return mEnableInfoBar; }
+			set {
+				mEnableInfoBar = value;
+				if (mInfoBar != null)
+					mInfoBar.Visible = value;
+			}
+		}
+
+		public Dictionary<string, CustomToolStrip> ToolStrips {
+			get { return mToolStrips; }
+		}
+
+		public void BuildDocks() {
+			if (mBody != null)
+				return;
+			mBody = new Panel { Dock = DockStyle.Fill };
+			Controls.Add(mBody);
+		}
+
+		public void BuildInfoBar() {
+			if (mInfoBar != null)
+				return;
+			mInfoBar = new InfoBar { Visible = mEnableInfoBar };
+			Controls.Add(mInfoBar);
+			InitInfoBar();
+		}
+
+		protected virtual void InitInfoBar() {
+		}
+
+		public void BuildStatusBar() {
+		}
+
+		public void BuildMenu() {
+		}
+
+		public void BuildNotifyIcon() {
+		}
+
+		public void BuildToolStrips() {
+			if (IsWorker || mToolStrips.ContainsKey("Standard"))
+				return;
+			CustomToolStrip strip = new CustomToolStrip { Dock = DockStyle.Top };
+			BuildStandardToolStripItems(strip);
+			mToolStrips["Standard"] = strip;
+			Controls.Add(strip);
+		}
+
+		protected virtual void BuildStandardToolStripItems(ToolStrip strip) {
+		}
+
+		protected virtual void BuildContextMenu(ToolStrip strip) {
+		}
+
+		protected virtual void BuildAcceleratorTable() {
+		}
+
+		protected virtual void PostInitCapabilities() {
+		}
+
+		public void LoadSettings() {
+		}
+
+		public void LoadSizeSettings() {
+		}
+
+		public void LoadLingoAdminController() {
+		}
+
+		public void LoadTermbaseAdminController() {
+		}
+
+		public void LoadHyphenationController() {
+		}
+
+		public void ReloadToolStrips() {
+			foreach (CustomToolStrip strip in mToolStrips.Values)
+				CommandRouter.UpdateItems(strip.Items);
+		}
+
+		public void UpdateUI() {
+			if (DisableUIUpdates > 0)
+				return;
+			ReloadToolStrips();
+		}
+
+		public void AddAccelerator(Command command, Keys keys) {
+			mAccelerators.Add(new KeyValuePair<Keys, Command>(keys, command));
+		}
+
+		/// <summary>The command bound to the keys here (accelerators, then the tool strips), or null.</summary>
+		public new Command LookupAccelerator(Keys keyData) {
+			foreach (var a in mAccelerators)
+				if (a.Key == keyData)
+					return a.Value;
+			foreach (CustomToolStrip strip in mToolStrips.Values)
+				foreach (ToolStripItem item in strip.Items) {
+					CommandBinding b = item.Tag as CommandBinding;
+					if (b != null && b.Command.ShortcutKeys == keyData && keyData != Keys.None)
+						return b.Command;
+				}
+			return null;
+		}
+
+		protected virtual GridViewPaneView CreateGridView() {
+			return new GridViewPaneView();
+		}
+
+		protected virtual void LoadColumns(GridViewPaneView view) {
+		}
+
+		/// <summary>Opens a document: reads it, lays out the columns, loads the rows.</summary>
+		public void Open(IUrl url) {
+			CurrentUrl = url;
+			++Loading;
+			try {
+				Open1(url);
+				LoadColumns(GridView);
+				LoadData();
+				SortOnOpened();
+			} finally {
+				--Loading;
+			}
+			OperationManager.Clear();
+			mModified = 0;
+			OnOpened();
+			UpdateUI();
+		}
+
+		/// <summary>Reads the XML document of a file.</summary>
+		protected virtual void Open1(IUrl url) {
+			if (url == null || !url.DoesFileExist())
+				return;
+			XmlDocument doc = new XmlDocument();
+			doc.PreserveWhitespace = true;
+			doc.Load(url.ToFileSystemPath());
+			Document = doc;
+		}
+
+		/// <summary>Loads one row per child of the document element.</summary>
+		protected virtual void LoadData() {
+			if (Document == null || Document.DocumentElement == null || GridView == null)
+				return;
+			foreach (XmlNode node in Document.DocumentElement.ChildNodes)
+				if (node is XmlElement)
+					LoadNode(node, SpawnNewRow());
+		}
+
+		protected virtual void LoadNode(XmlNode node, DataGridViewRow row) {
+			row.Tag = node;
+			foreach (DataGridViewColumn column in GridView.Columns)
+				row.Cells[column.Index].Value = GetDisplayColumn(node, column.Name);
+		}
+
+		/// <summary>Adds a row to the grid and returns it.</summary>
+		protected virtual DataGridViewRow SpawnNewRow() {
+			int i = GridView.Rows.Add();
+			return GridView.Rows[i];
+		}
+
+		protected virtual void SortOnOpened() {
+		}
+
+		protected virtual void OnOpened() {
+		}
+
+		protected virtual void OnSaved() {
+		}
+
+		protected virtual void OnClosed(EventArgs e) {
+		}
+
+		public virtual string ComputeTitleFile() {
+			return CurrentUrl == null ? string.Empty : CurrentUrl.Name;
+		}
+
+		public virtual string ComputeTitle() {
+			return ComputeTitleFile();
+		}
+
+		public override string Title {
+			get { return ComputeTitle(); }
+		}
+
+		/// <summary>Writes the document and clears the change count.</summary>
+		public virtual bool Save() {
+			if (CurrentUrl == null)
+				return false;
+			try {
+				if (!SaveTo(CurrentUrl))
+					return false;
+			} catch (Exception e) {
+				UA.ReportException(string.Format("Could not save {0}: {1}", CurrentUrl.Name, e.Message));
+				return false;
+			}
+			Modified = 0;
+			OnSaved();
+			return true;
+		}
+
+		public virtual bool SaveTo(IUrl url) {
+			if (Document == null)
+				return true;
+			using (MemoryStream ms = SaveToMemory(url))
+				File.WriteAllBytes(url.ToFileSystemPath(), ms.ToArray());
+			return true;
+		}
+
+		public virtual MemoryStream SaveToMemory(IUrl url) {
+			MemoryStream ms = new MemoryStream();
+			Document.Save(ms);
+			return ms;
+		}
+
+		public override bool PerformClose() {
+			if (Modified == 0)
+				return true;
+			UA.Format("Save changes to {0}?", Title);
+			switch (UA.ConfirmYesNoCancel()) {
+				case DialogResult.Yes:
+					return Save();
+				case DialogResult.No:
+					return true;
+			}
+			return false;
+		}
+
+		public override bool OnCommand(CommandContext cc) {
+			if (cc.Command is FileSaveCommand) {
+				if (cc.InUpdate)
+					cc.Enabled = Modified > 0;
+				else if (!Save())
+					cc.Failed = true;
+				return true;
+			}
+			if (cc.Command is EditUndoCommand) {
+				if (cc.InUpdate)
+					cc.Enabled = OperationManager.CanUndo;
+				else
+					OperationManager.Undo();
+				return true;
+			}
+			if (cc.Command is EditRedoCommand) {
+				if (cc.InUpdate)
+					cc.Enabled = OperationManager.CanRedo;
+				else
+					OperationManager.Redo();
+				return true;
+			}
+			if (cc.Command is ViewToggleShowInfoBarCommand) {
+				if (cc.InUpdate)
+					cc.Checked = EnableInfoBar;
+				else
+					EnableInfoBar = !EnableInfoBar;
+				return true;
+			}
+			return base.OnCommand(cc);
+		}
+
+		/// <summary>Sets a column of a row; returns what the cell shows.</summary>
+		protected virtual object SetRowColumn(int index, string attribute, PropertyPath rootpath, object value) {
+			GridView[attribute, index].Value = value;
+			return value;
+		}
+
+		protected virtual object GetRowColumn(int index, string attribute, PropertyPath rootpath) {
+			return GridView[attribute, index].Value;
+		}
+
+		internal object SetRowColumnFor(int index, string attribute, object value) {
+			return SetRowColumn(index, attribute, RowPath(index, attribute), value);
+		}
+
+		internal object GetRowColumnFor(int index, string attribute) {
+			return GetRowColumn(index, attribute, RowPath(index, attribute));
+		}
+
+		internal static PropertyPath RowPath(int index, string attribute) {
+			return new PropertyPath('/', new object[] { "row", index, "attribute", attribute });
+		}
+
+		/// <summary>The value at "row/N/attribute/Name", or the default when there is none.</summary>
+		public object TryGetProperty(PropertyPath path, object defaultValue) {
+			object row, attribute;
+			int index;
+			if (path.Count >= 4 && Equals(path[0], "row") && path.TryGetAt(3, out attribute) && path.TryGetAt(1, out row)
+				&& int.TryParse(Convert.ToString(row), out index) && GridView != null && index >= 0 && index < GridView.RowCount)
+				return GetRowColumn(index, MapPropertyToColumn(attribute.ToString()), path) ?? defaultValue;
+			return defaultValue;
+		}
+
+		public virtual string MapPropertyToColumn(string property) {
+			return property;
+		}
+
+		public virtual void SetColumn(XmlNode root, string attribute, string value) {
+			XmlElement e = root as XmlElement;
+			if (e != null)
+				e.SetAttribute(attribute, value);
+		}
+
+		public virtual object GetColumn(XmlNode root, string attribute) {
+			XmlElement e = root as XmlElement;
+			return e == null || !e.HasAttribute(attribute) ? null : e.GetAttribute(attribute);
+		}
+
+		public virtual object GetDisplayColumn(XmlNode root, string attribute) {
+			return GetColumn(root, attribute);
+		}
+
+		public void StartBackgroundWorker(BackgroundWorker worker) {
+			mWorkers.Add(worker);
+			worker.RunWorkerCompleted += (s, e) => mWorkers.Remove(worker);
+			worker.RunWorkerAsync();
+		}
+
+		public void AbortBackgroundWorkers() {
+			foreach (BackgroundWorker w in mWorkers.ToList())
+				if (w.WorkerSupportsCancellation)
+					w.CancelAsync();
+			mWorkers.Clear();
+		}
+
+		protected override void Dispose(bool disposing) {
+			if (disposing) {
+				AbortBackgroundWorkers();
+				OnClosed(EventArgs.Empty);
+			}
+			base.Dispose(disposing);
+		}
+	}
+}
