@@ -17,6 +17,10 @@ public class LingoXmlControlTextEditor : XmlControlTextEditor {
         base.Dispose (disposing);
     }
 
+    protected override TELTATRO.XmlTextKit.BoxViewHostControl CreateTextControl () {
+        return new LingoBoxViewHostControl ();
+    }
+
     protected override void BuildStandardToolStripItems (ToolStrip strip) {
         new TELTATRO.XmlTextApi.ViewToggleShowSpaceCommand ().AddTo (this, strip);
     }

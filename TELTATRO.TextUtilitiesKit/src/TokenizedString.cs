@@ -126,7 +126,7 @@ namespace TELTATRO.TextUtilitiesKit {
 						string open = StartTag(e);
 						string close = "</" + e.Name + ">";
 						if (!e.HasChildNodes && e.IsEmpty) {
-							AddToken(new TagToken(id, TagType.Empty, e.OuterXml, e.OuterXml));
+							AddToken(new TagToken(id, TagType.Empty, ElementXml(e), ElementXml(e)));
 							return;
 						}
 						AddToken(new TagToken(id, TagType.Open, open, open));
@@ -140,7 +140,7 @@ namespace TELTATRO.TextUtilitiesKit {
 				case "ex":
 					if (!hasId)
 						id = nextId++;
-					AddToken(new TagToken(id, e.LocalName == "x" ? TagType.Empty : e.LocalName == "bx" ? TagType.Open : TagType.Close, e.OuterXml, e.OuterXml));
+					AddToken(new TagToken(id, e.LocalName == "x" ? TagType.Empty : e.LocalName == "bx" ? TagType.Open : TagType.Close, ElementXml(e), ElementXml(e)));
 					return;
 				case "bpt":
 				case "ept":
@@ -152,14 +152,14 @@ namespace TELTATRO.TextUtilitiesKit {
 							: e.LocalName == "ept" ? TagType.Close
 							: e.LocalName == "ph" ? TagType.Empty2
 							: e.GetAttribute("pos") == "close" ? TagType.Close : TagType.Open;
-						AddToken(new TagToken(id, type, e.OuterXml, e.InnerText));
+						AddToken(new TagToken(id, type, ElementXml(e), e.InnerText));
 						return;
 					}
 			}
 			// Any other element is native code: wrap it.
 			int nid = nextId++;
 			if (!e.HasChildNodes) {
-				AddToken(new TagToken(nid, TagType.Empty2, string.Format("<ph id=\"{0}\">{1}</ph>", nid, Escape(e.OuterXml)), e.OuterXml));
+				AddToken(new TagToken(nid, TagType.Empty2, string.Format("<ph id=\"{0}\">{1}</ph>", nid, Escape(ElementXml(e))), ElementXml(e)));
 				return;
 			}
 			string nopen = StartTag(e);
@@ -173,8 +173,17 @@ namespace TELTATRO.TextUtilitiesKit {
 		static string StartTag(XmlElement e) {
 			StringBuilder sb = new StringBuilder("<" + e.Name);
 			foreach (XmlAttribute a in e.Attributes)
-				sb.AppendFormat(" {0}=\"{1}\"", a.Name, SecurityElement.Escape(a.Value));
+				if (a.Name != "xmlns" && a.Prefix != "xmlns")
+					sb.AppendFormat(" {0}=\"{1}\"", a.Name, SecurityElement.Escape(a.Value));
 			return sb.Append(">").ToString();
+		}
+
+		/// <summary>The element as written in a segment, without the namespace declarations it inherits.</summary>
+		static string ElementXml(XmlElement e) {
+			string start = StartTag(e);
+			if (!e.HasChildNodes)
+				return start.Substring(0, start.Length - 1) + "/>";
+			return start + Escape(e.InnerText) + "</" + e.Name + ">";
 		}
 
 		static string Escape(string s) {

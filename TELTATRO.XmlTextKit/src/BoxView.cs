@@ -55,8 +55,8 @@ namespace TELTATRO.XmlTextKit {
 			return newLayout;
 		}
 
-		/// <summary>Reads a segment: the inline markup becomes the content of the root.</summary>
-		public void LoadSegment(string xliff) {
+		/// <summary>A document whose root holds the segment's inline markup.</summary>
+		public static XmlDocument SegmentXml(string xliff) {
 			XmlDocument doc = new XmlDocument();
 			doc.PreserveWhitespace = true;
 			doc.AppendChild(doc.CreateElement("seg"));
@@ -65,7 +65,7 @@ namespace TELTATRO.XmlTextKit {
 			} catch (XmlException) {
 				doc.DocumentElement.InnerText = xliff;
 			}
-			Load(doc);
+			return doc;
 		}
 
 		public void Load(IUrl url) {
@@ -589,26 +589,16 @@ namespace TELTATRO.XmlTextKit {
 
 		public void LoadSegment(string xliff, string language, IUrl referenceUrl) {
 			ReferenceUrl = referenceUrl;
-			if (BoxDocument == null || mView == null) {
-				BoxDocument doc = new BoxDocument(mViewSettings.ReadOnly ? BoxDocument.Mode.ReadOnly : BoxDocument.Mode.Editable);
-				doc.ExecContext = ExecContext;
-				doc.SourceUrl = referenceUrl;
-				doc.LoadSegment(xliff);
-				doc.Language = language;
-				LoadDocument(doc);
-				return;
-			}
-			BoxDocument.Language = language;
-			BoxDocument.SourceUrl = referenceUrl;
-			BoxDocument.LoadSegment(xliff);
-			mView.Reload();
+			LoadDocument(BoxDocument.SegmentXml(xliff));
+			if (BoxDocument != null)
+				BoxDocument.Language = language;
 		}
 
 		/// <summary>The segment as XLIFF inline markup; the lone non-breaking space an empty segment is loaded as reads as empty.</summary>
 		public string GetSegment() {
 			if (BoxDocument == null || BoxDocument.RootNode == null)
 				return string.Empty;
-			string s = BoxDocument.RootNode.InnerXml;
+			string s = TokenizedString.CreateFromXliff(BoxDocument.RootNode.InnerXml).XliffString;
 			return s == "\u00A0" ? string.Empty : s;
 		}
 
@@ -637,8 +627,16 @@ namespace TELTATRO.XmlTextKit {
 			LoadDocument(doc);
 		}
 
+		/// <summary>Shows an XML document; the document and view in place are kept and reloaded.</summary>
 		public virtual void LoadDocument(XmlDocument xmldoc) {
-			BoxDocument doc = new BoxDocument(BoxDocument.Mode.ReadOnly);
+			if (BoxDocument != null && mView != null && mView.Document == BoxDocument) {
+				BoxDocument.SourceUrl = ReferenceUrl;
+				BoxDocument.Load(xmldoc);
+				mView.ReadOnly = mViewSettings.ReadOnly;
+				mView.Reload();
+				return;
+			}
+			BoxDocument doc = new BoxDocument(mViewSettings.ReadOnly ? BoxDocument.Mode.ReadOnly : BoxDocument.Mode.Editable);
 			doc.ExecContext = ExecContext;
 			doc.SourceUrl = ReferenceUrl;
 			doc.Load(xmldoc);

@@ -1,0 +1,242 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.GridViewEditorKit;
+using TELTATRO.TextUtilitiesKit;
+using TELTATRO.XliffKit;
+using TELTATRO.XmlEditorKit;
+using TELTATRO.XmlTextKit;
+using Xunit;
+
+namespace Tests {
+	public class TokenizedStringTests {
+		[Fact]
+		public void XliffAndTaggedFormsKeepTheirTags() {
+			var ts = TokenizedString.CreateFromXliff("Click <g id=\"1\">Save</g> now<x id=\"2\"/> &amp; go");
+			Assert.Equal("Click Save now & go", ts.DisplayString);
+			Assert.Equal("Click <g id=\"1\">Save</g> now<x id=\"2\"/> &amp; go", ts.XliffString);
+			Assert.Equal(2, ((TokenizedString)ts).Tags.Select(t => ((TELTATRO.XmlTextApi.ISubTagToken)t).ID).Distinct().Count());
+
+			// Native markup becomes bpt/ept carrying the code, and comes back as it was.
+			var tagged = TokenizedString.CreateFromTagged("a <b class=\"x\">bold</b> word");
+			Assert.Equal("a bold word", tagged.DisplayString);
+			Assert.Contains("<bpt id=\"1\">&lt;b class=\"x\"&gt;</bpt>", tagged.XliffString);
+			Assert.Equal("a <b class=\"x\">bold</b> word", TokenizedString.CreateFromXliff(tagged.XliffString).TaggedString);
+
+			// Plain text that is not markup stays text.
+			Assert.Equal("a < b", TokenizedString.Create("a < b").DisplayString);
+		}
+
+		[Fact]
+		public void TagChecksCompareTagsAndNesting() {
+			var source = TokenizedString.CreateFromXliff("<g id=\"1\">One</g> <x id=\"2\"/>two");
+			Assert.True(source.MatchesTagsWith(TokenizedString.CreateFromXliff("<x id=\"2\"/>Eins <g id=\"1\">zwei</g>")));
+			Assert.False(source.MatchesTagsWith(TokenizedString.CreateFromXliff("<g id=\"1\">Eins</g> zwei")));
+			Assert.True(source.IsWellFormed);
+			var crossed = TokenizedString.CreateFromXliff("<bpt id=\"1\">[b]</bpt>a<bpt id=\"2\">[i]</bpt>b<ept id=\"1\">[/b]</ept>c<ept id=\"2\">[/i]</ept>");
+			Assert.False(crossed.IsWellFormed);
+			Assert.True(crossed.MatchesTagsWith(TokenizedString.CreateFromXliff("<bpt id=\"2\">[i]</bpt><bpt id=\"1\">[b]</bpt>x<ept id=\"1\">[/b]</ept><ept id=\"2\">[/i]</ept>")));
+		}
+
+		[Fact]
+		public void SplitAndAppendGiveTheSegmentBack() {
+			var s = TokenizedString.CreateFromXliff("Hello <g id=\"1\">big</g> world<x id=\"3\"/>");
+			var left = s.Substring(0, 6);
+			var right = s.Substring(6, s.Length - 6);
+			Assert.Equal("Hello ", left.XliffString);
+			Assert.Equal("<g id=\"1\">big</g> world<x id=\"3\"/>", right.XliffString);
+			Assert.Equal(s, left.Append(right));
+			Assert.Equal(s.GetHashCode(), left.Append(right).GetHashCode());
+		}
+	}
+
+	public class OperationTests {
+		class Counter : IModifiable {
+			public int Modified { get; set; }
+		}
+
+		class SetChange : Change {
+			readonly int[] mCell;
+			readonly int mValue;
+			int mOld;
+			public SetChange(int[] cell, int value) { mCell = cell; mValue = value; }
+			public override void Do() {
+				if (mValue < 0)
+					throw new InvalidOperationException("bad value");
+				mOld = mCell[0];
+				mCell[0] = mValue;
+			}
+			public override void Undo() { mCell[0] = mOld; }
+		}
+
+		[Fact]
+		public void InnerOperationsUndoWithTheOuterOne() {
+			var owner = new Counter();
+			var manager = new OperationManager(owner);
+			int[] a = { 0 }, b = { 0 };
+
+			Operation outer = manager.StartOperation("Revert");
+			outer.AddChange(new SetChange(a, 1));
+			Operation inner = manager.StartOperation("Translation");
+			inner.AddChange(new SetChange(b, 2));
+			inner.Run();
+			Assert.Equal(2, b[0]);
+			Assert.Equal(0, owner.Modified);
+			outer.Run();
+			Assert.Equal(1, a[0]);
+			Assert.Equal(1, owner.Modified);
+			Assert.Equal("Revert", manager.UndoName);
+
+			manager.Undo();
+			Assert.Equal(0, a[0]);
+			Assert.Equal(0, b[0]);
+			Assert.Equal(0, owner.Modified);
+			manager.Redo();
+			Assert.Equal(1, a[0]);
+			Assert.Equal(2, b[0]);
+		}
+
+		[Fact]
+		public void FailedOperationIsUndoneAndReported() {
+			var owner = new Counter();
+			var manager = new OperationManager(owner);
+			int[] a = { 5 };
+			string reported = null;
+			UserAgent.Responder = (message, buttons) => { reported = message; return DialogResult.OK; };
+			try {
+				Operation op = manager.StartOperation("Set");
+				op.AddChange(new SetChange(a, 7));
+				op.AddChange(new SetChange(a, -1));
+				op.TryRunWithUI();
+			} finally {
+				UserAgent.Responder = null;
+			}
+			Assert.Equal(5, a[0]);
+			Assert.False(manager.CanUndo);
+			Assert.Equal(0, owner.Modified);
+			Assert.Contains("bad value", reported);
+		}
+	}
+
+	public class XliffTests : IDisposable {
+		readonly string mDir = Path.Combine(Path.GetTempPath(), "xlftest" + Guid.NewGuid().ToString("N"));
+
+		public XliffTests() {
+			Directory.CreateDirectory(mDir);
+		}
+
+		public void Dispose() {
+			Directory.Delete(mDir, true);
+		}
+
+		[Fact]
+		public void TranslatedTargetsAndStatesAreSavedInTheFile() {
+			string txt = Path.Combine(mDir, "a.txt");
+			File.WriteAllText(txt, "One\nTwo\n");
+			File.WriteAllText(txt + ".xlf",
+				"<?xml version=\"1.0\"?><xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\"><file original=\"a.txt\" source-language=\"en\" target-language=\"de\" datatype=\"plaintext\"><body>" +
+				"<trans-unit id=\"1\"><source>One <g id=\"1\">b</g></source></trans-unit>" +
+				"<trans-unit id=\"2\"><source>Two</source><target state=\"translated\">Zwei</target></trans-unit>" +
+				"<trans-unit id=\"3\"><source>S1. S2.</source><seg-source><mrk mtype=\"seg\" mid=\"1\">S1.</mrk> <mrk mtype=\"seg\" mid=\"2\">S2.</mrk></seg-source><target><mrk mtype=\"seg\" mid=\"1\">T1.</mrk></target></trans-unit>" +
+				"</body></file></xliff>");
+
+			XliffFile x = XliffFile.GetXliff(new Url(txt), "en", "de");
+			Assert.Equal(txt, x.Original.ToFileSystemPath());
+			var units = x.TranslationUnits.ToList();
+			Assert.Equal(3, units.Count);
+			// A unit without a target gets a copy of its source to translate.
+			Assert.Equal("One <g id=\"1\">b</g>", units[0].Target.Segments[0].TokenizedString.XliffString);
+			Assert.Equal(TargetState.Neutral, units[0].Target.State);
+			Assert.Equal(TargetState.Translated, units[1].Target.State);
+			var pairs = Segment.AlignSegments(units[2].Source.Segments, units[2].Target.Segments).ToList();
+			Assert.Equal(new[] { "T1.", "S2." }, pairs.Select(p => p.Value.DisplayString));
+
+			units[0].Target.Segments[0].TokenizedString = TokenizedString.CreateFromXliff("Eins <g id=\"1\">b</g>");
+			units[0].Target.State = TargetState.NeedsReviewTranslation;
+			pairs[1].Value.TokenizedString = TokenizedString.Create("T2.");
+			x.Save();
+
+			var again = XliffFile.GetXliff(new Url(txt), "en", "de").TranslationUnits.ToList();
+			Assert.Equal("Eins <g id=\"1\">b</g>", again[0].Target.Segments[0].TokenizedString.XliffString);
+			Assert.Equal(TargetState.NeedsReviewTranslation, again[0].Target.State);
+			Assert.Equal(new[] { "T1.", "T2." }, again[2].Target.Segments.Select(s => s.DisplayString));
+			Assert.Null(XliffFile.GetXliff(new Url(Path.Combine(mDir, "none.txt")), "en", "de"));
+		}
+	}
+
+	[Collection("UI")]
+	public class SegmentBoxTests {
+		class Grid : GridViewEditor {
+			protected override void LoadColumns(GridViewPaneView view) {
+				view.Columns.Add("Translation", "Translation");
+			}
+		}
+
+		[Fact]
+		public void TypingInTheBoxKeepsTheTagsAndCopiesTagsIn() {
+			var editor = new XmlControlTextEditor();
+			editor.CanUseToolStrips = false;
+			editor.Init(null, null, true);
+			editor.TextControl.InitAsTextEditSegmentOnly();
+			editor.Run();
+			int changed = 0;
+			editor.TextControl.LoadSegment("Open <g id=\"1\">file</g><x id=\"2\"/>", "de", null);
+			BoxView view = editor.TextControl.BoxView;
+			view.ContentChanged += (s, e) => changed++;
+			Assert.Equal("Open <1>file</1><2/>", view.DisplayText);
+
+			view.SelectText(0, 4);
+			view.InsertText("Öffne");
+			Assert.Equal("Öffne <g id=\"1\">file</g><x id=\"2\"/>", editor.TextControl.GetSegment());
+			Assert.True(changed > 0);
+			Assert.True(editor.Modified > 0);
+
+			// Copying the source's tags wraps the selection in them.
+			view.SelectText(0, 5);
+			view.RunWrapSelectedTextOperation("<bpt id=\"3\">&lt;b&gt;</bpt>", "<ept id=\"3\">&lt;/b&gt;</ept>", "Transfer Tag");
+			Assert.Equal("<bpt id=\"3\">&lt;b&gt;</bpt>Öffne<ept id=\"3\">&lt;/b&gt;</ept> <g id=\"1\">file</g><x id=\"2\"/>", editor.TextControl.GetSegment());
+
+			// An empty segment is loaded as one non-breaking space and reads back as empty.
+			editor.TextControl.LoadSegment("\u00A0", "de", null);
+			Assert.Equal(string.Empty, editor.TextControl.GetSegment());
+			editor.Dispose();
+		}
+
+		[Fact]
+		public void RowSetsAreUndoableAndCounted() {
+			var editor = new Grid();
+			editor.Init();
+			editor.Open(null);
+			GridViewPaneView grid = editor.GridView;
+			grid.Rows.Add();
+			grid.RunSetOperation(0, "Translation", "Hallo");
+			Assert.Equal("Hallo", grid["Translation", 0].Value);
+			Assert.Equal(1, editor.Modified);
+
+			Operation op = editor.StartOperation("Accept");
+			grid.RunSetOperation(0, "Translation", "Welt");
+			Assert.Equal("Hallo", grid["Translation", 0].Value);
+			op.Run();
+			Assert.Equal("Welt", grid["Translation", 0].Value);
+
+			Assert.True(CommandRouter.TryInvoke(editor, null, new EditUndoCommand()));
+			Assert.Equal("Hallo", grid["Translation", 0].Value);
+			Assert.True(CommandRouter.TryInvoke(editor, null, new EditUndoCommand()));
+			Assert.Null(grid["Translation", 0].Value);
+			Assert.Equal(0, editor.Modified);
+			Assert.False(CommandRouter.TryInvoke(editor, null, new EditUndoCommand()));
+
+			grid.DisableOperations++;
+			grid.RunSetOperation(0, "Translation", "Geladen");
+			grid.DisableOperations--;
+			Assert.Equal("Geladen", grid["Translation", 0].Value);
+			Assert.False(editor.OperationManager.CanUndo);
+			editor.Dispose();
+		}
+	}
+}
