@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -43,6 +44,11 @@ namespace TELTATRO.AppKit {
 		public bool UpdateSelectedCheckBoxesInBulk { get; set; }
 		public bool WithinInit { get; set; }
 		public string ListValueColumn { get; set; }
+
+		/// <summary>The cells that move together with a cell; a cell of a plain grid moves alone.</summary>
+		public IEnumerable<DataGridViewCell> GroupedCellsForCell(DataGridViewCell cell) {
+			return new DataGridViewCell[] { cell };
+		}
 
 		public bool HasEmptyNote {
 			get { return mEmptyNote != null; }

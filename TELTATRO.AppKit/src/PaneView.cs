@@ -6,8 +6,8 @@ using System.Windows.Forms;
 
 namespace TELTATRO.AppKit {
 	public interface IPaneView {
-		string Name { get; }
-		bool Visible { get; }
+		string Name { get; set; }
+		bool Visible { get; set; }
 		void SelectPrimary();
 	}
 

@@ -438,6 +438,28 @@ namespace TELTATRO.GridViewEditorKit {
 			return GetColumn(root, attribute);
 		}
 
+		/// <summary>Fills the document from the editor's database; an editor without one has nothing to search.</summary>
+		protected virtual void Search() {
+		}
+
+		/// <summary>Finds in a file opened for searching; the grid's hits go to its FindResults.</summary>
+		public virtual void FindInFile(Url url, FindAndReplaceContext context) {
+			Open(url);
+			if (GridView != null)
+				GridView.FindAll(url, context);
+		}
+
+		/// <summary>Shows the place a url of a find result points at.</summary>
+		protected virtual void SelectFromUrl(IUrl url) {
+			FindSelection sel = url == null ? null : url.Tag as FindSelection;
+			if (sel != null && GridView != null)
+				GridView.HighlightFindSelection(GridView.CellFromSelection(sel), sel);
+		}
+
+		public virtual IFindAndReplaceable GetFindAndReplaceable() {
+			return GridView;
+		}
+
 		public void StartBackgroundWorker(BackgroundWorker worker) {
 			mWorkers.Add(worker);
 			worker.RunWorkerCompleted += (s, e) => mWorkers.Remove(worker);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 using TELTATRO.AppKit;
@@ -33,7 +34,7 @@ namespace TELTATRO.GridViewEditorKit {
 	}
 
 	/// <summary>The grid of a grid editor: rows are set through the editor, as undoable operations.</summary>
-	public class GridViewPaneView : CustomDataGridView {
+	public class GridViewPaneView : CustomDataGridView, IFindAndReplaceable {
 		readonly List<string> mUniqueKeyColumns = new List<string>();
 		readonly HashSet<string> mSearchable = new HashSet<string>();
 		GridViewEditor mEditor;
@@ -89,6 +90,16 @@ namespace TELTATRO.GridViewEditorKit {
 				this[column, index].Value = val;
 		}
 
+		/// <summary>A column of a row as the editor holds it.</summary>
+		public object GetRowColumnValue(int row, string attribute) {
+			return Editor.GetRowColumnFor(row, attribute);
+		}
+
+		/// <summary>Sets a column of a row through the editor and shows it, recording nothing.</summary>
+		public void SetRowColumnValue(int row, string attribute, object value) {
+			ApplyRowColumn(row, attribute, value);
+		}
+
 		internal void ApplyRowColumn(int row, string attribute, object value) {
 			object shown = Editor.SetRowColumnFor(row, attribute, value);
 			SetPath(GridViewEditor.RowPath(row, attribute), shown);
@@ -114,6 +125,112 @@ namespace TELTATRO.GridViewEditorKit {
 			Operation op = editor.StartOperation(attribute);
 			op.AddChange(change);
 			op.Run();
+		}
+
+		FindSelection mCurrentFind;
+		readonly List<FindSelection> mFindResults = new List<FindSelection>();
+
+		/// <summary>Where a search began; a new search starts at the top when there is none.</summary>
+		public FindSelection FindAndReplaceStartSelection { get; set; }
+
+		/// <summary>The hits of the last FindAll.</summary>
+		public List<FindSelection> FindResults {
+			get { return mFindResults; }
+		}
+
+		/// <summary>The first part of a hit's path: 1 for a grid with a Source column, 2 for the others.</summary>
+		int FindTopic {
+			get { return Columns.Contains("Source") ? 1 : 2; }
+		}
+
+		FindSelection FindFrom(int row, int column, FindAndReplaceContext fc) {
+			Regex pattern = fc.Pattern;
+			for (int r = row; r < RowCount; r++) {
+				for (int c = r == row ? column : 0; c < ColumnCount; c++) {
+					if (!IsSearchable(Columns[c]))
+						continue;
+					object v = this[c, r].Value;
+					Match m = v == null ? null : pattern.Match(v.ToString());
+					if (m != null && m.Success && m.Length > 0)
+						return new FindSelection(new NodeRange { FromPath = new[] { FindTopic, r, c }, FromOffset = m.Index, Length = m.Length });
+				}
+			}
+			return null;
+		}
+
+		/// <summary>The next row holding the phrase, selected; null after the last one.</summary>
+		public FindSelection Find(FindAndReplaceContext fc) {
+			int row = 0, column = 0;
+			FindSelection from = mCurrentFind ?? FindAndReplaceStartSelection;
+			if (from != null) {
+				row = from.NodeRange.FromPath[1];
+				column = from.NodeRange.FromPath[2] + 1;
+				if (mCurrentFind != null) {
+					row++;
+					column = 0;
+				}
+			}
+			FindSelection sel = FindFrom(row, column, fc);
+			mCurrentFind = sel;
+			if (sel != null)
+				HighlightFindSelection(CellFromSelection(sel), sel);
+			return sel;
+		}
+
+		public void FindAll(Url url, FindAndReplaceContext fc) {
+			mFindResults.Clear();
+			for (FindSelection sel = FindFrom(0, 0, fc); sel != null; sel = FindFrom(sel.NodeRange.FromPath[1] + 1, 0, fc))
+				mFindResults.Add(sel);
+		}
+
+		public DataGridViewCell CellFromSelection(FindSelection sel) {
+			int r = sel.NodeRange.FromPath[1], c = sel.NodeRange.FromPath[2];
+			return r < RowCount && c < ColumnCount ? this[c, r] : null;
+		}
+
+		public void HighlightFindSelection(DataGridViewCell cell, FindSelection sel) {
+			if (cell == null)
+				return;
+			ClearSelection();
+			cell.OwningRow.Selected = true;
+			CurrentCell = cell;
+		}
+
+		public void ClearCurrentFindSelection() {
+			mCurrentFind = null;
+		}
+
+		public FindSelection GetCurrentFindSelection() {
+			return mCurrentFind;
+		}
+
+		public void SetStartFindSelection() {
+			FindAndReplaceStartSelection = mCurrentFind;
+		}
+
+		public IFindAndReplaceable NextFindAndReplaceable { get; set; }
+
+		/// <summary>Replaces the phrase in the cell of the current hit.</summary>
+		public virtual void Replace(FindAndReplaceContext fc) {
+			if (!SupportsReplace || mCurrentFind == null)
+				return;
+			DataGridViewCell cell = CellFromSelection(mCurrentFind);
+			if (cell != null && cell.Value != null)
+				RunSetOperation(cell.RowIndex, cell.OwningColumn.Name, fc.Pattern.Replace(cell.Value.ToString(), fc.ReplacePhrase ?? string.Empty, 1, mCurrentFind.NodeRange.FromOffset));
+		}
+
+		public virtual int ReplaceAll(FindAndReplaceContext fc) {
+			if (!SupportsReplace)
+				return 0;
+			int count = 0;
+			ClearCurrentFindSelection();
+			for (FindSelection sel = Find(fc); sel != null; sel = Find(fc)) {
+				DataGridViewCell cell = CellFromSelection(sel);
+				string text = cell.Value.ToString();
+				count += fc.Pattern.Matches(text).Count;
+				RunSetOperation(cell.RowIndex, cell.OwningColumn.Name, fc.Pattern.Replace(text, fc.ReplacePhrase ?? string.Empty));
+			}
+			return count;
 		}
 
 		public object Selection {

@@ -166,7 +166,7 @@ namespace TELTATRO.XmlTextKit {
 	/// &lt;1&gt; opens, &lt;/1&gt; closes, &lt;1/&gt; stands alone. Every edit writes the text back
 	/// into the document as XLIFF markup and raises ContentChanged.
 	/// </summary>
-	public class BoxView : UserControl, IResponder {
+	public class BoxView : UserControl, IResponder, IFindAndReplaceable {
 		static readonly Regex sMark = new Regex("<(/?)(\\d+)(/?)>");
 		const char kSpaceMark = '\u00B7';
 		const char kNbspMark = '\u00B0';
@@ -441,6 +441,75 @@ namespace TELTATRO.XmlTextKit {
 			if (!ReadOnly)
 				ReplaceSelection(text);
 		}
+
+		FindSelection mCurrentFind;
+
+		/// <summary>Selects the next match after the caret (or the selection); null when there is none.</summary>
+		public FindSelection Find(FindAndReplaceContext fc) {
+			string text = mText.Text;
+			int start = Math.Min(text.Length, mText.SelectionStart + (mCurrentFind != null ? mText.SelectionLength : 0));
+			Match m = fc.Pattern.Match(FromShown(text), start);
+			if (!m.Success || m.Length == 0) {
+				mCurrentFind = null;
+				return null;
+			}
+			mText.Select(m.Index, m.Length);
+			mCurrentFind = new FindSelection(new NodeRange { FromPath = new int[] { 0 }, FromOffset = m.Index, Length = m.Length }) { CanReplace = !ReadOnly };
+			return mCurrentFind;
+		}
+
+		/// <summary>Replaces the selected match, else the next one.</summary>
+		public void Replace(FindAndReplaceContext fc) {
+			if (ReadOnly)
+				return;
+			Match m = fc.Pattern.Match(FromShown(mText.SelectedText));
+			if (mText.SelectionLength == 0 || !m.Success || m.Length != mText.SelectionLength) {
+				if (Find(fc) == null)
+					return;
+			}
+			ReplaceSelection(fc.ReplacePhrase ?? string.Empty);
+			mCurrentFind = null;
+		}
+
+		/// <summary>Replaces every match in the text (tag marks are left alone); the number replaced.</summary>
+		public int ReplaceAll(FindAndReplaceContext fc) {
+			if (ReadOnly)
+				return 0;
+			string text = DisplayText;
+			int count = 0;
+			StringBuilder sb = new StringBuilder();
+			int pos = 0;
+			foreach (Match mark in sMark.Matches(text).Cast<Match>().Where(x => mTags.ContainsKey(x.Value)).Concat(new Match[] { null })) {
+				int end = mark == null ? text.Length : mark.Index;
+				string part = text.Substring(pos, end - pos);
+				count += fc.Pattern.Matches(part).Cast<Match>().Count(x => x.Length > 0);
+				sb.Append(fc.Pattern.Replace(part, fc.ReplacePhrase ?? string.Empty));
+				if (mark != null) {
+					sb.Append(mark.Value);
+					pos = mark.Index + mark.Length;
+				}
+			}
+			if (count > 0) {
+				mText.SelectAll();
+				ReplaceSelection(sb.ToString());
+			}
+			mCurrentFind = null;
+			return count;
+		}
+
+		public FindSelection GetCurrentFindSelection() {
+			return mCurrentFind;
+		}
+
+		public void ClearCurrentFindSelection() {
+			mCurrentFind = null;
+		}
+
+		public void SetStartFindSelection() {
+			mCurrentFind = null;
+		}
+
+		public IFindAndReplaceable NextFindAndReplaceable { get; set; }
 
 		public void StopTooltipTimer() {
 			// The view shows no tooltips, so there is no timer to stop.
