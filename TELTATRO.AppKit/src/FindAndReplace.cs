@@ -67,11 +67,4 @@ namespace TELTATRO.AppKit {
 	public interface IUIUpdateConsumer {
 		void InitiateUpdate();
 	}
-
-	/// <summary>What an upload does with a pair already in the translation memory.</summary>
-	public enum OverwriteMode {
-		Default,
-		Overwrite,
-		Keep
-	}
 }
