@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.CoreKit.Text;
 using TELTATRO.AppKit;
 
 namespace TELTATRO.LingoTranslationDictionaryKit
@@ -188,8 +187,9 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 			{
 				foreach (IUrl folder in terminology_folders)
 				{
+					// "Med.de_en.mcddbf" is a dictionary of category "Med" (see CreateDatabase).
 					FileSystem.Shared.CollectFolders(folder, dictionaries,
-					                                 String.Format("{0}_{1}.mcddbf", LeftLanguage, RightLanguage),
+					                                 String.Format("{0}_{1}.mcddbf;*.{0}_{1}.mcddbf", LeftLanguage, RightLanguage),
 					                                 FileTreeOperation.CollectFilesAndSubTrees);
 					// For "de-DE" and "en-US", this adds a second search for "de_en.mcddbf". A
 					// code shorter than two characters would make Substring throw when the other
@@ -199,7 +199,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 						string left2 = LeftLanguage.Substring(0, 2);
 						string right2 = RightLanguage.Substring(0, 2);
 						FileSystem.Shared.CollectFolders(folder, dictionaries,
-						                                 String.Format("{0}_{1}.mcddbf", left2, right2),
+						                                 String.Format("{0}_{1}.mcddbf;*.{0}_{1}.mcddbf", left2, right2),
 						                                 FileTreeOperation.CollectFilesAndSubTrees);
 					}
 				}

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using TELTATRO.CoreKit;
-using TELTATRO.CoreKit.Text;
 using TELTATRO.AppKit;
 
 namespace TELTATRO.LingoTranslationDictionaryKit

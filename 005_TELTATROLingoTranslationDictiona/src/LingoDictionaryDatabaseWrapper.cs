@@ -85,6 +85,26 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             set { mInternalWrapper.MaxSearchCount = value; }
         }
 
+        /// <summary>
+        /// The tables the queries of this class use, made when a dictionary's database is new: term
+        /// pairs (Terms, TermTranslations, Categories, TermTranslationsCategories) and the word list
+        /// that synchronization and AssignSyncIds work on (Word, Change, Admin).
+        /// </summary>
+        private const string DatabaseSchema =
+            "CREATE TABLE [Terms] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [TermText] NVARCHAR(255) COLLATE NOCASE NOT NULL, [Hash] INT NOT NULL, [language_id] INT NOT NULL);" +
+            "CREATE INDEX [IX_Terms_Hash] ON [Terms] ([Hash], [language_id]);" +
+            "CREATE INDEX [IX_Terms_TermText] ON [Terms] ([TermText]);" +
+            "CREATE TABLE [TermTranslations] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [sourceTerm_id] INT NOT NULL, [targetTerm_id] INT NOT NULL, " +
+            "[creator_id] UNIQUEIDENTIFIER NULL, [modifier_id] UNIQUEIDENTIFIER NULL, [CreationTime] DATETIME NOT NULL, [ModificationTime] DATETIME NOT NULL, [Approved] BIT NOT NULL);" +
+            "CREATE INDEX [IX_TermTranslations_Terms] ON [TermTranslations] ([sourceTerm_id], [targetTerm_id]);" +
+            "CREATE TABLE [Categories] ([id] UNIQUEIDENTIFIER PRIMARY KEY, [Name] NVARCHAR(100) COLLATE NOCASE NOT NULL, [Description] NVARCHAR(255) NOT NULL DEFAULT '');" +
+            "CREATE TABLE [TermTranslationsCategories] ([termTranslation_id] INT NOT NULL, [category_id] UNIQUEIDENTIFIER NOT NULL);" +
+            "CREATE INDEX [IX_TermTranslationsCategories] ON [TermTranslationsCategories] ([termTranslation_id]);" +
+            "CREATE TABLE [Word] ([ID] INTEGER PRIMARY KEY AUTOINCREMENT, [SyncID] INT NULL, [Word] NVARCHAR(255) COLLATE NOCASE NULL, [HyphenationRule] NVARCHAR(255) NULL, " +
+            "[CreationDate] DATETIME NULL, [ChangeDate] DATETIME NULL, [Category] NVARCHAR(100) NULL);" +
+            "CREATE TABLE [Change] ([ID] INTEGER PRIMARY KEY AUTOINCREMENT, [SyncID] INT NOT NULL, [Change] INT NOT NULL);" +
+            "CREATE TABLE [Admin] ([LastDownloadedChangeID] INT NULL);";
+
         #region Constructor
 
 		/// <summary>
@@ -130,6 +150,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 			{
 				mInternalWrapper = new SqlServerCompactDatabaseWrapper( databaseUrl );
 			}
+			mInternalWrapper.Schema = DatabaseSchema;
 			mInternalWrapper.Connect( );
 		}
 		
@@ -156,8 +177,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                     continue;
                 }
 
-                // This SyncID is read but not used for adding. New pairs get their ids from the
-                // database.
+                // The SyncID is the id of the pair the node was searched as; an edited pair replaces
+                // it. New pairs get their ids from the database.
                 int terpPairSyncId = XmlNodeWrapper.GetAttributeInt( termPairNode, "SyncID", -1 );
                 string category = XmlNodeWrapper.GetAttributeString( termPairNode, "Category", null );
                 ITranslationCategory dictCategory = FindCategory( category );
@@ -180,6 +201,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 IList<string> results = Lookup( leftTerm, dictCategory );
                 if ( results == null || results.Count == 0 || results.Contains( rightTerm ) == false )
                 {
+                    if ( terpPairSyncId > 0 )
+                        Delete( termPairNode );
                     bool success = Add( leftTerm, rightTerm, dictCategory );
                     if ( success == true )
                         count++;
@@ -207,8 +230,10 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 command.Connection = Connection;
                 command.CommandType = CommandType.Text;
 
-                command.CommandText = "SELECT t.[TermText] FROM [Terms] AS t, [TermTranslations] AS tt, [TermTranslationsCategories] AS ttc " +
-                    "WHERE tt.[sourceTerm_id] = @left AND t.[id] = tt.[targetTerm_id] AND ttc.[termTranslation_id] = tt.[id] ";
+                // The category link is joined on the left, so pairs without a category are found.
+                command.CommandText = "SELECT t.[TermText] FROM [Terms] AS t INNER JOIN [TermTranslations] AS tt ON t.[id] = tt.[targetTerm_id] " +
+                    "LEFT OUTER JOIN [TermTranslationsCategories] AS ttc ON ttc.[termTranslation_id] = tt.[id] " +
+                    "WHERE tt.[sourceTerm_id] = @left ";
 
                 // Guid.Empty stands for "no category" across this class, as with the unknown entry
                 // in FindAllDictionaryCategories. The category filter is left out then, so all
@@ -235,6 +260,12 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         // lookup the right terms for a given left term and add them to the list
         public override void Lookup( string term, List<IDictionaryTerm> list )
         {
+            Lookup( term, list, "=" );
+        }
+
+        // the Dictionary pane looks a word up with "=", Search a pattern with "LIKE"
+        private void Lookup( string term, List<IDictionaryTerm> list, string comparison )
+        {
             using ( DbCommand command = mInternalWrapper.CreateCommand( ) )
             {
                 command.Connection = Connection;
@@ -243,11 +274,11 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 command.CommandText =
                     "SELECT leftTerms.[id], leftTerms.[TermText], rightTerms.[id], rightTerms.[TermText], cat.[Name] " +
                     "FROM [TermTranslations] AS tt " +
-                    "INNER JOIN [TermTranslationsCategories] AS ttc ON tt.[id] = ttc.[termTranslation_id] " +
-                    "INNER JOIN [Categories] AS cat ON ttc.[category_id] = cat.[id] " +
+                    "LEFT OUTER JOIN [TermTranslationsCategories] AS ttc ON tt.[id] = ttc.[termTranslation_id] " +
+                    "LEFT OUTER JOIN [Categories] AS cat ON ttc.[category_id] = cat.[id] " +
                     "INNER JOIN [Terms] AS rightTerms ON tt.[targetTerm_id] = rightTerms.[id] " +
                     "INNER JOIN [Terms] AS leftTerms ON tt.[sourceTerm_id] = leftTerms.[id] " +
-                    "AND leftTerms.[TermText] = @left";
+                    "AND leftTerms.[TermText] " + comparison + " @left";
 
                 mInternalWrapper.AddWithValue( command, "@left", term );
                 using ( DbDataReader reader = command.ExecuteReader( ) )
@@ -255,7 +286,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                     while ( reader.Read( ) )
                     {
                         DictionaryTerm entry = new DictionaryTerm( reader.GetString( 1 ), reader.GetString( 3 ),
-                            reader.GetString( 4 ), SourceUrl );
+                            new DbDataReaderWrapper( reader ).GetString( 4, null ), SourceUrl );
                         list.Add( entry );
                     }
                 }
@@ -294,21 +325,20 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         }
 
         /// <summary>
-        /// Builds a &lt;Dictionary&gt; of &lt;Word&gt; nodes for the query and resets LastFullCount
-        /// to 0. The SyncID values written here are local Terms ids, one FindTermID lookup per side
-        /// for each result.
+        /// Builds a &lt;Dictionary&gt; of &lt;Word&gt; nodes for the query and sets LastFullCount to
+        /// their number. The SyncID of a Word is the id of its pair (the id Delete reads); those of
+        /// Left and Right are the local Terms ids.
         /// </summary>
         public override XmlDocument Search( string queryString )
         {
             XmlDocument doc = new XmlDocument( );
             doc.InnerXml = "<Dictionary/>";
-            LastFullCount = 0;
 
-            // A trailing '*' becomes '%', e.g. "hou*" becomes "hou%". Lookup compares with =, not
-            // LIKE, so this still matches only a stored term with that literal text.
+            // A '*' becomes '%', e.g. "hou*" becomes "hou%", matched with LIKE.
             string query = queryString.Replace( '*', '%' );
             List<IDictionaryTerm> list = new List<IDictionaryTerm>( );
-            Lookup( query, list );
+            Lookup( query, list, "LIKE" );
+            LastFullCount = list.Count;
 
             foreach ( IDictionaryTerm term in list )
             {
@@ -317,6 +347,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
                 XmlNode parent = XmlNodeWrapper.AddChild( doc.DocumentElement, "Word" );
                 XmlNodeWrapper.SetAttribute( parent, "Category", term.TermClass );
+                XmlNodeWrapper.SetAttribute( parent, "SyncID", FindTranslationID( leftSyncID, rightSyncID ) );
 
                 XmlNode left = XmlNodeWrapper.AddChild( parent, "Left" );
                 left.InnerText = term.SourceTerm;
@@ -398,7 +429,16 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
         private Guid InsertNewCategory( ITranslationCategory category )
         {
-            throw new Exception( "The method or operation is not implemented." );
+            Guid id = Guid.NewGuid( );
+            using ( DbCommand command = mInternalWrapper.CreateCommand(
+                "INSERT INTO [Categories] ([id], [Name], [Description]) VALUES (@id, @name, @description)", Connection ) )
+            {
+                mInternalWrapper.AddWithValue( command, "@id", id );
+                mInternalWrapper.AddWithValue( command, "@name", category.Name );
+                mInternalWrapper.AddWithValue( command, "@description", category.Description ?? string.Empty );
+                command.ExecuteNonQuery( );
+            }
+            return id;
         }
 
         /// <summary>
@@ -557,9 +597,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         }
 
         /// <summary>
-        /// Stores the term with its String.GetHashCode value, then reads the id back through the
-        /// hash lookup. The id is only as stable as that hash. The .NET Framework hash can differ
-        /// between 32- and 64-bit processes, which would split one term into two rows.
+        /// Stores the term with its StableHash value, then reads the id back through the hash
+        /// lookup.
         /// </summary>
         private int InsertTerm( string language, string term )
         {
@@ -571,7 +610,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 command.CommandText = "INSERT INTO [Terms] ([TermText], [Hash], [language_id]) VALUES (@text, @hash, @language)";
 
                 mInternalWrapper.AddWithValue( command, "@text", term );
-                mInternalWrapper.AddWithValue( command, "@hash", term.GetHashCode( ) );
+                mInternalWrapper.AddWithValue( command, "@hash", StableHash( term ) );
                 mInternalWrapper.AddWithValue( command, "@language", FindLanguageID( language ) );
 
                 command.ExecuteNonQuery( );
@@ -595,7 +634,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 command.CommandType = CommandType.Text;
 
                 command.CommandText = "SELECT [id] FROM [Terms] WHERE [Hash] = @hash AND [language_id] = @language";
-                mInternalWrapper.AddWithValue( command, "@hash", term.GetHashCode( ) );
+                mInternalWrapper.AddWithValue( command, "@hash", StableHash( term ) );
                 mInternalWrapper.AddWithValue( command, "@language", FindLanguageID( language ) );
 
                 using ( DbDataReader reader = command.ExecuteReader( ) )
@@ -606,6 +645,21 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             }
 
             return id;
+        }
+
+        /// <summary>
+        /// The stored hash of a term (FNV-1a over its characters): the same in every process and
+        /// runtime, which String.GetHashCode is not.
+        /// </summary>
+        private static int StableHash( string term )
+        {
+            unchecked
+            {
+                int hash = (int)2166136261;
+                foreach ( char c in term )
+                    hash = ( hash ^ c ) * 16777619;
+                return hash;
+            }
         }
 
         /// <summary>
@@ -635,8 +689,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         /// <summary>
         /// An empty name yields a new TranslationCategory(), which callers treat as "no category"
         /// through its empty Id. The name is matched with LIKE, so '%' or '_' in it act as
-        /// wildcards. The first row read is taken, and no match makes GetGuid throw, since Read's
-        /// result is not checked.
+        /// wildcards. The first row read is taken; a name not stored yet gives a category with that
+        /// name and an empty Id, which AddCategoryToTermPair inserts.
         /// </summary>
         private ITranslationCategory FindCategory( string category )
         {
@@ -653,7 +707,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
                 using ( DbDataReader reader = command.ExecuteReader( ) )
                 {
-                    reader.Read( );
+                    if ( !reader.Read( ) )
+                        return new TranslationCategory( category );
                     Guid id = reader.GetGuid( 0 );
                     string name = reader.GetString( 1 );
                     string description = reader.GetString( 2 );
@@ -738,7 +793,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
             foreach ( DataRow row in table.Rows )
             {
-                int localId = (int)row.ItemArray[0];
+                int localId = Convert.ToInt32( row.ItemArray[0] );
                 string updateString = "UPDATE [Word] SET SyncID = @SyncID WHERE ID = @ID";
 
                 DbCommand updateCmd = mInternalWrapper.CreateCommand( updateString, Connection );
@@ -753,13 +808,12 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
         /// <summary>
         /// Builds the folder and file names from category and languages, e.g. "Med.de_en" gives
-        /// folder "Med.de_en.mcddbf" holding "Med.de_en.mdf". The definition document is built in
-        /// memory here and not returned or saved, and the log and definition paths are computed and
-        /// then dropped.
+        /// folder "Med.de_en.mcddbf" holding "Med.de_en.mcddb" and the database "Med.de_en.mdf";
+        /// without a category the names are "de_en". The log path is computed and then dropped.
         /// </summary>
         public static void CreateDatabase( IUrl folder, string sourceLanguage, string targetLanguage, string category )
         {
-            string baseName = category + "." + sourceLanguage + "_" + targetLanguage;
+            string baseName = ( string.IsNullOrEmpty( category ) ? "" : category + "." ) + sourceLanguage + "_" + targetLanguage;
             string definition = baseName + ".mcddb";
             string database = baseName + ".mcddbf";
             string database2 = baseName + ".mdf";
@@ -774,12 +828,15 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             FileSystem.Shared.CreateDirectory( dbFolder );
             IUrl dbName = dbFolder.AddFileEscaped( database2 );
             dbFolder.AddFileEscaped( dbLog );
-            dbFolder.AddFileEscaped( definition );
+            IUrl definitionUrl = dbFolder.AddFileEscaped( definition );
             XmlNodeWrapper.SetAttribute( node, "Database", dbName.ToRelative( dbFolder ).ToFileSystemPath( ) );
             XmlNodeWrapper.SetAttribute( node, "Category", category );
             XmlNodeWrapper.SetAttribute( node, "LeftLanguage", sourceLanguage );
             XmlNodeWrapper.SetAttribute( node, "RightLanguage", targetLanguage );
 
+            XmlDocumentWrapper.Save( doc, definitionUrl );
+            // opening the new definition creates its database
+            new LingoDictionaryDatabaseWrapper( definitionUrl ).Dispose( );
         }
 
         #endregion
@@ -972,14 +1029,13 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
             // Ok, go and download the entries:
             int maxTransfer = 200;
-            // Batches overlap by one ID because both ends are inclusive. From local 0 to other 450
-            // the requests are 1–201, 202–402 and 403–603, which ends past 450 and is harmless.
-            // The watermark each batch stores is the other side's overall last change ID, not the
+            // Both ends are inclusive. From local 0 to other 450 the requests are 1–200, 201–400
+            // and 401–600, which ends past 450 and is harmless. The watermark each batch stores is the other side's overall last change ID, not the
             // batch end.
             for ( int firstId = localID + 1; firstId <= otherID; firstId += maxTransfer )
             {
                 ExecContext.ThrowOnAborted( );
-                XmlDocument entries = other.DownloadChanges( firstId, firstId + maxTransfer );
+                XmlDocument entries = other.DownloadChanges( firstId, firstId + maxTransfer - 1 );
                 UploadChanges( entries );
             }
 
@@ -1014,7 +1070,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             for ( int firstId = localID + 1; firstId <= otherID; firstId += maxTransfer )
             {
                 ExecContext.ThrowOnAborted( );
-                XmlDocument newEntriesDocument = other.Download( firstId, firstId + maxTransfer );
+                XmlDocument newEntriesDocument = other.Download( firstId, firstId + maxTransfer - 1 );
                 UploadNew( newEntriesDocument );
                 // Progress moves by the batch size, not by rows received, so the last batch can
                 // push it past newEntries.
@@ -1095,7 +1151,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
             string selectText =
                    "SELECT Change.ID, Change.SyncID, Change.Change, Word.Word, Word.HyphenationRule, Word.ChangeDate FROM Word " +
-                   "RIGHT OUTER JOIN Change ON Word.SyncID = Change.SyncID AND Change.ID >= @firstId AND Change.ID <= @lastId";
+                   "RIGHT OUTER JOIN Change ON Word.SyncID = Change.SyncID WHERE Change.ID >= @firstId AND Change.ID <= @lastId";
 
             using ( DbCommand command = mInternalWrapper.CreateCommand( selectText, Connection ) )
             {
@@ -1145,10 +1201,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         {
             int syncID = XmlNodeWrapper.GetAttributeInt( node, "SyncID", -1 );
             DateTime creationDate = XmlNodeWrapper.GetAttributeDateTime( node, "CreationDate", DateTime.MinValue );
-            // The change date is read from an "EditDate" attribute, while Download writes
-            // "ChangeDate". A node that came from Download therefore lands here with
-            // DateTime.MinValue and is stored as NULL.
-            DateTime changeDate = XmlNodeWrapper.GetAttributeDateTime( node, "EditDate", DateTime.MinValue );
+            DateTime changeDate = XmlNodeWrapper.GetAttributeDateTime( node, "ChangeDate", DateTime.MinValue );
             string category = XmlNodeWrapper.GetAttributeString( node, "Category", null );
 
             XmlNode wordNode = XmlNodeWrapper.LookupChild( node, "Word" );

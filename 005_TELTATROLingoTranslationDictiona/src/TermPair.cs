@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using TELTATRO.CoreKit.Persistence;
-using TELTATRO.CoreKit.Text;
 using TELTATRO.AppKit;
 using TELTATRO.TextUtilitiesKit;
 

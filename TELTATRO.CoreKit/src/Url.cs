@@ -31,6 +31,8 @@ namespace TELTATRO.CoreKit {
 		IUrl AddFileEscaped(string name);
 		IUrl Clone();
 		Url ToUrl();
+		IUrl ToFileOnly();
+		IUrl ToRelative(IUrl basis);
 	}
 
 	public class Url : IUrl {
@@ -44,6 +46,11 @@ namespace TELTATRO.CoreKit {
 		}
 
 		public Url(IUrl folder, string name) : this(Path.Combine(folder.ToFileSystemPath(), name)) {
+		}
+
+		/// <summary>A system folder; one the system lacks (Program Files on Linux) is the shared data folder.</summary>
+		public Url(Environment.SpecialFolder folder) : this(Environment.GetFolderPath(folder).Length > 0
+			? Environment.GetFolderPath(folder) : Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) {
 		}
 
 		public static Url CreateWithTitle(string url, string title) {
@@ -138,6 +145,17 @@ namespace TELTATRO.CoreKit {
 
 		public IUrl ToFolder() {
 			return new Url(Path.GetDirectoryName(mValue.TrimEnd('/', '\\')) ?? "");
+		}
+
+		/// <summary>The last part of the path (the name of a file or folder) alone.</summary>
+		public IUrl ToFileOnly() {
+			return new Url(Name);
+		}
+
+		/// <summary>The path relative to a folder.</summary>
+		public IUrl ToRelative(IUrl basis) {
+			string folder = Path.GetFullPath(basis.ToFileSystemPath()).TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
+			return new Url(Uri.UnescapeDataString(new Uri(folder).MakeRelativeUri(new Uri(Path.GetFullPath(mValue))).ToString()));
 		}
 
 		public IUrl ToExtension(string extension) {

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+
+using Mono.Data.Sqlite;
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.LingoTranslationDictionaryKit;
+using Xunit;
+
+namespace Tests {
+	/// <summary>Dictionaries: create, import, look up as the Dictionary pane does, search, upload, sync.</summary>
+	public class DictionaryTests : IDisposable {
+		readonly string mFolder = Path.Combine(Path.GetTempPath(), "dicttests-" + Guid.NewGuid().ToString("N"));
+		readonly string mOldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+		public DictionaryTests() {
+			Directory.CreateDirectory(mFolder);
+			// the user's database folder (Url.CompanyUserApplicationDataPath) lies below it
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(mFolder, "config"));
+		}
+
+		public void Dispose() {
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", mOldConfig);
+			Directory.Delete(mFolder, true);
+		}
+
+		LingoDictionaryDatabaseWrapper NewDictionary(string category) {
+			LingoDictionaryDatabaseWrapper.CreateDatabase(new Url(mFolder), "en", "de", category);
+			string name = (category == null ? "" : category + ".") + "en_de";
+			return (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, name + ".mcddbf")));
+		}
+
+		static XmlDocument Pairs(params string[] leftRightCategory) {
+			var doc = new XmlDocument();
+			doc.LoadXml("<Dictionary/>");
+			for (int i = 0; i < leftRightCategory.Length; i += 3) {
+				XmlElement word = doc.CreateElement("Word");
+				if (leftRightCategory[i + 2] != null)
+					word.SetAttribute("Category", leftRightCategory[i + 2]);
+				word.AppendChild(doc.CreateElement("Left")).InnerText = leftRightCategory[i];
+				word.AppendChild(doc.CreateElement("Right")).InnerText = leftRightCategory[i + 1];
+				doc.DocumentElement.AppendChild(word);
+			}
+			return doc;
+		}
+
+		static string[] Rights(XmlDocument found) {
+			return found.DocumentElement.ChildNodes.Cast<XmlNode>().Select(w => w["Right"].InnerText).OrderBy(s => s).ToArray();
+		}
+
+		[Fact]
+		public void TermsAreFoundInANewDictionaryAsTheDictionaryPaneLooksThemUp() {
+			IUrl userFolder = DictionaryManager.UserDatabaseFolder;
+			LingoDictionaryDatabaseWrapper.CreateDatabase(userFolder, "en", "de", null);
+			var manager = new DictionaryManager("en", "de");
+			Assert.Single(manager.Databases);
+			var upload = Pairs("house", "Haus", null, "tree", "Baum", null, "car", "Auto", null);
+			Assert.Equal(3, manager.Upload(upload));
+
+			IList<IDictionaryTerm> terms = new DictionaryManager("en", "de").Lookup("House");
+			IDictionaryTerm term = Assert.Single(terms);
+			Assert.Equal("Haus", term.ResultTerm);
+			Assert.Equal("house", term.SourceTerm);
+			Assert.Null(term.TermClass);
+			Assert.Equal(userFolder.AddFolder("en_de.mcddbf").AddFile("en_de.mdf").ToString(), term.Dictionary.ToString());
+
+			// the stored hash is the same in every runtime, so the file can move between them
+			using (var connection = new SqliteConnection("Data Source=" + term.Dictionary.ToFileSystemPath())) {
+				connection.Open();
+				var command = new SqliteCommand("SELECT [Hash] FROM [Terms] WHERE [TermText] = 'house'", connection);
+				Assert.Equal(217793883L, Convert.ToInt64(command.ExecuteScalar()));
+			}
+			foreach (var db in manager.Databases)
+				db.Dispose();
+		}
+
+		[Fact]
+		public void LookupFindsPairsWithAndWithoutCategoryAndAddsNoneTwice() {
+			using (var dictionary = NewDictionary("Med")) {
+				var pairs = Pairs("heart", "Herz", "Anatomy", "heart", "Mut", null, "blood", "Blut", null);
+				Assert.Equal(3, dictionary.Upload(pairs));
+				Assert.Equal(0, dictionary.Upload(pairs));
+
+				var found = new List<IDictionaryTerm>();
+				dictionary.Lookup("heart", found);
+				Assert.Equal(new[] { "Herz/Anatomy", "Mut/" }, found.Select(t => t.ResultTerm + "/" + t.TermClass).OrderBy(s => s).ToArray());
+				Assert.Equal("Anatomy", dictionary.CategoryDataSource.Single(c => c.Id != Guid.Empty).Name);
+			}
+			Assert.True(File.Exists(Path.Combine(mFolder, "Med.en_de.mcddbf", "Med.en_de.mcddb")));
+		}
+
+		[Fact]
+		public void SearchListsAndCountsMatchesAndItsRowsDeleteAndReplaceTheirPairs() {
+			using (var dictionary = NewDictionary(null)) {
+				dictionary.Upload(Pairs("house", "Haus", null, "horse", "Pferd", null, "tree", "Baum", "Nature"));
+
+				XmlDocument all = dictionary.Search("*");
+				Assert.Equal(new[] { "Baum", "Haus", "Pferd" }, Rights(all));
+				Assert.Equal(3, dictionary.LastFullCount);
+				Assert.Equal(new[] { "Haus", "Pferd" }, Rights(dictionary.Search("ho*")));
+				Assert.Equal(2, dictionary.LastFullCount);
+				Assert.Empty(Rights(dictionary.Search("hou")));
+
+				// a searched row carries its pair's id: deleting it removes the pair, editing it replaces the pair
+				XmlDocument rows = dictionary.Search("*");
+				XmlElement house = rows.DocumentElement.ChildNodes.Cast<XmlElement>().Single(w => w["Left"].InnerText == "house");
+				XmlElement tree = rows.DocumentElement.ChildNodes.Cast<XmlElement>().Single(w => w["Left"].InnerText == "tree");
+				house.SetAttribute("Deleted", "true");
+				tree["Right"].InnerText = "Strauch";
+				dictionary.Upload(rows);
+				Assert.Equal(new[] { "Pferd", "Strauch" }, Rights(dictionary.Search("*")));
+			}
+		}
+
+		[Fact]
+		public void SynchronizeCopiesTheWordsOfAnotherDictionaryOnce() {
+			var folder = new Url(mFolder);
+			using (var remote = NewDictionary("Remote"))
+			using (var local = NewDictionary(null)) {
+				var words = new XmlDocument();
+				words.LoadXml("<Dictionary>" +
+					"<Hyphenation CreationDate='2024-01-02T03:04:05' ChangeDate='2024-02-03T04:05:06'><Word>Haus</Word><Rule>Haus</Rule></Hyphenation>" +
+					"<Hyphenation><Word>Baum</Word><Rule>Baum</Rule></Hyphenation>" +
+					"<Hyphenation><Word>Fenster</Word><Rule>Fens-ter</Rule></Hyphenation></Dictionary>");
+				Assert.Equal(3, remote.UploadNew(words));
+				Assert.Equal(3, remote.AssignSyncIds());
+
+				local.ExecContext = new ExecContext();
+				Assert.Equal(2, local.Synchronize(remote));
+				Assert.Equal(3, local.GetLastSyncID());
+				XmlDocument copied = local.Download(1, 3);
+				Assert.Equal(new[] { "Baum", "Fenster", "Haus" }, copied.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n["Word"].InnerText).OrderBy(s => s).ToArray());
+				XmlNode haus = copied.DocumentElement.ChildNodes.Cast<XmlNode>().Single(n => n["Word"].InnerText == "Haus");
+				Assert.Equal("Fens-ter", copied.DocumentElement.ChildNodes.Cast<XmlNode>().Single(n => n["Word"].InnerText == "Fenster")["Rule"].InnerText);
+				Assert.Equal(new DateTime(2024, 2, 3, 4, 5, 6), DateTime.Parse(haus.Attributes["ChangeDate"].Value));
+
+				Assert.Equal(0, local.Synchronize(remote));
+				Assert.Equal(3, local.Download(0, 100).DocumentElement.ChildNodes.Count);
+			}
+		}
+	}
+}
