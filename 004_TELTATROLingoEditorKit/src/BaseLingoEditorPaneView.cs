@@ -12,7 +12,6 @@ using TELTATRO.CoreKit;
 using TELTATRO.GridViewEditorKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoProjectKit;
-using TELTATRO.LingoProjectUserInterfaceKit;
 using TELTATRO.LingoTermbaseKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.SqlKit;

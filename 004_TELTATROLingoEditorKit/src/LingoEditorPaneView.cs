@@ -3,7 +3,6 @@ using TELTATRO.CoreKit;
 using TELTATRO.GridViewEditorKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoProjectKit;
-using TELTATRO.LingoProjectUserInterfaceKit;
 using TELTATRO.LingoTranslationDictionaryKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.TextUtilitiesKit;

@@ -18,6 +18,7 @@ namespace TELTATRO.LingoEditorKit
 	using System.Windows.Forms.VisualStyles;
 	using TELTATRO.LingoTranslationDictionaryKit;
 	using TELTATRO.LingoTranslationMemoryInterfaceKit;
+	using TranslationUnit = TELTATRO.XliffKit.TranslationUnit;
 
 	public class LingoXliffEditor : LingoEditor
 	{

@@ -39,4 +39,10 @@ namespace TELTATRO.AppKit {
 		public override string ToolTipText { get { return "Next segment (Ctrl+Down)"; } }
 		public override Keys ShortcutKeys { get { return Keys.Control | Keys.Down; } }
 	}
+
+	/// <summary>Reads the editor's file again, dropping unsaved changes.</summary>
+	[FileCommandGroup]
+	public class FileReloadCommand : Command {
+		public override string MenuTitle { get { return "&Reload"; } }
+	}
 }

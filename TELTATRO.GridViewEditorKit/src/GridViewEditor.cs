@@ -77,6 +77,17 @@ namespace TELTATRO.GridViewEditorKit {
 
 		public XmlDocument Document { get; set; }
 
+		/// <summary>The database a database editor shows, and the rows its last search returned.</summary>
+		public IDatabaseWrapper DatabaseWrapper { get; set; }
+		public XmlDocument DatabaseDocument { get; set; }
+		public int SearchResultCount { get; set; }
+		public int SearchResultFullCount { get; set; }
+
+		/// <summary>The editor's settings: a key of the program's settings named by RegistryRoot.</summary>
+		public Registry Registry {
+			get { return new Registry(Registry.Shared, string.IsNullOrEmpty(RegistryRoot) ? GetType().Name : RegistryRoot); }
+		}
+
 		public new IUrl CurrentUrl {
 			get { return base.CurrentUrl; }
 			set { base.CurrentUrl = value; }
@@ -276,6 +287,11 @@ namespace TELTATRO.GridViewEditorKit {
 					LoadNode(node, SpawnNewRow());
 		}
 
+		/// <summary>The document node a row was loaded from.</summary>
+		public virtual object GetNodeAt(int index) {
+			return GridView == null || index < 0 || index >= GridView.RowCount ? null : GridView.Rows[index].Tag;
+		}
+
 		protected virtual void LoadNode(XmlNode node, DataGridViewRow row) {
 			row.Tag = node;
 			foreach (DataGridViewColumn column in GridView.Columns)
@@ -377,6 +393,8 @@ namespace TELTATRO.GridViewEditorKit {
 					OperationManager.Redo();
 				return true;
 			}
+			if (cc.Command is FileReloadCommand)
+				return OnFileReloadCommand(cc);
 			if (cc.Command is ViewToggleShowInfoBarCommand) {
 				if (cc.InUpdate)
 					cc.Checked = EnableInfoBar;
@@ -385,6 +403,18 @@ namespace TELTATRO.GridViewEditorKit {
 				return true;
 			}
 			return base.OnCommand(cc);
+		}
+
+		/// <summary>Reads the file again; the rows and the undo history start over.</summary>
+		protected virtual bool OnFileReloadCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = CurrentUrl != null;
+				return true;
+			}
+			if (GridView != null)
+				GridView.Rows.Clear();
+			Open(CurrentUrl);
+			return true;
 		}
 
 		/// <summary>Sets a column of a row; returns what the cell shows.</summary>

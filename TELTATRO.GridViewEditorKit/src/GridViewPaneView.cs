@@ -33,6 +33,23 @@ namespace TELTATRO.GridViewEditorKit {
 		}
 	}
 
+	/// <summary>The selected rows of a grid, top to bottom, as the data the editor loaded them from.</summary>
+	public class GridSelection {
+		readonly GridViewPaneView mGrid;
+
+		public GridSelection(GridViewPaneView grid) {
+			mGrid = grid;
+		}
+
+		public List<object> Rows {
+			get {
+				GridViewEditor editor = mGrid.Editor;
+				return mGrid.SelectedRows.Cast<DataGridViewRow>().OrderBy(r => r.Index)
+					.Select(r => editor != null && r.Index < editor.Rows.Count ? editor.Rows[r.Index] : r.Tag).ToList();
+			}
+		}
+	}
+
 	/// <summary>The grid of a grid editor: rows are set through the editor, as undoable operations.</summary>
 	public class GridViewPaneView : CustomDataGridView, IFindAndReplaceable {
 		readonly List<string> mUniqueKeyColumns = new List<string>();
@@ -233,8 +250,8 @@ namespace TELTATRO.GridViewEditorKit {
 			return count;
 		}
 
-		public object Selection {
-			get { return SelectedRows; }
+		public GridSelection Selection {
+			get { return new GridSelection(this); }
 		}
 
 		/// <summary>Removes the selected rows.</summary>

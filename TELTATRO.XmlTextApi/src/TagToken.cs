@@ -40,4 +40,17 @@ namespace TELTATRO.XmlTextApi {
 		/// <summary>The tag in the form it was read from (the native code of bpt/ept/ph/it).</summary>
 		public string Native { get; private set; }
 	}
+
+	/// <summary>A selection in a segment's text: where it starts, how long it is, what it holds.</summary>
+	public class GenericSelection {
+		public GenericSelection(int start, int length, string text) {
+			Start = start;
+			Length = length;
+			Text = text;
+		}
+
+		public int Start { get; private set; }
+		public int Length { get; private set; }
+		public string Text { get; private set; }
+	}
 }

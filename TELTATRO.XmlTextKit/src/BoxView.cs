@@ -424,6 +424,10 @@ namespace TELTATRO.XmlTextKit {
 				mText.Select(i, node.InnerText.Length);
 		}
 
+		public GenericSelection GenericSelection {
+			get { return new GenericSelection(mText.SelectionStart, mText.SelectionLength, FromShown(mText.SelectedText)); }
+		}
+
 		public void SelectText(int start, int length) {
 			mText.Select(start, length);
 		}

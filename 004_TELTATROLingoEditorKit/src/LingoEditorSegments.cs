@@ -1,0 +1,94 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+
+using TELTATRO.AppKit;
+using TELTATRO.AlignFileEditorKit;
+using TELTATRO.GridViewEditorKit;
+
+namespace TELTATRO.LingoEditorKit
+{
+	/// <summary>The segment manipulator part of LingoEditor: the rows that joining and splitting add and remove.</summary>
+	public abstract partial class LingoEditor
+	{
+		/// <summary>Adds blank rows at the end of both grids.</summary>
+		public void AddBlankRows(int count)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				SpawnNewRow(SourceSegmentTable);
+				SpawnNewRow(TargetSegmentTable);
+			}
+		}
+
+		/// <summary>Removes the rows at the end that are blank in both grids; the number removed.</summary>
+		public int RemoveBlankRows()
+		{
+			int removed = 0;
+			while (SourceSegmentTable.RowCount > 0 && SourceSegmentTable.RowCount == TargetSegmentTable.RowCount
+				&& IsBlank(SourceSegmentTable.Rows[SourceSegmentTable.RowCount - 1]) && IsBlank(TargetSegmentTable.Rows[TargetSegmentTable.RowCount - 1]))
+			{
+				SourceSegmentTable.Rows.RemoveAt(SourceSegmentTable.RowCount - 1);
+				TargetSegmentTable.Rows.RemoveAt(TargetSegmentTable.RowCount - 1);
+				removed++;
+			}
+			return removed;
+		}
+
+		static bool IsBlank(DataGridViewRow row)
+		{
+			foreach (DataGridViewCell cell in row.Cells)
+			{
+				if (cell.OwningColumn.Name == "SortOrder" || cell.OwningColumn.Name == "SegmentStatus" || cell.OwningColumn.Name == "SourceNode")
+					continue;
+				if (cell.Value != null && cell.Value.ToString().Length > 0)
+					return false;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Splits the selected segment at the point chosen in the split dialog: the right part goes
+		/// to the row below in both grids, a blank row being added first when that row holds text.
+		/// </summary>
+		protected virtual bool OnEditSplitSegmentCommand(CommandContext cc)
+		{
+			if (cc.InUpdate)
+			{
+				cc.Enabled = SourceSegmentTable.SelectedRows.Count == 1 && TargetSegmentTable.SelectedRows.Count == 1;
+				return true;
+			}
+			int row = SourceSegmentTable.SelectedRows[0].Index;
+			ITokenizedString source = GetRowColumn(row, "Source", null) as ITokenizedString;
+			int splitIndex;
+			using (SplitSegmentDialog dlog = new SplitSegmentDialog())
+			{
+				dlog.SourceText = source;
+				dlog.ReferenceUrl = CurrentUrl;
+				if (dlog.Run(this) != DialogResult.OK)
+				{
+					cc.Aborted = true;
+					return true;
+				}
+				splitIndex = dlog.SplitPoint;
+			}
+			if (splitIndex <= 0 || source == null || splitIndex >= source.Length)
+			{
+				UA.ReportWarning("Could not split without a location specified.");
+				return true;
+			}
+			var op = StartOperation(cc.OperationName);
+			bool needsBlank = row == SourceSegmentTable.RowCount - 1
+				|| !string.IsNullOrEmpty(Convert.ToString(SourceSegmentTable["Source", row + 1].Value))
+				|| !string.IsNullOrEmpty(Convert.ToString(TargetSegmentTable["Translation", row + 1].Value));
+			if (needsBlank)
+			{
+				op.AddChange(new AddBlankAlignFileEditorChange(1, SourceSegmentTable.Rows[row]));
+				op.AddChange(new AddBlankAlignFileEditorChange(1, TargetSegmentTable.Rows[row]));
+			}
+			op.AddChange(new SplitAlignFileEditorChange(SourceSegmentTable["Source", row], null, splitIndex));
+			op.Run();
+			return true;
+		}
+	}
+}
