@@ -219,10 +219,11 @@ namespace TELTATRO.LingoEditorKit
 
         public SegmentStatus RowStatusByColor(DataGridViewRow row)
         {
-            // Status is read back from the back color of the last cell. The status colors must
+            // Status is read back from the back color of the cell HighlightRowStatus paints
+            // (Translation in the target grid, else the last cell, Source). The status colors must
             // therefore stay distinct from each other. Any other color, including white, reads as
             // NotStarted.
-            Color c = row.Cells[row.Cells.Count - 1].Style.BackColor;
+            Color c = (row.DataGridView.Columns.Contains("Translation") ? row.Cells["Translation"] : row.Cells[row.Cells.Count - 1]).Style.BackColor;
             if (c.Equals(this.kExactMatchColor))
                 return SegmentStatus.ExactTranslation;
             else if (c.Equals(this.kFuzzyMatchColor))
@@ -700,7 +701,10 @@ namespace TELTATRO.LingoEditorKit
                 return true;
             }
             int count = (int)(cc.Argument ?? 1);
-            KeyValuePair<string, string> tagWrappers = GenerateTagWrappers(source.Tags);
+            // The argument names the tag to copy (0 for the line feed, ID 10); -1, or no argument,
+            // copies all of them.
+            IEnumerable<ITagToken> tags = (cc.Argument == null || count < 0) ? source.Tags : source.Tags.Where(t => ((ISubTagToken)t).ID == (count == 0 ? 10 : count));
+            KeyValuePair<string, string> tagWrappers = GenerateTagWrappers(tags);
             string open = tagWrappers.Key;
             string close = tagWrappers.Value;
             if (open.Length > 0 || close.Length > 0)
@@ -773,6 +777,8 @@ namespace TELTATRO.LingoEditorKit
                         int idx = Command.IndexOfCommand(t, tsddb.DropDownItems);
                         if (idx >= 0)
                             Command.RemoveCommand(t, tsddb.DropDownItems);
+                        else
+                            idx = 0;
                         foreach (ITagToken ttok in UniqueById(source.Tags))
                         {
                             TagToken tok = (TagToken)ttok;
@@ -1145,7 +1151,7 @@ namespace TELTATRO.LingoEditorKit
                 if (this.Editor.TranslationCache.ContainsKey(item.ExactMatch.SourceSegment))
                 {
                     list = this.Editor.TranslationCache[item.ExactMatch.SourceSegment];
-                    var other = list.Where(t => (t.Rank != item.ExactMatch.Rank) && (t.SourceSegment == item.ExactMatch.SourceSegment) && (t.TargetSegment == item.ExactMatch.TargetSegment)).ToList();
+                    var other = list.Where(t => (t.Rank != item.ExactMatch.Rank) && t.SourceSegment.Equals(item.ExactMatch.SourceSegment) && t.TargetSegment.Equals(item.ExactMatch.TargetSegment)).ToList();
                     // Duplicate entries of the same pair are dropped, the rest are sorted by rank,
                     // and the exact match goes to the front.
                     list = list.Except(other).OrderByDescending(t => t.Rank).ToList();

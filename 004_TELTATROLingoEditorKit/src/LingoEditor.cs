@@ -562,7 +562,6 @@ namespace TELTATRO.LingoEditorKit
 			new MenuTranslationStatusCommand().AddTo(this, strip);
 			new ViewToggleShowSpaceCommand().AddTo(this, strip);
 
-			new ToolsUploadTermbaseTermCommand().AddTo(this, strip);
 			Command.AddSeparatorTo(strip);
 
 			new NavigateFirstPageCommand().AddTo(this, strip);
@@ -1549,6 +1548,12 @@ namespace TELTATRO.LingoEditorKit
 
                     // Increment to the next page, wrapping around.
                     currentPage = (currentPage + 1) % PageCount;
+                }
+
+                // The last page visited is saved too, as the prompt promises.
+                if (totalReplacedInEditor > 0)
+                {
+                    this.Save();
                 }
             }
             return totalReplaced;

@@ -5,12 +5,19 @@ using System.Windows.Forms;
 using TELTATRO.AppKit;
 using TELTATRO.AlignFileEditorKit;
 using TELTATRO.GridViewEditorKit;
+using TELTATRO.LingoMdiEditorApi;
 
 namespace TELTATRO.LingoEditorKit
 {
 	/// <summary>The segment manipulator part of LingoEditor: the rows that joining and splitting add and remove.</summary>
 	public abstract partial class LingoEditor
 	{
+		/// <summary>Enter confirms the translation and moves on, as the Accept button's tooltip says.</summary>
+		protected override void BuildAcceleratorTable()
+		{
+			AddAccelerator(new EditInsertTranslationMoveDownCommand(), Keys.Return);
+		}
+
 		/// <summary>Adds blank rows at the end of both grids.</summary>
 		public void AddBlankRows(int count)
 		{

@@ -25,13 +25,18 @@ namespace TELTATRO.XmlTextApi {
 		int ID { get; }
 	}
 
-	/// <summary>One inline tag of a tokenized string.</summary>
-	public class TagToken : ISubTagToken {
+	/// <summary>One inline tag of a tokenized string; tags sort by ID.</summary>
+	public class TagToken : ISubTagToken, IComparable {
 		public TagToken(int id, TagType type, string xliff, string native) {
 			ID = id;
 			Type = type;
 			Xliff = xliff;
 			Native = native;
+		}
+
+		public int CompareTo(object obj) {
+			ISubTagToken other = obj as ISubTagToken;
+			return other == null ? 1 : ID.CompareTo(other.ID);
 		}
 
 		public int ID { get; private set; }

@@ -542,6 +542,16 @@ namespace TELTATRO.XmlTextKit {
 				return OnEditPasteCommand(cc);
 			if (cc.Command is EditCopyXmlAsTextCommand)
 				return OnEditCopyXmlAsTextCommand(cc);
+			if (cc.Command is EditDeleteCommand) {
+				if (cc.InUpdate)
+					cc.Enabled = !ReadOnly && (mText.SelectionLength > 0 || mText.SelectionStart < mText.TextLength);
+				else {
+					if (mText.SelectionLength == 0)
+						mText.Select(mText.SelectionStart, 1);
+					ReplaceSelection(string.Empty);
+				}
+				return true;
+			}
 			if (cc.Command is EditUndoCommand) {
 				if (cc.InUpdate)
 					cc.Enabled = !ReadOnly && mText.CanUndo;
