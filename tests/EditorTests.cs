@@ -208,6 +208,74 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void ReplaceAllInTheBoxLeavesTheTagsAndFindWalksTheGrid() {
+			var editor = new XmlControlTextEditor();
+			editor.CanUseToolStrips = false;
+			editor.Init(null, null, true);
+			editor.TextControl.InitAsTextEditSegmentOnly();
+			editor.Run();
+			editor.TextControl.LoadSegment("a1 <g id=\"1\">a1</g> A1", "de", null);
+			var fc = new FindAndReplaceContext { Phrase = "a1", ReplacePhrase = "b2" };
+			Assert.Equal(3, editor.TextControl.BoxView.ReplaceAll(fc));
+			Assert.Equal("b2 <g id=\"1\">b2</g> b2", editor.TextControl.GetSegment());
+			fc.MatchCase = true;
+			fc.Phrase = "b2";
+			editor.TextControl.BoxView.SelectText(0, 0);
+			Assert.NotNull(editor.TextControl.BoxView.Find(fc));
+			editor.Dispose();
+
+			var grid = new Grid();
+			grid.Init();
+			grid.Open(null);
+			GridViewPaneView view = grid.GridView;
+			view.SetSearchable(view.Columns["Translation"], true);
+			view.SupportsReplace = true;
+			view.AllowUserToAddRows = false;
+			foreach (string t in new[] { "one cat", "dog", "cat cat" }) {
+				int i = view.Rows.Add();
+				view["Translation", i].Value = t;
+			}
+			var cats = new FindAndReplaceContext { Phrase = "CAT", ReplacePhrase = "bird" };
+			Assert.Equal(0, view.Find(cats).NodeRange.FromPath[1]);
+			Assert.Equal(2, view.Find(cats).NodeRange.FromPath[1]);
+			Assert.True(view.Rows[2].Selected);
+			Assert.Null(view.Find(cats));
+			Assert.Equal(3, view.ReplaceAll(cats));
+			Assert.Equal(new object[] { "one bird", "dog", "bird bird" }, view.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Translation"].Value));
+			Assert.True(CommandRouter.TryInvoke(grid, null, new EditUndoCommand()));
+			Assert.Equal("cat cat", view["Translation", 2].Value);
+			Assert.Equal("one cat", view["Translation", 0].Value);
+			grid.Dispose();
+		}
+
+		[Fact]
+		public void JoinedCellsCloseUpAndComeBackOnUndo() {
+			var grid = new Grid();
+			grid.Init();
+			grid.Open(null);
+			GridViewPaneView view = grid.GridView;
+			view.SelectionMode = DataGridViewSelectionMode.CellSelect;
+			view.AllowUserToAddRows = false;
+			foreach (string t in new[] { "A", "B", "C", "D" }) {
+				int i = view.Rows.Add();
+				view["Translation", i].Value = t;
+			}
+			view.ClearSelection();
+			view["Translation", 1].Selected = true;
+			view["Translation", 2].Selected = true;
+			Operation op = grid.StartOperation("Join");
+			var join = new TELTATRO.AlignFileEditorKit.JoinAlignFileEditorChange(view.SelectedCells);
+			op.AddChange(join);
+			op.AddChange(new TELTATRO.AlignFileEditorKit.RemoveBlankAlignFileEditorChange(join.CellsToDelete));
+			op.Run();
+			string Cell(int r) => Convert.ToString(view["Translation", r].Value);
+			Assert.Equal(new[] { "A", "B C", "D", "" }, Enumerable.Range(0, 4).Select(Cell));
+			grid.OperationManager.Undo();
+			Assert.Equal(new[] { "A", "B", "C", "D" }, Enumerable.Range(0, 4).Select(Cell));
+			grid.Dispose();
+		}
+
+		[Fact]
 		public void RowSetsAreUndoableAndCounted() {
 			var editor = new Grid();
 			editor.Init();

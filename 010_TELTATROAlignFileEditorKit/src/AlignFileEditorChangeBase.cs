@@ -90,6 +90,12 @@ namespace TELTATRO.AlignFileEditorKit
 		}
 	}
 
+	/// <summary>Cell addresses together with the grid they are in.</summary>
+	public class GridCellList : List<DataGridCell>
+	{
+		public CustomDataGridView GridView { get; set; }
+	}
+
 	/// <summary>
 	/// Removes blank cells: the cells below each move up one row. Rows left blank at the end are
 	/// removed. Undo puts the cells back where they were.
@@ -112,9 +118,12 @@ namespace TELTATRO.AlignFileEditorKit
 			}
 		}
 
+		/// <summary>Removes cells another change lists; a GridCellList also names their grid.</summary>
 		public RemoveBlankAlignFileEditorChange(List<DataGridCell> cellsToDelete)
 		{
 			mCellsToDelete = cellsToDelete;
+			if (cellsToDelete is GridCellList)
+				GridView = ((GridCellList)cellsToDelete).GridView;
 		}
 
 		public RemoveBlankAlignFileEditorChange(List<DataGridCell> cellsToDelete, CustomDataGridView grid)
@@ -184,7 +193,7 @@ namespace TELTATRO.AlignFileEditorKit
 	/// </summary>
 	public class JoinAlignFileEditorChange : AlignFileEditorChange
 	{
-		readonly List<DataGridCell> mCellsToDelete = new List<DataGridCell>();
+		readonly GridCellList mCellsToDelete = new GridCellList();
 		readonly List<DataGridCell> mTargets = new List<DataGridCell>();
 		readonly Dictionary<DataGridCell, object> mBefore = new Dictionary<DataGridCell, object>();
 
@@ -205,6 +214,7 @@ namespace TELTATRO.AlignFileEditorKit
 				mTargets.Add(ordered[0]);
 				mCellsToDelete.AddRange(ordered.Skip(1));
 			}
+			mCellsToDelete.GridView = GridView;
 		}
 
 		public List<DataGridCell> CellsToDelete

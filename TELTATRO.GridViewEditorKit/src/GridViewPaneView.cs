@@ -241,12 +241,15 @@ namespace TELTATRO.GridViewEditorKit {
 				return 0;
 			int count = 0;
 			ClearCurrentFindSelection();
+			Operation op = Editor.OperationManager.CurrentOperation == null ? Editor.StartOperation(string.Format("Replace All \"{0}\"", fc.Phrase)) : null;
 			for (FindSelection sel = Find(fc); sel != null; sel = Find(fc)) {
 				DataGridViewCell cell = CellFromSelection(sel);
 				string text = cell.Value.ToString();
 				count += fc.Pattern.Matches(text).Count;
 				RunSetOperation(cell.RowIndex, cell.OwningColumn.Name, fc.Pattern.Replace(text, fc.ReplacePhrase ?? string.Empty));
 			}
+			if (op != null)
+				op.TryRunWithUI();
 			return count;
 		}
 
