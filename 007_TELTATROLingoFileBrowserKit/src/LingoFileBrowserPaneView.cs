@@ -26,6 +26,11 @@ namespace TELTATRO.LingoFileBrowserKit
         /// The pane builds the Lingo list view so that the files shown come from the project rather
         /// than the folder.
         /// </summary>
+        public override FileBrowser CreateFileBrowser()
+        {
+            return new LingoFileBrowser();
+        }
+
         public override FileBrowserListView CreateFileBrowserListView()
         {
             var listView = new LingoFileBrowserListView();

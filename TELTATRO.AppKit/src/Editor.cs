@@ -64,6 +64,11 @@ namespace TELTATRO.AppKit {
 				root.CloseEditor(this);
 		}
 
+		/// <summary>Applies a changed property of the editor's file (as set in the File List); false when the editor keeps none.</summary>
+		public virtual bool TryRunSetFilePropertyOperation(string key, string value) {
+			return false;
+		}
+
 		public virtual bool LookupAccelerator(Keys keyData) {
 			return false;
 		}

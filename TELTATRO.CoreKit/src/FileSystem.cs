@@ -121,7 +121,7 @@ namespace TELTATRO.CoreKit {
 		}
 
 		/// <summary>"*.xlf;*.skl" to one regular expression on names; a bare extension means "*.ext".</summary>
-		static Regex PatternToRegex(string filter) {
+		public static Regex PatternToRegex(string filter) {
 			if (string.IsNullOrEmpty(filter))
 				filter = "*";
 			List<string> parts = new List<string>();

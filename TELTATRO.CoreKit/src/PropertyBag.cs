@@ -25,6 +25,20 @@ namespace TELTATRO.CoreKit {
 			return GetString(key, null);
 		}
 
+		/// <summary>The paths of the values, split at the delimiter.</summary>
+		/// <summary>The paths of the values; a control's name "attribute_X" is the path attribute/X.</summary>
+		public new IEnumerator<PropertyPath> GetEnumerator() {
+			foreach (string key in Keys)
+				yield return new PropertyPath(Delimiter, key.StartsWith("attribute_") ? "attribute" + Delimiter + key.Substring(10) : key);
+		}
+
+		public string GetString(PropertyPath path) {
+			string key = path.ToString();
+			if (!ContainsKey(key) && path.Count == 2 && path[0] == "attribute")
+				key = "attribute_" + path[1];
+			return GetString(key, null);
+		}
+
 		public string GetString(string key, string defaultValue) {
 			object v = this[key];
 			return v == null ? defaultValue : v.ToString();

@@ -19,8 +19,14 @@ namespace TELTATRO.CoreKit {
 			get { return mParts.Length; }
 		}
 
-		public object this[int index] {
-			get { return mParts[index]; }
+		public string this[int index] {
+			get { return Convert.ToString(mParts[index], System.Globalization.CultureInfo.InvariantCulture); }
+		}
+
+		/// <summary>The part at index as text; null when the path is shorter.</summary>
+		public string TryGetAt(int index) {
+			object part;
+			return TryGetAt(index, out part) ? Convert.ToString(part, System.Globalization.CultureInfo.InvariantCulture) : null;
 		}
 
 		public bool TryGetAt(int index, out object part) {

@@ -71,6 +71,11 @@ namespace TELTATRO.LingoProjectKit {
 			mDocument.Load(url);
 		}
 
+		/// <summary>Reads the project file again, as after its editor saved it.</summary>
+		public void Reload() {
+			mDocument.Load(SourceUrl);
+		}
+
 		/// <summary>Opens the project file at url.</summary>
 		public static LingoProject Create(IUrl url) {
 			if (!url.DoesFileExist())
@@ -128,7 +133,7 @@ namespace TELTATRO.LingoProjectKit {
 					   select new LingoProjectFile {
 						   Source = n.GetAttributeUrl("Source", BaseUrl),
 						   Target = n.GetAttributeUrl("Target", BaseUrl),
-						   SegmentCount = n.GetAttributeInt("SegmentCount", 0),
+						   SegmentCount = n.GetAttributeInt("segmentCount", 0),
 						   Tags = new StringList(n.GetAttributeString("Tags", null), ';')
 					   };
 			}
@@ -161,6 +166,90 @@ namespace TELTATRO.LingoProjectKit {
 
 		public LingoKeywordMap ConceptMap { get; private set; }
 
+		/// <summary>The project editor open on this project, else null.</summary>
+		public Editor CurrentEditor { get; set; }
+
+		/// <summary>The logs the project's dialogs wrote, oldest first.</summary>
+		public UrlList LogFiles {
+			get {
+				UrlList list = new UrlList();
+				if (Directory.Exists(LogFolder.ToFileSystemPath()))
+					foreach (string f in Directory.GetFiles(LogFolder.ToFileSystemPath()).OrderBy(f => File.GetLastWriteTimeUtc(f)))
+						list.Add(new Url(f));
+				return list;
+			}
+		}
+
+		#endregion
+
+		#region Files
+
+		/// <summary>The files a translator works on: the target of each project file.</summary>
+		public IEnumerable<IUrl> CollectFiles() {
+			return Files.Select(f => f.Target ?? f.Source).Where(u => u != null);
+		}
+
+		/// <summary>A project file by its name as the File List shows it: the path of its source below the Source folder.</summary>
+		public string GetDisplayName(IUrl url) {
+			XmlNode node = FindFileNode(url);
+			IUrl source = node == null ? null : node.GetAttributeUrl("Source", BaseUrl);
+			if (source == null)
+				return url.Name;
+			string rel = XmlNodeWrapper.MakeRelative(SourceFolder, source);
+			return rel.StartsWith("..") ? source.Name : Uri.UnescapeDataString(rel);
+		}
+
+		/// <summary>The values a project file has besides its source and target: segment count, tags, status...</summary>
+		public bool IsFileProperty(IUrl url, string key) {
+			return !string.IsNullOrEmpty(key) && key != "Source" && key != "Target" && FindFileNode(url) != null;
+		}
+
+		public IEnumerable<string> GetFilePropertyNames(IUrl url) {
+			XmlNode node = FindFileNode(url);
+			return node == null ? Enumerable.Empty<string>() : node.Attributes.Cast<XmlAttribute>().Select(a => a.Name).Where(n => IsFileProperty(url, n)).ToList();
+		}
+
+		public string LookupFileProperty(IUrl url, string key) {
+			XmlNode node = FindFileNode(url);
+			return node == null || string.IsNullOrEmpty(key) ? null : node.GetAttributeString(key, null);
+		}
+
+		public void SetFileProperty(IUrl url, string key, object value) {
+			XmlNode node = FindFileNode(url);
+			if (node == null)
+				return;
+			if (value == null)
+				((XmlElement)node).RemoveAttribute(key);
+			else
+				node.SetAttribute(key, value);
+			Save();
+		}
+
+		/// <summary>The conditions (tags) a file carries; null when it has none.</summary>
+		public StringList TryGetConditionsForFile(IUrl url) {
+			string tags = LookupFileProperty(url, "Tags");
+			return string.IsNullOrEmpty(tags) ? null : new StringList(tags, ';');
+		}
+
+		/// <summary>The indicator of a file's conditions; the first commit holds no images for it.</summary>
+		public System.Drawing.Image CreateIndicatorImage(StringList conditions) {
+			return null;
+		}
+
+		/// <summary>The value the project gives a property of its editor ("attribute_Name"...), else null.</summary>
+		public object GetDefaultValue(PropertyPath path, object defValue) {
+			object key;
+			if (!path.TryGetAt(path.Count - 1, out key))
+				return null;
+			switch (Convert.ToString(key).Replace("attribute_", "").Replace("prop_", "").ToLowerInvariant()) {
+				case "name": return Name;
+				case "location": return BaseUrl.ToFileSystemPath();
+				case "language": return Language;
+				case "sourcelanguage": return SourceLanguage;
+			}
+			return null;
+		}
+
 		#endregion
 
 		#region Changes
@@ -191,7 +280,7 @@ namespace TELTATRO.LingoProjectKit {
 					node = mDocument.DocumentElement.AddChild("ProjectFile");
 					node.SetAttribute("Source", BaseUrl, kvp.Key);
 				}
-				node.SetAttribute("SegmentCount", kvp.Value);
+				node.SetAttribute("segmentCount", kvp.Value);
 				StringList t;
 				if (tags != null && tags.TryGetValue(kvp.Key, out t) && t.Count > 0)
 					node.SetAttribute("Tags", t.ToString());
