@@ -108,6 +108,16 @@ namespace TELTATRO.AppKit {
 			get { return OwnerEditor == null ? null : OwnerEditor.ExecContext; }
 		}
 
+		/// <summary>The translation memory the main window is attached to, or null.</summary>
+		public virtual ITranslationMemoryController TranslationMemory {
+			get { return OwnerEditor == null ? null : OwnerEditor.TranslationMemory; }
+		}
+
+		/// <summary>The attached translation memory; when none is, the main window attaches the one chosen before or asks for one. Null when there is none.</summary>
+		public virtual ITranslationMemoryController AssureTranslationMemoryProvider() {
+			return OwnerEditor == null ? null : OwnerEditor.AssureTranslationMemoryProvider();
+		}
+
 		public object FindPaneView(string name) {
 			Pane pane = RootEditor.PaneDock == null ? null : RootEditor.PaneDock.FindPane(name);
 			return pane == null ? null : pane.View;

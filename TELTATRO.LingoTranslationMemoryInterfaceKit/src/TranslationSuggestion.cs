@@ -1,0 +1,34 @@
+using System;
+
+using TELTATRO.AppKit;
+
+namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
+	/// <summary>
+	/// A source/translation pair with its rank. Two suggestions are equal when their segments
+	/// are, whatever their rank, so merged lists hold each pair once.
+	/// </summary>
+	public class TranslationSuggestion : ITranslationSuggestion {
+		public TranslationSuggestion(ITokenizedString sourceSegment, ITokenizedString targetSegment, int rank) {
+			SourceSegment = sourceSegment;
+			TargetSegment = targetSegment;
+			Rank = rank;
+		}
+
+		public ITokenizedString SourceSegment { get; private set; }
+		public ITokenizedString TargetSegment { get; private set; }
+		public int Rank { get; private set; }
+
+		public override bool Equals(object obj) {
+			ITranslationSuggestion other = obj as ITranslationSuggestion;
+			return other != null && Equals(SourceSegment, other.SourceSegment) && Equals(TargetSegment, other.TargetSegment);
+		}
+
+		public override int GetHashCode() {
+			return (SourceSegment == null ? 0 : SourceSegment.GetHashCode()) * 31 + (TargetSegment == null ? 0 : TargetSegment.GetHashCode());
+		}
+
+		public override string ToString() {
+			return string.Format("{0}% {1} = {2}", Rank, SourceSegment == null ? "" : SourceSegment.DisplayString, TargetSegment == null ? "" : TargetSegment.DisplayString);
+		}
+	}
+}
