@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.LingoTranslationMemoryInterfaceKit;
+using TELTATRO.TextUtilitiesKit;
+using Xunit;
+
+namespace Tests {
+	public class TranslationMemoryTests : IDisposable {
+		readonly string mDir = Path.Combine(Path.GetTempPath(), "tmtest" + Guid.NewGuid().ToString("N"));
+		readonly List<LingoTranslationMemoryController> mOpen = new List<LingoTranslationMemoryController>();
+
+		public TranslationMemoryTests() {
+			Directory.CreateDirectory(mDir);
+		}
+
+		public void Dispose() {
+			foreach (var tm in mOpen)
+				tm.Close();
+			Directory.Delete(mDir, true);
+		}
+
+		LingoTranslationMemoryController Memory(string name) {
+			var tm = (LingoTranslationMemoryController)TranslationMemoryController.Create(new Url(Path.Combine(mDir, name + ".lidb")));
+			Assert.NotNull(tm);
+			mOpen.Add(tm);
+			return tm;
+		}
+
+		static ITokenizedString T(string xliff) {
+			return TokenizedString.CreateFromXliff(xliff);
+		}
+
+		static ITranslationSuggestion Pair(string source, string target, int row) {
+			return new TranslationSuggestion(T(source), T(target), row);
+		}
+
+		BatchUploadController Upload(ITranslationMemoryController tm, OverwriteMode mode, params ITranslationSuggestion[] pairs) {
+			var uploader = new BatchUploadController("en", "de", tm, mode);
+			uploader.TranslationsToUpload = pairs;
+			uploader.Upload();
+			return uploader;
+		}
+
+		[Fact]
+		public void UploadedPairsGiveExactAndFuzzySuggestionsForNewSegments() {
+			var tm = Memory("file");
+			var up = Upload(tm, OverwriteMode.Default,
+				Pair("Open the <g id=\"1\">File</g> menu.", "Öffnen Sie das Menü <g id=\"1\">Datei</g>.", 0),
+				Pair("Click Save to keep your changes.", "Klicken Sie auf Speichern, um die Änderungen zu behalten.", 1),
+				Pair("Close the window.", "Schließen Sie das Fenster.", 2));
+			Assert.Equal(3, up.NewCount);
+			Assert.Equal(new[] { 0, 1, 2 }, up.Results.Keys.OrderBy(k => k));
+
+			var exact = tm.Suggest("en", T("Open the <g id=\"1\">File</g> menu."), "de");
+			Assert.Equal(100, exact[0].Rank);
+			Assert.Equal("Öffnen Sie das Menü <g id=\"1\">Datei</g>.", exact[0].TargetSegment.XliffString);
+
+			// A new segment close to an uploaded one, through the editor's background worker.
+			var worker = new SuggestionBackgroundWorker(tm, 7, "en", T("Click Save to keep all your changes."), "de");
+			var done = new System.Threading.ManualResetEvent(false);
+			IList<ITranslationSuggestion> results = null;
+			worker.RunWorkerCompleted += (s, e) => { results = worker.Results; done.Set(); };
+			worker.RunWorkerAsync();
+			while (!done.WaitOne(10))
+				System.Windows.Forms.Application.DoEvents();
+			Assert.Single(results);
+			Assert.InRange(results[0].Rank, tm.SuggestionThreshold, 99);
+			Assert.Equal("Klicken Sie auf Speichern, um die Änderungen zu behalten.", results[0].TargetSegment.DisplayString);
+
+			Assert.Empty(tm.Suggest("en", T("Something else entirely."), "de"));
+			Assert.Empty(tm.Suggest("en", T("Close the window."), "fr"));
+		}
+
+		[Fact]
+		public void UploadKeepsReplacesOrCorrectsByMode() {
+			var tm = Memory("modes");
+			Upload(tm, OverwriteMode.Default, Pair("Yes", "Ja", 0), Pair("<g id=\"1\">Bold</g> text", "<g id=\"1\">Fetter</g> Text", 1));
+
+			var again = Upload(tm, OverwriteMode.Default, Pair("Yes", "Ja", 4), Pair("Yes", "Jawohl", 5), Pair("Bold text", "Fetter Text", 6));
+			Assert.Equal(UploadStatus.Duplicate, again.Results[4].Status);
+			Assert.Equal(UploadStatus.Conflict, again.Results[5].Status);
+			Assert.Equal("Ja", again.Results[5].TranslationMemorySegment.DisplayString);
+			Assert.Equal(UploadStatus.Corrected, again.Results[6].Status);
+			Assert.Equal(2, again.UnchangedCount);
+			Assert.Equal(1, again.CorrectedCount);
+			Assert.Equal("Ja", tm.Suggest("en", T("Yes"), "de")[0].TargetSegment.DisplayString);
+			Assert.Equal("Fetter Text", tm.Suggest("en", T("Bold text"), "de")[0].TargetSegment.XliffString);
+
+			var forced = Upload(tm, OverwriteMode.Force, Pair("Yes", "Jawohl", 100));
+			Assert.Equal(UploadStatus.Replaced, forced.UploadInfo.Status);
+			Assert.Equal(1, forced.UpdatedCount);
+			Assert.Equal("Jawohl", tm.Suggest("en", T("Yes"), "de").Single().TargetSegment.DisplayString);
+
+			UserAgent.Responder = (m, b) => DialogResult.No;
+			try {
+				Assert.Equal(UploadStatus.Conflict, Upload(tm, OverwriteMode.ShowDialog, Pair("Yes", "Ja", 0)).UploadInfo.Status);
+				UserAgent.Responder = (m, b) => DialogResult.Yes;
+				Assert.Equal(UploadStatus.Replaced, Upload(tm, OverwriteMode.ShowDialog, Pair("Yes", "Ja", 0)).UploadInfo.Status);
+			} finally {
+				UserAgent.Responder = null;
+			}
+
+			tm.Delete(new[] { Pair("Yes", "Ja", 100) });
+			Assert.Empty(tm.Suggest("en", T("Yes"), "de"));
+		}
+
+		[Fact]
+		public void MatchesRankBestFirstAndServeTheirLanguagePairEitherWay() {
+			var fm = new FuzzyMatcher();
+			Assert.Equal(100, fm.MatchSegment(T("Save the file."), T("Save the file.")));
+			Assert.InRange(fm.MatchSegment(T("Save the <g id=\"1\">file</g>."), T("Save the file.")), 80, 99);
+			Assert.True(fm.MatchSegment(T("Save the file."), T("Save the files.")) > fm.MatchSegment(T("Save the file."), T("Save all the files.")));
+			Assert.True(fm.MatchSegment(T("Save the file."), T("Print a page.")) < 50);
+
+			var tm = (LingoTranslationMemoryController)Memory("pairs");
+			tm.SuggestionThreshold = 60;
+			Upload(tm, OverwriteMode.Default, Pair("Save all the files.", "Alle Dateien speichern.", 0), Pair("Save the files.", "Die Dateien speichern.", 1), Pair("Save the file.", "Die Datei speichern.", 2));
+			Assert.Equal(new[] { "Die Datei speichern.", "Die Dateien speichern.", "Alle Dateien speichern." },
+				tm.Suggest("EN", T("Save the file."), "de").Select(s => s.TargetSegment.DisplayString));
+
+			// An entry stored en-de answers de-en too, with its sides turned.
+			var back = tm.Suggest("de", T("Die Datei speichern."), "en");
+			Assert.Equal("Save the file.", back[0].TargetSegment.DisplayString);
+			Assert.Equal(100, back[0].Rank);
+
+			var fr = new BatchUploadController("fr", "de", tm, OverwriteMode.Default) { TranslationsToUpload = new[] { Pair("Enregistrer", "Speichern", 0) } };
+			fr.Upload();
+			Assert.Equal(new[] { new LanguagePair("en", "de"), new LanguagePair("fr", "de") }, tm.GetLanguagePairs());
+			Assert.Equal(new LanguagePair("EN", "de"), new LanguagePair("en", "DE"));
+		}
+
+		[Fact]
+		public void ExportedTmxImportsIntoANewMemoryWithTheSameEntries() {
+			var tm = Memory("source");
+			Upload(tm, OverwriteMode.Default,
+				Pair("Press <x id=\"1\"/> to start & go.", "Drücken Sie <x id=\"1\"/>, um zu starten & los.", 0),
+				Pair("<g id=\"1\">Warning:</g> hot <g id=\"2\">surface</g>", "<g id=\"1\">Warnung:</g> heiße <g id=\"2\">Oberfläche</g>", 1));
+			new BatchUploadController("de", "fr", tm, OverwriteMode.Default) { TranslationsToUpload = new[] { Pair("Ende", "Fin", 0) } }.Upload();
+
+			IUrl file = new Url(Path.Combine(mDir, "out.tmx"));
+			Assert.Equal(3, tm.ExportTmx(file));
+			var tmx = new XmlDocument();
+			tmx.Load(file.ToFileSystemPath());
+			Assert.Equal("tmx", tmx.DocumentElement.Name);
+			Assert.Equal(3, tmx.SelectNodes("/tmx/body/tu[tuv/seg]").Count);
+
+			var copy = Memory("copy");
+			Assert.Equal(3, copy.ImportTmx(file));
+			Func<LingoTranslationMemoryController, string[]> entries = m => {
+				var w = (LingoTranslationMemoryDatabaseWrapper)m.DatabaseWrapper;
+				return w.Search("*").SelectNodes("//tu").Cast<XmlElement>()
+					.Select(tu => tu.GetAttribute("srclang") + tu.GetAttribute("creationdate") + tu.InnerXml).OrderBy(s => s).ToArray();
+			};
+			Assert.Equal(entries(tm), entries(copy));
+			Assert.Equal(100, copy.Suggest("en", T("Press <x id=\"1\"/> to start & go."), "de")[0].Rank);
+		}
+
+		[Fact]
+		public void DatabaseEditorDocumentPagesFiltersAndWritesBack() {
+			var tm = Memory("edit");
+			Upload(tm, OverwriteMode.Default, Pair("One", "Eins", 0), Pair("Two", "Zwei", 1), Pair("Three", "Drei", 2));
+			var w = (LingoTranslationMemoryDatabaseWrapper)TranslationMemoryController.Create(tm.ConnectionUrl).DatabaseWrapper;
+			w.ComputeFullCount = true;
+			try {
+				XmlDocument page = w.Search("*", "en", "de", 1, 1);
+				Assert.Equal(3, w.LastFullCount);
+				XmlElement tu = (XmlElement)page.SelectSingleNode("/*/body/tu");
+				Assert.Equal("Two", new TranslationUnit(tu)[0].TokenizedString.DisplayString);
+				Assert.Single(w.Search("wei", null, null, 0, 10).SelectNodes("//tu").Cast<XmlNode>());
+				Assert.Equal(1, w.LastFullCount);
+
+				Tmx.SetSegment((XmlElement)tu.SelectSingleNode("tuv[2]/seg"), T("Zwo"));
+				Assert.Equal(1, w.Upload(page));
+				XmlDocument all = w.Search("*");
+				((XmlElement)all.SelectSingleNode("//tu[tuv/seg='One']")).SetAttribute("Deleted", "true");
+				var added = (XmlElement)all.ImportNode(tu, true);
+				added.RemoveAttribute("tuid");
+				Tmx.SetSegment((XmlElement)added.SelectSingleNode("tuv[1]/seg"), T("Four"));
+				Tmx.SetSegment((XmlElement)added.SelectSingleNode("tuv[2]/seg"), T("Vier"));
+				all.DocumentElement["body"].AppendChild(added);
+				Assert.Equal(2, w.Upload(all));
+				Assert.NotEqual("", added.GetAttribute("tuid"));
+				Assert.Equal(0, w.Upload(all));
+			} finally {
+				w.Close();
+			}
+			Assert.Equal("Zwo", tm.Suggest("en", T("Two"), "de")[0].TargetSegment.DisplayString);
+			Assert.Equal("Vier", tm.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);
+			Assert.Empty(tm.Suggest("en", T("One"), "de"));
+		}
+	}
+}
