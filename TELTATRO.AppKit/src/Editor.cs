@@ -99,6 +99,11 @@ namespace TELTATRO.AppKit {
 				OwnerEditor.OpenEditorForUrl(url);
 		}
 
+		/// <summary>The termbases of the program, which the main window holds.</summary>
+		public virtual ITermbaseAdminController TermbaseAdminController {
+			get { return OwnerEditor == null ? null : OwnerEditor.TermbaseAdminController; }
+		}
+
 		public virtual PaneDock PaneDock {
 			get { return OwnerEditor == null ? null : OwnerEditor.PaneDock; }
 		}
