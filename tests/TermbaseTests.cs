@@ -6,6 +6,8 @@ using System.Xml;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTermbaseKit;
 using TELTATRO.TextUtilitiesKit;
 using TELTATRO.XmlKit;
@@ -198,6 +200,23 @@ namespace Tests {
 			Assert.Equal(new[] { second, first }, mController.Termbases);
 			File.Delete(second.ToFileSystemPath());
 			Assert.Equal("Schlüssel", mController.SearchInTermbases("key").Single().Value.Terms[0].Text);
+		}
+
+		[Fact]
+		public void TheMainWindowOffersAddingTermsOnlyWhileATermbaseIsReferenced() {
+			var references = new Registry(Registry.Shared, "Termbases");
+			string saved = references.GetString("Referenced", null);
+			var mdi = new LingoMdiEditor();
+			try {
+				references.Set("Referenced", null);
+				Assert.False(CommandRouter.QueryState(mdi, null, new ToolsQuickAddTermbaseTermsCommand(), null, false).Enabled);
+				references.Set("Referenced", NewTermbase("Main").ToString());
+				Assert.True(CommandRouter.QueryState(mdi, null, new ToolsUploadTermbaseTermCommand(), null, false).Enabled);
+				Assert.Same(mdi.TermbaseAdminController, new Editor { OwnerEditor = mdi }.TermbaseAdminController);
+			} finally {
+				references.Set("Referenced", saved);
+				mdi.Dispose();
+			}
 		}
 	}
 }
