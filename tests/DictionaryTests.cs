@@ -52,12 +52,18 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void TermsAreFoundInANewDictionaryAsTheDictionaryPaneLooksThemUp() {
+		public void ImportedTermsAreFoundInANewDictionaryAsTheDictionaryPaneLooksThemUp() {
+			string file = Path.Combine(mFolder, "terms.txt");
+			File.WriteAllText(file, "Term\tGerman\tFrench\r\nCode\tde\tfr\r\n-\t-\t-\r\nhouse\tHaus\tmaison\r\ntree\tBaum\t\r\ncar\tAuto\tvoiture\r\n");
+			IDictionary<string, IList<ITranslationSuggestion>> imported = TerminologyImporter.Import(new Url(file));
+			Assert.Equal(3, imported["de"].Count);
+			Assert.Equal(2, imported["fr"].Count);
+
 			IUrl userFolder = DictionaryManager.UserDatabaseFolder;
 			LingoDictionaryDatabaseWrapper.CreateDatabase(userFolder, "en", "de", null);
 			var manager = new DictionaryManager("en", "de");
 			Assert.Single(manager.Databases);
-			var upload = Pairs("house", "Haus", null, "tree", "Baum", null, "car", "Auto", null);
+			var upload = Pairs(imported["de"].SelectMany(p => new[] { p.SourceSegment.DisplayString, p.TargetSegment.DisplayString, null }).ToArray());
 			Assert.Equal(3, manager.Upload(upload));
 
 			IList<IDictionaryTerm> terms = new DictionaryManager("en", "de").Lookup("House");
