@@ -8,6 +8,10 @@ using System.Xml;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoControlsKit;
+using TELTATRO.LingoFileBrowserKit;
+using TELTATRO.LingoMdiEditorKit;
+using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoProjectEditorKit;
 using TELTATRO.LingoProjectKit;
 using TELTATRO.XmlKit;
 using Xunit;
@@ -154,9 +158,118 @@ namespace Tests {
 			}
 		}
 
+		/// <summary>A project on disk: two files copied to Source, their targets in Target.</summary>
+		IUrl MakeProject() {
+			string dir = Path.Combine(mDir, "P.lingo");
+			foreach (string sub in new[] { "Source", "Target", "Logs" })
+				Directory.CreateDirectory(Path.Combine(dir, sub));
+			File.WriteAllText(Path.Combine(dir, "Source", "notes.txt"), "Hello.");
+			File.WriteAllText(Path.Combine(dir, "Target", "notes.txt.xlf"), "<xliff/>");
+			File.WriteAllText(Path.Combine(dir, "Source", "topic.htm"), "<html/>");
+			File.WriteAllText(Path.Combine(dir, "Target", "topic.htm"), "<html/>");
+			File.WriteAllText(Path.Combine(dir, "Logs", "Generate.lilog"), "log");
+			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" +
+				"<ProjectFile Source='Source/notes.txt' Target='Target/notes.txt.xlf' segmentCount='1'/>" +
+				"<ProjectFile Source='Source/topic.htm' Target='Target/topic.htm' segmentCount='1'/></LingoProject>");
+			return new Url(Path.Combine(dir, "P.liproj"));
+		}
+
+		static Form Host(Editor editor) {
+			var form = new Form();
+			editor.Dock = DockStyle.Fill;
+			form.Controls.Add(editor);
+			form.Show();
+			return form;
+		}
+
+		[Fact]
+		public void OpeningAProjectListsItsFilesAndClosingItClosesEverything() {
+			var main = new LingoMdiEditor();
+			using (Host(main)) {
+				IUrl url = MakeProject();
+				main.OpenEditorForUrl(url);
+				var project = (LingoProject)main.GetCurrentProject();
+				Assert.Equal(url.ToString(), project.SourceUrl.ToString());
+				Assert.IsType<LingoProjectEditor>(main.ContainedEditors.Single());
+				var list = ((LingoFileBrowserPaneView)main.FindPaneView(LingoMdiEditor.FileListPaneName)).FileBrowser.ListView;
+				Assert.Equal(new[] { "notes.txt", "topic.htm" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+
+				// A file property set in the File List goes into the project file.
+				var node = (LingoFileBrowserNode)list.Items[0].Tag;
+				node.SetProperty(new PropertyPath('/', "prop/segmentCount"), 7);
+				Assert.Equal(7, LingoProject.Create(url).Files.First().SegmentCount);
+
+				Assert.True(CommandRouter.TryInvoke(main, main, new FileCloseProjectCommand()));
+				Assert.Null(main.GetCurrentProject());
+				Assert.Empty(main.ContainedEditors);
+				Assert.Null(main.FindPaneView(LingoMdiEditor.FileListPaneName));
+			}
+		}
+
+		[Fact]
+		public void ProjectPropertiesShowTheLanguagesAndTheirEditorOffersToCloseTheProject() {
+			var main = new LingoMdiEditor();
+			using (Host(main)) {
+				main.OpenEditorForUrl(MakeProject());
+				var editor = (LingoProjectEditor)main.ContainedEditors.Single();
+				Assert.Equal(XmlLanguageManager.Shared.GetFullName("en"), Find<TextBox>(editor, "mSourceLanguage").Text);
+				Assert.Equal(XmlLanguageManager.Shared.GetFullName("de"), Find<TextBox>(editor, "mTargetLanguage").Text);
+				Assert.Equal("P", Find<TextBox>(editor, "sync_prop_name").Text);
+				Assert.Equal(1, Find<DataGridView>(editor, "mLogs").RowCount);
+
+				var answer = DialogResult.Cancel;
+				UserAgent.Responder = (m, b) => answer;
+				try {
+					Assert.False(main.CloseEditor(editor));
+					answer = DialogResult.No;
+					Assert.True(main.CloseEditor(editor));
+					Assert.NotNull(main.GetCurrentProject());
+					Assert.True(CommandRouter.TryInvoke(main, main, new ProjectPropertiesCommand()));
+					answer = DialogResult.Yes;
+					Assert.False(main.CloseEditor(main.ContainedEditors.Single()));
+					Assert.Null(main.GetCurrentProject());
+					Assert.Empty(main.ContainedEditors);
+				} finally {
+					UserAgent.Responder = null;
+				}
+			}
+		}
+
 		[Fact]
 		public void OpeningAProjectFileThatIsNotThereIsReported() {
-			Assert.Throws<FileNotFoundException>(() => LingoProject.Create(new Url(Path.Combine(mDir, "none.liproj"))));
+			string said = null;
+			UserAgent.Responder = (m, b) => { said = m; return DialogResult.OK; };
+			var main = new LingoMdiEditor();
+			try {
+				using (Host(main)) {
+					main.OpenEditorForUrl(new Url(Path.Combine(mDir, "none.liproj")));
+					Assert.Contains("none.liproj", said);
+					Assert.Null(main.GetCurrentProject());
+					Assert.Empty(main.ContainedEditors);
+				}
+			} finally {
+				UserAgent.Responder = null;
+			}
+		}
+
+		[Fact]
+		public void GettingStartedOffersAUniqueSampleProjectAndRemembersItsLaunchBox() {
+			string folder = Path.Combine(mDir, "Samples");
+			Directory.CreateDirectory(Path.Combine(folder, "SampleProject"));
+			var wizard = new GettingStartedWizardDialog(new UrlList());
+			wizard.Registry.Set("Folder", folder);
+			wizard.Registry.Set("Name", null);
+			wizard.Registry.Set("Action", null);
+			wizard.Show();
+			Assert.Equal("SampleProject 2", Find<TextBox>(wizard, "attribute_Name").Text);
+			Assert.Equal(folder, Find<TextBox>(wizard, "attribute_Folder").Text);
+			Assert.Equal("Create", wizard.PropertyBag.GetString("attribute_Action"));
+			wizard.ShowCheckBox.Checked = false;
+			Find<Button>(wizard, "Go").PerformClick();
+			Assert.Equal(DialogResult.OK, wizard.DialogResult);
+			Assert.False(TELTATRO.CoreKit.Registry.SharedTorbeTra.GetBool(wizard.ShowOnceRegistryKey, true));
+			Assert.Equal("SampleProject 2", wizard.Registry.GetString("Name", null));
+			TELTATRO.CoreKit.Registry.SharedTorbeTra.SetAttribute(wizard.ShowOnceRegistryKey, "True");
 		}
 	}
 }

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using TELTATRO.AppKit;
-using TELTATRO.AppKit.Controls;
 using TELTATRO.ControlsKit;
 using TELTATRO.CoreKit;
 
@@ -89,7 +88,6 @@ public class GettingStartedWizardDialog : WizardDialog
     PropertyBag["attribute_Action"] = action;
     PropertyBag["attribute_Name"] = name;
 			
-    PropertyBag = new PropertyBag(DialogPropertyPath.Delimiter);
     AcceptPropertyBag = PropertyBag;
 
     ShowCheckBox.Checked = TELTATRO.CoreKit.Registry.SharedTorbeTra.GetBool(ShowOnceRegistryKey, true);

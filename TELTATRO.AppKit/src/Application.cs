@@ -138,7 +138,9 @@ namespace TELTATRO.AppKit {
 		public void RunEditor(Editor editor) {
 			if (!CanRun)
 				return;
-			System.Windows.Forms.Application.Run(CreateMainWindow(editor));
+			Form form = CreateMainWindow(editor);
+			form.Shown += (s, e) => editor.OnLaunched();
+			System.Windows.Forms.Application.Run(form);
 		}
 	}
 

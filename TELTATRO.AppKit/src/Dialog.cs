@@ -61,6 +61,17 @@ namespace TELTATRO.AppKit {
 		/// <summary>The bag the values go into when the dialog is accepted.</summary>
 		public PropertyBag AcceptPropertyBag { get; set; }
 
+		/// <summary>The editor or control the dialog was opened for.</summary>
+		public object Caller { get; set; }
+
+		public Editor FindCallerEditor() {
+			return CommandRouter.FindEditor(Caller);
+		}
+
+		/// <summary>Told when a file the dialog shows changed outside the program.</summary>
+		public virtual void OnFileSystemChangedOutside(System.IO.FileSystemEventArgs e) {
+		}
+
 		/// <summary>The dialog this one is a page of, else null.</summary>
 		public Dialog ParentDialog { get; set; }
 

@@ -64,6 +64,10 @@ namespace TELTATRO.AppKit {
 				root.CloseEditor(this);
 		}
 
+		/// <summary>Called once the program's main window is first shown.</summary>
+		public virtual void OnLaunched() {
+		}
+
 		/// <summary>Applies a changed property of the editor's file (as set in the File List); false when the editor keeps none.</summary>
 		public virtual bool TryRunSetFilePropertyOperation(string key, string value) {
 			return false;

@@ -259,17 +259,12 @@ namespace TELTATRO.AppKit {
 			TabPage page = mDocuments.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Tag == editor);
 			if (page == null)
 				return true;
-			mWithinClosing++;
-			try {
-				if (!editor.PerformClose())
-					return false;
-				mDocuments.TabPages.Remove(page);
-				editor.OwnerEditor = null;
-				page.Dispose();
-				return true;
-			} finally {
-				mWithinClosing--;
-			}
+			if (!editor.PerformClose())
+				return false;
+			mDocuments.TabPages.Remove(page);
+			editor.OwnerEditor = null;
+			page.Dispose();
+			return true;
 		}
 
 		/// <summary>Closes every contained editor; false when one of them stays open.</summary>

@@ -53,6 +53,18 @@ namespace TELTATRO.AppKit {
 			get { return mShowCheckBox; }
 		}
 
+		public Button BackButton {
+			get { return mBack; }
+		}
+
+		public Button NextButton {
+			get { return mNext; }
+		}
+
+		public Button FinishButton {
+			get { return mFinish; }
+		}
+
 		public Image WizardIcon {
 			get { return mIcon.Image; }
 			set { mIcon.Image = value; }

@@ -27,6 +27,19 @@ namespace TELTATRO.CoreKit {
 			}
 		}
 
+		/// <summary>The settings all the company's programs share.</summary>
+		public static Registry SharedTorbeTra {
+			get { return new Registry("Software\\" + TELTATRO.AppKit.GlobalVariables.Company); }
+		}
+
+		public bool GetBool(string key, bool defaultValue) {
+			return GetBoolean(key, defaultValue);
+		}
+
+		public void SetAttribute(string key, string value) {
+			Set(key, value);
+		}
+
 		public string Path {
 			get { return mPath; }
 		}
