@@ -37,6 +37,17 @@ namespace TELTATRO.AppKit {
 			return false;
 		}
 
+		OperationManager mOperationManager;
+
+		/// <summary>The undo history of the editor's document.</summary>
+		public OperationManager OperationManager {
+			get { return mOperationManager ?? (mOperationManager = new OperationManager(this as IModifiable)); }
+		}
+
+		public virtual Operation StartOperation(string name) {
+			return OperationManager.StartOperation(name);
+		}
+
 		public virtual IResponder GetNextResponder() {
 			return OwnerEditor;
 		}
@@ -108,6 +119,11 @@ namespace TELTATRO.AppKit {
 				OwnerEditor.OpenEditorForUrl(url);
 		}
 
+		/// <summary>The termbases of the program, which the main window holds.</summary>
+		public virtual ITermbaseAdminController TermbaseAdminController {
+			get { return OwnerEditor == null ? null : OwnerEditor.TermbaseAdminController; }
+		}
+
 		public virtual PaneDock PaneDock {
 			get { return OwnerEditor == null ? null : OwnerEditor.PaneDock; }
 		}
@@ -115,6 +131,16 @@ namespace TELTATRO.AppKit {
 		/// <summary>The context that reports to the main window's status bar.</summary>
 		public virtual ExecContext ExecContext {
 			get { return OwnerEditor == null ? null : OwnerEditor.ExecContext; }
+		}
+
+		/// <summary>The translation memory the main window is attached to, or null.</summary>
+		public virtual ITranslationMemoryController TranslationMemory {
+			get { return OwnerEditor == null ? null : OwnerEditor.TranslationMemory; }
+		}
+
+		/// <summary>The attached translation memory; when none is, the main window attaches the one chosen before or asks for one. Null when there is none.</summary>
+		public virtual ITranslationMemoryController AssureTranslationMemoryProvider() {
+			return OwnerEditor == null ? null : OwnerEditor.AssureTranslationMemoryProvider();
 		}
 
 		public object FindPaneView(string name) {
