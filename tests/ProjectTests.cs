@@ -270,6 +270,8 @@ namespace Tests {
 			Assert.False(TELTATRO.CoreKit.Registry.SharedTorbeTra.GetBool(wizard.ShowOnceRegistryKey, true));
 			Assert.Equal("SampleProject 2", wizard.Registry.GetString("Name", null));
 			TELTATRO.CoreKit.Registry.SharedTorbeTra.SetAttribute(wizard.ShowOnceRegistryKey, "True");
+			foreach (string key in new[] { "Folder", "Name", "Action" })
+				wizard.Registry.Set(key, null);
 		}
 	}
 }
