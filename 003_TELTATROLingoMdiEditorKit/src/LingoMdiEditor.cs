@@ -4,6 +4,9 @@ using System.Windows.Forms;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoProjectKit;
+using TELTATRO.LingoTermbaseKit;
+using TELTATRO.TextUtilitiesKit;
 
 namespace TELTATRO.LingoMdiEditorKit {
 	[FileCommandGroup]
@@ -48,5 +51,116 @@ namespace TELTATRO.LingoMdiEditorKit {
 		protected override string OpenFileFilter {
 			get { return "Lingo files (*.liproj;*.lidb;*.litdb;*.mcddb)|*.liproj;*.lidb;*.litdb;*.mcddb|All files (*.*)|*.*"; }
 		}
+
+		public override bool OnCommand(CommandContext cc) {
+			if (OnTermbaseCommand(cc))
+				return true;
+			return base.OnCommand(cc);
+		}
+
+		#region Termbases
+
+		const string TermbaseFilter = "Lingo termbases (*.litdb)|*.litdb|All files (*.*)|*.*";
+		const string TbxFilter = "TBX files (*.tbx)|*.tbx|All files (*.*)|*.*";
+
+		TermbaseAdminController mTermbaseAdminController;
+
+		public override ITermbaseAdminController TermbaseAdminController {
+			get { return mTermbaseAdminController ?? (mTermbaseAdminController = new TermbaseAdminController()); }
+		}
+
+		Termbase OpenTermbase(IUrl url) {
+			return ((TermbaseAdminController)TermbaseAdminController).GetTermbase(url);
+		}
+
+		bool OnTermbaseCommand(CommandContext cc) {
+			if (cc.Command is ToolsManageTermbasesCommand)
+				return OnToolsManageTermbasesCommand(cc);
+			if (cc.Command is ToolsImportTBXCommand)
+				return OnToolsImportTBXCommand(cc);
+			if (cc.Command is ToolsExportTBXCommand)
+				return OnToolsExportTBXCommand(cc);
+			if (cc.Command is ToolsUploadTermbaseTermCommand || cc.Command is ToolsQuickAddTermbaseTermsCommand)
+				return OnToolsQuickAddTermbaseTermsCommand(cc);
+			return false;
+		}
+
+		bool OnToolsManageTermbasesCommand(CommandContext cc) {
+			if (cc.InUpdate)
+				return true;
+			using (var dialog = new ManageTermbasesDialog { TermbaseAdminController = TermbaseAdminController })
+				dialog.Run(this);
+			return true;
+		}
+
+		/// <summary>A file chosen by the user, null when cancelled.</summary>
+		string ChooseFile(FileDialog dialog) {
+			using (dialog)
+				return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.FileName : null;
+		}
+
+		/// <summary>Imports a TBX file into a termbase, existing or new; a new one is referenced.</summary>
+		bool OnToolsImportTBXCommand(CommandContext cc) {
+			if (cc.InUpdate)
+				return true;
+			string tbx = ChooseFile(new OpenFileDialog { Filter = TbxFilter, Title = "Import TBX-Basic" });
+			if (tbx == null)
+				return true;
+			string file = ChooseFile(new SaveFileDialog { Filter = TermbaseFilter, DefaultExt = Termbase.Extension, OverwritePrompt = false, Title = "Import into Termbase" });
+			if (file == null)
+				return true;
+			try {
+				IUrl url = new Url(file);
+				int count = OpenTermbase(url).ImportTbx(new Url(tbx));
+				TermbaseAdminController.AddTermbase(url);
+				UA.ConfirmOK(string.Format("{0} entries were imported into {1}.", count, url.Name));
+			} catch (Exception e) {
+				UA.ReportWarning(string.Format("Unable to import {0}.\n\n{1}", tbx, e.Message));
+			}
+			return true;
+		}
+
+		bool OnToolsExportTBXCommand(CommandContext cc) {
+			if (cc.InUpdate)
+				return true;
+			string file = ChooseFile(new OpenFileDialog { Filter = TermbaseFilter, Title = "Export Termbase" });
+			if (file == null)
+				return true;
+			string tbx = ChooseFile(new SaveFileDialog { Filter = TbxFilter, DefaultExt = "tbx", Title = "Export to TBX-Basic" });
+			if (tbx == null)
+				return true;
+			try {
+				int count = OpenTermbase(new Url(file)).ExportTbx(new Url(tbx));
+				UA.ConfirmOK(string.Format("{0} entries were exported to {1}.", count, tbx));
+			} catch (Exception e) {
+				UA.ReportWarning(string.Format("Unable to export {0}.\n\n{1}", file, e.Message));
+			}
+			return true;
+		}
+
+		/// <summary>Adds term pairs typed in, in the current project's languages, to a referenced termbase.</summary>
+		bool OnToolsQuickAddTermbaseTermsCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = TermbaseAdminController.Count > 0;
+				return true;
+			}
+			LingoProject project = GetCurrentProject() as LingoProject;
+			using (var dialog = new AddMultipleTermsDialog()) {
+				dialog.TermbaseAdminController = TermbaseAdminController;
+				dialog.SourceContext = TokenizedString.Empty;
+				dialog.TargetContext = TokenizedString.Empty;
+				dialog.Language1 = project != null ? project.SourceLanguage : Registry.Shared.GetString("DefaultLanguages/SourceLanguage", "en");
+				dialog.Language2 = project != null ? project.Language : Registry.Shared.GetString("DefaultLanguages/TargetLanguage", "ja");
+				if (dialog.Run(this) != DialogResult.OK)
+					return true;
+				for (int i = 0; i < dialog.SourceTerms.Count && i < dialog.TargetTerms.Count; i++) {
+					dialog.DestinationTermbase.Add(new TermbaseTerm(dialog.Language1, TokenizedString.CreateFromTagged(dialog.SourceTerms[i]).DisplayString, null),
+						new TermbaseTerm(dialog.Language2, TokenizedString.CreateFromTagged(dialog.TargetTerms[i]).DisplayString, null));
+				}
+			}
+			return true;
+		}
+
+		#endregion
 	}
 }
