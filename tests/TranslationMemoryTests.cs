@@ -7,11 +7,14 @@ using System.Xml;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.TextUtilitiesKit;
 using Xunit;
 
 namespace Tests {
+	[Collection("UI")]
 	public class TranslationMemoryTests : IDisposable {
 		readonly string mDir = Path.Combine(Path.GetTempPath(), "tmtest" + Guid.NewGuid().ToString("N"));
 		readonly List<LingoTranslationMemoryController> mOpen = new List<LingoTranslationMemoryController>();
@@ -194,6 +197,34 @@ namespace Tests {
 			Assert.Equal("Zwo", tm.Suggest("en", T("Two"), "de")[0].TargetSegment.DisplayString);
 			Assert.Equal("Vier", tm.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);
 			Assert.Empty(tm.Suggest("en", T("One"), "de"));
+		}
+
+		[Fact]
+		public void MainWindowAttachesTheChosenMemoryOrAsksOnce() {
+			string kept = Registry.Shared.GetString("TranslationMemory", null);
+			var asked = new List<string>();
+			UserAgent.Responder = (m, b) => { asked.Add(m); return DialogResult.Cancel; };
+			try {
+				Registry.Shared.Set("TranslationMemory", null);
+				var mdi = new LingoMdiEditor();
+				Assert.False(CommandRouter.QueryState(mdi, this, new EditDatabaseCommand(), null, false).Enabled);
+				Assert.Null(mdi.AssureTranslationMemoryProvider());
+				Assert.Null(mdi.AssureTranslationMemoryProvider());
+				Assert.Single(asked);
+
+				var tm = Memory("chosen");
+				tm.Close();
+				Registry.Shared.Set("TranslationMemory", tm.ConnectionUrl.ToFileSystemPath());
+				var next = new LingoMdiEditor();
+				var attached = next.AssureTranslationMemoryProvider();
+				Assert.Equal(tm.ConnectionUrl.ToFileSystemPath(), attached.ConnectionUrl.ToFileSystemPath());
+				Assert.Same(attached, new Editor { OwnerEditor = next }.TranslationMemory);
+				Assert.True(CommandRouter.QueryState(next, this, new ToolsExportTMXCommand(), null, false).Enabled);
+				((LingoTranslationMemoryController)attached).Close();
+			} finally {
+				UserAgent.Responder = null;
+				Registry.Shared.Set("TranslationMemory", kept);
+			}
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 	/// <summary>
 	/// Lingo's main window: the project, its File List and panes, and a tab for each open file.
 	/// </summary>
-	public class LingoMdiEditor : MdiEditor {
+	public partial class LingoMdiEditor : MdiEditor {
 		protected override void BuildMenus() {
 			AddToMenu("&File", new FileNewCommand { Caption = "&New Project..." }, new FileOpenCommand(), new FileCloseProjectCommand(), null,
 				new FileSaveCommand(), new FileCloseCommand(), null,
@@ -43,6 +43,15 @@ namespace TELTATRO.LingoMdiEditorKit {
 				new ToolsSuggestStringsCommand(), new ToolsVerifyStringsCommand(), new ToolsSuggestProjectStringsCommand(), new ToolsUploadProjectStringsCommand());
 			AddToToolBar(new FileNewCommand { Caption = "New Project" }, new FileOpenCommand { Caption = "Open" }, new FileSaveCommand { Caption = "Save" }, null,
 				new ViewOpenFileListCommand(), new ProjectPropertiesCommand(), new ToolsComputeStatisticsCommand());
+		}
+
+		/// <summary>The Translate menu's commands (LingoMdiEditorTranslationMemory.cs).</summary>
+		partial void OnTranslationMemoryCommand(CommandContext cc, ref bool handled);
+
+		public override bool OnCommand(CommandContext cc) {
+			bool handled = false;
+			OnTranslationMemoryCommand(cc, ref handled);
+			return handled || base.OnCommand(cc);
 		}
 
 		protected override string OpenFileFilter {

@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoTranslationMemoryInterfaceKit;
+
+namespace TELTATRO.LingoMdiEditorKit {
+	/// <summary>
+	/// The translation memory the main window is attached to, and the Translate menu that
+	/// chooses, installs, updates and edits it. The choice is kept in the settings.
+	/// </summary>
+	public partial class LingoMdiEditor {
+		const string TranslationMemoryKey = "TranslationMemory";
+		const string TranslationMemoryFilter = "Translation memories (*.lidb)|*.lidb|All files (*.*)|*.*";
+		LingoTranslationMemoryController mTranslationMemory;
+		bool mTranslationMemoryDeclined;
+
+		public override ITranslationMemoryController TranslationMemory {
+			get { return mTranslationMemory; }
+		}
+
+		/// <summary>
+		/// The attached memory; else the one chosen before, else (outside a menu update, and
+		/// until the user declines once) asks to choose or install one. Null when there is none.
+		/// </summary>
+		public override ITranslationMemoryController AssureTranslationMemoryProvider() {
+			if (mTranslationMemory != null)
+				return mTranslationMemory;
+			string chosen = Registry.Shared.GetString(TranslationMemoryKey, null);
+			if (!string.IsNullOrEmpty(chosen) && File.Exists(chosen) && AttachTranslationMemory(new Url(chosen)))
+				return mTranslationMemory;
+			if (CommandRouter.Updating || mTranslationMemoryDeclined)
+				return null;
+			DialogResult answer = UA.ConfirmYesNoCancel("Lingo has no translation memory yet.\nChoose 'Yes' to choose a translation memory, 'No' to install a new one.");
+			if (answer == DialogResult.Yes)
+				ChooseTranslationMemory();
+			else if (answer == DialogResult.No)
+				InstallTranslationMemory();
+			mTranslationMemoryDeclined = mTranslationMemory == null;
+			return mTranslationMemory;
+		}
+
+		/// <summary>Attaches the memory at the url (a new file becomes a new memory) and keeps the choice; false when it cannot be opened.</summary>
+		public bool AttachTranslationMemory(IUrl url) {
+			TranslationMemoryController tm = TranslationMemoryController.Create(url);
+			if (tm == null) {
+				UA.ReportWarning(string.Format("Failed to connect to the Translation Memory {0}", url.ToUIString()));
+				return false;
+			}
+			if (mTranslationMemory != null)
+				mTranslationMemory.Close();
+			mTranslationMemory = (LingoTranslationMemoryController)tm;
+			mTranslationMemoryDeclined = false;
+			Registry.Shared.Set(TranslationMemoryKey, url.ToFileSystemPath());
+			if (ExecContext != null)
+				ExecContext.SetStatus(string.Format("Translation memory: {0}", tm.DatabaseName));
+			return true;
+		}
+
+		string AskFile(FileDialog dialog, string title) {
+			dialog.Filter = TranslationMemoryFilter;
+			dialog.Title = title;
+			using (dialog)
+				return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.FileName : null;
+		}
+
+		void ChooseTranslationMemory() {
+			string path = AskFile(new OpenFileDialog { CheckFileExists = true }, "Choose Translation Memory");
+			if (path != null)
+				AttachTranslationMemory(new Url(path));
+		}
+
+		void InstallTranslationMemory() {
+			string path = AskFile(new SaveFileDialog { DefaultExt = TranslationMemoryController.Extension, FileName = "TranslationMemory.lidb" }, "Install Translation Memory");
+			if (path == null)
+				return;
+			if (mTranslationMemory != null && string.Equals(Path.GetFullPath(path), Path.GetFullPath(mTranslationMemory.ConnectionUrl.ToFileSystemPath())))
+				mTranslationMemory.Close();
+			// The file dialog has asked before an existing file is replaced.
+			if (File.Exists(path))
+				File.Delete(path);
+			if (AttachTranslationMemory(new Url(path)))
+				UA.ConfirmOK(string.Format("Installed the translation memory {0}.", mTranslationMemory.DatabaseName));
+		}
+
+		partial void OnTranslationMemoryCommand(CommandContext cc, ref bool handled) {
+			handled = OnTranslationMemoryCommand(cc);
+		}
+
+		bool OnTranslationMemoryCommand(CommandContext cc) {
+			Command c = cc.Command;
+			if (c is ToolsPickProviderCommand || c is ToolsInstallDatabaseCommand) {
+				if (!cc.InUpdate) {
+					if (c is ToolsPickProviderCommand)
+						ChooseTranslationMemory();
+					else
+						InstallTranslationMemory();
+				}
+				return true;
+			}
+			if (!(c is ToolsUpdateDatabaseCommand || c is EditDatabaseCommand || c is ToolsImportTMXCommand || c is ToolsExportTMXCommand))
+				return false;
+			if (cc.InUpdate) {
+				cc.Enabled = mTranslationMemory != null;
+				return true;
+			}
+			if (c is EditDatabaseCommand)
+				OpenEditorForUrl(mTranslationMemory.ConnectionUrl);
+			else if (c is ToolsUpdateDatabaseCommand)
+				UpdateTranslationMemorySchema();
+			else if (c is ToolsImportTMXCommand) {
+				string path = AskFile(new OpenFileDialog { CheckFileExists = true, Filter = "" }, "Import TMX");
+				if (path != null)
+					ReportTmx(mTranslationMemory.ImportTmx(new Url(path)), "Imported {0} translation units from {1}.", path);
+			} else {
+				string path = AskFile(new SaveFileDialog { DefaultExt = "tmx", FileName = mTranslationMemory.DatabaseName + ".tmx" }, "Export to TMX");
+				if (path != null)
+					ReportTmx(mTranslationMemory.ExportTmx(new Url(path)), "Exported {0} translation units to {1}.", path);
+			}
+			return true;
+		}
+
+		void ReportTmx(int count, string format, string path) {
+			if (count < 0) {
+				UA.ReportWarning(mTranslationMemory.LastException.Message);
+				return;
+			}
+			UA.ConfirmOK(string.Format(format, count, path));
+		}
+
+		void UpdateTranslationMemorySchema() {
+			int version = mTranslationMemory.SchemaVersion;
+			if (version >= LingoTranslationMemoryDatabaseWrapper.SchemaVersion && mTranslationMemory.LastException == null) {
+				UA.ConfirmOK(string.Format("The translation memory {0} is up to date.", mTranslationMemory.DatabaseName));
+				return;
+			}
+			UA.Format("Update the translation memory {0} to schema version {1}? Its entries are kept.", mTranslationMemory.DatabaseName, LingoTranslationMemoryDatabaseWrapper.SchemaVersion);
+			if (!UA.ConfirmYesNo())
+				return;
+			if (mTranslationMemory.UpdateSchema())
+				UA.ConfirmOK(string.Format("Updated the translation memory {0}.", mTranslationMemory.DatabaseName));
+			else
+				UA.ReportWarning(mTranslationMemory.LastExceptionString);
+		}
+	}
+}
