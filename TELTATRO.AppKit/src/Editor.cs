@@ -37,6 +37,17 @@ namespace TELTATRO.AppKit {
 			return false;
 		}
 
+		OperationManager mOperationManager;
+
+		/// <summary>The undo history of the editor's document.</summary>
+		public OperationManager OperationManager {
+			get { return mOperationManager ?? (mOperationManager = new OperationManager(this as IModifiable)); }
+		}
+
+		public virtual Operation StartOperation(string name) {
+			return OperationManager.StartOperation(name);
+		}
+
 		public virtual IResponder GetNextResponder() {
 			return OwnerEditor;
 		}
@@ -62,6 +73,11 @@ namespace TELTATRO.AppKit {
 			MdiEditor root = RootEditor as MdiEditor;
 			if (root != null && root != this)
 				root.CloseEditor(this);
+		}
+
+		/// <summary>Applies a changed property of the editor's file (as set in the File List); false when the editor keeps none.</summary>
+		public virtual bool TryRunSetFilePropertyOperation(string key, string value) {
+			return false;
 		}
 
 		public virtual bool LookupAccelerator(Keys keyData) {
