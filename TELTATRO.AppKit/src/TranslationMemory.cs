@@ -4,6 +4,16 @@ using System.Collections.Generic;
 using TELTATRO.CoreKit;
 
 namespace TELTATRO.AppKit {
+	/// <summary>
+	/// A source segment with a translation. Rank is the match percentage (100 = exact) of a
+	/// suggestion; for an upload it carries the row the pair came from, and the results are keyed by it.
+	/// </summary>
+	public interface ITranslationSuggestion {
+		ITokenizedString SourceSegment { get; }
+		ITokenizedString TargetSegment { get; }
+		int Rank { get; }
+	}
+
 	/// <summary>What the memory did with one uploaded pair.</summary>
 	public enum UploadStatus {
 		/// <summary>The pair was added.</summary>
