@@ -23,7 +23,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 	/// <summary>
 	/// Lingo's main window: the project, its File List and panes, and a tab for each open file.
 	/// </summary>
-	public class LingoMdiEditor : MdiEditor {
+	public partial class LingoMdiEditor : MdiEditor {
 		protected override void BuildMenus() {
 			AddToMenu("&File", new FileNewCommand { Caption = "&New Project..." }, new FileOpenCommand(), new FileCloseProjectCommand(), null,
 				new FileSaveCommand(), new FileCloseCommand(), null,
@@ -193,7 +193,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnProjectPropertiesCommand(cc);
 			if (cc.Command is FileOpenThisFileCommand)
 				return OnFileOpenThisFileCommand(cc);
-			if (OnTermbaseCommand(cc))
+			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc))
 				return true;
 			return base.OnCommand(cc);
 		}
