@@ -75,6 +75,15 @@ namespace TELTATRO.AppKit {
 				root.CloseEditor(this);
 		}
 
+		/// <summary>Called once the program's main window is first shown.</summary>
+		public virtual void OnLaunched() {
+		}
+
+		/// <summary>Applies a changed property of the editor's file (as set in the File List); false when the editor keeps none.</summary>
+		public virtual bool TryRunSetFilePropertyOperation(string key, string value) {
+			return false;
+		}
+
 		public virtual bool LookupAccelerator(Keys keyData) {
 			return false;
 		}
@@ -110,6 +119,11 @@ namespace TELTATRO.AppKit {
 				OwnerEditor.OpenEditorForUrl(url);
 		}
 
+		/// <summary>The termbases of the program, which the main window holds.</summary>
+		public virtual ITermbaseAdminController TermbaseAdminController {
+			get { return OwnerEditor == null ? null : OwnerEditor.TermbaseAdminController; }
+		}
+
 		public virtual PaneDock PaneDock {
 			get { return OwnerEditor == null ? null : OwnerEditor.PaneDock; }
 		}
@@ -117,6 +131,16 @@ namespace TELTATRO.AppKit {
 		/// <summary>The context that reports to the main window's status bar.</summary>
 		public virtual ExecContext ExecContext {
 			get { return OwnerEditor == null ? null : OwnerEditor.ExecContext; }
+		}
+
+		/// <summary>The translation memory the main window is attached to, or null.</summary>
+		public virtual ITranslationMemoryController TranslationMemory {
+			get { return OwnerEditor == null ? null : OwnerEditor.TranslationMemory; }
+		}
+
+		/// <summary>The attached translation memory; when none is, the main window attaches the one chosen before or asks for one. Null when there is none.</summary>
+		public virtual ITranslationMemoryController AssureTranslationMemoryProvider() {
+			return OwnerEditor == null ? null : OwnerEditor.AssureTranslationMemoryProvider();
 		}
 
 		public object FindPaneView(string name) {
