@@ -110,7 +110,6 @@ namespace TELTATRO.GridViewEditorKit {
 		public virtual string RegistryRoot { get; set; }
 		public virtual string TypeLabel { get; set; }
 		public string HelpSystemCSHID { get; set; }
-		public ExecContext ExecContext { get; set; }
 		public bool SkipLoadSettings { get; set; }
 		public bool Modal { get; set; }
 		public bool TopLevel { get; set; }
@@ -214,15 +213,23 @@ namespace TELTATRO.GridViewEditorKit {
 		public void LoadHyphenationController() {
 		}
 
+		/// <summary>Lays the tool strips out again above the body, in the order they were built.</summary>
 		public void ReloadToolStrips() {
-			foreach (CustomToolStrip strip in mToolStrips.Values)
-				CommandRouter.UpdateItems(strip.Items);
+			foreach (CustomToolStrip strip in mToolStrips.Values) {
+				if (strip.Parent != this)
+					Controls.Add(strip);
+				strip.BringToFront();
+			}
+			if (mBody != null)
+				mBody.BringToFront();
 		}
 
+		/// <summary>Brings the tool strip items up to date with the commands' state.</summary>
 		public void UpdateUI() {
 			if (DisableUIUpdates > 0)
 				return;
-			ReloadToolStrips();
+			foreach (CustomToolStrip strip in mToolStrips.Values)
+				CommandRouter.UpdateItems(strip.Items);
 		}
 
 		public void AddAccelerator(Command command, Keys keys) {
