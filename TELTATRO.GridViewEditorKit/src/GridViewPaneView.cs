@@ -68,6 +68,11 @@ namespace TELTATRO.GridViewEditorKit {
 		public object CutSelection { get; set; }
 		public object DoubleClickedColumn { get; set; }
 
+		/// <summary>Every grid keeps the XML a row was loaded from in a hidden first column, SourceNode.</summary>
+		public GridViewPaneView() {
+			Columns.Add(new DataGridViewTextBoxColumn { Name = "SourceNode", HeaderText = "", Visible = false, ReadOnly = true });
+		}
+
 		public GridViewEditor Editor {
 			get { return mEditor ?? CommandRouter.FindEditor(this) as GridViewEditor; }
 			set { mEditor = value; }
