@@ -198,10 +198,37 @@ namespace TELTATRO.GridViewEditorKit {
 		protected virtual void PostInitCapabilities() {
 		}
 
+		/// <summary>The grid's column order, as saved when the editor closed (grids that save their settings).</summary>
 		public void LoadSettings() {
+			if (GridView == null || !GridView.AutoSaveSettings || !GridView.SaveColumnOrder)
+				return;
+			foreach (DataGridViewColumn column in GridView.Columns) {
+				int i;
+				if (int.TryParse(Registry.GetString("Columns/" + column.Name + "_Index", null), out i) && i >= 0 && i < GridView.ColumnCount)
+					column.DisplayIndex = i;
+			}
 		}
 
+		/// <summary>The grid's column widths, as saved when the editor closed.</summary>
 		public void LoadSizeSettings() {
+			if (GridView == null || !GridView.AutoSaveSettings)
+				return;
+			foreach (DataGridViewColumn column in GridView.Columns) {
+				int w;
+				if (int.TryParse(Registry.GetString("Columns/" + column.Name + "_Width", null), out w) && w > 0)
+					column.Width = w;
+			}
+		}
+
+		void SaveSettings() {
+			if (GridView == null || !GridView.AutoSaveSettings || IsWorker)
+				return;
+			Registry registry = Registry;
+			foreach (DataGridViewColumn column in GridView.Columns) {
+				registry.Set("Columns/" + column.Name + "_Width", column.Width);
+				if (GridView.SaveColumnOrder)
+					registry.Set("Columns/" + column.Name + "_Index", column.DisplayIndex);
+			}
 		}
 
 		public void LoadLingoAdminController() {
@@ -512,6 +539,7 @@ namespace TELTATRO.GridViewEditorKit {
 
 		protected override void Dispose(bool disposing) {
 			if (disposing) {
+				SaveSettings();
 				AbortBackgroundWorkers();
 				OnClosed(EventArgs.Empty);
 			}
