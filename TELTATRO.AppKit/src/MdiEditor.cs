@@ -166,8 +166,11 @@ namespace TELTATRO.AppKit {
 			CollectBindings(mToolBar.Items, bindings);
 			bindings.AddRange(mAccelerators.Select(c => new CommandBinding { Command = c, Responder = this }));
 			foreach (CommandBinding binding in bindings.Where(b => b.Command.ShortcutKeys == keyData)) {
-				if (CommandRouter.QueryState(binding.Responder, this, binding.Command, binding.Argument, false).Enabled)
-					return CommandRouter.TryInvoke(binding.Responder, this, binding.Command, binding.Argument) || true;
+				if (CommandRouter.QueryState(binding.Responder, this, binding.Command, binding.Argument, false).Enabled) {
+					// The key is used up once an enabled command has it, whatever the command then does.
+					CommandRouter.TryInvoke(binding.Responder, this, binding.Command, binding.Argument);
+					return true;
+				}
 			}
 			return false;
 		}
