@@ -3,6 +3,7 @@ namespace TELTATRO.LingoControlsKit
   using TELTATRO;
   using TELTATRO.AppKit;
   using TELTATRO.CoreKit;
+  using TELTATRO.LingoMdiEditorApi;
 
   public class PaginationToolStripHost : TELTATRO.AppKit.LabeledNumericUpDownToolStripHost
   {

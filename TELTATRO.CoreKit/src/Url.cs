@@ -102,7 +102,7 @@ namespace TELTATRO.CoreKit {
 
 		public bool HasExtensionIn(params string[] extensions) {
 			string ext = Extension;
-			return extensions.Any(e => e != null && e.TrimStart('.').Equals(ext, StringComparison.OrdinalIgnoreCase));
+			return extensions.Where(e => e != null).SelectMany(e => e.Split(';')).Any(e => e.TrimStart('.').Equals(ext, StringComparison.OrdinalIgnoreCase));
 		}
 
 		public bool DoesFileExist() {
