@@ -18,6 +18,14 @@ namespace TELTATRO.LingoEditorKit
 			AddAccelerator(new EditInsertTranslationMoveDownCommand(), Keys.Return);
 		}
 
+		/// <summary>Empties the rows and both grids, as a reload does before it loads the rows again.</summary>
+		public virtual void ClearUI()
+		{
+			Rows.Clear();
+			SourceSegmentTable.Rows.Clear();
+			TargetSegmentTable.Rows.Clear();
+		}
+
 		/// <summary>Adds blank rows at the end of both grids.</summary>
 		public void AddBlankRows(int count)
 		{

@@ -13,19 +13,15 @@ namespace TELTATRO.LingoEditorKit
     using System.Xml;
 
     using TELTATRO.AppKit;
-    using TELTATRO.Csv;
     using TELTATRO.CoreKit;
-    using TELTATRO.Exceptions;
     using TELTATRO.LingoProjectKit;
     using TELTATRO.LingoTranslationMemoryInterfaceKit;
 
     using TELTATRO.XmlKit;
 
-    using TELTATRO.Reflection;
 
     using TELTATRO.TextUtilitiesKit;
 
-    using TELTATRO.IO;
 
     public class LingoPageLayoutEditor : LingoEditor
     {

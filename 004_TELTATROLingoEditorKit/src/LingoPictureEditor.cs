@@ -129,6 +129,14 @@ public class LingoPictureEditor : LingoXliffEditor, ILingoPreviewingEditor, IOpe
 		return true;
 	} // end of OnViewTogglePreviewModeCommand()
 
+	/// <summary>Offers the images of the picture's kind first.</summary>
+	static void InitReplaceImageDialog (IUrl url, OpenFileDialog fd) {
+		string ext = url == null ? "" : url.Extension;
+		fd.Filter = (string.IsNullOrEmpty (ext) ? "" : "Images (*." + ext + ")|*." + ext + "|")
+			+ "All images|*.png;*.jpg;*.jpeg;*.gif;*.bmp;*.tif;*.tiff|All files (*.*)|*.*";
+		fd.CheckFileExists = true;
+	} // end of InitReplaceImageDialog()
+
 	/// <summary>
 	/// Worker editors have no preview pane, so they skip opening it.
 	/// </summary>

@@ -7,15 +7,11 @@ namespace TELTATRO.LingoEditorKit
     using TELTATRO;
     using TELTATRO.AppKit;
 
-    using TELTATRO.ComponentModel;
     using TELTATRO.CoreKit;
 
-    using TELTATRO.Exceptions;
-    using TELTATRO.Reflection;
     using TELTATRO.LingoProjectKit;
 
     using TELTATRO.XmlKit;
-    using TELTATRO.Xhtml;
 
     public class LingoTopicEditor : LingoPageLayoutEditor, ILingoPreviewingEditor, IOperationOriginator
     {

@@ -33,6 +33,19 @@ namespace TELTATRO.AppKit {
 			StartPosition = FormStartPosition.CenterParent;
 		}
 
+		/// <summary>Opens a file dialog in the folder it was last used in under that name.</summary>
+		public static void RestoreNamedFileDialog(FileDialog fd, string name) {
+			string folder = new Registry(Registry.Shared, "FileDialogs").GetString(name + "/Folder", null);
+			if (!string.IsNullOrEmpty(folder) && System.IO.Directory.Exists(folder))
+				fd.InitialDirectory = folder;
+		}
+
+		/// <summary>Keeps the folder of the file chosen, for the next dialog of that name.</summary>
+		public static void StoreNamedFileDialog(FileDialog fd, string name) {
+			if (!string.IsNullOrEmpty(fd.FileName))
+				new Registry(Registry.Shared, "FileDialogs").Set(name + "/Folder", System.IO.Path.GetDirectoryName(fd.FileName));
+		}
+
 		#region Properties
 
 		public string HelpSystemCSHID { get; set; }

@@ -12,6 +12,9 @@ namespace TELTATRO.CoreKit {
 			mParts = parts ?? new object[0];
 		}
 
+		public PropertyPath(params object[] parts) : this('/', parts) {
+		}
+
 		public PropertyPath(char delimiter, string path) : this(delimiter, (path ?? "").Split(new[] { delimiter }, StringSplitOptions.RemoveEmptyEntries)) {
 		}
 

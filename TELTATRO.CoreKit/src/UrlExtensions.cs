@@ -15,5 +15,13 @@ namespace TELTATRO.CoreKit {
 				return newPrefix.Clone();
 			return url;
 		}
+
+		/// <summary>The file's last write time; null when it does not exist.</summary>
+		public static DateTime? TryGetLastWriteTime(this IUrl url) {
+			string path = url == null ? null : url.ToFileSystemPath();
+			if (string.IsNullOrEmpty(path) || !File.Exists(path))
+				return null;
+			return File.GetLastWriteTimeUtc(path);
+		}
 	}
 }

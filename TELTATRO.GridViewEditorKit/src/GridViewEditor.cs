@@ -112,6 +112,11 @@ namespace TELTATRO.GridViewEditorKit {
 		public string HelpSystemCSHID { get; set; }
 		public bool SkipLoadSettings { get; set; }
 		public bool Modal { get; set; }
+		/// <summary>The images of the editor's window tab and of its file type.</summary>
+		public System.Drawing.Image SmallImage { get; set; }
+		public System.Drawing.Image SmallTypeImage { get; set; }
+		/// <summary>The write time of the file when it was opened.</summary>
+		public DateTime? OpenTime { get; set; }
 		public bool TopLevel { get; set; }
 
 		public virtual bool SupportsTranslationMemory { get { return false; } }
@@ -287,6 +292,7 @@ namespace TELTATRO.GridViewEditorKit {
 		/// <summary>Opens a document: reads it, lays out the columns, loads the rows.</summary>
 		public void Open(IUrl url) {
 			CurrentUrl = url;
+			OpenTime = url == null ? null : url.TryGetLastWriteTime();
 			++Loading;
 			try {
 				Open1(url);

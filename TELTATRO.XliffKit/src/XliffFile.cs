@@ -82,17 +82,15 @@ namespace TELTATRO.XliffKit {
 			}
 		}
 
-		/// <summary>The skeleton of the first file: its internal-file text or its external-file href.</summary>
-		public string Skeleton {
+		/// <summary>The skeleton file of the first file (its external-file href, beside the XLIFF); null when there is none.</summary>
+		public IUrl Skeleton {
 			get {
 				XmlElement skl = Files.SelectMany(f => Descendants(f, "skl")).FirstOrDefault();
-				if (skl == null)
+				XmlElement ext = skl == null ? null : Descendants(skl, "external-file").FirstOrDefault();
+				if (ext == null || string.IsNullOrEmpty(ext.GetAttribute("href")))
 					return null;
-				XmlElement inner = Descendants(skl, "internal-file").FirstOrDefault();
-				if (inner != null)
-					return inner.InnerText;
-				XmlElement ext = Descendants(skl, "external-file").FirstOrDefault();
-				return ext == null ? null : ext.GetAttribute("href");
+				string href = ext.GetAttribute("href");
+				return Path.IsPathRooted(href) ? new Url(href) : new Url(Url.ToFolder(), href);
 			}
 		}
 

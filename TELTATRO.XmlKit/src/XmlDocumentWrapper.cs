@@ -18,6 +18,8 @@ namespace TELTATRO.XmlKit {
 	/// <summary>Loading and saving XML documents from and to urls.</summary>
 	public static class XmlDocumentWrapper {
 		public const string XhtmlURI = "http://www.w3.org/1999/xhtml";
+		/// <summary>The namespace of the authoring tool's own elements in its topics and layouts.</summary>
+		public const string MadCapURI = "urn:authoring-tool:MadCap";
 
 		static XmlReaderSettings ReaderSettings {
 			get { return new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }; }
@@ -94,6 +96,12 @@ namespace TELTATRO.XmlKit {
 
 		public static void Save(this XmlDocument doc, IUrl url) {
 			XmlDocumentWrapper.Save(doc, url);
+		}
+
+		/// <summary>Points the picture's image (the first img, else the root's src) at another image file.</summary>
+		public static void ReplaceBackgroundImage(this XmlDocument doc, IUrl image) {
+			XmlElement img = (doc.DocumentElement.LookupDecendant("img") as XmlElement) ?? doc.DocumentElement;
+			img.SetAttribute("src", image.ToFileSystemPath());
 		}
 	}
 }
