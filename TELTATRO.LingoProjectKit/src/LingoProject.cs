@@ -17,42 +17,11 @@ namespace TELTATRO.LingoProjectKit {
 		public StringList Tags { get; set; }
 	}
 
-	/// <summary>Keyword or concept entries of a project with their translations (Key, NewValue).</summary>
-	public class LingoKeywordMap {
-		readonly XmlDocument mDocument = new XmlDocument();
-
-		public LingoKeywordMap(IUrl url, string rootName) {
-			Url = url;
-			if (url.DoesFileExist())
-				mDocument.Load(url);
-			else
-				mDocument.LoadXml("<" + rootName + "/>");
-		}
-
-		public IUrl Url { get; private set; }
-
-		public int Count {
-			get { return mDocument.DocumentElement.ChildNodes.Count; }
-		}
-
-		public void AddKey(string key) {
-			if (XmlNodeWrapper.LookupChildren(mDocument.DocumentElement, "Entry").Cast<XmlNode>().Any(n => n.LookupChild("Key").InnerText == key))
-				return;
-			XmlNode entry = mDocument.DocumentElement.AddChild("Entry");
-			entry.AquireChild("Key").InnerText = key;
-			entry.AquireChild("NewValue");
-		}
-
-		public void Save() {
-			mDocument.Save(Url);
-		}
-	}
-
 	/// <summary>
 	/// A Lingo project: the project file (&lt;LingoProject&gt; with a ProjectFile per file) in a
 	/// folder that holds the Source and Target copies, the logs and the keyword maps.
 	/// </summary>
-	public class LingoProject : IProject {
+	public class LingoProject : LingoFile, IProject {
 		public const string Extension = "liproj";
 		public const string FolderExtension = "lingo";
 		public const string CurrentFileFormatVersion = "1.0";
@@ -63,8 +32,6 @@ namespace TELTATRO.LingoProjectKit {
 		public static readonly string[] TopicExtensionList = { "htm", "html", "xhtml" };
 		/// <summary>Files that get an XLIFF of their text.</summary>
 		public static readonly string[] XliffSourceExtensionList = { "txt", "xml" };
-
-		readonly XmlDocument mDocument = new XmlDocument();
 
 		LingoProject(IUrl url) {
 			SourceUrl = url;
@@ -92,10 +59,6 @@ namespace TELTATRO.LingoProjectKit {
 
 		public IUrl SourceUrl { get; private set; }
 
-		public XmlDocument Document {
-			get { return mDocument; }
-		}
-
 		public string Name {
 			get { return SourceUrl.NameWithoutExtension; }
 		}
@@ -120,11 +83,6 @@ namespace TELTATRO.LingoProjectKit {
 		public string Language {
 			get { return mDocument.DocumentElement.GetAttributeString("xml:lang", string.Empty); }
 			set { mDocument.DocumentElement.SetAttribute("xml:lang", value); }
-		}
-
-		public string SourceLanguage {
-			get { return mDocument.DocumentElement.GetAttributeString("SourceLanguage", string.Empty); }
-			set { mDocument.DocumentElement.SetAttribute("SourceLanguage", value); }
 		}
 
 		public IEnumerable<LingoProjectFile> Files {
@@ -155,16 +113,48 @@ namespace TELTATRO.LingoProjectKit {
 		}
 
 		public IUrl IndexMapUrl {
-			get { return BaseUrl.AddFile("IndexMap.xml"); }
+			get { return BaseUrl.AddFile(Name + "." + LingoIndexStringMap.Extension); }
 		}
 
 		public IUrl ConceptMapUrl {
-			get { return BaseUrl.AddFile("ConceptMap.xml"); }
+			get { return BaseUrl.AddFile(Name + "." + LingoConceptStringMap.Extension); }
 		}
 
-		public LingoKeywordMap IndexMap { get; private set; }
+		LingoStringMap mIndexMap;
+		LingoStringMap mConceptMap;
 
-		public LingoKeywordMap ConceptMap { get; private set; }
+		/// <summary>The index keywords; null while the project has none.</summary>
+		public LingoStringMap IndexMap {
+			get {
+				if (mIndexMap == null && IndexMapUrl.DoesFileExist())
+					mIndexMap = new LingoStringMap(IndexMapUrl, "IndexMap");
+				return mIndexMap;
+			}
+		}
+
+		/// <summary>The concept terms; null while the project has none.</summary>
+		public LingoStringMap ConceptMap {
+			get {
+				if (mConceptMap == null && ConceptMapUrl.DoesFileExist())
+					mConceptMap = new LingoStringMap(ConceptMapUrl, "ConceptMap");
+				return mConceptMap;
+			}
+		}
+
+		/// <summary>The rank at or above which a translation memory match is filled in by itself.</summary>
+		public int AcceptFuzzyThreshold {
+			get { return mDocument.DocumentElement.GetAttributeInt("AcceptFuzzyThreshold", 100); }
+		}
+
+		/// <summary>Whether an inserted translation goes to the same untranslated sources below.</summary>
+		public bool AutoPropagateCurrent {
+			get { return mDocument.DocumentElement.GetAttributeBool("AutoPropagateCurrent", true); }
+		}
+
+		/// <summary>The editors offer termbase commands.</summary>
+		public static bool SupportsTermbase {
+			get { return true; }
+		}
 
 		/// <summary>The project editor open on this project, else null.</summary>
 		public Editor CurrentEditor { get; set; }
@@ -197,6 +187,39 @@ namespace TELTATRO.LingoProjectKit {
 				return url.Name;
 			string rel = XmlNodeWrapper.MakeRelative(SourceFolder, source);
 			return rel.StartsWith("..") ? source.Name : Uri.UnescapeDataString(rel);
+		}
+
+		/// <summary>The number of segments recorded for a project file; 0 for a file not in the project.</summary>
+		public int LookupSegmentCount(IUrl url) {
+			XmlNode node = FindFileNode(url);
+			return node == null ? 0 : node.GetAttributeInt("segmentCount", 0);
+		}
+
+		/// <summary>Where a project file stands; a file never marked is untranslated.</summary>
+		public FileTranslationStatus GetTranslationStatus(IUrl url) {
+			return FileTranslationStatus.StatusWithCode(LookupFileProperty(url, "TranslationStatus") ?? "untranslated");
+		}
+
+		/// <summary>Marks a project file and saves the project.</summary>
+		public void SetTranslationStatus(IUrl url, FileTranslationStatus status) {
+			SetFileProperty(url, "TranslationStatus", status.Code);
+		}
+
+		/// <summary>The copy in Source of a project file (given by its target or source).</summary>
+		public IUrl GetSourceUrl(IUrl url) {
+			XmlNode node = FindFileNode(url);
+			return node == null ? null : node.GetAttributeUrl("Source", BaseUrl);
+		}
+
+		/// <summary>The translation in Target of a project file (given by its source or target).</summary>
+		public IUrl GetTargetUrl(IUrl url) {
+			XmlNode node = FindFileNode(url);
+			return node == null ? null : node.GetAttributeUrl("Target", BaseUrl);
+		}
+
+		/// <summary>Whether url is one of the project's files.</summary>
+		public bool CanTranslate(IUrl url) {
+			return url != null && url.IsLocalFile && FindFileNode(url) != null;
 		}
 
 		/// <summary>The values a project file has besides its source and target: segment count, tags, status...</summary>
@@ -306,7 +329,7 @@ namespace TELTATRO.LingoProjectKit {
 			if (!topic.HasExtensionIn(TopicExtensionList))
 				return;
 			if (IndexMap == null)
-				IndexMap = new LingoKeywordMap(IndexMapUrl, "IndexMap");
+				mIndexMap = new LingoStringMap(IndexMapUrl, "IndexMap");
 			foreach (string term in Terms(topic, "keyword"))
 				IndexMap.AddKey(term);
 			IndexMap.Save();
@@ -317,10 +340,17 @@ namespace TELTATRO.LingoProjectKit {
 			if (!topic.HasExtensionIn(TopicExtensionList))
 				return;
 			if (ConceptMap == null)
-				ConceptMap = new LingoKeywordMap(ConceptMapUrl, "ConceptMap");
+				mConceptMap = new LingoStringMap(ConceptMapUrl, "ConceptMap");
 			foreach (string term in Terms(topic, "concept"))
 				ConceptMap.AddKey(term);
 			ConceptMap.Save();
+		}
+
+		/// <summary>Brings the concept map up to the project's topics before an editor reads it.</summary>
+		public void UpdateAlinkCache(Editor editor) {
+			foreach (LingoProjectFile f in Files.ToList())
+				if (f.Source != null && f.Source.DoesFileExist())
+					UpdateAlinkCache(f.Source);
 		}
 
 		public void Save() {
