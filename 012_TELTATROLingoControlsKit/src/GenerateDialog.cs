@@ -629,7 +629,7 @@ namespace TELTATRO.LingoControlsKit
 				
 				LogEntry le = new LogEntry();
 				le.Subsystem = "Project Copier";
-				if (!String.IsNullOrEmpty(tmp.Value.Message))
+				if (String.IsNullOrEmpty(tmp.Value.Message))
 				{
 					le.Message = tmp.Value.Message;
 				}

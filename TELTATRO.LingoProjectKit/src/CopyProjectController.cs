@@ -34,8 +34,8 @@ namespace TELTATRO.LingoProjectKit {
 		}
 
 		/// <summary>Where each file goes, in the order of the files.</summary>
-		public IEnumerable<IUrl> TargetFiles {
-			get { return mFiles.Select(u => u.ToReplacedPrefix(OriginalFolder, TargetFolder)); }
+		public IEnumerable<Url> TargetFiles {
+			get { return mFiles.Select(u => u.ToReplacedPrefix(OriginalFolder, TargetFolder).ToUrl()); }
 		}
 
 		/// <summary>The original files that were copied.</summary>

@@ -324,24 +324,30 @@ namespace TELTATRO.LingoProjectKit {
 						yield return term.Trim();
 		}
 
-		/// <summary>Adds the index keywords of a topic to the index map.</summary>
+		/// <summary>Adds the index keywords of a topic to the index map, made with the first keyword.</summary>
 		public void UpdateIndexCache(IUrl topic) {
 			if (!topic.HasExtensionIn(TopicExtensionList))
 				return;
+			List<string> terms = Terms(topic, "keyword").ToList();
+			if (terms.Count == 0)
+				return;
 			if (IndexMap == null)
 				mIndexMap = new LingoStringMap(IndexMapUrl, "IndexMap");
-			foreach (string term in Terms(topic, "keyword"))
+			foreach (string term in terms)
 				IndexMap.AddKey(term);
 			IndexMap.Save();
 		}
 
-		/// <summary>Adds the concept terms of a topic to the concept map.</summary>
+		/// <summary>Adds the concept terms of a topic to the concept map, made with the first term.</summary>
 		public void UpdateAlinkCache(IUrl topic) {
 			if (!topic.HasExtensionIn(TopicExtensionList))
 				return;
+			List<string> terms = Terms(topic, "concept").ToList();
+			if (terms.Count == 0)
+				return;
 			if (ConceptMap == null)
 				mConceptMap = new LingoStringMap(ConceptMapUrl, "ConceptMap");
-			foreach (string term in Terms(topic, "concept"))
+			foreach (string term in terms)
 				ConceptMap.AddKey(term);
 			ConceptMap.Save();
 		}

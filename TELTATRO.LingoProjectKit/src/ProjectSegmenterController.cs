@@ -55,6 +55,11 @@ namespace TELTATRO.LingoProjectKit {
 			}
 		}
 
+		/// <summary>The segment elements of a segmented topic, in document order.</summary>
+		public static IEnumerable<XmlNode> SegmentNodes(XmlDocument doc) {
+			return doc.SelectNodes("//*[local-name()='segment']").Cast<XmlNode>();
+		}
+
 		/// <summary>The sentences of the block elements that hold no other block element.</summary>
 		public static IEnumerable<string> Segments(XmlDocument doc) {
 			foreach (XmlNode n in doc.SelectNodes("//*"))

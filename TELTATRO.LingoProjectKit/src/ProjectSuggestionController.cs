@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.TextUtilitiesKit;
+using TELTATRO.XliffKit;
+using TELTATRO.XmlKit;
+
+namespace TELTATRO.LingoProjectKit {
+	/// <summary>
+	/// Applies a translation memory to a whole project: each segment not yet translated (XLIFF
+	/// units, segments of topics) whose best match ranks at or above the threshold takes the
+	/// memory's translation. Counts what it replaced and reports it per file.
+	/// </summary>
+	public class ProjectSuggestionController : Controller {
+		readonly LingoProject mProject;
+		readonly ITranslationMemoryController mMemory;
+		readonly int mThreshold;
+		readonly List<KeyValuePair<IUrl, int[]>> mFiles = new List<KeyValuePair<IUrl, int[]>>();
+
+		public ProjectSuggestionController(LingoProject project, ITranslationMemoryController memory, int threshold) {
+			mProject = project;
+			mMemory = memory;
+			mThreshold = threshold;
+		}
+
+		public int ReplacedSegmentCount { get; private set; }
+
+		public int ReplacedWordCount { get; private set; }
+
+		public void Process() {
+			List<IUrl> files = mProject.CollectFiles().ToList();
+			ExecContext.SetProgress2(0, files.Count);
+			foreach (IUrl url in files) {
+				ExecContext.ThrowOnAborted();
+				ExecContext.IncProgress2(1);
+				ExecContext.SetStatus2(url.Name);
+				int segments = ReplacedSegmentCount, words = ReplacedWordCount;
+				XliffFile xliff = XliffFile.GetXliff(url, mProject.SourceLanguage, mProject.Language);
+				if (xliff != null) {
+					ApplyToXliff(xliff);
+				} else if (url.HasExtensionIn(LingoProject.TopicExtensionList) && url.DoesFileExist()) {
+					ApplyToTopic(url);
+				}
+				if (ReplacedSegmentCount > segments)
+					mFiles.Add(new KeyValuePair<IUrl, int[]>(url, new[] { ReplacedSegmentCount - segments, ReplacedWordCount - words }));
+			}
+		}
+
+		/// <summary>The memory's best translation when it ranks high enough, else null.</summary>
+		ITranslationSuggestion Lookup(ITokenizedString source) {
+			if (source == null || source.IsEmpty)
+				return null;
+			IList<ITranslationSuggestion> found = mMemory.Suggest(mProject.SourceLanguage, source, mProject.Language);
+			ITranslationSuggestion best = found == null ? null : found.FirstOrDefault();
+			return best != null && best.Rank >= mThreshold && best.TargetSegment != null ? best : null;
+		}
+
+		void Count(ITokenizedString source) {
+			ReplacedSegmentCount++;
+			ReplacedWordCount += Regex.Matches(source.DisplayString, @"\S+").Count;
+		}
+
+		void ApplyToXliff(XliffFile xliff) {
+			bool changed = false;
+			foreach (TranslationUnit tu in xliff.TranslationUnits) {
+				TargetState state = tu.Target.State;
+				if (state != TargetState.Neutral && state != TargetState.NeedsTranslation)
+					continue;
+				bool replaced = false;
+				foreach (KeyValuePair<Segment, Segment> pair in Segment.AlignSegments(tu.Source.Segments, tu.Target.Segments)) {
+					ITokenizedString source = pair.Key.TokenizedString;
+					ITranslationSuggestion best = Lookup(source);
+					if (best == null)
+						continue;
+					pair.Value.TokenizedString = best.TargetSegment;
+					Count(source);
+					replaced = true;
+				}
+				if (replaced) {
+					tu.Target.State = TargetState.Translated;
+					changed = true;
+				}
+			}
+			if (changed)
+				xliff.Save();
+		}
+
+		void ApplyToTopic(IUrl url) {
+			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+			try {
+				doc.Load(url);
+			} catch (XmlException e) {
+				ExecContext.LogException(string.Format("{0}: {1}", url.ToUIString(), e.Message));
+				return;
+			}
+			IUrl sourceUrl = mProject.GetSourceUrl(url);
+			XmlDocument sourceDoc = null;
+			if (sourceUrl != null && sourceUrl.DoesFileExist()) {
+				sourceDoc = new XmlDocument { PreserveWhitespace = true };
+				sourceDoc.Load(sourceUrl);
+			}
+			List<XmlNode> targets = ProjectSegmenterController.SegmentNodes(doc).ToList();
+			List<XmlNode> sources = sourceDoc == null ? targets : ProjectSegmenterController.SegmentNodes(sourceDoc).ToList();
+			bool changed = false;
+			for (int i = 0; i < targets.Count && i < sources.Count; i++) {
+				if (LingoFile.GetStatusForSegment(targets[i]) != SegmentStatus.Empty)
+					continue;
+				ITokenizedString source = TokenizedString.CreateFromTagged(sources[i].InnerXml);
+				ITranslationSuggestion best = Lookup(source);
+				if (best == null)
+					continue;
+				targets[i].InnerXml = best.TargetSegment.TaggedString;
+				LingoFile.SetStatusForSegment(targets[i], best.Rank >= 100 ? SegmentStatus.Exact : SegmentStatus.Fuzzy);
+				Count(source);
+				changed = true;
+			}
+			if (changed)
+				doc.Save(url);
+		}
+
+		/// <summary>An XHTML page: the totals, then a table of the files that took translations.</summary>
+		public XmlDocument Report {
+			get {
+				XmlDocument doc = new XmlDocument();
+				doc.LoadXml("<html xmlns=\"" + XmlDocumentWrapper.XhtmlURI + "\"><head><title/></head><body/></html>");
+				doc.DocumentElement.LookupChild("head").LookupChild("title").InnerText = "Leverage TM";
+				XmlNode body = doc.DocumentElement.LookupChild("body");
+				body.AddChild("h1").InnerText = "Leverage TM";
+				body.AddChild("p").InnerText = string.Format("Applied {0} segments with {1} words from {2}.",
+					ReplacedSegmentCount, ReplacedWordCount, mMemory.DatabaseName);
+				XmlNode table = body.AddChild("table");
+				table.SetAttribute("id", "summary");
+				XmlNode head = table.AddChild("tr");
+				head.AddChild("th").InnerText = "File";
+				head.AddChild("th").InnerText = "Segments";
+				head.AddChild("th").InnerText = "Words";
+				foreach (KeyValuePair<IUrl, int[]> f in mFiles) {
+					XmlNode tr = table.AddChild("tr");
+					tr.AddChild("td").InnerText = mProject.GetDisplayName(f.Key);
+					tr.AddChild("td").InnerText = f.Value[0].ToString();
+					tr.AddChild("td").InnerText = f.Value[1].ToString();
+				}
+				return doc;
+			}
+		}
+	}
+}
