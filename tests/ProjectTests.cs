@@ -89,57 +89,100 @@ namespace Tests {
 			}
 		}
 
-		/// <summary>The controllers in the order project creation runs them.</summary>
-		[Fact]
-		public void ControllersMakeAProjectFromATextFileAndATopic() {
-			var files = new UrlList { new Url(Write("notes.txt", "First line.\n\nSecond line.\n")),
-				new Url(Write("topic.htm", "<html><body><h1>Title</h1><p>One. Two.</p><p>Bad &amp; good <b>bold</b>.</p></body></html>")),
-				new Url(Write("broken.htm", "<html><p>open</html>")) };
-			IUrl baseUrl = new Url(mDir).AddFolder("P.lingo");
-			var src = new CopyProjectController(files[0].ToFolder(), files, baseUrl.AddFolder("Source"), "en");
-			var tgt = new CopyProjectController(baseUrl.AddFolder("Source"), src.TargetFiles, baseUrl.AddFolder("Target"), "de");
-			src.Copy();
-			Assert.Equal(new[] { "broken.htm" }, src.BadXmlFiles.Keys.Select(u => u.Name));
+		/// <summary>A project creation dialog that notes when its background work is over.</summary>
+		class Generate : GenerateDialog {
+			public bool Finished;
 
-			var seg = new ProjectSegmenterController(src.TargetFolder, "en", src.BadXmlFiles.Keys.Select(u => u.ToReplacedPrefix(src.OriginalFolder, src.TargetFolder)).ToList());
-			seg.Segment();
-			tgt.Copy();
-			var xlif = new XliffGeneratorController(tgt.TargetFolder, "en", "de", string.Join(";", ProjectSegmenterController.FilterList) + ";*.props");
-			xlif.Generate();
-			var counts = seg.SegmentedFiles.Concat(xlif.GeneratedXliffs.Select(x => new KeyValuePair<IUrl, int>(x.Original, x.Count))).ToList();
-
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<LingoProject/>");
-			doc.DocumentElement.SetAttribute("xml:lang", "de");
-			var t = tgt.TargetFiles.GetEnumerator();
-			foreach (IUrl su in src.TargetFiles) {
-				t.MoveNext();
-				XmlNode node = doc.DocumentElement.AddChild("ProjectFile");
-				node.SetAttribute("Source", baseUrl, su);
-				node.SetAttribute("Target", baseUrl, t.Current);
+			public Generate(UrlList files, string name, string folder) : base("en", "de", files, folder, name) {
 			}
-			IUrl projectUrl = baseUrl.AddFile("P.liproj");
-			doc.Save(projectUrl);
-			var tagger = new FileTagScannerController(counts.Select(k => k.Key));
-			tagger.Scan();
-			LingoProject project = LingoProject.Create(projectUrl);
-			project.AddFiles(src.OriginalFolder, counts, tagger.TaggedFiles);
 
-			project = LingoProject.Create(projectUrl);
-			Assert.Equal("de", project.Language);
-			var byName = project.Files.ToDictionary(f => f.Source.Name);
-			Assert.Equal(Path.Combine(baseUrl.ToString(), "Target", "notes.txt"), byName["notes.txt"].Target.ToString());
-			Assert.Equal(2, byName["notes.txt"].SegmentCount);
-			Assert.Equal(4, byName["topic.htm"].SegmentCount);
-			Assert.Equal(new[] { "b" }, byName["topic.htm"].Tags);
-			Assert.Contains("One. Two.", File.ReadAllText(byName["topic.htm"].Target.ToFileSystemPath()));
+			protected override void OnBackgroundThreadFinished(EventArgs e) {
+				base.OnBackgroundThreadFinished(e);
+				Finished = true;
+			}
 
-			XmlDocument xlf = new XmlDocument();
-			xlf.Load(Path.Combine(baseUrl.ToString(), "Target", "notes.txt.xlf"));
-			var ns = new XmlNamespaceManager(xlf.NameTable);
-			ns.AddNamespace("x", XliffGeneratorController.XliffNamespace);
-			Assert.Equal(new[] { "First line.", "Second line." }, xlf.SelectNodes("//x:trans-unit/x:source", ns).Cast<XmlNode>().Select(n => n.InnerText));
-			Assert.Equal("de", xlf.SelectSingleNode("//x:file/@target-language", ns).Value);
+			public void RunToEnd() {
+				Show();
+				DateTime until = DateTime.UtcNow.AddSeconds(60);
+				while (!Finished && DateTime.UtcNow < until) {
+					System.Windows.Forms.Application.DoEvents();
+					System.Threading.Thread.Sleep(5);
+				}
+				Assert.True(Finished);
+			}
+
+			public IEnumerable<string> Errors {
+				get { return OutputControl.ErrorPage.Entries.Select(o => o.ToString()); }
+			}
+		}
+
+		/// <summary>File > New Project's end: the project is made from a text file and a topic and becomes the current one.</summary>
+		[Fact]
+		public void ANewProjectFromATextFileAndATopicBecomesTheCurrentProject() {
+			var files = new UrlList { new Url(Write("notes.txt", "First line.\n\nSecond line.\n")),
+				new Url(Write("topic.htm", "<html xmlns:a='urn:a'><body><h1>Title</h1><p>One. Two.</p><p>Bad &amp; good <b>bold</b>.<a:keyword term='Start;Go'/></p></body></html>")) };
+			var main = new LingoMdiEditor();
+			var guard = new Timer { Interval = 60000 };
+			guard.Tick += (s, e) => { foreach (Form f in System.Windows.Forms.Application.OpenForms.OfType<GenerateDialog>().ToList()) f.Close(); };
+			guard.Start();
+			using (guard)
+			using (Host(main)) {
+				Assert.True(main.CreateProject("en", "de", files, mDir, "P", null, null));
+				var project = (LingoProject)main.GetCurrentProject();
+				string dir = Path.Combine(mDir, "P.lingo");
+				Assert.Equal(Path.Combine(dir, "P.liproj"), project.SourceUrl.ToString());
+				Assert.Equal("en", project.SourceLanguage);
+				Assert.Equal("de", project.Language);
+
+				var byName = LingoProject.Create(project.SourceUrl).Files.ToDictionary(f => f.Source.Name);
+				Assert.Equal(Path.Combine(dir, "Source", "notes.txt"), byName["notes.txt"].Source.ToString());
+				Assert.Equal(Path.Combine(dir, "Target", "notes.txt"), byName["notes.txt"].Target.ToString());
+				Assert.Equal(Path.Combine(dir, "Target", "topic.htm"), byName["topic.htm"].Target.ToString());
+				Assert.Equal(2, byName["notes.txt"].SegmentCount);
+				Assert.Equal(4, byName["topic.htm"].SegmentCount);
+				Assert.Equal(new[] { "b", "a:keyword" }, byName["topic.htm"].Tags);
+				Assert.Contains("One. Two.", File.ReadAllText(byName["topic.htm"].Target.ToFileSystemPath()));
+				Assert.Equal(files.Select(u => u.ToString()), project.BasisFiles.Select(u => u.ToString()));
+
+				XmlDocument xlf = new XmlDocument();
+				xlf.Load(Path.Combine(dir, "Target", "notes.txt.xlf"));
+				var ns = new XmlNamespaceManager(xlf.NameTable);
+				ns.AddNamespace("x", XliffGeneratorController.XliffNamespace);
+				Assert.Equal(new[] { "First line.", "Second line." }, xlf.SelectNodes("//x:trans-unit/x:source", ns).Cast<XmlNode>().Select(n => n.InnerText));
+				Assert.Equal("de", xlf.SelectSingleNode("//x:file/@target-language", ns).Value);
+
+				var list = ((LingoFileBrowserPaneView)main.FindPaneView(LingoMdiEditor.FileListPaneName)).FileBrowser.ListView;
+				Assert.Equal(new[] { "notes.txt", "topic.htm", "P.liindex" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+				Assert.Equal(new[] { "Start", "Go" }, project.IndexMap.Entries.Select(e => e.SourceTokenizedString.DisplayString));
+				Assert.Null(project.ConceptMap);
+			}
+		}
+
+		[Fact]
+		public void AnEmptySourceListIsRefusedAndBadXmlIsLoggedWithItsPlace() {
+			using (var empty = new Generate(new UrlList(), "E", mDir)) {
+				empty.RunToEnd();
+				Assert.True(empty.Failed);
+				Assert.Null(empty.Project);
+				Assert.Contains(empty.Errors, e => e.Contains("No source files"));
+				Assert.False(Directory.Exists(Path.Combine(mDir, "E.lingo")));
+			}
+
+			string said = null;
+			UserAgent.Responder = (m, b) => { said = m; return DialogResult.OK; };
+			string broken = Write("broken.htm", "<html><p>open</html>");
+			try {
+				using (var bad = new Generate(new UrlList { new Url(Write("notes.txt", "Hello.")), new Url(broken) }, "B", mDir)) {
+					bad.RunToEnd();
+					Assert.False(bad.Failed);
+					Assert.NotNull(bad.Project);
+					Assert.Contains(bad.Errors, e => e.StartsWith("Project Copier: " + broken + "(1,"));
+					Assert.Contains("malformed XML", said);
+					Assert.Equal(new[] { "notes.txt", "broken.htm" }, bad.Project.Files.Select(f => f.Source.Name));
+				}
+			} finally {
+				UserAgent.Responder = null;
+			}
 		}
 
 		[Fact]

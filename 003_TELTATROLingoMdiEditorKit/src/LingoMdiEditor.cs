@@ -193,6 +193,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnProjectPropertiesCommand(cc);
 			if (cc.Command is FileOpenThisFileCommand)
 				return OnFileOpenThisFileCommand(cc);
+			if (OnProjectCommand(cc))
+				return true;
 			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc))
 				return true;
 			return base.OnCommand(cc);
