@@ -13,6 +13,8 @@ using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoProjectEditorKit;
 using TELTATRO.LingoProjectKit;
+using TELTATRO.LingoTranslationMemoryInterfaceKit;
+using TELTATRO.TextUtilitiesKit;
 using TELTATRO.XmlKit;
 using Xunit;
 
@@ -125,9 +127,13 @@ namespace Tests {
 			var guard = new Timer { Interval = 60000 };
 			guard.Tick += (s, e) => { foreach (Form f in System.Windows.Forms.Application.OpenForms.OfType<GenerateDialog>().ToList()) f.Close(); };
 			guard.Start();
+			var tm = (LingoTranslationMemoryController)TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
+			var upload = new BatchUploadController("en", "de", tm, OverwriteMode.Default);
+			upload.TranslationsToUpload = new[] { new TranslationSuggestion(TokenizedString.Create("First line."), TokenizedString.Create("Erste Zeile."), 0) };
+			upload.Upload();
 			using (guard)
 			using (Host(main)) {
-				Assert.True(main.CreateProject("en", "de", files, mDir, "P", null, null));
+				Assert.True(main.CreateProject("en", "de", files, mDir, "P", null, tm));
 				var project = (LingoProject)main.GetCurrentProject();
 				string dir = Path.Combine(mDir, "P.lingo");
 				Assert.Equal(Path.Combine(dir, "P.liproj"), project.SourceUrl.ToString());
@@ -149,6 +155,9 @@ namespace Tests {
 				var ns = new XmlNamespaceManager(xlf.NameTable);
 				ns.AddNamespace("x", XliffGeneratorController.XliffNamespace);
 				Assert.Equal(new[] { "First line.", "Second line." }, xlf.SelectNodes("//x:trans-unit/x:source", ns).Cast<XmlNode>().Select(n => n.InnerText));
+				// The memory's exact match was applied.
+				Assert.Equal(new[] { "Erste Zeile.", "Second line." }, xlf.SelectNodes("//x:trans-unit/x:target", ns).Cast<XmlNode>().Select(n => n.InnerText));
+				Assert.Equal(new[] { "translated", "needs-translation" }, xlf.SelectNodes("//x:trans-unit/x:target/@state", ns).Cast<XmlNode>().Select(n => n.Value));
 				Assert.Equal("de", xlf.SelectSingleNode("//x:file/@target-language", ns).Value);
 
 				var list = ((LingoFileBrowserPaneView)main.FindPaneView(LingoMdiEditor.FileListPaneName)).FileBrowser.ListView;
@@ -156,6 +165,7 @@ namespace Tests {
 				Assert.Equal(new[] { "Start", "Go" }, project.IndexMap.Entries.Select(e => e.SourceTokenizedString.DisplayString));
 				Assert.Null(project.ConceptMap);
 			}
+			tm.Close();
 		}
 
 		[Fact]
