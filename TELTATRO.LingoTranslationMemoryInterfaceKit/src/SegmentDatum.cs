@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml;
+
+namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
+	/// <summary>
+	/// A translatable node of a file's source version with the node at the same place in its
+	/// target version. The place is the source node's path from the root ("/html[1]/body[1]/p[2]"),
+	/// which selects the target node in the target document.
+	/// </summary>
+	public class SegmentDatum {
+		public SegmentDatum(XmlNode source, XmlNode target, string sourceXpath) {
+			SourceNode = source;
+			TargetNode = target;
+			SourceXpath = sourceXpath;
+		}
+
+		public XmlNode SourceNode { get; private set; }
+		public XmlNode TargetNode { get; private set; }
+		public string SourceXpath { get; private set; }
+
+		/// <summary>True when the last GetSegmentData found a different number of nodes in the two versions.</summary>
+		public static bool IsMisaligned { get; private set; }
+
+		/// <summary>
+		/// The nodes the xpath selects below the source root, each with the target node at its
+		/// path (null when the target has none there), then the target nodes no source node
+		/// matched, with no source. Without a source root every target node comes alone.
+		/// </summary>
+		public static IEnumerable<SegmentDatum> GetSegmentData(string xpath, XmlNamespaceManager nsmgr, XmlElement source_root, XmlElement target_root) {
+			List<XmlNode> sources = source_root == null ? new List<XmlNode>() : source_root.SelectNodes(xpath, nsmgr).Cast<XmlNode>().ToList();
+			List<XmlNode> targets = target_root == null ? new List<XmlNode>() : target_root.SelectNodes(xpath, nsmgr).Cast<XmlNode>().ToList();
+			IsMisaligned = sources.Count != targets.Count;
+			var data = new List<SegmentDatum>();
+			var matched = new HashSet<XmlNode>();
+			foreach (XmlNode source in sources) {
+				string path = GetXpath(source, nsmgr);
+				XmlNode target = target_root == null ? null : target_root.OwnerDocument.SelectSingleNode(path, nsmgr);
+				if (target != null && !targets.Contains(target))
+					target = null;
+				if (target != null)
+					matched.Add(target);
+				data.Add(new SegmentDatum(source, target, path));
+			}
+			foreach (XmlNode target in targets.Where(t => !matched.Contains(t)))
+				data.Add(new SegmentDatum(null, target, GetXpath(target, nsmgr)));
+			return data;
+		}
+
+		/// <summary>The node's path from the document: a position among like-named siblings per step, "@name" for an attribute.</summary>
+		public static string GetXpath(XmlNode node, XmlNamespaceManager nsmgr) {
+			var steps = new List<string>();
+			if (node is XmlAttribute) {
+				XmlAttribute a = (XmlAttribute)node;
+				steps.Add("@" + Step(a.LocalName, a.NamespaceURI, nsmgr));
+				node = a.OwnerElement;
+			}
+			for (; node is XmlElement; node = node.ParentNode) {
+				int position = 1;
+				for (XmlNode n = node.PreviousSibling; n != null; n = n.PreviousSibling)
+					if (n is XmlElement && n.LocalName == node.LocalName && n.NamespaceURI == node.NamespaceURI)
+						position++;
+				steps.Add(Step(node.LocalName, node.NamespaceURI, nsmgr) + "[" + position + "]");
+			}
+			steps.Reverse();
+			var sb = new StringBuilder();
+			foreach (string step in steps)
+				sb.Append('/').Append(step);
+			return sb.ToString();
+		}
+
+		static string Step(string localName, string ns, XmlNamespaceManager nsmgr) {
+			if (string.IsNullOrEmpty(ns))
+				return localName;
+			string p = nsmgr == null ? null : nsmgr.LookupPrefix(ns);
+			if (!string.IsNullOrEmpty(p))
+				return p + ":" + localName;
+			return "*[local-name()='" + localName + "' and namespace-uri()='" + ns + "']";
+		}
+	}
+}
