@@ -15,5 +15,20 @@ namespace TELTATRO.CoreKit {
 				return newPrefix.Clone();
 			return url;
 		}
+
+		/// <summary>True when the url is the folder itself or lies below it.</summary>
+		public static bool IsPrefixOf(this IUrl folder, IUrl url) {
+			if (folder == null || url == null)
+				return false;
+			string prefix = folder.ToFileSystemPath().TrimEnd('/', '\\');
+			string path = url.ToFileSystemPath();
+			return path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)
+				&& (path.Length == prefix.Length || path[prefix.Length] == '/' || path[prefix.Length] == '\\');
+		}
+
+		/// <summary>The time the file was last written; DateTime.MinValue when there is no such file.</summary>
+		public static DateTime TryGetLastWriteTime(this IUrl url) {
+			return url != null && url.DoesFileExist() ? File.GetLastWriteTime(url.ToFileSystemPath()) : DateTime.MinValue;
+		}
 	}
 }
