@@ -4,7 +4,6 @@ namespace TELTATRO.LingoEditorKit
 
     using TELTATRO;
     using TELTATRO.AppKit;
-    using TELTATRO.ComponentModel;
     using TELTATRO.CoreKit;
 
     using TELTATRO.LingoProjectKit;
@@ -12,6 +11,7 @@ namespace TELTATRO.LingoEditorKit
     using TELTATRO.SqlKit;
 
     using TELTATRO.XmlKit;
+    using TELTATRO.GridViewEditorKit;
 
     using TELTATRO.TextUtilitiesKit;
 
