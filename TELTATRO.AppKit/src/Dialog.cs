@@ -68,25 +68,6 @@ namespace TELTATRO.AppKit {
 			return CommandRouter.FindEditor(Caller);
 		}
 
-		/// <summary>Opens a file dialog in the folder, and with the filter, it had when last stored under that name.</summary>
-		public static void RestoreNamedFileDialog(FileDialog fd, string name) {
-			Registry registry = new Registry(Registry.Shared, "FileDialogs\\" + name);
-			string folder = registry.GetString("InitialDirectory", null);
-			if (!string.IsNullOrEmpty(folder) && System.IO.Directory.Exists(folder))
-				fd.InitialDirectory = folder;
-			int index;
-			if (int.TryParse(registry.GetString("FilterIndex", null), out index) && index > 0)
-				fd.FilterIndex = index;
-		}
-
-		/// <summary>Keeps the folder and the filter of a file dialog under a name, for RestoreNamedFileDialog.</summary>
-		public static void StoreNamedFileDialog(FileDialog fd, string name) {
-			Registry registry = new Registry(Registry.Shared, "FileDialogs\\" + name);
-			if (!string.IsNullOrEmpty(fd.FileName))
-				registry.Set("InitialDirectory", System.IO.Path.GetDirectoryName(fd.FileName));
-			registry.Set("FilterIndex", fd.FilterIndex);
-		}
-
 		/// <summary>Told when a file the dialog shows changed outside the program.</summary>
 		public virtual void OnFileSystemChangedOutside(System.IO.FileSystemEventArgs e) {
 		}

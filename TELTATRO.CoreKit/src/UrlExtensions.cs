@@ -4,18 +4,6 @@ using System.IO;
 namespace TELTATRO.CoreKit {
 	/// <summary>Url helpers for moving paths between folders.</summary>
 	public static class UrlExtensions {
-		/// <summary>The same path below another folder: oldPrefix/a/b becomes newPrefix/a/b; other urls stay.</summary>
-		public static IUrl ToReplacedPrefix(this IUrl url, IUrl oldPrefix, IUrl newPrefix) {
-			string path = url.ToFileSystemPath();
-			string old = oldPrefix.ToFileSystemPath().TrimEnd('/', '\\');
-			if (path.Length > old.Length && path.StartsWith(old, StringComparison.OrdinalIgnoreCase)
-				&& (path[old.Length] == '/' || path[old.Length] == '\\'))
-				return new Url(Path.Combine(newPrefix.ToFileSystemPath(), path.Substring(old.Length + 1)));
-			if (string.Equals(path.TrimEnd('/', '\\'), old, StringComparison.OrdinalIgnoreCase))
-				return newPrefix.Clone();
-			return url;
-		}
-
 		/// <summary>True when the url is the folder itself or lies below it.</summary>
 		public static bool IsPrefixOf(this IUrl folder, IUrl url) {
 			if (folder == null || url == null)
@@ -26,9 +14,16 @@ namespace TELTATRO.CoreKit {
 				&& (path.Length == prefix.Length || path[prefix.Length] == '/' || path[prefix.Length] == '\\');
 		}
 
-		/// <summary>The time the file was last written; DateTime.MinValue when there is no such file.</summary>
-		public static DateTime TryGetLastWriteTime(this IUrl url) {
-			return url != null && url.DoesFileExist() ? File.GetLastWriteTime(url.ToFileSystemPath()) : DateTime.MinValue;
+		/// <summary>The same path below another folder: oldPrefix/a/b becomes newPrefix/a/b; other urls stay.</summary>
+		public static IUrl ToReplacedPrefix(this IUrl url, IUrl oldPrefix, IUrl newPrefix) {
+			string path = url.ToFileSystemPath();
+			string old = oldPrefix.ToFileSystemPath().TrimEnd('/', '\\');
+			if (path.Length > old.Length && path.StartsWith(old, StringComparison.OrdinalIgnoreCase)
+				&& (path[old.Length] == '/' || path[old.Length] == '\\'))
+				return new Url(Path.Combine(newPrefix.ToFileSystemPath(), path.Substring(old.Length + 1)));
+			if (string.Equals(path.TrimEnd('/', '\\'), old, StringComparison.OrdinalIgnoreCase))
+				return newPrefix.Clone();
+			return url;
 		}
 	}
 }

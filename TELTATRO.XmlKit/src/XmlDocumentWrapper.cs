@@ -18,8 +18,8 @@ namespace TELTATRO.XmlKit {
 	/// <summary>Loading and saving XML documents from and to urls.</summary>
 	public static class XmlDocumentWrapper {
 		public const string XhtmlURI = "http://www.w3.org/1999/xhtml";
-		/// <summary>The namespace of the authoring tool's own elements (segment, equation...), prefixed "MadCap".</summary>
-		public const string MadCapURI = "http://www.vendor.example/Schemas/MadCap.xsd";
+		/// <summary>The namespace of the authoring tool's own elements in its topics and layouts.</summary>
+		public const string MadCapURI = "urn:authoring-tool:MadCap";
 
 		static XmlReaderSettings ReaderSettings {
 			get { return new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }; }
