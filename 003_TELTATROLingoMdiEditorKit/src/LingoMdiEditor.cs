@@ -193,7 +193,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnProjectPropertiesCommand(cc);
 			if (cc.Command is FileOpenThisFileCommand)
 				return OnFileOpenThisFileCommand(cc);
-			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc))
+			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc) || PaneViewController.OnCommand(cc))
 				return true;
 			return base.OnCommand(cc);
 		}

@@ -394,6 +394,29 @@ namespace TELTATRO.LingoEditorKit
     #endregion
     #region Handlers
 
+    public override bool OnCommand(CommandContext cc)
+    {
+      if (cc.Command is ViewRefreshCommand)
+        return OnViewRefreshCommand(cc);
+      return base.OnCommand(cc);
+    }
+
+    /// <summary>
+    /// Builds the dictionary manager again, so dictionaries put in place since are found, and looks
+    /// the current word up once more.
+    /// </summary>
+    bool OnViewRefreshCommand(CommandContext cc)
+    {
+      if (cc.InUpdate)
+      {
+        cc.Enabled = mLastView != null;
+        return true;
+      }
+      mDictionaryManager = null;
+      LoadData();
+      return true;
+    }
+
     void mTable_SelectionChanged(object sender, EventArgs e)
     {
       if (mInLoading > 0)

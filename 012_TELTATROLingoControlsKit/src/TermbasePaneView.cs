@@ -439,6 +439,27 @@ namespace TELTATRO.LingoControlsKit
 
 		#region Event Handlers
 
+		public override bool OnCommand(CommandContext cc)
+		{
+			if (cc.Command is ViewRefreshCommand)
+				return OnViewRefreshCommand(cc);
+			return base.OnCommand(cc);
+		}
+
+		/// <summary>
+		/// Looks the selected text up again, as after terms were added to a termbase.
+		/// </summary>
+		bool OnViewRefreshCommand(CommandContext cc)
+		{
+			if (cc.InUpdate)
+			{
+				cc.Enabled = mLastView != null && TermbaseManager != null;
+				return true;
+			}
+			LoadData();
+			return true;
+		}
+
 		private void mTable_SelectionChanged(object sender, EventArgs e)
 		{
 			if (mInLoading > 0) return;

@@ -50,6 +50,20 @@ namespace TELTATRO.AppKit {
 			return new DataGridViewCell[] { cell };
 		}
 
+		/// <summary>Adds a text column of that name and header whose width the user sets.</summary>
+		public DataGridViewTextBoxColumn AddStandardTextColumn(string name, string header, bool readOnly) {
+			var column = new DataGridViewTextBoxColumn { Name = name, HeaderText = header, ReadOnly = readOnly, AutoSizeMode = DataGridViewAutoSizeColumnMode.NotSet, Resizable = DataGridViewTriState.True };
+			Columns.Add(column);
+			return column;
+		}
+
+		/// <summary>Adds a blank last column that takes the spare width, so the others keep their sizes.</summary>
+		public DataGridViewTextBoxColumn AddFillerColumn() {
+			var column = new DataGridViewTextBoxColumn { Name = "Filler", HeaderText = "", ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, Resizable = DataGridViewTriState.False };
+			Columns.Add(column);
+			return column;
+		}
+
 		public bool HasEmptyNote {
 			get { return mEmptyNote != null; }
 		}
@@ -192,17 +206,37 @@ namespace TELTATRO.AppKit {
 			GripStyle = ToolStripGripStyle.Hidden;
 			Renderer = new CustomToolStripProfessionalRenderer();
 		}
+
+		/// <summary>Brings the state of the strip's command items up to date.</summary>
+		public void UpdateUI() {
+			CommandRouter.UpdateUI(this);
+		}
 	}
 
 	/// <summary>The professional renderer without the rounded border at the bottom of tool strips.</summary>
 	public class CustomToolStripProfessionalRenderer : ToolStripProfessionalRenderer {
 		public CustomToolStripProfessionalRenderer() {
 			RoundedEdges = false;
+			EnableRenderToolStripBackground = true;
+		}
+
+		/// <summary>Draws the border of a strip that is not a drop-down as well.</summary>
+		public bool EnableRenderToolStripBorder { get; set; }
+		public bool EnableRenderToolStripBackground { get; set; }
+
+		public bool EnableRoundBorder {
+			get { return RoundedEdges; }
+			set { RoundedEdges = value; }
 		}
 
 		protected override void OnRenderToolStripBorder(ToolStripRenderEventArgs e) {
-			if (e.ToolStrip is ToolStripDropDown)
+			if (e.ToolStrip is ToolStripDropDown || EnableRenderToolStripBorder)
 				base.OnRenderToolStripBorder(e);
+		}
+
+		protected override void OnRenderToolStripBackground(ToolStripRenderEventArgs e) {
+			if (EnableRenderToolStripBackground)
+				base.OnRenderToolStripBackground(e);
 		}
 	}
 

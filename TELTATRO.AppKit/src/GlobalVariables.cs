@@ -35,11 +35,13 @@ namespace TELTATRO.AppKit {
 	public enum Brand {
 		Lingo,
 		Align,
-		Telnotro
+		Telnotro,
+		Am2Lingo
 	}
 
 	public static class Branding {
 		public static Brand Name { get; set; }
+		public const Brand Am2Lingo = Brand.Am2Lingo;
 	}
 
 	public enum Dependency {

@@ -197,6 +197,9 @@ namespace TELTATRO.AppKit {
 			CommandRouter.UpdateItems(mMenuBar.Items);
 			CommandRouter.UpdateUI(mToolBar);
 			CommandRouter.UpdateUI(mContent);
+			foreach (Pane pane in mPaneDock.Panes.ToList())
+				if (pane.View is IUIUpdateConsumer)
+					((IUIUpdateConsumer)pane.View).InitiateUpdate();
 			foreach (TabPage page in mDocuments.TabPages) {
 				var editor = page.Tag as Editor;
 				if (editor != null && page.Text != editor.Title)

@@ -46,6 +46,11 @@ namespace TELTATRO.AppKit {
 		public override Keys ShortcutKeys { get { return Keys.Y | Keys.Control; } }
 	}
 
+	[ViewCommandGroup]
+	public class ViewRefreshCommand : Command {
+		public override string MenuTitle { get { return "&Refresh"; } }
+	}
+
 	/// <summary>Opens the guide or web page given as its argument.</summary>
 	public class HelpOpenUrlCommand : Command {
 		public override string MenuTitle { get { return "Open"; } }
