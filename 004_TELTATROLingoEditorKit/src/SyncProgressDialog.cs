@@ -2,6 +2,8 @@ using System;
 using System.Windows.Forms;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.LingoTranslationDictionaryKit;
+using TELTATRO.SqlServerCompactKit;
 
 namespace TELTATRO.LingoEditorKit
 {
@@ -199,6 +201,22 @@ namespace TELTATRO.LingoEditorKit
       finally
       {
         DatabaseWrapper.ExecContext = sc;
+      }
+    }
+
+    /// <summary>
+    /// Opens the remote dictionary and brings its new words and its changes into this one.
+    /// </summary>
+    protected void Syncronize1()
+    {
+      ExecContext.LogStandard("Synchronizing the {0}-{1} dictionary with {2}", LeftLanguage, RightLanguage, RemoteDatabase);
+      using (DictionaryDatabaseWrapper remote = DictionaryDatabaseWrapper.Create(new Url(RemoteDatabase)))
+      {
+        ISimpleSyncable other = remote as ISimpleSyncable;
+        if (other == null)
+          throw new ApplicationException(string.Format("{0} is not a dictionary that can be synchronized.", RemoteDatabase));
+        remote.Connect();
+        ((LingoDictionaryDatabaseWrapper)DatabaseWrapper).Synchronize(other);
       }
     }
   }

@@ -92,6 +92,11 @@ namespace TELTATRO.AppKit {
 
 		public bool UserAborted { get; set; }
 
+		/// <summary>True once the user has stopped the task.</summary>
+		public bool Aborted {
+			get { return UserAborted; }
+		}
+
 		public bool Failed { get; set; }
 
 		public bool IsBackgroundThreadRunning {
@@ -416,6 +421,14 @@ namespace TELTATRO.AppKit {
 		public void LogStandard(string text) {
 			if (OutputControl != null)
 				OnUI(() => OutputControl.LogStandard(text));
+		}
+
+		/// <summary>Writes a line to the log page of that name ("Output" or "Errors").</summary>
+		public void Log(string page, string text) {
+			if (page == "Errors")
+				LogException(text);
+			else
+				LogStandard(text);
 		}
 
 		public void LogException(object entry) {
