@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoProjectKit;
 using TELTATRO.LingoTranslationDictionaryKit;
 
@@ -398,7 +399,24 @@ namespace TELTATRO.LingoEditorKit
     {
       if (cc.Command is ViewRefreshCommand)
         return OnViewRefreshCommand(cc);
+      if (cc.Command is EditRetrieveDictionaryTermCommand)
+        return OnEditRetrieveDictionaryTermCommand(cc);
       return base.OnCommand(cc);
+    }
+
+    /// <summary>
+    /// Puts the term of the selected row in place of the current word, as a double-click does.
+    /// </summary>
+    bool OnEditRetrieveDictionaryTermCommand(CommandContext cc)
+    {
+      int row = mTable.CurrentCell == null ? -1 : mTable.CurrentCell.RowIndex;
+      if (cc.InUpdate)
+      {
+        cc.Enabled = mLastView != null && this[row].Length > 0;
+        return true;
+      }
+      mTable_CellDoubleClick(mTable, new DataGridViewCellEventArgs(0, row));
+      return true;
     }
 
     /// <summary>

@@ -443,7 +443,24 @@ namespace TELTATRO.LingoControlsKit
 		{
 			if (cc.Command is ViewRefreshCommand)
 				return OnViewRefreshCommand(cc);
+			if (cc.Command is EditRetrieveTermbaseTermCommand)
+				return OnEditRetrieveTermbaseTermCommand(cc);
 			return base.OnCommand(cc);
+		}
+
+		/// <summary>
+		/// Puts the term of the selected row in place of its phrase, as a double-click does.
+		/// </summary>
+		bool OnEditRetrieveTermbaseTermCommand(CommandContext cc)
+		{
+			int row = mTable.CurrentCell == null ? -1 : mTable.CurrentCell.RowIndex;
+			if (cc.InUpdate)
+			{
+				cc.Enabled = mLastView != null && this[row] != null;
+				return true;
+			}
+			mTable_CellDoubleClick(mTable, new DataGridViewCellEventArgs(0, row));
+			return true;
 		}
 
 		/// <summary>
