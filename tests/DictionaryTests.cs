@@ -2,16 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml;
 
 using Mono.Data.Sqlite;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.LingoEditorKit;
+using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTranslationDictionaryKit;
 using Xunit;
 
 namespace Tests {
 	/// <summary>Dictionaries: create, import, look up as the Dictionary pane does, search, upload, sync.</summary>
+	[Collection("UI")]
 	public class DictionaryTests : IDisposable {
 		readonly string mFolder = Path.Combine(Path.GetTempPath(), "dicttests-" + Guid.NewGuid().ToString("N"));
 		readonly string mOldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
@@ -145,6 +149,29 @@ namespace Tests {
 
 				Assert.Equal(0, local.Synchronize(remote));
 				Assert.Equal(3, local.Download(0, 100).DocumentElement.ChildNodes.Count);
+			}
+		}
+
+		[Fact]
+		public void SetupDictionariesMakesADictionaryWhereThePaneLooksAndThenNamesIt() {
+			var messages = new List<string>();
+			UserAgent.Responder = (message, buttons) => { messages.Add(message); return DialogResult.Yes; };
+			var mdi = new LingoMdiEditor();
+			try {
+				string left = TELTATRO.CoreKit.Registry.Shared.GetString("DefaultLanguages/SourceLanguage", "en");
+				string right = TELTATRO.CoreKit.Registry.Shared.GetString("DefaultLanguages/TargetLanguage", "ja");
+				Assert.True(CommandRouter.TryInvoke(mdi, null, new ToolsSetupDictionariesCommand()));
+				Assert.StartsWith("There is no dictionary", messages[0]);
+				var manager = new DictionaryManager(left, right);
+				DictionaryDatabaseWrapper made = Assert.Single(manager.Databases);
+				made.Dispose();
+
+				messages.Clear();
+				Assert.True(CommandRouter.TryInvoke(mdi, null, new ToolsSetupDictionariesCommand()));
+				Assert.Contains(left + "_" + right + ".mcddbf", Assert.Single(messages));
+			} finally {
+				UserAgent.Responder = null;
+				mdi.Dispose();
 			}
 		}
 	}

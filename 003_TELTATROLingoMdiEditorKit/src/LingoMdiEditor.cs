@@ -45,7 +45,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 				new ToolsUploadStringsCommand(), new ToolsUploadAllStringsCommand(), null,
 				new ToolsUploadTermbaseTermCommand(), new ToolsQuickAddTermbaseTermsCommand(), new ToolsManageTermbasesCommand(),
 				new ToolsImportTBXCommand(), new ToolsExportTBXCommand(), null,
-				new ToolsImportTMXCommand(), new ToolsExportTMXCommand());
+				new ToolsImportTMXCommand(), new ToolsExportTMXCommand(), null,
+				new TELTATRO.LingoEditorKit.ToolsSetupDictionariesCommand());
 			AddSubmenu(new MenuTranslationMemoryCommand(), new ToolsPickProviderCommand(), new ToolsInstallDatabaseCommand(),
 				new ToolsUpdateDatabaseCommand(), new EditDatabaseCommand(), null,
 				new ToolsSuggestStringsCommand(), new ToolsVerifyStringsCommand(), new ToolsSuggestProjectStringsCommand(), new ToolsUploadProjectStringsCommand());
@@ -193,7 +194,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnProjectPropertiesCommand(cc);
 			if (cc.Command is FileOpenThisFileCommand)
 				return OnFileOpenThisFileCommand(cc);
-			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc) || PaneViewController.OnCommand(cc))
+			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc) || OnPaneCommand(cc))
 				return true;
 			return base.OnCommand(cc);
 		}
