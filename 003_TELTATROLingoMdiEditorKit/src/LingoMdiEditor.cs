@@ -45,7 +45,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 				new ToolsUploadStringsCommand(), new ToolsUploadAllStringsCommand(), null,
 				new ToolsUploadTermbaseTermCommand(), new ToolsQuickAddTermbaseTermsCommand(), new ToolsManageTermbasesCommand(),
 				new ToolsImportTBXCommand(), new ToolsExportTBXCommand(), null,
-				new ToolsImportTMXCommand(), new ToolsExportTMXCommand());
+				new ToolsImportTMXCommand(), new ToolsExportTMXCommand(), null,
+				new TELTATRO.LingoEditorKit.ToolsSetupDictionariesCommand());
 			AddSubmenu(new MenuTranslationMemoryCommand(), new ToolsPickProviderCommand(), new ToolsInstallDatabaseCommand(),
 				new ToolsUpdateDatabaseCommand(), new EditDatabaseCommand(), null,
 				new ToolsSuggestStringsCommand(), new ToolsVerifyStringsCommand(), new ToolsSuggestProjectStringsCommand(), new ToolsUploadProjectStringsCommand());
@@ -195,7 +196,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnFileOpenThisFileCommand(cc);
 			if (OnProjectCommand(cc))
 				return true;
-			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc))
+			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc) || OnPaneCommand(cc))
 				return true;
 			return base.OnCommand(cc);
 		}

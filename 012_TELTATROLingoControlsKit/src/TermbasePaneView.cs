@@ -439,6 +439,44 @@ namespace TELTATRO.LingoControlsKit
 
 		#region Event Handlers
 
+		public override bool OnCommand(CommandContext cc)
+		{
+			if (cc.Command is ViewRefreshCommand)
+				return OnViewRefreshCommand(cc);
+			if (cc.Command is EditRetrieveTermbaseTermCommand)
+				return OnEditRetrieveTermbaseTermCommand(cc);
+			return base.OnCommand(cc);
+		}
+
+		/// <summary>
+		/// Puts the term of the selected row in place of its phrase, as a double-click does.
+		/// </summary>
+		bool OnEditRetrieveTermbaseTermCommand(CommandContext cc)
+		{
+			int row = mTable.CurrentCell == null ? -1 : mTable.CurrentCell.RowIndex;
+			if (cc.InUpdate)
+			{
+				cc.Enabled = mLastView != null && this[row] != null;
+				return true;
+			}
+			mTable_CellDoubleClick(mTable, new DataGridViewCellEventArgs(0, row));
+			return true;
+		}
+
+		/// <summary>
+		/// Looks the selected text up again, as after terms were added to a termbase.
+		/// </summary>
+		bool OnViewRefreshCommand(CommandContext cc)
+		{
+			if (cc.InUpdate)
+			{
+				cc.Enabled = mLastView != null && TermbaseManager != null;
+				return true;
+			}
+			LoadData();
+			return true;
+		}
+
 		private void mTable_SelectionChanged(object sender, EventArgs e)
 		{
 			if (mInLoading > 0) return;
