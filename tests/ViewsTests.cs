@@ -6,6 +6,9 @@ using System.Xml;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.LingoEditorKit;
+using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.XmlKit;
 using Xunit;
@@ -54,6 +57,69 @@ namespace Tests {
 			Assert.True(data.All(d => d.SourceNode == null));
 			SegmentDatum.GetSegmentData(xpath, nsmgr, source.DocumentElement, source.DocumentElement).ToList();
 			Assert.False(SegmentDatum.IsMisaligned);
+		}
+	}
+
+	/// <summary>The Correction Editor and the report viewer, opened from the main window of a project.</summary>
+	[Collection("UI")]
+	public class ViewerTests : IDisposable {
+		readonly string mDir = Path.Combine(Path.GetTempPath(), "viewstest" + Guid.NewGuid().ToString("N"));
+		string mSaid;
+
+		public ViewerTests() {
+			Directory.CreateDirectory(Path.Combine(mDir, "Source"));
+			Directory.CreateDirectory(Path.Combine(mDir, "Target"));
+			UserAgent.Responder = (m, b) => { mSaid = m; return DialogResult.OK; };
+		}
+
+		public void Dispose() {
+			UserAgent.Responder = null;
+			Directory.Delete(mDir, true);
+		}
+
+		string Write(string name, string text) {
+			string path = Path.Combine(mDir, name);
+			File.WriteAllText(path, text);
+			return path;
+		}
+
+		/// <summary>A main window holding a project (en to de) of the files named, each in Source and in Target.</summary>
+		LingoMdiEditor OpenProject(params string[] names) {
+			Write("P.liproj", "<LingoProject xml:lang='de' SourceLanguage='en'>" + string.Concat(names.Select(n =>
+				"<ProjectFile Source='Source/" + n + "' Target='Target/" + n + "' segmentCount='1'/>")) + "</LingoProject>");
+			var main = new LingoMdiEditor();
+			var form = new Form { Width = 900, Height = 700 };
+			main.Dock = DockStyle.Fill;
+			form.Controls.Add(main);
+			form.Show();
+			main.OpenEditorForUrl(new Url(Path.Combine(mDir, "P.liproj")));
+			return main;
+		}
+
+		[Fact]
+		public void CorrectionEditorSavesTheFixedSourceAndCopiesItSegmentedToTheTarget() {
+			string source = Write("Source/topic.htm", "<html><body><p>One. Two.</body></html>");
+			LingoMdiEditor main = OpenProject("topic.htm");
+			try {
+				main.OpenEditorForUrl(new Url(source) { OpenAs = "fixxml" });
+				var editor = main.ContainedEditors.OfType<LingoTextEditor>().Single();
+				Assert.Equal("<html><body><p>One. Two.</body></html>", editor.TextBox.Text);
+
+				// Broken XML is not copied.
+				Assert.False(CommandRouter.TryInvoke(editor, editor, new FileCopyCorrectedToTargetCommand()));
+				Assert.False(File.Exists(Path.Combine(mDir, "Target/topic.htm")));
+
+				editor.TextBox.Text = "<html><body><p>One. Two.</p></body></html>";
+				Assert.True(CommandRouter.TryInvoke(editor, editor, new FileSaveCommand()));
+				Assert.Equal(editor.TextBox.Text, File.ReadAllText(source));
+				Assert.Contains("reopening it from the file list", mSaid);
+				var target = new XmlDocument();
+				target.Load(Path.Combine(mDir, "Target/topic.htm"));
+				Assert.Equal("de", target.DocumentElement.GetAttribute("xml:lang"));
+				Assert.Equal(new[] { "One.", "Two." }, target.GetElementsByTagName("segment", XmlDocumentWrapper.MadCapURI).Cast<XmlNode>().Select(n => n.InnerText));
+			} finally {
+				main.FindForm().Dispose();
+			}
 		}
 	}
 }

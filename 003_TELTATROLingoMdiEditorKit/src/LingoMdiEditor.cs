@@ -85,7 +85,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 
 		/// <summary>The editor of a project's file or a database, from the editors' own factories; null when none opens it.</summary>
 		Editor CreateFileEditor(IUrl url) {
-			return null;
+			return CreateViewerEditor(url);
 		}
 
 		Editor CreateProjectEditor(IUrl url) {

@@ -46,11 +46,8 @@ namespace TELTATRO.XmlKit {
 			doc.Save(path);
 		}
 
-		/// <summary>Saves the document as XHTML: UTF-8, with its root in the XHTML namespace where it has none.</summary>
+		/// <summary>Saves the document as XHTML: UTF-8, its namespaces as they are (a topic's XPath names no namespace).</summary>
 		public static void SaveAsXhtml(XmlDocument doc, IUrl url) {
-			if (doc.DocumentElement != null && string.IsNullOrEmpty(doc.DocumentElement.NamespaceURI)
-				&& doc.DocumentElement.GetAttribute("xmlns") == string.Empty)
-				doc.DocumentElement.SetAttribute("xmlns", XhtmlURI);
 			string path = url.ToFileSystemPath();
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			XmlWriterSettings settings = new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true };
