@@ -194,7 +194,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnProjectPropertiesCommand(cc);
 			if (cc.Command is FileOpenThisFileCommand)
 				return OnFileOpenThisFileCommand(cc);
-			if (OnProjectCommand(cc))
+			if (OnProjectCommand(cc) || OnViewsCommand(cc))
 				return true;
 			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc) || OnPaneCommand(cc))
 				return true;

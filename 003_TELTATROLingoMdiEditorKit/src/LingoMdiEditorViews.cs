@@ -1,6 +1,7 @@
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoEditorKit;
+using TELTATRO.LingoMdiEditorApi;
 
 namespace TELTATRO.LingoMdiEditorKit {
 	public partial class LingoMdiEditor {
@@ -24,6 +25,24 @@ namespace TELTATRO.LingoMdiEditorKit {
 				viewer.Open(url);
 			}
 			return viewer;
+		}
+
+		bool OnViewsCommand(CommandContext cc) {
+			if (cc.Command is ViewOpenIndexEditorCommand)
+				return OnViewOpenKeywordEditorCommand(cc, mProject == null ? null : mProject.IndexMapUrl);
+			if (cc.Command is ViewOpenConceptEditorCommand)
+				return OnViewOpenKeywordEditorCommand(cc, mProject == null ? null : mProject.ConceptMapUrl);
+			return false;
+		}
+
+		/// <summary>Opens the editor of the project's index or concept keywords, once the project has them.</summary>
+		bool OnViewOpenKeywordEditorCommand(CommandContext cc, IUrl map) {
+			if (cc.InUpdate) {
+				cc.Enabled = map != null && map.DoesFileExist();
+				return true;
+			}
+			OpenEditorForUrl(map);
+			return true;
 		}
 	}
 }
