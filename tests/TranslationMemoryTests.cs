@@ -9,6 +9,7 @@ using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
+using TELTATRO.LingoProjectKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.TextUtilitiesKit;
 using Xunit;
@@ -197,6 +198,41 @@ namespace Tests {
 			Assert.Equal("Zwo", tm.Suggest("en", T("Two"), "de")[0].TargetSegment.DisplayString);
 			Assert.Equal("Vier", tm.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);
 			Assert.Empty(tm.Suggest("en", T("One"), "de"));
+		}
+
+		/// <summary>A project whose two targets are XLIFF files, each unit's target given (null: not translated yet).</summary>
+		LingoProject Project(params string[][] files) {
+			string dir = Path.Combine(mDir, "P.lingo");
+			Directory.CreateDirectory(Path.Combine(dir, "Target"));
+			string list = "";
+			for (int f = 0; f < files.Length; f++) {
+				string units = "";
+				for (int i = 0; i + 1 < files[f].Length; i += 2)
+					units += string.Format("<trans-unit id=\"{0}\"><source>{1}</source>{2}</trans-unit>", i, files[f][i], files[f][i + 1] == null ? "" : "<target>" + files[f][i + 1] + "</target>");
+				File.WriteAllText(Path.Combine(dir, "Target", "f" + f + ".txt.xlf"), "<xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\"><file original=\"f.txt\" source-language=\"en\" target-language=\"de\" datatype=\"plaintext\"><body>" + units + "</body></file></xliff>");
+				list += string.Format("<ProjectFile Source='Source/f{0}.txt' Target='Target/f{0}.txt.xlf' segmentCount='1'/>", f);
+			}
+			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" + list + "</LingoProject>");
+			return LingoProject.Create(new Url(Path.Combine(dir, "P.liproj")));
+		}
+
+		[Fact]
+		public void ProjectOrChosenFilesUploadTheirTranslatedPairs() {
+			var tm = Memory("project");
+			LingoProject project = Project(
+				new[] { "Open the <g id=\"1\">file</g>.", "Öffnen Sie die <g id=\"1\">Datei</g>.", "Not yet.", null, "Same", "Same" },
+				new[] { "Close it.", "Schließen Sie es." });
+			var chosen = new SelectionUploadController(project, tm, new[] { project.CollectFiles().Last() });
+			chosen.Process();
+			Assert.Equal(1, chosen.UploadedTranslations);
+			Assert.Empty(tm.Suggest("en", T("Open the <g id=\"1\">file</g>."), "de"));
+
+			var all = new SelectionUploadController(project, tm, null);
+			all.Process();
+			Assert.Equal(1, all.UploadedTranslations);
+			Assert.Equal("Öffnen Sie die <g id=\"1\">Datei</g>.", tm.Suggest("en", T("Open the <g id=\"1\">file</g>."), "de")[0].TargetSegment.XliffString);
+			Assert.Empty(tm.Suggest("en", T("Not yet."), "de"));
+			Assert.Empty(tm.Suggest("en", T("Same"), "de"));
 		}
 
 		[Fact]

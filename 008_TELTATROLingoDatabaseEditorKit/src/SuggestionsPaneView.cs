@@ -14,6 +14,7 @@ using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoTermbaseKit;
 using TELTATRO.TextUtilitiesKit;
+using TELTATRO.LingoEditorKit;
 using System.Drawing;
 
 namespace TELTATRO.LingoDatabaseEditorKit

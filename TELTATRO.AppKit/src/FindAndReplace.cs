@@ -67,4 +67,9 @@ namespace TELTATRO.AppKit {
 	public interface IUIUpdateConsumer {
 		void InitiateUpdate();
 	}
+
+	/// <summary>A pane asked before a contained editor closes; false keeps the editor open.</summary>
+	public interface IEditorWillCloseConsumer {
+		bool EditorWillClose(Editor ed);
+	}
 }

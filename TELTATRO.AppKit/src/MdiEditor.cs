@@ -262,6 +262,9 @@ namespace TELTATRO.AppKit {
 			TabPage page = mDocuments.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Tag == editor);
 			if (page == null)
 				return true;
+			foreach (Pane pane in mPaneDock.Panes)
+				if (pane.View is IEditorWillCloseConsumer && !((IEditorWillCloseConsumer)pane.View).EditorWillClose(editor))
+					return false;
 			if (!editor.PerformClose())
 				return false;
 			mDocuments.TabPages.Remove(page);

@@ -20,7 +20,7 @@ namespace TELTATRO.XmlKit {
 	}
 
 	/// <summary>The languages the program knows, by their xml:lang codes ("en", "de-DE").</summary>
-	public class XmlLanguageManager {
+	public class XmlLanguageManager : IEnumerable<XmlLanguage> {
 		static readonly XmlLanguageManager sShared = new XmlLanguageManager();
 		List<XmlLanguage> mLanguages;
 
@@ -38,6 +38,14 @@ namespace TELTATRO.XmlKit {
 						.OrderBy(l => l.Language, StringComparer.OrdinalIgnoreCase).ToList();
 				return mLanguages;
 			}
+		}
+
+		public IEnumerator<XmlLanguage> GetEnumerator() {
+			return Languages.GetEnumerator();
+		}
+
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
+			return GetEnumerator();
 		}
 
 		static CultureInfo Find(string code) {
