@@ -4,7 +4,6 @@ using System.Xml;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
-using TELTATRO.CoreKit.Configuration;
 using TELTATRO.GridViewEditorKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoTranslationDictionaryKit;

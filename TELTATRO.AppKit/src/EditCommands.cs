@@ -21,6 +21,12 @@ namespace TELTATRO.AppKit {
 	}
 
 	[EditCommandGroup]
+	public class EditNewCommand : Command {
+		public override string MenuTitle { get { return "&New"; } }
+		public override string ToolTipText { get { return "Add a new entry"; } }
+	}
+
+	[EditCommandGroup]
 	public class EditDeleteCommand : Command {
 		public override string MenuTitle { get { return "&Delete"; } }
 		public override Keys ShortcutKeys { get { return Keys.Delete; } }

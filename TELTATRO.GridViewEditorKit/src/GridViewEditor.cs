@@ -429,6 +429,8 @@ namespace TELTATRO.GridViewEditorKit {
 			}
 			if (cc.Command is FileReloadCommand)
 				return OnFileReloadCommand(cc);
+			if (cc.Command is ViewSearchFilterCommand)
+				return OnViewSearchFilterCommand(cc);
 			if (cc.Command is ViewToggleShowInfoBarCommand) {
 				if (cc.InUpdate)
 					cc.Checked = EnableInfoBar;
@@ -504,6 +506,39 @@ namespace TELTATRO.GridViewEditorKit {
 
 		/// <summary>Fills the document from the editor's database; an editor without one has nothing to search.</summary>
 		protected virtual void Search() {
+		}
+
+		/// <summary>Searches the database again and loads the rows found.</summary>
+		public virtual void SearchAndLoad() {
+			++Loading;
+			try {
+				Search();
+				Rows.Clear();
+				if (GridView != null)
+					GridView.Rows.Clear();
+				LoadData();
+			} finally {
+				--Loading;
+			}
+			Modified = 0;
+		}
+
+		/// <summary>The search text, kept in the editor's settings as "Filter"; true when a new one was searched for.</summary>
+		protected virtual bool OnViewSearchFilterCommand(CommandContext cc) {
+			string filter = Registry.GetString("Filter", "*");
+			if (cc.InUpdate) {
+				cc.Enabled = DatabaseWrapper != null;
+				cc.Value = filter;
+				return true;
+			}
+			string text = cc.Argument as string;
+			if (string.IsNullOrEmpty(text))
+				text = "*";
+			if (text == filter)
+				return false;
+			Registry.Set("Filter", text);
+			SearchAndLoad();
+			return true;
 		}
 
 		/// <summary>Finds in a file opened for searching; the grid's hits go to its FindResults.</summary>

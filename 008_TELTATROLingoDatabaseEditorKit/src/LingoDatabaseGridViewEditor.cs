@@ -1,0 +1,226 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.GridViewEditorKit;
+
+namespace TELTATRO.LingoDatabaseEditorKit
+{
+	/// <summary>
+	/// The grid of a database editor's entries: each element under RootDataElement of the last
+	/// search is a row. Edits, new and deleted entries change that document; saving uploads it.
+	/// </summary>
+	public abstract class LingoDatabaseGridViewEditor : GridViewEditor
+	{
+		public bool CanDelete { get; set; }
+		public bool CanPaste { get; set; }
+		/// <summary>Deleted entries are marked Deleted="true" for the upload instead of being dropped from the document.</summary>
+		public bool MarkDeleted { get; set; }
+		public bool HideExtension { get; set; }
+
+		/// <summary>The database editor that shows this grid on its page.</summary>
+		public Editor ParentEditor { get; set; }
+
+		protected abstract IDatabaseWrapper CreateDatabaseWrapper();
+
+		/// <summary>The XML of a new entry; null when the database takes none.</summary>
+		public virtual string CreateNewItemSource()
+		{
+			return null;
+		}
+
+		/// <summary>The element whose children are the rows.</summary>
+		public virtual XmlNode RootDataElement
+		{
+			get { return DatabaseDocument == null ? null : DatabaseDocument.DocumentElement; }
+		}
+
+		/// <summary>True when the column is kept in a child element of the row's node rather than in an attribute.</summary>
+		public virtual bool IsChildNodeAttribute(XmlNode root, string attribute)
+		{
+			return root != null && root[attribute] != null;
+		}
+
+		public override void Init()
+		{
+			base.Init();
+			GridView.Editor = this;
+			GridView.AllowUserToAddRows = false;
+			GridView.CellEndEdit += GridView_CellEndEdit;
+		}
+
+		protected override void OnOpened()
+		{
+			DatabaseWrapper = CreateDatabaseWrapper();
+			DatabaseWrapper.ExecContext = ExecContext;
+			DatabaseWrapper.ComputeFullCount = true;
+			DatabaseWrapper.Connect();
+			SearchAndLoad();
+			base.OnOpened();
+		}
+
+		protected override void Search()
+		{
+			DatabaseDocument = DatabaseWrapper == null ? null : DatabaseWrapper.Search(Registry.GetString("Filter", "*"));
+			SearchResultCount = DatabaseWrapper == null ? 0 : DatabaseWrapper.LastFullCount;
+		}
+
+		protected override void LoadData()
+		{
+			if (RootDataElement != null)
+				LoadData(RootDataElement);
+		}
+
+		protected virtual void LoadData(XmlNode root)
+		{
+			GridView.DisableOperations++;
+			try
+			{
+				foreach (XmlElement node in root.ChildNodes.OfType<XmlElement>().ToList())
+				{
+					if (node.GetAttribute("Deleted") == "true")
+						continue;
+					Rows.Add(node);
+					LoadNode(node, SpawnNewRow());
+				}
+			}
+			finally
+			{
+				GridView.DisableOperations--;
+			}
+		}
+
+		/// <summary>A blank last column that takes the spare width.</summary>
+		public void LoadFillerColumn(GridViewPaneView view)
+		{
+			view.Columns.Add(new DataGridViewTextBoxColumn { Name = "Filler", HeaderText = "", ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill });
+		}
+
+		protected override object SetRowColumn(int index, string attribute, PropertyPath rootpath, object value)
+		{
+			XmlNode node = GetNodeAt(index) as XmlNode;
+			if (node != null)
+				SetColumn(node, attribute, Convert.ToString(value));
+			GridView[attribute, index].Value = node == null ? value : GetDisplayColumn(node, attribute);
+			return GridView[attribute, index].Value;
+		}
+
+		protected override object GetRowColumn(int index, string attribute, PropertyPath rootpath)
+		{
+			XmlNode node = GetNodeAt(index) as XmlNode;
+			return node == null ? base.GetRowColumn(index, attribute, rootpath) : GetColumn(node, attribute);
+		}
+
+		/// <summary>A value typed into a cell is set as an undoable change of its entry.</summary>
+		void GridView_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+		{
+			if (Loading > 0 || e.RowIndex < 0)
+				return;
+			string column = GridView.Columns[e.ColumnIndex].Name;
+			object value = GridView[e.ColumnIndex, e.RowIndex].Value;
+			XmlNode node = GetNodeAt(e.RowIndex) as XmlNode;
+			if (node != null && Equals(Convert.ToString(GetDisplayColumn(node, column)), Convert.ToString(value)))
+				return;
+			GridView.RunSetOperation(e.RowIndex, column, value);
+		}
+
+		public override bool OnCommand(CommandContext cc)
+		{
+			if (cc.Command is EditNewCommand)
+				return OnEditNewCommand(cc);
+			if (cc.Command is EditDeleteCommand)
+				return OnEditDeleteCommand(cc);
+			if (cc.Command is TELTATRO.FileBrowserKit.EditPropertiesCommand)
+				return OnEditPropertiesCommand(cc);
+			if (cc.Command is FileCloseCommand)
+				return OnFileCloseCommand(cc);
+			return base.OnCommand(cc);
+		}
+
+		protected virtual bool OnEditNewCommand(CommandContext cc)
+		{
+			string source = CreateNewItemSource();
+			if (cc.InUpdate)
+			{
+				cc.Enabled = source != null && RootDataElement != null;
+				return true;
+			}
+			XmlDocumentFragment fragment = DatabaseDocument.CreateDocumentFragment();
+			fragment.InnerXml = source;
+			XmlNode node = RootDataElement.AppendChild(fragment.FirstChild);
+			GridView.DisableOperations++;
+			try
+			{
+				Rows.Add(node);
+				LoadNode(node, SpawnNewRow());
+			}
+			finally
+			{
+				GridView.DisableOperations--;
+			}
+			Modified++;
+			GridView.ClearSelection();
+			GridView.Rows[GridView.RowCount - 1].Selected = true;
+			return true;
+		}
+
+		protected virtual bool OnEditDeleteCommand(CommandContext cc)
+		{
+			if (cc.InUpdate)
+			{
+				cc.Enabled = CanDelete && GridView.SelectedRows.Count > 0;
+				return true;
+			}
+			foreach (DataGridViewRow row in GridView.SelectedRows.Cast<DataGridViewRow>().OrderByDescending(r => r.Index).ToList())
+			{
+				XmlElement node = GetNodeAt(row.Index) as XmlElement;
+				if (node == null)
+					continue;
+				if (MarkDeleted)
+					node.SetAttribute("Deleted", "true");
+				else
+					node.ParentNode.RemoveChild(node);
+				Rows.Remove(node);
+				GridView.Rows.Remove(row);
+			}
+			Modified++;
+			return true;
+		}
+
+		protected virtual bool OnEditPropertiesCommand(CommandContext cc)
+		{
+			return false;
+		}
+
+		protected virtual bool OnFileCloseCommand(CommandContext cc)
+		{
+			return false;
+		}
+
+		/// <summary>Uploads the changed document to the database, then searches again.</summary>
+		public override bool SaveTo(IUrl url)
+		{
+			if (DatabaseWrapper == null || DatabaseDocument == null)
+				return false;
+			DatabaseWrapper.Upload(DatabaseDocument);
+			return true;
+		}
+
+		/// <summary>The database editor saved through this grid: the rows are read back from the database.</summary>
+		public void OnParentSaved()
+		{
+			SearchAndLoad();
+			OperationManager.Clear();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && DatabaseWrapper != null)
+				DatabaseWrapper.Dispose();
+			base.Dispose(disposing);
+		}
+	}
+}
