@@ -15,6 +15,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 	public partial class LingoMdiEditor {
 		const string TranslationMemoryKey = "TranslationMemory";
 		const string TranslationMemoryFilter = "Translation memories (*.lidb)|*.lidb|All files (*.*)|*.*";
+		const string TmxFilter = "TMX files (*.tmx)|*.tmx|All files (*.*)|*.*";
 		LingoTranslationMemoryController mTranslationMemory;
 		bool mTranslationMemoryDeclined;
 
@@ -61,7 +62,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 		}
 
 		string AskFile(FileDialog dialog, string title) {
-			dialog.Filter = TranslationMemoryFilter;
+			if (string.IsNullOrEmpty(dialog.Filter))
+				dialog.Filter = TranslationMemoryFilter;
 			dialog.Title = title;
 			using (dialog)
 				return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.FileName : null;
@@ -108,11 +110,11 @@ namespace TELTATRO.LingoMdiEditorKit {
 			else if (c is ToolsUpdateDatabaseCommand)
 				UpdateTranslationMemorySchema();
 			else if (c is ToolsImportTMXCommand) {
-				string path = AskFile(new OpenFileDialog { CheckFileExists = true, Filter = "" }, "Import TMX");
+				string path = AskFile(new OpenFileDialog { CheckFileExists = true, Filter = TmxFilter }, "Import TMX");
 				if (path != null)
 					ReportTmx(mTranslationMemory.ImportTmx(new Url(path)), "Imported {0} translation units from {1}.", path);
 			} else {
-				string path = AskFile(new SaveFileDialog { DefaultExt = "tmx", FileName = mTranslationMemory.DatabaseName + ".tmx" }, "Export to TMX");
+				string path = AskFile(new SaveFileDialog { DefaultExt = "tmx", Filter = TmxFilter, FileName = mTranslationMemory.DatabaseName + ".tmx" }, "Export to TMX");
 				if (path != null)
 					ReportTmx(mTranslationMemory.ExportTmx(new Url(path)), "Exported {0} translation units to {1}.", path);
 			}

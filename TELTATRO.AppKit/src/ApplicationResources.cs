@@ -12,6 +12,10 @@ namespace TELTATRO.AppKit {
 	public class ApplicationResources {
 		public static ApplicationResources Shared { get; } = new ApplicationResources();
 
+		public ExternalImageManager ExternalImageManager {
+			get { return ExternalImageManager.Shared; }
+		}
+
 		public string GetPath(Type anchor, string name) {
 			return new Url("resources:" + anchor.Namespace + "/" + name).ToFileSystemPath();
 		}

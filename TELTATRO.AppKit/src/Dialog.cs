@@ -248,6 +248,17 @@ namespace TELTATRO.AppKit {
 
 		#region Overridables
 
+		/// <summary>Shows the value of a property in the page's control named after its path ("sync_" and the path's parts joined by '_').</summary>
+		public void SetPath(PropertyPath path, object val) {
+			OnSetPath(path, val);
+		}
+
+		protected virtual void OnSetPath(PropertyPath path, object val) {
+			Control[] found = Controls.Find("sync_" + path.ToString().Replace('/', '_'), true);
+			if (found.Length > 0)
+				found[0].Text = val == null ? string.Empty : val.ToString();
+		}
+
 		protected virtual bool OnControlClicked(Control c) {
 			return false;
 		}

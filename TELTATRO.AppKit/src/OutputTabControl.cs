@@ -142,5 +142,11 @@ namespace TELTATRO.AppKit {
 				return null;
 			}
 		}
+
+		/// <summary>The small image of a file type, by the url's extension.</summary>
+		public System.Drawing.Image GetSmallImageForExtension(IUrl url) {
+			string extension = url == null ? null : Path.GetExtension(url.Name).TrimStart('.').ToLowerInvariant();
+			return string.IsNullOrEmpty(extension) ? null : GetImage(new Url("resources:Images/Extensions/" + extension + ".png"));
+		}
 	}
 }

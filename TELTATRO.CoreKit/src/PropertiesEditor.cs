@@ -15,6 +15,7 @@ namespace TELTATRO.CoreKit {
 	/// </summary>
 	public class PropertiesEditor : Editor {
 		public const string SyncPrefix = "sync_prop_";
+		public const string SyncAttributePrefix = "sync_attribute_";
 
 		ToolStrip mToolStrip = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
 		PropertiesDialog mPropertiesDialog;
@@ -39,6 +40,11 @@ namespace TELTATRO.CoreKit {
 		public bool CanSave { get; set; }
 		public bool CanSaveAs { get; set; }
 		public bool CanSaveTo { get; set; }
+		public bool CanAutoReload { get; set; }
+
+		/// <summary>The images of the editor's window tab and of its file type.</summary>
+		public System.Drawing.Image SmallImage { get; set; }
+		public System.Drawing.Image SmallTypeImage { get; set; }
 
 		/// <summary>Set when a close was asked for but did not happen.</summary>
 		public bool Aborted { get; set; }
@@ -131,12 +137,39 @@ namespace TELTATRO.CoreKit {
 					cc.Enabled = CanSave && Modified != 0;
 					return true;
 				}
-				Document.Save(CurrentUrl);
+				if (!SaveTo(CurrentUrl)) {
+					cc.Failed = true;
+					return true;
+				}
 				Modified = 0;
 				OnSaved();
 				return true;
 			}
+			IResponder page = mPropertiesDialog.CurrentPage as IResponder;
+			if (page != null && page.OnCommand(cc))
+				return true;
 			return base.OnCommand(cc);
+		}
+
+		/// <summary>Writes the document to the url; false when it was not written.</summary>
+		public virtual bool SaveTo(IUrl url) {
+			Document.Save(url);
+			return true;
+		}
+
+		/// <summary>True when there are changes not saved yet.</summary>
+		public bool HasChangesToSave() {
+			return Modified != 0;
+		}
+
+		/// <summary>True when the editor opens files asked to be opened as that kind.</summary>
+		public virtual bool Opens(string openAs) {
+			return false;
+		}
+
+		/// <summary>The file's own properties; an editor that shows none leaves the command to others.</summary>
+		protected virtual bool OnFilePropertiesCommand(CommandContext cc) {
+			return false;
 		}
 
 		#endregion
@@ -209,27 +242,35 @@ namespace TELTATRO.CoreKit {
 			return tab == null ? null : tab.Controls.OfType<Dialog>().FirstOrDefault();
 		}
 
+		/// <summary>The page shown.</summary>
+		public Dialog CurrentPage {
+			get { return mTabs.SelectedTab == null ? null : mTabs.SelectedTab.Controls.OfType<Dialog>().FirstOrDefault(); }
+		}
+
 		public void ShowPage(string name) {
 			TabPage tab = mTabs.TabPages.Cast<TabPage>().FirstOrDefault(t => t.Name == name);
 			if (tab != null)
 				mTabs.SelectedTab = tab;
 		}
 
-		/// <summary>Fills the "sync_prop_X" controls of the pages from the editor's properties.</summary>
+		/// <summary>Fills the "sync_prop_X" (and "sync_attribute_X") controls of the pages from the editor's properties.</summary>
 		public void LoadSyncControls() {
 			foreach (TabPage tab in mTabs.TabPages)
 				foreach (Dialog page in tab.Controls.OfType<Dialog>())
-					LoadSyncControls(page);
+					LoadSyncControls(page, page);
 		}
 
-		void LoadSyncControls(Control parent) {
+		void LoadSyncControls(Dialog page, Control parent) {
 			foreach (Control c in parent.Controls) {
-				if (c.Name != null && c.Name.StartsWith(PropertiesEditor.SyncPrefix)) {
-					object v = mEditor.TryGetProperty(new PropertyPath('/', "prop/" + c.Name.Substring(PropertiesEditor.SyncPrefix.Length)), null);
+				if (c.Name != null && (c.Name.StartsWith(PropertiesEditor.SyncPrefix) || c.Name.StartsWith(PropertiesEditor.SyncAttributePrefix))) {
+					string rest = c.Name.Substring("sync_".Length);
+					int split = rest.IndexOf('_');
+					PropertyPath path = new PropertyPath('/', rest.Substring(0, split) + "/" + rest.Substring(split + 1));
+					object v = mEditor.TryGetProperty(path, null);
 					if (v != null)
-						c.Text = v.ToString();
+						page.SetPath(path, v);
 				}
-				LoadSyncControls(c);
+				LoadSyncControls(page, c);
 			}
 		}
 	}
