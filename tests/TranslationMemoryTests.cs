@@ -9,6 +9,8 @@ using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
+using TELTATRO.LingoDatabaseEditorKit;
+using TELTATRO.GridViewEditorKit;
 using TELTATRO.LingoProjectKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.TextUtilitiesKit;
@@ -233,6 +235,38 @@ namespace Tests {
 			Assert.Equal("Öffnen Sie die <g id=\"1\">Datei</g>.", tm.Suggest("en", T("Open the <g id=\"1\">file</g>."), "de")[0].TargetSegment.XliffString);
 			Assert.Empty(tm.Suggest("en", T("Not yet."), "de"));
 			Assert.Empty(tm.Suggest("en", T("Same"), "de"));
+		}
+
+		[Fact]
+		public void DatabaseEditorSearchesEditsAddsDeletesAndSaves() {
+			var tm = Memory("grid");
+			Upload(tm, OverwriteMode.Default, Pair("One", "Eins", 0), Pair("Two <g id=\"1\">bold</g>", "Zwei <g id=\"1\">fett</g>", 1), Pair("Three", "Drei", 2));
+			using (var grid = new LingoTranslationMemoryDatabaseGridViewEditor()) {
+				grid.Init();
+				grid.Open(tm.ConnectionUrl);
+				Assert.Equal(3, grid.GridView.RowCount);
+				Assert.Equal("Zwei <g id=\"1\">fett</g>", grid.GridView["Translation", 1].Value);
+
+				grid.GridView.RunSetOperation(1, "Translation", "Zwo <g id=\"1\">fett</g>");
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditNewCommand()));
+				grid.GridView.RunSetOperation(3, "Source", "Four");
+				grid.GridView.RunSetOperation(3, "TargetLanguage", "de");
+				grid.GridView.RunSetOperation(3, "Translation", "Vier");
+				grid.GridView.ClearSelection();
+				grid.GridView.Rows[0].Selected = true;
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditDeleteCommand()));
+				Assert.Equal(3, grid.GridView.RowCount);
+				Assert.True(grid.Modified > 0);
+				Assert.True(grid.Save());
+				Assert.Equal(0, grid.Modified);
+
+				Assert.True(CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "F*"));
+				Assert.Equal(new[] { "Four" }, grid.GridView.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
+				CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "*");
+			}
+			Assert.Equal("Zwo <g id=\"1\">fett</g>", tm.Suggest("en", T("Two <g id=\"1\">bold</g>"), "de")[0].TargetSegment.XliffString);
+			Assert.Equal("Vier", tm.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);
+			Assert.Empty(tm.Suggest("en", T("One"), "de"));
 		}
 
 		[Fact]

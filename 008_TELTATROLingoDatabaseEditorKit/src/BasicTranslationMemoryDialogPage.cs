@@ -7,7 +7,7 @@ using TELTATRO.LingoTranslationMemoryInterfaceKit;
 
 namespace TELTATRO.LingoDatabaseEditorKit
 {
-	/// <summary>The "Overview" page of a translation memory: its file, entry count and language pairs.</summary>
+	/// <summary>The "Overview" page of a translation memory (or termbase): its file, entry count and language pairs.</summary>
 	public class BasicTranslationMemoryDialogPage : Dialog
 	{
 		readonly TextBox mOverview = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
@@ -30,16 +30,20 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			LoadOverview();
 		}
 
+		/// <summary>The file and the number of entries of the editor's database, and a memory's language pairs.</summary>
 		void LoadOverview()
 		{
 			LingoDatabaseEditor editor = FindCallerEditor() as LingoDatabaseEditor;
-			LingoTranslationMemoryDatabaseWrapper w = editor == null ? null : editor.DatabaseWrapper as LingoTranslationMemoryDatabaseWrapper;
+			IDatabaseWrapper w = editor == null ? null : editor.DatabaseWrapper;
 			if (w == null)
 				return;
 			w.ComputeFullCount = true;
-			w.Search("*", null, null, 0, 1);
-			mOverview.Text = string.Format("File: {0}\r\nEntries: {1}\r\nLanguage pairs: {2}", w.SourceUrl.ToUIString(), w.LastFullCount,
-				string.Join(", ", w.GetLanguagePairs().Select(p => p.ToString())));
+			w.Search("*");
+			string text = string.Format("File: {0}\r\nEntries: {1}", w.SourceUrl.ToUIString(), w.LastFullCount);
+			LingoTranslationMemoryDatabaseWrapper tm = w as LingoTranslationMemoryDatabaseWrapper;
+			if (tm != null)
+				text += "\r\nLanguage pairs: " + string.Join(", ", tm.GetLanguagePairs().Select(p => p.ToString()));
+			mOverview.Text = text;
 		}
 	}
 }

@@ -10,6 +10,7 @@ using TELTATRO.TextUtilitiesKit;
 using TELTATRO.GridViewEditorKit;
 using TELTATRO.AppKit;
 using TELTATRO.LingoTranslationDictionaryKit;
+using TELTATRO.LingoEditorKit;
 
 namespace TELTATRO.LingoDatabaseEditorKit
 {

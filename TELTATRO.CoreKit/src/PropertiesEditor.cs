@@ -41,6 +41,11 @@ namespace TELTATRO.CoreKit {
 		public bool CanSaveAs { get; set; }
 		public bool CanSaveTo { get; set; }
 		public bool CanAutoReload { get; set; }
+		public bool EnableInfoBar { get; set; }
+
+		public virtual bool CanUseMenuStrip {
+			get { return false; }
+		}
 
 		/// <summary>The images of the editor's window tab and of its file type.</summary>
 		public System.Drawing.Image SmallImage { get; set; }
@@ -212,6 +217,10 @@ namespace TELTATRO.CoreKit {
 
 		public Control Host {
 			get { return mTabs; }
+		}
+
+		public void AddPage(Dialog page, string name) {
+			AddPage(page, name, name);
 		}
 
 		public void AddPage(Dialog page, string name, string title) {
