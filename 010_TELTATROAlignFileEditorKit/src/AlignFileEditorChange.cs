@@ -169,15 +169,13 @@ namespace TELTATRO.AlignFileEditorKit
 				int col = cell1.ColumnIndex;
 				System.Diagnostics.Debug.Assert(col == cell2.ColumnIndex);
 
-				DataGridViewTextBoxCell tempCell = new DataGridViewTextBoxCell();
-				DataGridViewRow row1 = cell1.OwningRow;
-				DataGridViewRow row2 = cell2.OwningRow;
-
-				// A placeholder cell goes in first so that cell1 is detached from row1 before
-				// being placed in row2; a cell cannot belong to two rows at once.
-				row1.Cells[col] = tempCell;
-				row2.Cells[col] = cell1;
-				row1.Cells[col] = cell2;
+				// The cells' contents change places, not the cells: Mono's row.Cells["Name"] fails
+				// on a row whose cell was moved in from another row.
+				object value = cell1.Value, tag = cell1.Tag;
+				cell1.Value = cell2.Value;
+				cell1.Tag = cell2.Tag;
+				cell2.Value = value;
+				cell2.Tag = tag;
 			}
 			dgv.Invalidate();
 		}

@@ -56,7 +56,8 @@ namespace TELTATRO.AlignFileEditorKit
 				return;
 			}
 			DataGridViewCell c = GridView[cell.ColumnNumber, cell.RowNumber];
-			ITokenizedString ts = value as ITokenizedString;
+			// Text set in a cell is a segment as well, so an emptied cell still holds an (empty) segment.
+			ITokenizedString ts = value as ITokenizedString ?? (value is string ? new TELTATRO.TextUtilitiesKit.TokenizedString((string)value) : null);
 			c.Tag = ts;
 			c.Value = ts != null ? ts.DisplayString : value;
 		}
@@ -144,7 +145,6 @@ namespace TELTATRO.AlignFileEditorKit
 			if (GridView == null)
 				return;
 			mDeleted.Clear();
-			int most = 0;
 			foreach (var column in CellsToDelete.GroupBy(c => c.ColumnNumber))
 			{
 				var cells = column.OrderByDescending(c => c.RowNumber).ToList();
@@ -158,11 +158,9 @@ namespace TELTATRO.AlignFileEditorKit
 						SetCell(cell, string.Empty);
 					DoShift(1, true);
 				}
-				most = Math.Max(most, cells.Count);
 			}
-			BlankCount = most;
-			if (Manipulator != null)
-				Manipulator.RemoveBlankRows();
+			// Undo adds back as many rows as were removed here.
+			BlankCount = Manipulator != null ? Manipulator.RemoveBlankRows() : 0;
 		}
 
 		public override void Undo()
@@ -250,6 +248,55 @@ namespace TELTATRO.AlignFileEditorKit
 		{
 			foreach (var kv in mBefore)
 				SetCell(kv.Key, kv.Value);
+			GridView.Invalidate();
+		}
+	}
+
+	/// <summary>
+	/// Moves the selected Source and Target cells one row up (direction -1) or down (1): each
+	/// changes places with its neighbour, so a block of cells moves and the cell beside it goes to
+	/// its other end. Undo makes the same exchanges in the reverse order.
+	/// </summary>
+	public class ShiftAlignFileEditorChange : AlignFileEditorChange {
+		readonly List<KeyValuePair<DataGridCell, DataGridCell>> mExchanges = new List<KeyValuePair<DataGridCell, DataGridCell>>();
+		readonly Displayer mDisplayer;
+
+		public ShiftAlignFileEditorChange(DataGridViewSelectedCellCollection cells, int direction, Displayer displayer) {
+			mDisplayer = displayer;
+			var addresses = new List<DataGridCell>();
+			foreach (DataGridViewCell c in cells) {
+				GridView = c.DataGridView as CustomDataGridView;
+				if (c.OwningColumn.Name == "Source" || c.OwningColumn.Name == "Target")
+					addresses.Add(ComputeAddress(c));
+			}
+			// Moving up, the top cell goes first; moving down, the bottom one.
+			var ordered = direction < 0 ? addresses.OrderBy(c => c.RowNumber) : addresses.OrderByDescending(c => c.RowNumber);
+			foreach (DataGridCell cell in ordered)
+				mExchanges.Add(new KeyValuePair<DataGridCell, DataGridCell>(cell, new DataGridCell(cell.RowNumber + direction, cell.ColumnNumber)));
+		}
+
+		void Exchange(KeyValuePair<DataGridCell, DataGridCell> exchange) {
+			object first = GetCell(exchange.Key);
+			object second = GetCell(exchange.Value);
+			Put(exchange.Key, second);
+			Put(exchange.Value, first);
+		}
+
+		void Put(DataGridCell cell, object value) {
+			SetCell(cell, value);
+			if (mDisplayer != null && !(GridView is GridViewPaneView))
+				GridView[cell.ColumnNumber, cell.RowNumber].Value = mDisplayer(value);
+		}
+
+		public override void Do() {
+			foreach (var exchange in mExchanges)
+				Exchange(exchange);
+			GridView.Invalidate();
+		}
+
+		public override void Undo() {
+			for (int i = mExchanges.Count - 1; i >= 0; i--)
+				Exchange(mExchanges[i]);
 			GridView.Invalidate();
 		}
 	}

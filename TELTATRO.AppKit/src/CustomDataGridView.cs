@@ -50,6 +50,41 @@ namespace TELTATRO.AppKit {
 			return new DataGridViewCell[] { cell };
 		}
 
+		readonly HashSet<string> mSearchableColumns = new HashSet<string>();
+
+		/// <summary>Whether Find looks in the column.</summary>
+		public void SetSearchable(DataGridViewColumn column, bool searchable) {
+			if (searchable)
+				mSearchableColumns.Add(column.Name);
+			else
+				mSearchableColumns.Remove(column.Name);
+		}
+
+		/// <summary>A right-aligned column of whole numbers.</summary>
+		public DataGridViewTextBoxColumn AddStandardIntColumn(string name, string headerText, bool readOnly = true) {
+			var column = new DataGridViewTextBoxColumn { Name = name, HeaderText = headerText, ReadOnly = readOnly, ValueType = typeof(int), AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells };
+			column.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
+			Columns.Add(column);
+			return column;
+		}
+
+		/// <summary>An empty last column that takes up the width the others leave.</summary>
+		public DataGridViewTextBoxColumn AddFillerColumn() {
+			var column = new DataGridViewTextBoxColumn { Name = "Filler", HeaderText = string.Empty, ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, SortMode = DataGridViewColumnSortMode.NotSortable };
+			Columns.Add(column);
+			return column;
+		}
+
+		/// <summary>The rows that hold a selected cell, each once, top to bottom.</summary>
+		public IEnumerable<DataGridViewRow> SelectedCellRows {
+			get {
+				var rows = new SortedDictionary<int, DataGridViewRow>();
+				foreach (DataGridViewCell cell in SelectedCells)
+					rows[cell.RowIndex] = cell.OwningRow;
+				return rows.Values;
+			}
+		}
+
 		public bool HasEmptyNote {
 			get { return mEmptyNote != null; }
 		}

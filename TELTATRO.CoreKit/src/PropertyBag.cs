@@ -7,6 +7,9 @@ namespace TELTATRO.CoreKit {
 	/// controls hold.
 	/// </summary>
 	public class PropertyBag : Dictionary<string, object> {
+		public PropertyBag() : this('/') {
+		}
+
 		public PropertyBag(char delimiter) {
 			Delimiter = delimiter;
 		}
@@ -19,6 +22,11 @@ namespace TELTATRO.CoreKit {
 				return TryGetValue(key, out v) ? v : null;
 			}
 			set { base[key] = value; }
+		}
+
+		public object this[PropertyPath path] {
+			get { return this[path.ToString()]; }
+			set { this[path.ToString()] = value; }
 		}
 
 		public string GetString(string key) {
