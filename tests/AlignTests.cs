@@ -111,8 +111,13 @@ namespace Tests {
 			UserAgent.Responder = (m, b) => { warned = m; return DialogResult.OK; };
 			using (var wizard = new NewAlignProjectWizardDialog()) {
 				wizard.Show();
+				// The wizard's buttons are within the dialog.
+				Assert.InRange(wizard.FinishButton.Parent.Right - wizard.FinishButton.Right, 0, wizard.ClientSize.Width);
+				Assert.InRange(wizard.FinishButton.Right, 0, wizard.ClientSize.Width);
 				Dialog page = wizard.CurrentPage;
-				page.Controls["attribute_SourceFile"].Text = en;
+				// Typed a letter at a time, the project's name follows the source's.
+				foreach (char c in en)
+					page.Controls["attribute_SourceFile"].Text += c;
 				((ComboBox)page.Controls["attribute_SourceLanguage"]).SelectedValue = "en";
 				((ComboBox)page.Controls["attribute_TargetLanguage"]).SelectedValue = "en";
 				((Button)wizard.AcceptButton).PerformClick();

@@ -90,9 +90,13 @@ namespace B3.AlignMdiEditorKit {
 		/// <summary>The project is named after the source until another name is given.</summary>
 		protected override void OnUpdateUI(Control c) {
 			base.OnUpdateUI(c);
-			if (c == mSourceFile && mProjectFile.Text.Length == 0 && mSourceFile.Text.Trim().Length > 0)
-				mProjectFile.Text = Path.ChangeExtension(mSourceFile.Text.Trim().TrimEnd(Path.DirectorySeparatorChar), "lialign");
+			if (c != mSourceFile || (mProjectFile.Text.Length > 0 && mProjectFile.Text != mDefaultProjectFile))
+				return;
+			string source = mSourceFile.Text.Trim().TrimEnd(Path.DirectorySeparatorChar);
+			mDefaultProjectFile = source.Length == 0 ? string.Empty : Path.ChangeExtension(source, "lialign");
+			mProjectFile.Text = mDefaultProjectFile;
 		}
+		string mDefaultProjectFile;
 
 		protected override void OnValidateInput(CancelEventArgs e) {
 			base.OnValidateInput(e);

@@ -35,6 +35,8 @@ namespace TELTATRO.AppKit {
 			mHeader.Controls.Add(mIcon);
 			mHeader.Controls.Add(mSubheading);
 			mHeader.Controls.Add(mHeading);
+			// The buttons keep their distance to the right edge of the panel as wide as the dialog.
+			mButtons.Width = ClientSize.Width;
 			int x = ClientSize.Width - 4 * 88;
 			foreach (Button b in new[] { mBack, mNext, mFinish, mCancel }) {
 				b.Location = new Point(x, 10);
