@@ -215,6 +215,7 @@ namespace Tests {
 			AlignFileEditor editor = NewProject();
 			var messages = new List<string>();
 			UserAgent.Responder = (m, b) => { messages.Add(m); return DialogResult.Cancel; };
+			Registry.Shared.Set("TranslationMemory", "");
 			Select(editor, "Source:0");
 			// With no memory and the question cancelled, nothing is uploaded and the user is told where to get one.
 			Assert.False(Run(editor, new ToolsUploadStringsCommand()));

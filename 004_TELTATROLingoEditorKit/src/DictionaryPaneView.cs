@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoProjectKit;
 using TELTATRO.LingoTranslationDictionaryKit;
 
@@ -393,6 +394,46 @@ namespace TELTATRO.LingoEditorKit
     }
     #endregion
     #region Handlers
+
+    public override bool OnCommand(CommandContext cc)
+    {
+      if (cc.Command is ViewRefreshCommand)
+        return OnViewRefreshCommand(cc);
+      if (cc.Command is EditRetrieveDictionaryTermCommand)
+        return OnEditRetrieveDictionaryTermCommand(cc);
+      return base.OnCommand(cc);
+    }
+
+    /// <summary>
+    /// Puts the term of the selected row in place of the current word, as a double-click does.
+    /// </summary>
+    bool OnEditRetrieveDictionaryTermCommand(CommandContext cc)
+    {
+      int row = mTable.CurrentCell == null ? -1 : mTable.CurrentCell.RowIndex;
+      if (cc.InUpdate)
+      {
+        cc.Enabled = mLastView != null && this[row].Length > 0;
+        return true;
+      }
+      mTable_CellDoubleClick(mTable, new DataGridViewCellEventArgs(0, row));
+      return true;
+    }
+
+    /// <summary>
+    /// Builds the dictionary manager again, so dictionaries put in place since are found, and looks
+    /// the current word up once more.
+    /// </summary>
+    bool OnViewRefreshCommand(CommandContext cc)
+    {
+      if (cc.InUpdate)
+      {
+        cc.Enabled = mLastView != null;
+        return true;
+      }
+      mDictionaryManager = null;
+      LoadData();
+      return true;
+    }
 
     void mTable_SelectionChanged(object sender, EventArgs e)
     {
