@@ -50,11 +50,14 @@ namespace TELTATRO.AppKit {
 			return new DataGridViewCell[] { cell };
 		}
 
-		/// <summary>Adds a text column of that name and header whose width the user sets.</summary>
-		public DataGridViewTextBoxColumn AddStandardTextColumn(string name, string header, bool readOnly) {
-			var column = new DataGridViewTextBoxColumn { Name = name, HeaderText = header, ReadOnly = readOnly, AutoSizeMode = DataGridViewAutoSizeColumnMode.NotSet, Resizable = DataGridViewTriState.True };
-			Columns.Add(column);
-			return column;
+		readonly HashSet<string> mSearchableColumns = new HashSet<string>();
+
+		/// <summary>Whether Find looks in the column.</summary>
+		public void SetSearchable(DataGridViewColumn column, bool searchable) {
+			if (searchable)
+				mSearchableColumns.Add(column.Name);
+			else
+				mSearchableColumns.Remove(column.Name);
 		}
 
 		/// <summary>A right-aligned column of whole numbers.</summary>
@@ -65,21 +68,18 @@ namespace TELTATRO.AppKit {
 			return column;
 		}
 
+		/// <summary>Adds a text column of that name and header whose width the user sets.</summary>
+		public DataGridViewTextBoxColumn AddStandardTextColumn(string name, string header, bool readOnly) {
+			var column = new DataGridViewTextBoxColumn { Name = name, HeaderText = header, ReadOnly = readOnly, AutoSizeMode = DataGridViewAutoSizeColumnMode.NotSet, Resizable = DataGridViewTriState.True };
+			Columns.Add(column);
+			return column;
+		}
+
 		/// <summary>Adds a blank last column that takes the spare width, so the others keep their sizes.</summary>
 		public DataGridViewTextBoxColumn AddFillerColumn() {
 			var column = new DataGridViewTextBoxColumn { Name = "Filler", HeaderText = "", ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, Resizable = DataGridViewTriState.False };
 			Columns.Add(column);
 			return column;
-		}
-
-		readonly HashSet<string> mSearchableColumns = new HashSet<string>();
-
-		/// <summary>Whether Find looks in the column.</summary>
-		public void SetSearchable(DataGridViewColumn column, bool searchable) {
-			if (searchable)
-				mSearchableColumns.Add(column.Name);
-			else
-				mSearchableColumns.Remove(column.Name);
 		}
 
 		/// <summary>The rows that hold a selected cell, each once, top to bottom.</summary>
