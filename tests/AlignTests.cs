@@ -104,6 +104,30 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void AFileThatIsNotWellFormedMakesNoProjectAndAChangedAlignmentIsSavedOnlyWhenTheUserSaysSo() {
+			var said = new List<string>();
+			var answer = DialogResult.OK;
+			UserAgent.Responder = (m, b) => { said.Add(m); return answer; };
+			string bad = Write("bad.htm", "<html><body><p>Not closed.</body></html>");
+			Assert.False(CommandRouter.TryInvoke(mMain, mMain, new FileAlignProjectCommand(), Bag(bad, bad, "bad.lialign")));
+			Assert.StartsWith("Unable to create the align project", said.Single());
+			Assert.False(File.Exists(Path.Combine(mDir, "bad.lialign")));
+			Assert.Null(mMain.GetCurrentProject());
+
+			AlignFileEditor editor = NewProject();
+			Select(editor, "Source:0");
+			Assert.True(Run(editor, new EditAlignShiftDownCommand()));
+			answer = DialogResult.Cancel;
+			mMain.CloseCurrentProject();
+			Assert.NotNull(mMain.GetCurrentProject());
+			answer = DialogResult.Yes;
+			mMain.CloseCurrentProject();
+			Assert.Null(mMain.GetCurrentProject());
+			mMain.OpenEditorForUrl(new Url(Path.Combine(mDir, "guide.lialign")));
+			Assert.Equal("Save it.", Column((AlignFileEditor)mMain.FindActiveContainedEditor(), "Source")[0]);
+		}
+
+		[Fact]
 		public void TheWizardTakesTwoFilesTheirLanguagesAndNamesTheProjectAfterTheSource() {
 			string en = Write("a.txt", "Hello.");
 			string fr = Write("b.txt", "Bonjour.");

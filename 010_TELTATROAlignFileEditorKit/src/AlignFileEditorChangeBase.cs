@@ -257,14 +257,17 @@ namespace TELTATRO.AlignFileEditorKit
 	/// changes places with its neighbour, so a block of cells moves and the cell beside it goes to
 	/// its other end. Undo makes the same exchanges in the reverse order.
 	/// </summary>
-	public class ShiftAlignFileEditorChange : AlignFileEditorChange {
+	public class ShiftAlignFileEditorChange : AlignFileEditorChange
+	{
 		readonly List<KeyValuePair<DataGridCell, DataGridCell>> mExchanges = new List<KeyValuePair<DataGridCell, DataGridCell>>();
 		readonly Displayer mDisplayer;
 
-		public ShiftAlignFileEditorChange(DataGridViewSelectedCellCollection cells, int direction, Displayer displayer) {
+		public ShiftAlignFileEditorChange(DataGridViewSelectedCellCollection cells, int direction, Displayer displayer)
+		{
 			mDisplayer = displayer;
 			var addresses = new List<DataGridCell>();
-			foreach (DataGridViewCell c in cells) {
+			foreach (DataGridViewCell c in cells)
+			{
 				GridView = c.DataGridView as CustomDataGridView;
 				if (c.OwningColumn.Name == "Source" || c.OwningColumn.Name == "Target")
 					addresses.Add(ComputeAddress(c));
@@ -275,26 +278,30 @@ namespace TELTATRO.AlignFileEditorKit
 				mExchanges.Add(new KeyValuePair<DataGridCell, DataGridCell>(cell, new DataGridCell(cell.RowNumber + direction, cell.ColumnNumber)));
 		}
 
-		void Exchange(KeyValuePair<DataGridCell, DataGridCell> exchange) {
+		void Exchange(KeyValuePair<DataGridCell, DataGridCell> exchange)
+		{
 			object first = GetCell(exchange.Key);
 			object second = GetCell(exchange.Value);
 			Put(exchange.Key, second);
 			Put(exchange.Value, first);
 		}
 
-		void Put(DataGridCell cell, object value) {
+		void Put(DataGridCell cell, object value)
+		{
 			SetCell(cell, value);
 			if (mDisplayer != null && !(GridView is GridViewPaneView))
 				GridView[cell.ColumnNumber, cell.RowNumber].Value = mDisplayer(value);
 		}
 
-		public override void Do() {
+		public override void Do()
+		{
 			foreach (var exchange in mExchanges)
 				Exchange(exchange);
 			GridView.Invalidate();
 		}
 
-		public override void Undo() {
+		public override void Undo()
+		{
 			for (int i = mExchanges.Count - 1; i >= 0; i--)
 				Exchange(mExchanges[i]);
 			GridView.Invalidate();

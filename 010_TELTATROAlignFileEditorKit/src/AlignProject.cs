@@ -10,10 +10,13 @@ using TELTATRO.CoreKit;
 using TELTATRO.LingoProjectKit;
 using TELTATRO.TextUtilitiesKit;
 
-namespace TELTATRO.AlignFileEditorKit {
+namespace TELTATRO.AlignFileEditorKit
+{
 	/// <summary>A file of an align project in its language.</summary>
-	public class AlignFile {
-		public AlignFile(IUrl url, string language) {
+	public class AlignFile
+	{
+		public AlignFile(IUrl url, string language)
+		{
 			Url = url;
 			Language = language;
 		}
@@ -23,17 +26,20 @@ namespace TELTATRO.AlignFileEditorKit {
 	}
 
 	/// <summary>A source segment, the target segment set beside it, and what an upload made of the pair.</summary>
-	public class AlignSegmentPair {
+	public class AlignSegmentPair
+	{
 		public ITokenizedString Source { get; set; }
 		public ITokenizedString Target { get; set; }
 		public string Status { get; set; }
 	}
 
 	/// <summary>A source file and its translation, with their segments as aligned so far.</summary>
-	public class AlignFilePair {
+	public class AlignFilePair
+	{
 		readonly List<AlignSegmentPair> mSegments = new List<AlignSegmentPair>();
 
-		public AlignFilePair(AlignFile source, AlignFile target) {
+		public AlignFilePair(AlignFile source, AlignFile target)
+		{
 			SourceFile = source;
 			TargetFile = target;
 		}
@@ -42,16 +48,19 @@ namespace TELTATRO.AlignFileEditorKit {
 		public AlignFile TargetFile { get; private set; }
 
 		/// <summary>The kind of the pair's files: the source file's extension.</summary>
-		public string FileType {
+		public string FileType
+		{
 			get { return SourceFile.Url.Extension.ToLowerInvariant(); }
 		}
 
-		public List<AlignSegmentPair> Segments {
+		public List<AlignSegmentPair> Segments
+		{
 			get { return mSegments; }
 		}
 
 		/// <summary>Both files segmented, side by side in the order they come.</summary>
-		public void Segment() {
+		public void Segment()
+		{
 			List<ITokenizedString> source = AlignProject.SegmentFile(SourceFile.Url);
 			List<ITokenizedString> target = AlignProject.SegmentFile(TargetFile.Url);
 			mSegments.Clear();
@@ -64,13 +73,15 @@ namespace TELTATRO.AlignFileEditorKit {
 	/// An align project (.lialign): the languages, and the file pairs with their aligned segments,
 	/// kept as XML.
 	/// </summary>
-	public class AlignProject : IProject {
+	public class AlignProject : IProject
+	{
 		public const string Extension = "lialign";
 		/// <summary>The kinds of files that are segmented: topics and other XML, and plain text.</summary>
 		public const string TextExtensionList = "txt";
 		readonly List<AlignFilePair> mPairs = new List<AlignFilePair>();
 
-		public AlignProject(IUrl url, string sourceLanguage, string targetLanguage) {
+		public AlignProject(IUrl url, string sourceLanguage, string targetLanguage)
+		{
 			Url = url;
 			SourceLanguage = sourceLanguage;
 			TargetLanguage = targetLanguage;
@@ -80,15 +91,18 @@ namespace TELTATRO.AlignFileEditorKit {
 		public string SourceLanguage { get; private set; }
 		public string TargetLanguage { get; private set; }
 
-		public List<AlignFilePair> Pairs {
+		public List<AlignFilePair> Pairs
+		{
 			get { return mPairs; }
 		}
 
-		public static string XmlExtensionList {
+		public static string XmlExtensionList
+		{
 			get { return LingoProject.TopicExtensionList.Aggregate("xml", (list, e) => list + ";" + e); }
 		}
 
-		public static bool CanSegment(IUrl url) {
+		public static bool CanSegment(IUrl url)
+		{
 			return url.HasExtensionIn(XmlExtensionList, TextExtensionList);
 		}
 
@@ -96,15 +110,19 @@ namespace TELTATRO.AlignFileEditorKit {
 		/// The sentences of a file, as the project segmenter splits a topic's blocks; each line of
 		/// a text file is a block of its own.
 		/// </summary>
-		public static List<ITokenizedString> SegmentFile(IUrl url) {
+		public static List<ITokenizedString> SegmentFile(IUrl url)
+		{
 			XmlDocument doc = new XmlDocument();
-			if (url.HasExtensionIn(TextExtensionList)) {
+			if (url.HasExtensionIn(TextExtensionList))
+			{
 				XmlElement body = doc.CreateElement("body");
 				doc.AppendChild(body);
 				foreach (string line in File.ReadAllLines(url.ToFileSystemPath(), Encoding.UTF8))
 					if (line.Trim().Length > 0)
 						body.AppendChild(doc.CreateElement("p")).InnerText = line;
-			} else {
+			}
+			else
+			{
 				doc.Load(url.ToFileSystemPath());
 			}
 			return ProjectSegmenterController.Segments(doc).Select(s => (ITokenizedString)new TokenizedString(s)).ToList();
@@ -114,29 +132,35 @@ namespace TELTATRO.AlignFileEditorKit {
 		/// The pairs of a source and its translation: two files, or the files of the source folder
 		/// that can be segmented and have a file of the same relative path in the target folder.
 		/// </summary>
-		public void AddPairs(IUrl source, IUrl target) {
-			if (!source.DoesDirectoryExist()) {
+		public void AddPairs(IUrl source, IUrl target)
+		{
+			if (!source.DoesDirectoryExist())
+			{
 				mPairs.Add(new AlignFilePair(new AlignFile(source, SourceLanguage), new AlignFile(target, TargetLanguage)));
 				return;
 			}
 			string root = source.ToFileSystemPath();
-			foreach (string path in Directory.GetFiles(root, "*", SearchOption.AllDirectories).OrderBy(p => p, StringComparer.Ordinal)) {
+			foreach (string path in Directory.GetFiles(root, "*", SearchOption.AllDirectories).OrderBy(p => p, StringComparer.Ordinal))
+			{
 				string other = Path.Combine(target.ToFileSystemPath(), path.Substring(root.Length).TrimStart(Path.DirectorySeparatorChar));
 				if (CanSegment(new Url(path)) && File.Exists(other))
 					mPairs.Add(new AlignFilePair(new AlignFile(new Url(path), SourceLanguage), new AlignFile(new Url(other), TargetLanguage)));
 			}
 		}
 
-		public AlignFilePair FindPair(IUrl sourceUrl) {
+		public AlignFilePair FindPair(IUrl sourceUrl)
+		{
 			return mPairs.FirstOrDefault(p => p.SourceFile.Url.Equals(sourceUrl));
 		}
 
-		public static AlignProject Load(IUrl url) {
+		public static AlignProject Load(IUrl url)
+		{
 			XmlDocument doc = new XmlDocument();
 			doc.Load(url.ToFileSystemPath());
 			XmlElement root = doc.DocumentElement;
 			AlignProject project = new AlignProject(url, root.GetAttribute("SourceLanguage"), root.GetAttribute("TargetLanguage"));
-			foreach (XmlElement file in root.SelectNodes("File")) {
+			foreach (XmlElement file in root.SelectNodes("File"))
+			{
 				AlignFilePair pair = new AlignFilePair(new AlignFile(new Url(file.GetAttribute("Source")), project.SourceLanguage), new AlignFile(new Url(file.GetAttribute("Target")), project.TargetLanguage));
 				foreach (XmlElement segment in file.SelectNodes("Segment"))
 					pair.Segments.Add(new AlignSegmentPair {
@@ -149,17 +173,20 @@ namespace TELTATRO.AlignFileEditorKit {
 			return project;
 		}
 
-		public void Save() {
+		public void Save()
+		{
 			XmlDocument doc = new XmlDocument();
 			XmlElement root = doc.CreateElement("AlignProject");
 			doc.AppendChild(root);
 			root.SetAttribute("SourceLanguage", SourceLanguage);
 			root.SetAttribute("TargetLanguage", TargetLanguage);
-			foreach (AlignFilePair pair in mPairs) {
+			foreach (AlignFilePair pair in mPairs)
+			{
 				XmlElement file = (XmlElement)root.AppendChild(doc.CreateElement("File"));
 				file.SetAttribute("Source", pair.SourceFile.Url.ToString());
 				file.SetAttribute("Target", pair.TargetFile.Url.ToString());
-				foreach (AlignSegmentPair s in pair.Segments) {
+				foreach (AlignSegmentPair s in pair.Segments)
+				{
 					XmlElement segment = (XmlElement)file.AppendChild(doc.CreateElement("Segment"));
 					if (!string.IsNullOrEmpty(s.Status))
 						segment.SetAttribute("Status", s.Status);

@@ -80,7 +80,7 @@ namespace B3.AlignMdiEditorKit {
 			AlignProject project;
 			try {
 				project = AlignProject.Load(url);
-			} catch (Exception e) when (e is IOException || e is XmlException || e is UnauthorizedAccessException || e is NullReferenceException) {
+			} catch (Exception e) when (e is IOException || e is XmlException || e is UnauthorizedAccessException) {
 				UA.ReportWarning(string.Format("Unable to open the align project {0}.\n\n{1}", url.ToUIString(), e.Message));
 				return false;
 			}
