@@ -9,6 +9,7 @@ using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoProjectKit;
 using TELTATRO.TextUtilitiesKit;
+using TELTATRO.XmlKit;
 
 namespace TELTATRO.AlignFileEditorKit
 {
@@ -123,7 +124,7 @@ namespace TELTATRO.AlignFileEditorKit
 			}
 			else
 			{
-				doc.Load(url.ToFileSystemPath());
+				XmlDocumentWrapper.Load(doc, url);
 			}
 			return ProjectSegmenterController.Segments(doc).Select(s => (ITokenizedString)new TokenizedString(s)).ToList();
 		}
