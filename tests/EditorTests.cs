@@ -308,3 +308,94 @@ namespace Tests {
 		}
 	}
 }
+
+namespace Tests {
+	using System.Collections.Generic;
+	using TELTATRO.LingoEditorKit;
+	using TELTATRO.LingoMdiEditorApi;
+	using TELTATRO.LingoMdiEditorKit;
+	using TELTATRO.LingoProjectKit;
+
+	[Collection("UI")]
+	public class LingoEditorTests : IDisposable {
+		readonly string mDir = Path.Combine(Path.GetTempPath(), "lingoed" + Guid.NewGuid().ToString("N"));
+		LingoMdiEditor mMain;
+		Form mForm;
+
+		public void Dispose() {
+			UserAgent.Responder = null;
+			if (mForm != null)
+				mForm.Dispose();
+			Directory.Delete(mDir, true);
+		}
+
+		/// <summary>A project holding one text file and its XLIFF of count units ("Segment 1"...).</summary>
+		IUrl MakeProject(int count, Func<int, string> source = null) {
+			source = source ?? (i => "Segment " + i);
+			string dir = Path.Combine(mDir, "P.lingo");
+			Directory.CreateDirectory(Path.Combine(dir, "Source"));
+			Directory.CreateDirectory(Path.Combine(dir, "Target"));
+			File.WriteAllText(Path.Combine(dir, "Source", "a.txt"), "x");
+			File.WriteAllText(Path.Combine(dir, "Target", "a.txt"), "x");
+			var units = string.Concat(Enumerable.Range(1, count).Select(i => "<trans-unit id=\"" + i + "\"><source>" + source(i) + "</source></trans-unit>"));
+			File.WriteAllText(Path.Combine(dir, "Target", "a.txt.xlf"),
+				"<?xml version=\"1.0\"?><xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\"><file original=\"a.txt\" source-language=\"en\" target-language=\"de\" datatype=\"plaintext\"><body>"
+				+ units + "</body></file></xliff>");
+			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" +
+				"<ProjectFile Source='Source/a.txt' Target='Target/a.txt' segmentCount='" + count + "'/></LingoProject>");
+			return new Url(Path.Combine(dir, "P.liproj"));
+		}
+
+		IUrl Target {
+			get { return new Url(Path.Combine(mDir, "P.lingo", "Target", "a.txt")); }
+		}
+
+		/// <summary>Opens the project in the main window, then its file as File List > Open does.</summary>
+		readonly List<string> mSaid = new List<string>();
+
+		LingoXliffEditor Open(IUrl project) {
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); Console.WriteLine("UA: " + m); return DialogResult.Yes; };
+			if (mMain == null) {
+				mMain = new LingoMdiEditor();
+				mForm = new Form { Width = 1000, Height = 700 };
+				mMain.Dock = DockStyle.Fill;
+				mForm.Controls.Add(mMain);
+				mForm.Show();
+				mMain.OpenEditorForUrl(project);
+			}
+			mMain.OpenEditorForUrl(Target);
+			return (LingoXliffEditor)mMain.ContainedEditors.Single(e => e is LingoXliffEditor);
+		}
+
+		static BaseLingoEditorPaneView Pane(LingoEditor editor) {
+			return All(editor).OfType<BaseLingoEditorPaneView>().First();
+		}
+
+		static IEnumerable<Control> All(Control c) {
+			foreach (Control child in c.Controls) {
+				yield return child;
+				foreach (Control d in All(child))
+					yield return d;
+			}
+		}
+
+		static string Cell(DataGridView grid, string column, int row) {
+			return Convert.ToString(grid[column, row].Value);
+		}
+
+		[Fact]
+		public void OpeningAFileShowsItsSegmentsSideBySide() {
+			var editor = Open(MakeProject(3));
+			Assert.Equal(3, editor.SourceSegmentTable.RowCount);
+			Assert.Equal(3, editor.TargetSegmentTable.RowCount);
+			Assert.Equal("Segment 2", Cell(editor.SourceSegmentTable, "Source", 1));
+			Assert.Equal("Segment 2", Cell(editor.TargetSegmentTable, "Translation", 1));
+			var pane = Pane(editor);
+			editor.SourceSegmentTable.ClearSelection();
+			editor.SourceSegmentTable.Rows[1].Selected = true;
+			Assert.True(editor.TargetSegmentTable.Rows[1].Selected);
+			Assert.Equal("Segment 2", pane.SourceSegmentEditor.TextControl.GetSegment());
+			Assert.Equal("Segment 2", pane.TargetSegmentEditor.TextControl.GetSegment());
+		}
+	}
+}

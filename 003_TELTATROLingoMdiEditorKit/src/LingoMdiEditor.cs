@@ -85,7 +85,17 @@ namespace TELTATRO.LingoMdiEditorKit {
 
 		/// <summary>The editor of a project's file or a database, from the editors' own factories; null when none opens it.</summary>
 		Editor CreateFileEditor(IUrl url) {
-			return null;
+			if (mProject == null)
+				return null;
+			Editor editor = LingoEditorKit.LingoEditor.CreateEditor(url, mProject);
+			var lingo = editor as LingoEditorKit.LingoEditor;
+			if (lingo != null) {
+				// Sized as its tab will be: the grids lay out their columns from their width.
+				lingo.Size = ClientSize;
+				lingo.Init();
+				lingo.Open(url);
+			}
+			return editor;
 		}
 
 		Editor CreateProjectEditor(IUrl url) {

@@ -71,6 +71,29 @@ namespace TELTATRO.GridViewEditorKit {
 		/// <summary>Every grid keeps the XML a row was loaded from in a hidden first column, SourceNode.</summary>
 		public GridViewPaneView() {
 			Columns.Add(new DataGridViewTextBoxColumn { Name = "SourceNode", HeaderText = "", Visible = false, ReadOnly = true });
+			RowTemplate = new GridViewRow();
+		}
+
+		/// <summary>
+		/// A row that tells whether it is in view from the grid's layout: Mono marks a row displayed
+		/// only once it has painted it, and the editors scroll until the selected row is displayed.
+		/// </summary>
+		class GridViewRow : DataGridViewRow {
+			public override bool Displayed {
+				get {
+					DataGridView grid = DataGridView;
+					if (grid == null || Index < 0)
+						return base.Displayed;
+					int first = grid.FirstDisplayedScrollingRowIndex;
+					if (!grid.Visible || !Visible || first < 0 || Index < first)
+						return false;
+					int top = grid.ColumnHeadersVisible ? grid.ColumnHeadersHeight : 0;
+					for (int i = first; i < Index; i++)
+						if (grid.Rows[i].Visible)
+							top += grid.Rows[i].Height;
+					return top < grid.ClientSize.Height;
+				}
+			}
 		}
 
 		public GridViewEditor Editor {
