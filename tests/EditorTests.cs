@@ -397,5 +397,50 @@ namespace Tests {
 			Assert.Equal("Segment 2", pane.SourceSegmentEditor.TextControl.GetSegment());
 			Assert.Equal("Segment 2", pane.TargetSegmentEditor.TextControl.GetSegment());
 		}
+
+		static void Select(LingoEditor editor, int row) {
+			editor.SourceSegmentTable.ClearSelection();
+			editor.SourceSegmentTable.Rows[row].Selected = true;
+		}
+
+		static string Xliff(IUrl url) {
+			return File.ReadAllText(url.ToFileSystemPath() + ".xlf");
+		}
+
+		[Fact]
+		public void TypedTranslationIsAcceptedPropagatedSavedAndReopened() {
+			var editor = Open(MakeProject(4, i => i == 3 ? "Segment 1" : "Segment " + i));
+			var pane = Pane(editor);
+			Select(editor, 0);
+			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+			box.SelectText(0, 9);
+			box.InsertText("Abschnitt 1");
+			// Typing writes the row, as one undoable step.
+			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 0));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Assert.Equal("Segment 1", Cell(editor.TargetSegmentTable, "Translation", 0));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditRedoCommand()));
+			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 0));
+
+			// Accept and Move Next confirms the row, fills the later identical segment and moves on.
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
+			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 2));
+			Assert.Equal(SegmentStatus.InPreview, editor.TargetSegmentTable["SegmentStatus", 2].Value);
+			Assert.True(editor.TargetSegmentTable.Rows[1].Selected);
+			Assert.Equal("Segment 2", pane.TargetSegmentEditor.TextControl.GetSegment());
+
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Equal(0, editor.Modified);
+			string xlf = Xliff(Target);
+			Assert.Contains("state=\"needs-review-translation\">Abschnitt 1</target>", xlf);
+			Assert.Contains("state=\"translated\">Abschnitt 1</target>", xlf);
+			Assert.Equal("in-progress", editor.Project.GetTranslationStatus(Target).Code);
+
+			Assert.True(mMain.CloseEditor(editor));
+			editor = Open(null);
+			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 0));
+			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+		}
 	}
 }
