@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -7,6 +8,8 @@ using System.Xml;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoEditorKit;
+using TELTATRO.LingoProjectKit;
+using TELTATRO.XmlTextKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
@@ -120,6 +123,93 @@ namespace Tests {
 			} finally {
 				main.FindForm().Dispose();
 			}
+		}
+	}
+
+	/// <summary>The topic, page layout, picture and keyword editors, each on a file of its kind in a project opened in the main window.</summary>
+	[Collection("UI")]
+	public class FileEditorTests : IDisposable {
+		readonly string mDir = Path.Combine(Path.GetTempPath(), "fileedtest" + Guid.NewGuid().ToString("N"));
+		readonly List<string> mSaid = new List<string>();
+		LingoMdiEditor mMain;
+
+		public FileEditorTests() {
+			Directory.CreateDirectory(Path.Combine(mDir, "Source"));
+			Directory.CreateDirectory(Path.Combine(mDir, "Target"));
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return DialogResult.Yes; };
+		}
+
+		public void Dispose() {
+			UserAgent.Responder = null;
+			if (mMain != null)
+				mMain.FindForm().Dispose();
+			Directory.Delete(mDir, true);
+		}
+
+		/// <summary>The same file in Source and Target.</summary>
+		string WriteBoth(string name, string text) {
+			File.WriteAllText(Path.Combine(mDir, "Source", name), text);
+			File.WriteAllText(Path.Combine(mDir, "Target", name), text);
+			return Path.Combine(mDir, "Target", name);
+		}
+
+		/// <summary>Opens a project (en to de) of the files named in the main window, then the file at path as File List > Open does.</summary>
+		T Open<T>(string path, params string[] names) where T : Editor {
+			File.WriteAllText(Path.Combine(mDir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" + string.Concat(names.Select(n =>
+				"<ProjectFile Source='Source/" + n + "' Target='Target/" + n + "' segmentCount='2'/>")) + "</LingoProject>");
+			mMain = new LingoMdiEditor();
+			var form = new Form { Width = 1000, Height = 700 };
+			mMain.Dock = DockStyle.Fill;
+			form.Controls.Add(mMain);
+			form.Show();
+			mMain.OpenEditorForUrl(new Url(Path.Combine(mDir, "P.liproj")));
+			mMain.OpenEditorForUrl(new Url(path));
+			return mMain.ContainedEditors.OfType<T>().Single();
+		}
+
+		static IEnumerable<Control> All(Control c) {
+			foreach (Control child in c.Controls) {
+				yield return child;
+				foreach (Control d in All(child))
+					yield return d;
+			}
+		}
+
+		static string[] Column(DataGridView grid, string column) {
+			return grid.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[column].Value)).ToArray();
+		}
+
+		/// <summary>Types a translation into a row's segment box and accepts it.</summary>
+		static void Translate(LingoEditor editor, int row, string text) {
+			editor.SourceSegmentTable.ClearSelection();
+			editor.SourceSegmentTable.Rows[row].Selected = true;
+			var pane = All(editor).OfType<BaseLingoEditorPaneView>().First();
+			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+			box.SelectText(0, box.DisplayText.Length);
+			box.InsertText(text);
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
+		}
+
+		const string TopicText = "<html xmlns:MadCap='" + XmlDocumentWrapper.MadCapURI + "'><head><title>Intro</title></head><body>"
+			+ "<p><MadCap:segment>One.</MadCap:segment> <MadCap:segment>Two.</MadCap:segment></p><img src='logo.png' alt='Logo'/></body></html>";
+
+		[Fact]
+		public void TopicEditorTranslatesASegmentAndPreviewsTheTranslatedTopic() {
+			string target = WriteBoth("topic.htm", TopicText);
+			var editor = Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.Equal(new[] { "Intro", "One.", "Two.", "Logo" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 1, "Eins.");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			var doc = new XmlDocument();
+			doc.Load(target);
+			Assert.Equal("Eins.", doc.GetElementsByTagName("segment", XmlDocumentWrapper.MadCapURI)[0].InnerText);
+
+			var preview = All(editor).OfType<PreviewPaneView>().Single();
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
+			Assert.True(preview.Visible);
+			Assert.Contains("Eins. Two.", string.Join("\n", All(preview).OfType<LinkLabel>().Select(l => l.Text)));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
+			Assert.False(preview.Visible);
 		}
 	}
 }
