@@ -211,5 +211,19 @@ namespace Tests {
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
 			Assert.False(preview.Visible);
 		}
+
+		[Fact]
+		public void PageLayoutEditorTranslatesItsSegmentsAndImageTexts() {
+			string target = WriteBoth("layout.flpgl", "<CatapultPageLayout xmlns:MadCap='" + XmlDocumentWrapper.MadCapURI + "'><Frame>"
+				+ "<html xmlns='http://www.w3.org/1999/xhtml'><body><p><MadCap:segment>Page header</MadCap:segment></p><img src='a.png' alt='Logo' title='Company'/></body></html></Frame></CatapultPageLayout>");
+			var editor = Open<LingoPageLayoutEditor>(target, "layout.flpgl");
+			Assert.Equal(new[] { "Page header", "Logo", "Company" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 0, "Kopfzeile");
+			Translate(editor, 1, "Firmenlogo");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			string saved = File.ReadAllText(target);
+			Assert.Contains(">Kopfzeile</MadCap:segment>", saved);
+			Assert.Contains("alt=\"Firmenlogo\"", saved);
+		}
 	}
 }

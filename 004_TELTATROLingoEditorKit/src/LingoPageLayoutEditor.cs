@@ -64,7 +64,7 @@ namespace TELTATRO.LingoEditorKit
         {
             get
             {
-                return "descendant::MadCap:segment | descendant::xhtml:img/@xhtml:alt | descendant::xhtml:img/@xhtml:title | descendant::*[@xhtml:href]/@xhtml:alt | descendant::*[@xhtml:href]/@xhtml:title";
+                return "descendant::MadCap:segment | descendant::xhtml:img/@alt | descendant::xhtml:img/@title | descendant::*[@href]/@alt | descendant::*[@href]/@title";
             }
         }
 

@@ -36,8 +36,10 @@ namespace TELTATRO.LingoProjectKit {
 			return XmlNodeWrapper.GetAttributeEnum(target, SegmentStatusAttribute, SegmentStatus.Empty);
 		}
 
+		/// <summary>An attribute segment (an alt or title text) has nowhere to keep its status.</summary>
 		public static void SetStatusForSegment(XmlNode target, SegmentStatus status) {
-			XmlNodeWrapper.SetAttribute(target, SegmentStatusAttribute, status);
+			if (target.Attributes != null)
+				XmlNodeWrapper.SetAttribute(target, SegmentStatusAttribute, status);
 		}
 	}
 }
