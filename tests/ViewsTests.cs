@@ -225,5 +225,26 @@ namespace Tests {
 			Assert.Contains(">Kopfzeile</MadCap:segment>", saved);
 			Assert.Contains("alt=\"Firmenlogo\"", saved);
 		}
+
+		[Fact]
+		public void KeywordEditorsOpenFromTheViewMenuAndTranslateTheProjectsMaps() {
+			string target = WriteBoth("topic.htm", TopicText.Replace("<body>", "<body><MadCap:concept term='Setup'/>"));
+			File.WriteAllText(Path.Combine(mDir, "P.liindex"), "<IndexMap><Entry><Key>Printing</Key><NewValue/></Entry></IndexMap>");
+			File.WriteAllText(Path.Combine(mDir, "P.liconcept"), "<ConceptMap><Entry><Key>Install</Key><NewValue/></Entry></ConceptMap>");
+			Open<LingoTopicEditor>(target, "topic.htm");
+
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenIndexEditorCommand()));
+			var index = (LingoIndexEditor)mMain.FindActiveContainedEditor();
+			Assert.Equal("Keywords", index.Title);
+			Assert.Equal(new[] { "Printing" }, Column(index.SourceSegmentTable, "Source"));
+			Translate(index, 0, "Drucken");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains("<NewValue>Drucken</NewValue>", File.ReadAllText(Path.Combine(mDir, "P.liindex")));
+
+			// The concept map takes the topics' concept terms in first.
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenConceptEditorCommand()));
+			var concepts = (LingoConceptEditor)mMain.FindActiveContainedEditor();
+			Assert.Equal(new[] { "Install", "Setup" }, Column(concepts.SourceSegmentTable, "Source"));
+		}
 	}
 }

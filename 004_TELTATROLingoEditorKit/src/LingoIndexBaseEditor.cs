@@ -32,7 +32,17 @@ namespace TELTATRO.LingoEditorKit
 
         protected override void LoadData()
         {
-            LoadNodes();
+            // The subclasses set Map only when the editor has opened; the page is loaded then.
+            if (Map != null)
+            {
+                LoadNodes();
+            }
+        }
+
+        protected override void OnOpened()
+        {
+            base.OnOpened();
+            LoadData();
         }
 
         #region ReWrite from XDE

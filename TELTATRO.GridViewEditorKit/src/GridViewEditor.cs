@@ -384,15 +384,17 @@ namespace TELTATRO.GridViewEditorKit {
 			return true;
 		}
 
+		/// <summary>Writes what SaveToMemory gives (an editor may keep its data elsewhere than Document); nothing when it gives nothing.</summary>
 		public virtual bool SaveTo(IUrl url) {
-			if (Document == null)
-				return true;
 			using (MemoryStream ms = SaveToMemory(url))
-				File.WriteAllBytes(url.ToFileSystemPath(), ms.ToArray());
+				if (ms != null)
+					File.WriteAllBytes(url.ToFileSystemPath(), ms.ToArray());
 			return true;
 		}
 
 		public virtual MemoryStream SaveToMemory(IUrl url) {
+			if (Document == null)
+				return null;
 			MemoryStream ms = new MemoryStream();
 			Document.Save(ms);
 			return ms;
