@@ -53,6 +53,7 @@ namespace Tests {
 				start.UpdateUI(null);
 				wizard.GoNext();
 				var lang = wizard.CurrentPage;
+				Assert.Equal(Registry.Shared.GetString("DefaultLanguages/TargetLanguage", "ja"), Find<ComboBox>(lang, "attribute_TargetLanguage").SelectedValue);
 				Find<ComboBox>(lang, "attribute_SourceLanguage").SelectedValue = "en";
 				Find<ComboBox>(lang, "attribute_TargetLanguage").SelectedValue = "de";
 				wizard.GoNext();

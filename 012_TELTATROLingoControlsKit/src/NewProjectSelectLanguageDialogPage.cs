@@ -25,6 +25,9 @@ namespace TELTATRO.LingoControlsKit
       {
         Name = AttributePrefix + name, Location = new Point(40, y), Width = 300, DropDownStyle = ComboBoxStyle.DropDownList,
         DisplayMember = "Language", ValueMember = "Code",
+        // Its own binding context lists the languages at once, so the bag's languages can be
+        // selected before the page is shown.
+        BindingContext = new BindingContext(),
         DataSource = new List<XmlLanguage>(XmlLanguageManager.Shared.Languages)
       };
     }

@@ -27,6 +27,7 @@ namespace TELTATRO.AppKit {
 		readonly Button mCancel = new Button { Text = "Cancel", Width = 80, Anchor = AnchorStyles.Top | AnchorStyles.Right, DialogResult = DialogResult.Cancel };
 		string mCurrent;
 		string mNextPage;
+		readonly HashSet<Dialog> mShown = new HashSet<Dialog>();
 
 		public WizardDialog() {
 			ClientSize = new Size(600, 440);
@@ -35,6 +36,7 @@ namespace TELTATRO.AppKit {
 			mHeader.Controls.Add(mIcon);
 			mHeader.Controls.Add(mSubheading);
 			mHeader.Controls.Add(mHeading);
+			mButtons.Width = ClientSize.Width;
 			int x = ClientSize.Width - 4 * 88;
 			foreach (Button b in new[] { mBack, mNext, mFinish, mCancel }) {
 				b.Location = new Point(x, 10);
@@ -136,6 +138,7 @@ namespace TELTATRO.AppKit {
 			mNextPage = i + 1 < mPages.Count ? mPages[i + 1].Key : null;
 			page.InitDialog();
 			page.LoadFromPropertyBag(PropertyBag);
+			mShown.Add(page);
 			page.Visible = true;
 			page.ActivatePage();
 			UpdateButtons();
@@ -159,10 +162,10 @@ namespace TELTATRO.AppKit {
 			mNext.Enabled = mNextPage != null;
 		}
 
-		/// <summary>The values of the wizard's own controls and of all its pages.</summary>
+		/// <summary>The values of the wizard's own controls and of the pages shown (the others never took the bag's values).</summary>
 		public override void SaveToPropertyBag(PropertyBag bag) {
 			base.SaveToPropertyBag(bag);
-			foreach (Dialog page in Pages)
+			foreach (Dialog page in Pages.Where(p => mShown.Contains(p)))
 				page.SaveToPropertyBag(bag);
 		}
 
