@@ -33,6 +33,19 @@ namespace TELTATRO.AppKit {
 			StartPosition = FormStartPosition.CenterParent;
 		}
 
+		/// <summary>Opens a file dialog in the folder it was last used in under that name.</summary>
+		public static void RestoreNamedFileDialog(FileDialog fd, string name) {
+			string folder = new Registry(Registry.Shared, "FileDialogs").GetString(name + "/Folder", null);
+			if (!string.IsNullOrEmpty(folder) && System.IO.Directory.Exists(folder))
+				fd.InitialDirectory = folder;
+		}
+
+		/// <summary>Keeps the folder of the file chosen, for the next dialog of that name.</summary>
+		public static void StoreNamedFileDialog(FileDialog fd, string name) {
+			if (!string.IsNullOrEmpty(fd.FileName))
+				new Registry(Registry.Shared, "FileDialogs").Set(name + "/Folder", System.IO.Path.GetDirectoryName(fd.FileName));
+		}
+
 		#region Properties
 
 		public string HelpSystemCSHID { get; set; }
@@ -91,6 +104,11 @@ namespace TELTATRO.AppKit {
 		public bool EnableBackgroundThread { get; set; }
 
 		public bool UserAborted { get; set; }
+
+		/// <summary>True once the user has stopped the task.</summary>
+		public bool Aborted {
+			get { return UserAborted; }
+		}
 
 		public bool Failed { get; set; }
 
@@ -247,6 +265,17 @@ namespace TELTATRO.AppKit {
 		#endregion
 
 		#region Overridables
+
+		/// <summary>Shows the value of a property in the page's control named after its path ("sync_" and the path's parts joined by '_').</summary>
+		public void SetPath(PropertyPath path, object val) {
+			OnSetPath(path, val);
+		}
+
+		protected virtual void OnSetPath(PropertyPath path, object val) {
+			Control[] found = Controls.Find("sync_" + path.ToString().Replace('/', '_'), true);
+			if (found.Length > 0)
+				found[0].Text = val == null ? string.Empty : val.ToString();
+		}
 
 		protected virtual bool OnControlClicked(Control c) {
 			return false;
@@ -416,6 +445,14 @@ namespace TELTATRO.AppKit {
 		public void LogStandard(string text) {
 			if (OutputControl != null)
 				OnUI(() => OutputControl.LogStandard(text));
+		}
+
+		/// <summary>Writes a line to the log page of that name ("Output" or "Errors").</summary>
+		public void Log(string page, string text) {
+			if (page == "Errors")
+				LogException(text);
+			else
+				LogStandard(text);
 		}
 
 		public void LogException(object entry) {

@@ -197,6 +197,9 @@ namespace TELTATRO.AppKit {
 			CommandRouter.UpdateItems(mMenuBar.Items);
 			CommandRouter.UpdateUI(mToolBar);
 			CommandRouter.UpdateUI(mContent);
+			foreach (Pane pane in mPaneDock.Panes.ToList())
+				if (pane.View is IUIUpdateConsumer)
+					((IUIUpdateConsumer)pane.View).InitiateUpdate();
 			foreach (TabPage page in mDocuments.TabPages) {
 				var editor = page.Tag as Editor;
 				if (editor != null && page.Text != editor.Title)
@@ -262,6 +265,9 @@ namespace TELTATRO.AppKit {
 			TabPage page = mDocuments.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Tag == editor);
 			if (page == null)
 				return true;
+			foreach (Pane pane in mPaneDock.Panes)
+				if (pane.View is IEditorWillCloseConsumer && !((IEditorWillCloseConsumer)pane.View).EditorWillClose(editor))
+					return false;
 			if (!editor.PerformClose())
 				return false;
 			mDocuments.TabPages.Remove(page);
