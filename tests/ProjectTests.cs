@@ -130,7 +130,8 @@ namespace Tests {
 			guard.Start();
 			var tm = (LingoTranslationMemoryController)TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
 			var upload = new BatchUploadController("en", "de", tm, OverwriteMode.Default);
-			upload.TranslationsToUpload = new[] { new TranslationSuggestion(TokenizedString.Create("First line."), TokenizedString.Create("Erste Zeile."), 0) };
+			upload.TranslationsToUpload = new[] { new TranslationSuggestion(TokenizedString.Create("First line."), TokenizedString.Create("Erste Zeile."), 0),
+				new TranslationSuggestion(TokenizedString.Create("Two."), TokenizedString.Create("Zwei."), 1) };
 			upload.Upload();
 			using (guard)
 			using (Host(main)) {
@@ -148,7 +149,11 @@ namespace Tests {
 				Assert.Equal(2, byName["notes.txt"].SegmentCount);
 				Assert.Equal(4, byName["topic.htm"].SegmentCount);
 				Assert.Equal(new[] { "b", "a:keyword" }, byName["topic.htm"].Tags);
-				Assert.Contains("One. Two.", File.ReadAllText(byName["topic.htm"].Target.ToFileSystemPath()));
+				// The topic's sentences are in segments; the memory translated one of them.
+				XmlDocument topic = new XmlDocument();
+				topic.Load(byName["topic.htm"].Target.ToFileSystemPath());
+				Assert.Equal(new[] { "Title", "One.", "Zwei.", "Bad & good bold." }, ProjectSegmenterController.SegmentNodes(topic).Select(n => n.InnerText));
+				Assert.Equal(SegmentStatus.Exact, LingoFile.GetStatusForSegment(ProjectSegmenterController.SegmentNodes(topic).ElementAt(2)));
 				Assert.Equal(files.Select(u => u.ToString()), project.BasisFiles.Select(u => u.ToString()));
 
 				XmlDocument xlf = new XmlDocument();

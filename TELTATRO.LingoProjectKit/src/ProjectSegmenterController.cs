@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Xml;
 
 using TELTATRO.CoreKit;
@@ -9,13 +8,10 @@ using TELTATRO.XmlKit;
 
 namespace TELTATRO.LingoProjectKit {
 	/// <summary>
-	/// Segments the topic files of a folder: the text of each block element is split into
-	/// sentences, and the segments of each file are counted.
+	/// Segments the topic files of a folder in place: the sentences of each block element go into
+	/// segment elements (as the topic editors read them), and the segments of each file are counted.
 	/// </summary>
 	public class ProjectSegmenterController : Controller {
-		static readonly string[] BlockElements = { "title", "p", "li", "h1", "h2", "h3", "h4", "h5", "h6", "td", "th", "dt", "dd", "caption", "pre" };
-		static readonly Regex SentenceEnd = new Regex(@"(?<=[.!?\u3002])\s+");
-
 		readonly IUrl mFolder;
 		readonly List<IUrl> mBadFiles;
 
@@ -36,6 +32,7 @@ namespace TELTATRO.LingoProjectKit {
 		public Dictionary<IUrl, int> SegmentedFiles { get; private set; }
 
 		public void Segment() {
+			XmlSegmenter segmenter = XmlSegmenter.Create(Language);
 			UrlList topics = FileSystem.Shared.CollectFiles(mFolder, FilterList.ToString(), FileTreeOperation.SkipHidden);
 			ExecContext.SetProgress2(0, topics.Count);
 			foreach (IUrl topic in topics) {
@@ -44,29 +41,24 @@ namespace TELTATRO.LingoProjectKit {
 				if (mBadFiles.Contains(topic))
 					continue;
 				ExecContext.SetStatus2(topic.Name);
-				XmlDocument doc = new XmlDocument();
+				XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 				try {
 					doc.Load(topic);
 				} catch (XmlException e) {
 					ExecContext.LogException(string.Format("{0}: {1}", topic.ToUIString(), e.Message));
 					continue;
 				}
-				SegmentedFiles[topic] = Segments(doc).Count();
+				if (segmenter != null) {
+					doc = segmenter.Segment(doc);
+					doc.Save(topic);
+				}
+				SegmentedFiles[topic] = SegmentNodes(doc).Count();
 			}
 		}
 
 		/// <summary>The segment elements of a segmented topic, in document order.</summary>
 		public static IEnumerable<XmlNode> SegmentNodes(XmlDocument doc) {
 			return doc.SelectNodes("//*[local-name()='segment']").Cast<XmlNode>();
-		}
-
-		/// <summary>The sentences of the block elements that hold no other block element.</summary>
-		public static IEnumerable<string> Segments(XmlDocument doc) {
-			foreach (XmlNode n in doc.SelectNodes("//*"))
-				if (BlockElements.Contains(n.LocalName) && !n.ChildNodes.Cast<XmlNode>().Any(c => BlockElements.Contains(c.LocalName)))
-					foreach (string s in SentenceEnd.Split(Regex.Replace(n.InnerText, @"\s+", " ").Trim()))
-						if (s.Length > 0)
-							yield return s;
 		}
 	}
 }
