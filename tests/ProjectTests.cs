@@ -311,6 +311,34 @@ namespace Tests {
 			}
 		}
 
+		/// <summary>Getting Started's "Start a new project" hands its name and folder to File > New Project's wizard.</summary>
+		[Fact]
+		public void GettingStartedsNewProjectChoiceOpensTheWizardWithItsNameAndFolder() {
+			var bag = new PropertyBag(DialogPropertyPath.Delimiter);
+			bag["attribute_Action"] = TELTATRO.ControlsKit.GettingStartedDialogPage.ActionCreate;
+			bag["attribute_Name"] = "Sample";
+			bag["attribute_Folder"] = mDir;
+			string name = null, folder = null;
+			var look = new Timer { Interval = 100 };
+			look.Tick += (s, e) => {
+				var wizard = System.Windows.Forms.Application.OpenForms.OfType<NewProjectWizardDialog>().FirstOrDefault();
+				if (wizard == null)
+					return;
+				look.Stop();
+				name = wizard.Name;
+				folder = wizard.Folder;
+				wizard.CloseDialog(DialogResult.Cancel);
+			};
+			var main = new LingoMdiEditor();
+			look.Start();
+			using (look)
+			using (Host(main))
+				Assert.False(CommandRouter.TryInvoke(main, main, new FileNewCommand(), bag));
+			Assert.Equal("Sample", name);
+			Assert.Equal(mDir, folder);
+			Assert.Null(main.GetCurrentProject());
+		}
+
 		[Fact]
 		public void GettingStartedOffersAUniqueSampleProjectAndRemembersItsLaunchBox() {
 			string folder = Path.Combine(mDir, "Samples");
