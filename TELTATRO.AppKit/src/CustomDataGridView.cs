@@ -50,6 +50,24 @@ namespace TELTATRO.AppKit {
 			return new DataGridViewCell[] { cell };
 		}
 
+		readonly HashSet<string> mSearchableColumns = new HashSet<string>();
+
+		/// <summary>Whether Find looks in the column.</summary>
+		public void SetSearchable(DataGridViewColumn column, bool searchable) {
+			if (searchable)
+				mSearchableColumns.Add(column.Name);
+			else
+				mSearchableColumns.Remove(column.Name);
+		}
+
+		/// <summary>A right-aligned column of whole numbers.</summary>
+		public DataGridViewTextBoxColumn AddStandardIntColumn(string name, string headerText, bool readOnly = true) {
+			var column = new DataGridViewTextBoxColumn { Name = name, HeaderText = headerText, ReadOnly = readOnly, ValueType = typeof(int), AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells };
+			column.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
+			Columns.Add(column);
+			return column;
+		}
+
 		/// <summary>Adds a text column of that name and header whose width the user sets.</summary>
 		public DataGridViewTextBoxColumn AddStandardTextColumn(string name, string header, bool readOnly) {
 			var column = new DataGridViewTextBoxColumn { Name = name, HeaderText = header, ReadOnly = readOnly, AutoSizeMode = DataGridViewAutoSizeColumnMode.NotSet, Resizable = DataGridViewTriState.True };
@@ -62,6 +80,16 @@ namespace TELTATRO.AppKit {
 			var column = new DataGridViewTextBoxColumn { Name = "Filler", HeaderText = "", ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, Resizable = DataGridViewTriState.False };
 			Columns.Add(column);
 			return column;
+		}
+
+		/// <summary>The rows that hold a selected cell, each once, top to bottom.</summary>
+		public IEnumerable<DataGridViewRow> SelectedCellRows {
+			get {
+				var rows = new SortedDictionary<int, DataGridViewRow>();
+				foreach (DataGridViewCell cell in SelectedCells)
+					rows[cell.RowIndex] = cell.OwningRow;
+				return rows.Values;
+			}
 		}
 
 		public bool HasEmptyNote {

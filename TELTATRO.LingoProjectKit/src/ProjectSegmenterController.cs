@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 using TELTATRO.CoreKit;
@@ -12,6 +13,9 @@ namespace TELTATRO.LingoProjectKit {
 	/// segment elements (as the topic editors read them), and the segments of each file are counted.
 	/// </summary>
 	public class ProjectSegmenterController : Controller {
+		static readonly string[] BlockElements = { "title", "p", "li", "h1", "h2", "h3", "h4", "h5", "h6", "td", "th", "dt", "dd", "caption", "pre" };
+		static readonly Regex SentenceEnd = new Regex(@"(?<=[.!?\u3002])\s+");
+
 		readonly IUrl mFolder;
 		readonly List<IUrl> mBadFiles;
 
@@ -54,6 +58,15 @@ namespace TELTATRO.LingoProjectKit {
 				}
 				SegmentedFiles[topic] = SegmentNodes(doc).Count();
 			}
+		}
+
+		/// <summary>The sentences of the block elements that hold no other block element.</summary>
+		public static IEnumerable<string> Segments(XmlDocument doc) {
+			foreach (XmlNode n in doc.SelectNodes("//*"))
+				if (BlockElements.Contains(n.LocalName) && !n.ChildNodes.Cast<XmlNode>().Any(c => BlockElements.Contains(c.LocalName)))
+					foreach (string s in SentenceEnd.Split(Regex.Replace(n.InnerText, @"\s+", " ").Trim()))
+						if (s.Length > 0)
+							yield return s;
 		}
 
 		/// <summary>The segment elements of a segmented topic, in document order.</summary>
