@@ -57,6 +57,13 @@ namespace TELTATRO.AppKit {
 			return column;
 		}
 
+		/// <summary>Adds a column of whole numbers of that name and header.</summary>
+		public DataGridViewTextBoxColumn AddStandardIntColumn(string name, string header, bool readOnly) {
+			DataGridViewTextBoxColumn column = AddStandardTextColumn(name, header, readOnly);
+			column.ValueType = typeof(int);
+			return column;
+		}
+
 		/// <summary>Adds a blank last column that takes the spare width, so the others keep their sizes.</summary>
 		public DataGridViewTextBoxColumn AddFillerColumn() {
 			var column = new DataGridViewTextBoxColumn { Name = "Filler", HeaderText = "", ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, Resizable = DataGridViewTriState.False };

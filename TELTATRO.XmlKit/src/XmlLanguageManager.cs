@@ -54,6 +54,11 @@ namespace TELTATRO.XmlKit {
 			return c == null ? code : (c.IsNeutralCulture ? c.EnglishName : c.Parent.EnglishName);
 		}
 
+		/// <summary>The language of a code, named as GetName names it; null when the code is not known.</summary>
+		public XmlLanguage this[string code] {
+			get { return Find(code) == null ? null : new XmlLanguage(code, GetName(code)); }
+		}
+
 		/// <summary>The name with its region ("German (Germany)"), or the code when it is not known.</summary>
 		public string GetFullName(string code) {
 			CultureInfo c = Find(code);

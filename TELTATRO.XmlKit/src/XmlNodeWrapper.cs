@@ -224,7 +224,7 @@ namespace TELTATRO.XmlKit {
 				.FirstOrDefault(n => GetAttributeString(n, attribute, null).Replace('\\', '/') == rel);
 		}
 
-		class NodeList : XmlNodeList {
+		internal class NodeList : XmlNodeList {
 			readonly List<XmlNode> mNodes;
 
 			public NodeList(List<XmlNode> nodes) {
@@ -287,6 +287,21 @@ namespace TELTATRO.XmlKit {
 
 		public static XmlNode LookupDecendant(this XmlNode node, string name) {
 			return XmlNodeWrapper.LookupDecendant(node, name);
+		}
+
+		/// <summary>The elements of that name whose attribute has the value (any value when it is null), in document order.</summary>
+		public static XmlNodeList LookupDescendantsWithAttribute(this XmlNode node, string name, string attribute, string value) {
+			return new XmlNodeWrapper.NodeList(XmlNodeWrapper.LookupDescendantsWithAttribute(node, name, attribute, value).ToList());
+		}
+
+		/// <summary>The child of that name whose attribute has the value; added at the end when there is none.</summary>
+		public static XmlNode AquireChildWithAttribute(this XmlNode parent, string name, string attribute, string value) {
+			XmlNode child = parent.ChildNodes.Cast<XmlNode>().FirstOrDefault(n => n.NodeType == XmlNodeType.Element && n.Name == name && XmlNodeWrapper.GetAttributeString(n, attribute, null) == value);
+			if (child == null) {
+				child = XmlNodeWrapper.AddChild(parent, name);
+				XmlNodeWrapper.SetAttribute(child, attribute, value);
+			}
+			return child;
 		}
 	}
 }
