@@ -6,6 +6,8 @@ using System.Xml;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.GridViewEditorKit;
+using TELTATRO.LingoDatabaseEditorKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTermbaseKit;
@@ -96,40 +98,67 @@ namespace Tests {
 			}
 		}
 
-		/// <summary>The termbase editor's edit: the dialog changes a clone, the entry takes its XML, Save uploads.</summary>
+		/// <summary>Answers the next dialog of that type when it shows (the editors run theirs modally).</summary>
+		static void WhenShown<T>(Action<T> answer) where T : Form {
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) => {
+				T dialog = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+				if (dialog == null)
+					return;
+				timer.Dispose();
+				answer(dialog);
+			};
+			timer.Start();
+		}
+
+		/// <summary>The termbase editor's grid: a search lists entries, an entry is edited in its dialog, one deleted, one added; Save uploads.</summary>
 		[Fact]
-		public void AnEditedEntryIsSavedAndADeletedOneRemoved() {
-			Termbase tb = Open(NewTermbase("Edit"));
+		public void TheTermbaseEditorSearchesEditsAddsDeletesAndSaves() {
+			IUrl url = NewTermbase("Edit");
+			Termbase tb = Open(url);
 			Add(tb, "printer", "Drucker");
 			Add(tb, "screen", "Bildschirm");
-			var wrapper = tb.TermbaseDatabaseWrapper;
-			wrapper.ComputeFullCount = true;
-			XmlDocument doc = wrapper.Search("*");
-			Assert.Equal(2, wrapper.LastFullCount);
-			XmlElement[] entries = Tbx.TermEntries(doc).ToArray();
+			// the editor opens the file as a termbase of its own, closed with it
+			using (var grid = new LingoTermbaseDatabaseGridViewEditor { Termbase = new Termbase(url) }) {
+				grid.Init();
+				grid.Open(url);
+				DataGridViewRow[] rows = grid.GridView.Rows.Cast<DataGridViewRow>().ToArray();
+				Assert.Equal(new[] { "printer", "screen" }, rows.Select(r => r.Cells["Terms_1"].Value).OrderBy(v => v));
+				DataGridViewRow printer = rows.Single(r => (string)r.Cells["Terms_1"].Value == "printer");
+				Assert.Equal("German", printer.Cells["Language2"].Value);
 
-			var dlg = new AddTermDialog { TermbaseAdminController = mController, DestinationTermbase = tb, ReferenceDocument = doc };
-			dlg.EntryNode = entries[0].CloneNode(true);
-			dlg.Show();
-			Assert.Equal("Drucker", Find<TextBox>(dlg, "Terms2").Text);
-			Find<TextBox>(dlg, "Terms2").Text = "Drucker" + Environment.NewLine + "Druckgerät";
-			Find<TextBox>(dlg, "Terms1").Text = "printing device";
-			((Button)dlg.AcceptButton).PerformClick();
-			Assert.Equal(DialogResult.OK, dlg.DialogResult);
-			Assert.Equal("de", dlg.Language2);
-			dlg.EntryNode.SetTbxEditDate(new DateTime(2024, 5, 6));
-			entries[0].InnerXml = dlg.EntryNode.InnerXml;
-			entries[1].SetAttribute("Deleted", "true");
-			Assert.Equal(2, wrapper.Upload(doc));
+				grid.GridView.ClearSelection();
+				printer.Selected = true;
+				WhenShown<AddTermDialog>(dlg => {
+					Assert.Equal("Drucker", Find<TextBox>(dlg, "Terms2").Text);
+					Find<TextBox>(dlg, "Terms2").Text = "Drucker" + Environment.NewLine + "Druckgerät";
+					Find<TextBox>(dlg, "Terms1").Text = "printing device";
+					((Button)dlg.AcceptButton).PerformClick();
+				});
+				Assert.True(CommandRouter.TryInvoke(grid, this, new TELTATRO.FileBrowserKit.EditPropertiesCommand()));
+				Assert.Equal("Drucker; Druckgerät", printer.Cells["Terms_2"].Value);
 
-			doc = wrapper.Search("*");
-			XmlElement entry = Assert.Single(Tbx.TermEntries(doc));
-			Assert.Equal("printing device", Tbx.LangSets(entry).First().GetTbxTermList());
-			Assert.Equal("Drucker; Druckgerät", Tbx.LangSets(entry).Last().GetTbxTermList());
-			Assert.Contains("<date>2024-05-06</date>", entry.OuterXml);
+				grid.GridView.ClearSelection();
+				rows.Single(r => r != printer).Selected = true;
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditDeleteCommand()));
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditNewCommand()));
+				int added = grid.GridView.RowCount - 1;
+				grid.GridView.RunSetOperation(added, "Language1", "en");
+				grid.GridView.RunSetOperation(added, "Language2", "de");
+				grid.GridView.RunSetOperation(added, "Terms_1", "<tig><term>mouse</term></tig>");
+				grid.GridView.RunSetOperation(added, "Terms_2", "<tig><term>Maus</term></tig>");
+				Assert.True(grid.Save());
+
+				Assert.True(CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "druck*"));
+				Assert.Equal("printing device", grid.GridView.Rows.Cast<DataGridViewRow>().Single().Cells["Terms_1"].Value);
+				CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "*");
+			}
+			XmlDocument doc = tb.TermbaseDatabaseWrapper.Search("*");
+			Assert.Equal(2, Tbx.TermEntries(doc).Count());
+			Assert.Contains("<date>", Tbx.TermEntries(doc).Single(e => e.InnerText.Contains("Drucker")).OuterXml);
 			Assert.Empty(mController.SearchInTermbases("the screen"));
-			Assert.Equal("Druckgerät", mController.SearchInTermbases("a printing device").Single().Value.Terms[1].Text);
-			Assert.Single(Tbx.TermEntries(wrapper.Search("druck*")));
+			Assert.Equal("Druckgerät", tb.Lookup("a printing device").Single().Value.Terms[1].Text);
+			Assert.Equal("Maus", tb.Lookup("the mouse").Single().Value.Terms[0].Text);
 		}
 
 		[Fact]

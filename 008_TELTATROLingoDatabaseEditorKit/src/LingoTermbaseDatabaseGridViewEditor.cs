@@ -217,6 +217,16 @@ namespace TELTATRO.LingoDatabaseEditorKit
             }
         }
 
+        /// <summary>
+        /// The termbase file is a database read through Termbase; the document only names it.
+        /// </summary>
+        protected override void Open1(IUrl url)
+        {
+            Document = new XmlDocument();
+            Document.LoadXml("<Termbase/>");
+            Document.DocumentElement.SetAttribute("href", url.ToString());
+        }
+
         protected override IDatabaseWrapper CreateDatabaseWrapper()
         {
             if (this.Termbase == null)

@@ -327,8 +327,10 @@ namespace TELTATRO.GridViewEditorKit {
 					LoadNode(node, SpawnNewRow());
 		}
 
-		/// <summary>The document node a row was loaded from.</summary>
+		/// <summary>The node of a row: the loader's entry in Rows for an editor that uses row nodes, else the row's tag.</summary>
 		public virtual object GetNodeAt(int index) {
+			if (UseRowNodes)
+				return index < 0 || index >= Rows.Count ? null : Rows[index];
 			return GridView == null || index < 0 || index >= GridView.RowCount ? null : GridView.Rows[index].Tag;
 		}
 
