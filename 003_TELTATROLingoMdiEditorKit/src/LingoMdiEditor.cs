@@ -87,7 +87,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 		Editor CreateFileEditor(IUrl url) {
 			if (mProject == null)
 				return null;
-			Editor editor = LingoEditorKit.LingoEditor.CreateEditor(url, mProject);
+			Editor editor = CreateViewerEditor(url) ?? LingoEditorKit.LingoEditor.CreateEditor(url, mProject);
 			var lingo = editor as LingoEditorKit.LingoEditor;
 			if (lingo != null) {
 				// Sized as its tab will be: the grids lay out their columns from their width.
@@ -204,7 +204,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnProjectPropertiesCommand(cc);
 			if (cc.Command is FileOpenThisFileCommand)
 				return OnFileOpenThisFileCommand(cc);
-			if (OnProjectCommand(cc))
+			if (OnProjectCommand(cc) || OnViewsCommand(cc))
 				return true;
 			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc) || OnPaneCommand(cc))
 				return true;
