@@ -195,6 +195,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnFileOpenThisFileCommand(cc);
 			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc))
 				return true;
+			if (OnBundlesCommand(cc))
+				return true;
 			return base.OnCommand(cc);
 		}
 

@@ -66,6 +66,22 @@ namespace TELTATRO.AppKit {
 			Invalidate();
 		}
 
+		/// <summary>A style set without font or colours takes the grid's, as the framework on Windows gives them.</summary>
+		protected override void OnDefaultCellStyleChanged(EventArgs e) {
+			DataGridViewCellStyle style = DefaultCellStyle;
+			if (style.Font == null)
+				style.Font = Font;
+			if (style.ForeColor.IsEmpty)
+				style.ForeColor = SystemColors.ControlText;
+			if (style.BackColor.IsEmpty)
+				style.BackColor = SystemColors.Window;
+			if (style.SelectionForeColor.IsEmpty)
+				style.SelectionForeColor = SystemColors.HighlightText;
+			if (style.SelectionBackColor.IsEmpty)
+				style.SelectionBackColor = SystemColors.Highlight;
+			base.OnDefaultCellStyleChanged(e);
+		}
+
 		protected override void OnPaint(PaintEventArgs e) {
 			base.OnPaint(e);
 			if (mEmptyNote != null && RowCount == 0) {
@@ -136,6 +152,28 @@ namespace TELTATRO.AppKit {
 
 		public virtual IResponder GetFirstResponder() {
 			return this;
+		}
+
+		/// <summary>Adds a text column of that name and header.</summary>
+		public DataGridViewTextBoxColumn AddStandardTextColumn(string name, string header, bool readOnly) {
+			var column = new DataGridViewTextBoxColumn { Name = name, HeaderText = header, ReadOnly = readOnly, ValueType = typeof(string) };
+			Columns.Add(column);
+			return column;
+		}
+
+		/// <summary>Adds a column of whole numbers, right-aligned.</summary>
+		public DataGridViewTextBoxColumn AddStandardIntColumn(string name, string header, bool readOnly) {
+			var column = new DataGridViewTextBoxColumn { Name = name, HeaderText = header, ReadOnly = readOnly };
+			column.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
+			Columns.Add(column);
+			return column;
+		}
+
+		/// <summary>Adds an empty last column that takes up the remaining width.</summary>
+		public DataGridViewTextBoxColumn AddFillerColumn() {
+			var column = new DataGridViewTextBoxColumn { Name = "Filler", HeaderText = string.Empty, ReadOnly = true, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, SortMode = DataGridViewColumnSortMode.NotSortable };
+			Columns.Add(column);
+			return column;
 		}
 	}
 

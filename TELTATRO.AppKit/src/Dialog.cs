@@ -21,7 +21,7 @@ namespace TELTATRO.AppKit {
 	/// dialog's PropertyBag. A dialog can run a task on a background thread and show its status,
 	/// progress and log (it is then the host of its ExecContext).
 	/// </summary>
-	public class Dialog : Form, IExecContextHost {
+	public partial class Dialog : Form, IExecContextHost {
 		public const string AttributePrefix = "attribute_";
 
 		UserAgent mUA = new UserAgent();
@@ -276,6 +276,7 @@ namespace TELTATRO.AppKit {
 		}
 
 		protected virtual void SaveSettings() {
+			SaveControlValues();
 		}
 
 		protected virtual void OnDoBackgroundThreadTask(EventArgs e) {

@@ -73,5 +73,10 @@ namespace TELTATRO.AppKit {
 				return false;
 			}
 		}
+
+		/// <summary>Opens the file in a new instance of the program at appPath (appId names the program).</summary>
+		public void OpenRemoteFileWithFreshApp(string appId, IUrl appPath, IUrl file) {
+			Process.Start(new ProcessStartInfo(appPath.ToFileSystemPath(), "\"" + file.ToFileSystemPath() + "\"") { UseShellExecute = false });
+		}
 	}
 }

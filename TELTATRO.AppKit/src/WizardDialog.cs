@@ -11,7 +11,7 @@ namespace TELTATRO.AppKit {
 	/// A dialog of pages shown one after the other, with Back, Next, Finish and Cancel. Each page
 	/// is a Dialog whose "attribute_" controls go into the wizard's PropertyBag.
 	/// </summary>
-	public class WizardDialog : Dialog {
+	public partial class WizardDialog : Dialog {
 		readonly List<KeyValuePair<string, Dialog>> mPages = new List<KeyValuePair<string, Dialog>>();
 		readonly Stack<string> mHistory = new Stack<string>();
 		readonly Panel mHeader = new Panel { Dock = DockStyle.Top, Height = 64, BackColor = SystemColors.Window };

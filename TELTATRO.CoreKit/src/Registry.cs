@@ -32,6 +32,14 @@ namespace TELTATRO.CoreKit {
 			get { return new Registry("Software\\" + TELTATRO.AppKit.GlobalVariables.Company); }
 		}
 
+		/// <summary>Where a program the company's programs work with is installed: null when it is not (as the stand-ins report), else its path as its setup recorded it.</summary>
+		public static IUrl GetTorbeTraApplicationPath(string name) {
+			if (name == TELTATRO.Stubs.AuthoringApplication.Name)
+				return TELTATRO.Stubs.AuthoringApplication.InstallPath;
+			string path = SharedTorbeTra.GetString("Applications/" + name + "/Path", null);
+			return path == null ? null : new Url(path);
+		}
+
 		public bool GetBool(string key, bool defaultValue) {
 			return GetBoolean(key, defaultValue);
 		}

@@ -45,6 +45,9 @@ namespace TELTATRO.CoreKit {
 		public Url(IUrl url) : this(url == null ? "" : url.ToString()) {
 		}
 
+		public Url(string folder, string name) : this(Path.Combine(folder, name)) {
+		}
+
 		public Url(IUrl folder, string name) : this(Path.Combine(folder.ToFileSystemPath(), name)) {
 		}
 

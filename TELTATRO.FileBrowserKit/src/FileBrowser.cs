@@ -149,6 +149,16 @@ namespace TELTATRO.FileBrowserKit {
 			get { return mListView == null ? Enumerable.Empty<GenericFileBrowserNode>() : mListView.SelectedFileBrowserNodes.Where(n => n.IsLeaf); }
 		}
 
+		/// <summary>What a command is for: the selected files, else the folder chosen in the tree.</summary>
+		public IEnumerable<IUrl> SelectedUrls {
+			get {
+				List<IUrl> files = SelectedFiles.Select(n => n.Url).ToList();
+				if (files.Count == 0 && SelectedFolderNode != null)
+					files.Add(SelectedFolderNode.Url);
+				return files;
+			}
+		}
+
 		/// <summary>The node a command is for: the selected file, else the folder chosen in the tree.</summary>
 		GenericFileBrowserNode CommandNode {
 			get {

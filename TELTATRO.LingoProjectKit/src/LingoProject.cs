@@ -52,7 +52,7 @@ namespace TELTATRO.LingoProjectKit {
 	/// A Lingo project: the project file (&lt;LingoProject&gt; with a ProjectFile per file) in a
 	/// folder that holds the Source and Target copies, the logs and the keyword maps.
 	/// </summary>
-	public class LingoProject : IProject {
+	public partial class LingoProject : IProject {
 		public const string Extension = "liproj";
 		public const string FolderExtension = "lingo";
 		public const string CurrentFileFormatVersion = "1.0";

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.FileBrowserKit;
+using TELTATRO.LingoControlsKit;
+using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoProjectKit;
+
+namespace TELTATRO.LingoMdiEditorKit {
+	/// <summary>
+	/// Translation bundles, statistics, review copies and export of the current project, from the
+	/// File menu, the Tools menu and the File List's context menu (which names the files).
+	/// </summary>
+	public partial class LingoMdiEditor {
+		bool OnBundlesCommand(CommandContext cc) {
+			if (cc.Command is FileCreateBundleCommand)
+				return OnFileCreateBundleCommand(cc);
+			if (cc.Command is FileSendForReviewCommand)
+				return OnFileSendForReviewCommand(cc);
+			if (cc.Command is FileExportProjectCommand)
+				return OnFileExportProjectCommand(cc);
+			return false;
+		}
+
+		/// <summary>
+		/// The project files a command from the File List is for (those selected, or below the chosen
+		/// folder); null when it comes from a menu, meaning the whole project.
+		/// </summary>
+		IList<IUrl> CommandFiles(CommandContext cc) {
+			FileBrowser browser = null;
+			for (Control c = cc.FirstResponder as Control; c != null && browser == null; c = c.Parent)
+				browser = c as FileBrowser;
+			if (browser == null)
+				return null;
+			List<IUrl> chosen = browser.SelectedUrls.ToList();
+			return mProject.Files.Where(f => f.Target != null && chosen.Any(u => Names(u, f))).Select(f => f.Target).ToList();
+		}
+
+		static bool Names(IUrl chosen, LingoProjectFile file) {
+			foreach (IUrl u in new[] { file.Source, file.Target, file.Target.AddExtension(TELTATRO.XliffKit.XliffFile.Extension) }) {
+				if (u != null && (u.Equals(chosen) || u.ToFileSystemPath().StartsWith(chosen.ToFileSystemPath().TrimEnd('/', '\\') + Path.DirectorySeparatorChar)))
+					return true;
+			}
+			return false;
+		}
+
+		/// <summary>Shows the statistics of the files, then writes them into a new bundle for the translators.</summary>
+		bool OnFileCreateBundleCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = mProject != null;
+				return true;
+			}
+			IList<IUrl> files = CommandFiles(cc);
+			if (files != null && files.Count == 0) {
+				UA.ReportWarning("The selection holds no files of the project.");
+				return true;
+			}
+			var statistics = new GatherStatisticsController(mProject, TranslationMemory) { GatheredFiles = files };
+			statistics.Process();
+			using (var dialog = new NewBundleStatisticsDialog(mProject) { FilesForStatistics = files }) {
+				if (dialog.ShowDialog(FindForm()) != DialogResult.OK)
+					return true;
+			}
+			var bundle = new NewBundleController(mProject, files);
+			try {
+				bundle.Process();
+			} catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) {
+				UA.ReportWarning(string.Format("Unable to write the bundle.\n\n{0}", e.Message));
+				return true;
+			}
+			UA.ConfirmOK(string.Format("The bundle {0} holds {1} files. Send it to the translators, then merge it back with Merge Completed Bundle.", bundle.Bundle.ToUIString(), bundle.Files.Count));
+			return true;
+		}
+
+		bool OnFileSendForReviewCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = mProject != null;
+				return true;
+			}
+			IList<IUrl> files = CommandFiles(cc);
+			using (var wizard = new SaveFilesForReviewWizardDialog(mProject)) {
+				if (files != null)
+					wizard.FilesPage.CheckOnly(files);
+				wizard.ShowDialog(FindForm());
+			}
+			return true;
+		}
+
+		bool OnFileExportProjectCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = mProject != null && mProject.TargetProjectFiles.Any();
+				return true;
+			}
+			using (var dialog = new ExportProjectDialog { Project = mProject })
+				dialog.ShowDialog(FindForm());
+			return true;
+		}
+	}
+}

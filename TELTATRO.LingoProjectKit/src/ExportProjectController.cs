@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.AppKit.Controls;
+using TELTATRO.CoreKit;
+using TELTATRO.XliffKit;
+using TELTATRO.XmlKit;
+
+namespace TELTATRO.LingoProjectKit {
+	/// <summary>
+	/// Writes a project's translations back in the form of its originals: a text or XML file gets
+	/// the targets of its XLIFF in place of its source text, a topic is its translated copy. Several
+	/// files go into a folder (keeping their place below Target), a single file to the destination
+	/// itself. In trial mode the letters of the translated text are scrambled at random.
+	/// </summary>
+	public class ExportProjectController : Controller, IThreadController {
+		static readonly Random sRandom = new Random();
+
+		public ExportProjectController(LingoProject project, IUrl destination) {
+			Project = project;
+			Destination = destination;
+		}
+
+		public LingoProject Project { get; private set; }
+		public IUrl Destination { get; private set; }
+
+		/// <summary>The exported main file: the first target's export.</summary>
+		public IUrl TargetFile { get; private set; }
+
+		public void Run() {
+			List<IUrl> targets = Project.TargetProjectFiles.ToList();
+			bool folder = Project.RequiresFolderOnExport;
+			ExecContext.SetStatus(string.Format("Exporting to {0}...", Destination.ToUIString()));
+			ExecContext.SetProgress(0, targets.Count);
+			foreach (IUrl target in targets) {
+				ExecContext.ThrowOnAborted();
+				ExecContext.SetStatus2(target.Name);
+				IUrl output = folder ? target.ToReplacedPrefix(Project.TargetFolder, Destination) : Destination;
+				Export(target, output);
+				if (TargetFile == null)
+					TargetFile = output;
+				ExecContext.IncProgress(1);
+			}
+			ExecContext.SetStatus("Exported.");
+		}
+
+		void Export(IUrl target, IUrl output) {
+			FileSystem.Shared.CreateDirectory(output.ToFolder());
+			XliffFile xliff = XliffFile.GetXliff(target, Project.SourceLanguage, Project.Language);
+			IUrl source = Project.LookupSourceOf(target);
+			if (xliff != null && source != null && source.DoesFileExist()) {
+				List<string> units = xliff.TranslationUnits.Select(tu => Translation(tu)).ToList();
+				if (source.HasExtensionIn("xml"))
+					WriteXml(source, output, units);
+				else
+					WriteText(source, output, units);
+				return;
+			}
+			if (target.HasExtensionIn(LingoProject.TopicExtensionList) && GlobalVariables.InTrial) {
+				XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+				doc.Load(target);
+				foreach (XmlNode text in doc.SelectNodes("//*[local-name()='body']//text()"))
+					text.Value = Scramble(text.Value);
+				doc.Save(output.ToFileSystemPath());
+				return;
+			}
+			FileSystem.Shared.CopyFile(target, output);
+		}
+
+		/// <summary>A unit's target text; scrambled in trial mode when translated.</summary>
+		static string Translation(TranslationUnit tu) {
+			string text = string.Join(" ", tu.Target.Segments.Select(s => s.DisplayString));
+			TargetState state = tu.Target.State;
+			bool translated = state != TargetState.Neutral && state != TargetState.NeedsTranslation;
+			return translated && GlobalVariables.InTrial ? Scramble(text) : text;
+		}
+
+		/// <summary>Replaces each letter by a random letter of the same case.</summary>
+		public static string Scramble(string text) {
+			StringBuilder sb = new StringBuilder(text);
+			lock (sRandom) {
+				for (int i = 0; i < sb.Length; i++) {
+					if (!char.IsLetter(sb[i]))
+						continue;
+					char c;
+					do
+						c = (char)((char.IsUpper(sb[i]) ? 'A' : 'a') + sRandom.Next(26));
+					while (c == sb[i]);
+					sb[i] = c;
+				}
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>The lines of the text with each non-blank line, in order, replaced by the next unit.</summary>
+		static void WriteText(IUrl source, IUrl output, List<string> units) {
+			int next = 0;
+			string[] lines = File.ReadAllLines(source.ToFileSystemPath());
+			for (int i = 0; i < lines.Length && next < units.Count; i++) {
+				string trimmed = lines[i].Trim();
+				if (trimmed.Length == 0)
+					continue;
+				lines[i] = lines[i].Replace(trimmed, units[next++]);
+			}
+			File.WriteAllLines(output.ToFileSystemPath(), lines, new UTF8Encoding(false));
+		}
+
+		/// <summary>The document with each non-blank text node, in order, replaced by the next unit.</summary>
+		static void WriteXml(IUrl source, IUrl output, List<string> units) {
+			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+			doc.Load(source);
+			int next = 0;
+			foreach (XmlNode text in doc.SelectNodes("//text()").Cast<XmlNode>().ToList()) {
+				string trimmed = text.Value.Trim();
+				if (trimmed.Length == 0 || next >= units.Count)
+					continue;
+				text.Value = text.Value.Replace(trimmed, units[next++]);
+			}
+			doc.Save(output.ToFileSystemPath());
+		}
+	}
+}

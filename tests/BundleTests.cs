@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.LingoControlsKit;
+using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoMdiEditorKit;
+using TELTATRO.LingoProjectKit;
+using TELTATRO.LingoTranslationMemoryInterfaceKit;
+using TELTATRO.TextUtilitiesKit;
+using TELTATRO.XliffKit;
+using Xunit;
+
+namespace Tests {
+	[Collection("UI")]
+	public class BundleTests : IDisposable {
+		readonly string mDir = Path.Combine(Path.GetTempPath(), "bundletest" + Guid.NewGuid().ToString("N"));
+		readonly List<string> mSaid = new List<string>();
+
+		public BundleTests() {
+			Directory.CreateDirectory(mDir);
+			GlobalVariables.InTrial = true;
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return b == MessageBoxButtons.YesNo ? DialogResult.No : DialogResult.OK; };
+		}
+
+		public void Dispose() {
+			UserAgent.Responder = null;
+			Directory.Delete(mDir, true);
+		}
+
+		/// <summary>A project of two text files, their targets and XLIFFs made by the project's controllers.</summary>
+		IUrl MakeProject() {
+			string dir = Path.Combine(mDir, "P.lingo");
+			Directory.CreateDirectory(Path.Combine(dir, "Source"));
+			File.WriteAllText(Path.Combine(dir, "Source", "a.txt"), "Hello world.\n\nGood bye.\n");
+			File.WriteAllText(Path.Combine(dir, "Source", "b.txt"), "Open the file.\nOpen the file.\nClose it now please.\n");
+			IUrl baseUrl = new Url(dir);
+			var files = new UrlList { baseUrl.AddFolder("Source").AddFile("a.txt"), baseUrl.AddFolder("Source").AddFile("b.txt") };
+			new CopyProjectController(baseUrl.AddFolder("Source"), files, baseUrl.AddFolder("Target"), "de").Copy();
+			new XliffGeneratorController(baseUrl.AddFolder("Target"), "en", "de", null).Generate();
+			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" +
+				"<ProjectFile Source='Source/a.txt' Target='Target/a.txt' segmentCount='2'/>" +
+				"<ProjectFile Source='Source/b.txt' Target='Target/b.txt' segmentCount='3'/></LingoProject>");
+			return baseUrl.AddFile("P.liproj");
+		}
+
+		static IUrl Target(LingoProject p, string name) {
+			return p.TargetFolder.AddFile(name);
+		}
+
+		/// <summary>Translates a unit of an XLIFF as a translator's tool would.</summary>
+		static void Translate(string xliffPath, string id, string text) {
+			XmlDocument doc = new XmlDocument();
+			doc.Load(xliffPath);
+			var ns = new XmlNamespaceManager(doc.NameTable);
+			ns.AddNamespace("x", XliffFile.Namespace);
+			var target = (XmlElement)doc.SelectSingleNode("//x:trans-unit[@id='" + id + "']/x:target", ns);
+			target.InnerText = text;
+			target.SetAttribute("state", "translated");
+			doc.Save(xliffPath);
+		}
+
+		static Dictionary<string, int[]> Rows(DataGridView grid) {
+			return grid.Rows.Cast<DataGridViewRow>().ToDictionary(r => r.Tag.ToString(),
+				r => new[] { Convert.ToInt32(r.Cells["Segments"].Value), Convert.ToInt32(r.Cells["Words"].Value) });
+		}
+
+		[Fact]
+		public void ABundleShowsItsStatisticsAndMergingItBackCarriesATranslation() {
+			{
+				LingoProject project = LingoProject.Create(MakeProject());
+				// As the main window does it: the statistics of the files, shown, then the bundle.
+				new GatherStatisticsController(project, null).Process();
+				Dictionary<string, int[]> shown;
+				using (var dialog = new NewBundleStatisticsDialog(project)) {
+					dialog.Show();
+					shown = Rows(dialog.Controls.OfType<BundleStatisticsDataGridView>().Single());
+				}
+				Assert.Equal(new[] { 5, 14 }, shown["total"]);
+				Assert.Equal(new[] { 1, 3 }, shown["duplicates"]);
+				var creator = new NewBundleController(project, null);
+				creator.Process();
+
+				string bundle = Directory.GetFiles(project.ExportingFolder.ToFileSystemPath(), "*.zip").Single();
+				Assert.Equal(creator.Bundle.ToString(), bundle);
+				string work = Path.Combine(mDir, "translator");
+				ZipFile.ExtractToDirectory(bundle, work);
+				Assert.Equal(new[] { "a.txt.xlf", "b.txt.xlf" }, Directory.GetFiles(Path.Combine(work, "Target")).Select(Path.GetFileName).OrderBy(n => n));
+				Translate(Path.Combine(work, "Target", "a.txt.xlf"), "1", "Hallo Welt.");
+				// An entry outside the translation is not merged.
+				string completed = Path.Combine(mDir, "completed.zip");
+				Directory.CreateDirectory(Path.Combine(work, "Source"));
+				File.WriteAllText(Path.Combine(work, "Source", "a.txt"), "changed");
+				ZipFile.CreateFromDirectory(work, completed);
+
+				var merger = new BundleMergerController(project, null, new Url(completed));
+				merger.Process();
+				Assert.Equal(1, merger.MergedSegments);
+				var segments = project.GetSegments(Target(project, "a.txt"));
+				Assert.Equal("Hallo Welt.", segments[0].Target);
+				Assert.True(segments[0].IsTranslated);
+				Assert.False(segments[1].IsTranslated);
+				Assert.Equal("Hello world.\n\nGood bye.\n", File.ReadAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "a.txt")));
+			}
+		}
+
+		[Fact]
+		public void StatisticsCountTheSegmentsAndWordsOfAFileByItsBestMemoryMatch() {
+			LingoProject project = LingoProject.Create(MakeProject());
+			Translate(XliffFile.XliffUrlFor(Target(project, "b.txt")).ToFileSystemPath(), "3", "Schliess es jetzt bitte.");
+			var tm = TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
+			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Hello world."), TokenizedString.Create("Hallo Welt."), 100), "de", OverwriteMode.Default);
+			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Open the files."), TokenizedString.Create("Oeffne die Dateien."), 100), "de", OverwriteMode.Default);
+			try {
+				var stats = new GatherStatisticsController(project, tm);
+				stats.Process();
+				Assert.Same(stats.Report, project.Report);
+
+				using (var dialog = new NewBundleStatisticsDialog(project)) {
+					// The whole project, from the report's summary table.
+					var grid = new BundleStatisticsDataGridView(dialog);
+					var rows = Rows(grid);
+					Assert.Equal(new[] { 5, 14 }, rows["total"]);
+					Assert.Equal(new[] { 1, 2 }, rows["is_100"]);
+					Assert.Equal(new[] { 1, 3 }, rows["duplicates"]);
+					Assert.Equal(new[] { 1, 4 }, rows["is_translated"]);
+					Assert.Equal(new[] { 1, 3 }, rows["is_85_94"]);
+					Assert.Equal(new[] { 1, 2 }, rows["is_0_49"]);
+
+					// One file, summed from its part of the report.
+					dialog.FilesForStatistics = new[] { Target(project, "a.txt") };
+					rows = Rows(new BundleStatisticsDataGridView(dialog));
+					Assert.Equal(new[] { 2, 4 }, rows["total"]);
+					Assert.Equal(new[] { 1, 2 }, rows["is_0_49"]);
+				}
+			} finally {
+				((LingoTranslationMemoryController)tm).Close();
+			}
+		}
+
+		[Fact]
+		public void AReviewCopyIsWrittenAsPdfWhileWordNeedsTheOfficeSuite() {
+			LingoProject project = LingoProject.Create(MakeProject());
+			Translate(XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath(), "1", "Hallo (Welt).");
+			string folder = Path.Combine(mDir, "review");
+			using (var wizard = new SaveFilesForReviewWizardDialog(project)) {
+				wizard.FilesPage.CheckOnly(new[] { Target(project, "a.txt") });
+				wizard.Show();
+				wizard.FilesPage.Controls.Find("mFolder", true)[0].Text = folder;
+				wizard.FinishButton.PerformClick();
+				Assert.Equal("Generate", wizard.CurrentPageName);
+			}
+			string pdf = File.ReadAllText(Path.Combine(folder, "a.txt.pdf"));
+			Assert.StartsWith("%PDF-1.4", pdf);
+			Assert.Contains("(1. Hello world.) Tj", pdf);
+			Assert.Contains("Hallo \\(Welt\\).", pdf);
+			Assert.Contains("[not translated] Good bye.", pdf);
+			Assert.DoesNotContain("b.txt", string.Join(" ", Directory.GetFiles(folder)));
+			int xref = int.Parse(pdf.Substring(pdf.LastIndexOf("startxref") + 10).Split('\n')[0]);
+			Assert.StartsWith("xref", pdf.Substring(xref));
+
+			using (var wizard = new SaveFilesForReviewWizardDialog(project)) {
+				wizard.Show();
+				wizard.FilesPage.Controls.Find("mFolder", true)[0].Text = Path.Combine(mDir, "word");
+				((ComboBox)wizard.FilesPage.Controls.Find("mKind", true)[0]).SelectedIndex = 1;
+				wizard.FinishButton.PerformClick();
+			}
+			Assert.Contains("office suite", mSaid.Last());
+			Assert.False(Directory.Exists(Path.Combine(mDir, "word")));
+		}
+
+		[Fact]
+		public void ExportWritesTheTargetsInTheOriginalsFormScrambledInTrial() {
+			LingoProject project = LingoProject.Create(MakeProject());
+			Translate(XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath(), "1", "Hallo Welt.");
+			using (var dialog = new ExportProjectDialog { Project = project }) {
+				dialog.Show();
+				dialog.Controls.Find("mTarget", true)[0].Text = mDir;
+				dialog.Controls.Find("mName", true)[0].Text = "Out";
+				((Button)dialog.AcceptButton).PerformClick();
+				Assert.Equal(DialogResult.OK, dialog.DialogResult);
+			}
+			Assert.Contains("trial mode", mSaid[0]);
+			Assert.Contains("successfully exported", mSaid[1]);
+			string[] lines = File.ReadAllLines(Path.Combine(mDir, "Out", "a.txt"));
+			Assert.Equal(3, lines.Length);
+			Assert.NotEqual("Hallo Welt.", lines[0]);
+			Assert.Matches("^[A-Z][a-z]{4} [A-Z][a-z]{3}\\.$", lines[0]);
+			Assert.Equal(new[] { "", "Good bye." }, lines.Skip(1));
+			Assert.Equal("Open the file.", File.ReadAllLines(Path.Combine(mDir, "Out", "b.txt"))[0]);
+
+			// Out of trial the translation is written as it is; the destination must be new.
+			GlobalVariables.InTrial = false;
+			try {
+				using (var dialog = new ExportProjectDialog { Project = project }) {
+					dialog.Show();
+					dialog.Controls.Find("mTarget", true)[0].Text = mDir;
+					dialog.Controls.Find("mName", true)[0].Text = "Out";
+					Assert.False(dialog.AcceptButton is Button b && b.Enabled);
+					dialog.Controls.Find("mName", true)[0].Text = "Out2";
+					((Button)dialog.AcceptButton).PerformClick();
+				}
+			} finally {
+				GlobalVariables.InTrial = true;
+			}
+			Assert.Equal("Hallo Welt.", File.ReadAllLines(Path.Combine(mDir, "Out2", "a.txt"))[0]);
+		}
+
+		[Fact]
+		public void AnExportedAuthoringProjectCannotBeOpenedWithoutTheAuthoringApplication() {
+			IUrl url = MakeProject();
+			LingoProject project = LingoProject.Create(url);
+			File.WriteAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "Help.flprj"), "<CatapultProject/>");
+			File.WriteAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "Help.flprj"), "<CatapultProject/>");
+			project.Document.DocumentElement.InnerXml = "<ProjectFile Source='Source/Help.flprj' Target='Target/Help.flprj'/>";
+			project.Save();
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return b == MessageBoxButtons.YesNo ? DialogResult.Yes : DialogResult.OK; };
+			using (var dialog = new ExportProjectDialog { Project = project }) {
+				dialog.Show();
+				dialog.Controls.Find("mTarget", true)[0].Text = mDir;
+				((Button)dialog.AcceptButton).PerformClick();
+			}
+			Assert.True(File.Exists(Path.Combine(mDir, "Help.flprj")));
+			Assert.Contains("could not be found", mSaid.Last());
+		}
+	}
+}
