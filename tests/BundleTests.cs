@@ -99,9 +99,10 @@ namespace Tests {
 				File.WriteAllText(Path.Combine(work, "Source", "a.txt"), "changed");
 				ZipFile.CreateFromDirectory(work, completed);
 
-				var merger = new BundleMergerController(project, null, new Url(completed));
-				merger.Process();
-				Assert.Equal(1, merger.MergedSegments);
+				using (var merge = new BundleMergerProgressDialog(project, null, new Url(completed))) {
+					Assert.Equal(DialogResult.OK, merge.ShowDialog());
+					Assert.Equal(1, merge.Merger.MergedSegments);
+				}
 				var segments = project.GetSegments(Target(project, "a.txt"));
 				Assert.Equal("Hallo Welt.", segments[0].Target);
 				Assert.True(segments[0].IsTranslated);
@@ -118,9 +119,12 @@ namespace Tests {
 			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Hello world."), TokenizedString.Create("Hallo Welt."), 100), "de", OverwriteMode.Default);
 			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Open the files."), TokenizedString.Create("Oeffne die Dateien."), 100), "de", OverwriteMode.Default);
 			try {
-				var stats = new GatherStatisticsController(project, tm);
-				stats.Process();
-				Assert.Same(stats.Report, project.Report);
+				using (var progress = new GatherStatisticsProgressDialog(project, tm)) {
+					progress.ExecContext = new ExecContext(progress);
+					Assert.Equal(DialogResult.OK, progress.ShowDialog());
+					Assert.Same(progress.Report, project.Report);
+				}
+				Assert.Equal("Finished calculating statistics.", mSaid.Single());
 
 				using (var dialog = new NewBundleStatisticsDialog(project)) {
 					// The whole project, from the report's summary table.

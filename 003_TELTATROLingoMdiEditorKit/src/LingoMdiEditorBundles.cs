@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
@@ -10,6 +11,7 @@ using TELTATRO.FileBrowserKit;
 using TELTATRO.LingoControlsKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoProjectKit;
+using TELTATRO.XmlKit;
 
 namespace TELTATRO.LingoMdiEditorKit {
 	/// <summary>
@@ -24,6 +26,10 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnFileSendForReviewCommand(cc);
 			if (cc.Command is FileExportProjectCommand)
 				return OnFileExportProjectCommand(cc);
+			if (cc.Command is FileMergeBundleCommand)
+				return OnFileMergeBundleCommand(cc);
+			if (cc.Command is ToolsComputeStatisticsCommand)
+				return OnToolsComputeStatisticsCommand(cc);
 			return false;
 		}
 
@@ -60,7 +66,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				UA.ReportWarning("The selection holds no files of the project.");
 				return true;
 			}
-			var statistics = new GatherStatisticsController(mProject, TranslationMemory) { GatheredFiles = files };
+			var statistics = new GatherStatisticsController(mProject, AssureTranslationMemoryProvider()) { GatheredFiles = files };
 			statistics.Process();
 			using (var dialog = new NewBundleStatisticsDialog(mProject) { FilesForStatistics = files }) {
 				if (dialog.ShowDialog(FindForm()) != DialogResult.OK)
@@ -98,6 +104,44 @@ namespace TELTATRO.LingoMdiEditorKit {
 			}
 			using (var dialog = new ExportProjectDialog { Project = mProject })
 				dialog.ShowDialog(FindForm());
+			return true;
+		}
+	
+		/// <summary>Merges a bundle the translators completed, chosen by the user, into the project.</summary>
+		bool OnFileMergeBundleCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = mProject != null;
+				return true;
+			}
+			var open = new OpenFileDialog { Filter = "Translation bundles (*.zip)|*.zip|All files (*.*)|*.*", Title = "Merge Completed Bundle" };
+			if (mProject.ExportingFolder.DoesDirectoryExist())
+				open.InitialDirectory = mProject.ExportingFolder.ToFileSystemPath();
+			string bundle = ChooseFile(open);
+			if (bundle == null)
+				return true;
+			using (var dialog = new BundleMergerProgressDialog(mProject, AssureTranslationMemoryProvider(), new Url(bundle)))
+				dialog.ShowDialog(FindForm());
+			return true;
+		}
+
+		/// <summary>Computes the statistics of the project, or of the files chosen in the File List, and opens the report.</summary>
+		bool OnToolsComputeStatisticsCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = mProject != null;
+				return true;
+			}
+			IList<IUrl> files = CommandFiles(cc);
+			XmlDocument report;
+			using (var dialog = files == null ? new GatherStatisticsProgressDialog(mProject, AssureTranslationMemoryProvider())
+				: new GatherStatisticsProgressDialog(mProject, AssureTranslationMemoryProvider(), files)) {
+				dialog.ExecContext = new ExecContext(dialog);
+				if (dialog.ShowDialog(FindForm()) != DialogResult.OK || dialog.Report == null)
+					return true;
+				report = dialog.Report;
+			}
+			IUrl url = new Url(Path.Combine(Path.GetTempPath(), string.Format("Statistics {0} {1:yyyyMMdd HHmmss}.html", mProject.Name, DateTime.Now)));
+			XmlDocumentWrapper.SaveAsXhtml(report, url);
+			OpenEditorForUrl(url);
 			return true;
 		}
 	}

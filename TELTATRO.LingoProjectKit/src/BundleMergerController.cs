@@ -45,11 +45,11 @@ namespace TELTATRO.LingoProjectKit {
 						continue;
 					IUrl local = new Url(Path.GetFullPath(Path.Combine(Project.BaseUrl.ToFileSystemPath(), entry.FullName.Replace('\\', '/'))));
 					if (!local.ToFileSystemPath().StartsWith(Project.TargetFolder.ToFileSystemPath().TrimEnd('/', '\\') + Path.DirectorySeparatorChar)) {
-						ExecContext.LogException(string.Format("{0} is not a file of the project's translation; skipped.", entry.FullName));
+						ExecContext.LogStandard(string.Format("{0} is not a file of the project's translation; skipped.", entry.FullName));
 						continue;
 					}
 					if (!local.DoesFileExist()) {
-						ExecContext.LogException(string.Format("{0} is not in the project; skipped.", entry.FullName));
+						ExecContext.LogStandard(string.Format("{0} is not in the project; skipped.", entry.FullName));
 						continue;
 					}
 					ExecContext.SetStatus2(local.Name);
