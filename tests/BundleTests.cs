@@ -125,6 +125,13 @@ namespace Tests {
 					Assert.Same(progress.Report, project.Report);
 				}
 				Assert.Equal("Finished calculating statistics.", mSaid.Single());
+				// The report as the main window saves it for the report viewer.
+				IUrl html = new Url(Path.Combine(mDir, "report.html"));
+				TELTATRO.XmlKit.XmlDocumentWrapper.SaveAsXhtml(project.Report, html);
+				XmlDocument saved = new XmlDocument();
+				saved.Load(html.ToFileSystemPath());
+				Assert.Equal(TELTATRO.XmlKit.XmlDocumentWrapper.XhtmlURI, saved.DocumentElement.NamespaceURI);
+				Assert.Equal("Target/a.txt", saved.DocumentElement.SelectSingleNode("//*[local-name()='div']/@*[local-name()='originalUrl']").Value);
 
 				using (var dialog = new NewBundleStatisticsDialog(project)) {
 					// The whole project, from the report's summary table.

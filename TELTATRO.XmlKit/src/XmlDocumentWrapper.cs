@@ -48,14 +48,30 @@ namespace TELTATRO.XmlKit {
 
 		/// <summary>Saves the document as XHTML: UTF-8, with its root in the XHTML namespace where it has none.</summary>
 		public static void SaveAsXhtml(XmlDocument doc, IUrl url) {
+			// A namespace cannot be given by an xmlns attribute to elements made without one: a copy is
+			// made whose elements without a namespace are in the XHTML namespace.
 			if (doc.DocumentElement != null && string.IsNullOrEmpty(doc.DocumentElement.NamespaceURI)
-				&& doc.DocumentElement.GetAttribute("xmlns") == string.Empty)
-				doc.DocumentElement.SetAttribute("xmlns", XhtmlURI);
+				&& doc.DocumentElement.GetAttribute("xmlns") == string.Empty) {
+				XmlDocument xhtml = new XmlDocument();
+				xhtml.AppendChild(ToXhtml(xhtml, doc.DocumentElement));
+				doc = xhtml;
+			}
 			string path = url.ToFileSystemPath();
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			XmlWriterSettings settings = new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true };
 			using (XmlWriter w = XmlWriter.Create(path, settings))
 				doc.Save(w);
+		}
+
+		static XmlNode ToXhtml(XmlDocument target, XmlNode node) {
+			if (node.NodeType != XmlNodeType.Element || !string.IsNullOrEmpty(node.NamespaceURI))
+				return target.ImportNode(node, true);
+			XmlElement e = target.CreateElement(node.LocalName, XhtmlURI);
+			foreach (XmlAttribute a in node.Attributes)
+				e.Attributes.Append((XmlAttribute)target.ImportNode(a, true));
+			foreach (XmlNode c in node.ChildNodes)
+				e.AppendChild(ToXhtml(target, c));
+			return e;
 		}
 
 		/// <summary>True when the file is well-formed up to its root element.</summary>
