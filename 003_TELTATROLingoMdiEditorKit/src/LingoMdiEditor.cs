@@ -208,6 +208,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return true;
 			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc) || OnPaneCommand(cc))
 				return true;
+			if (OnBundlesCommand(cc))
+				return true;
 			return base.OnCommand(cc);
 		}
 
