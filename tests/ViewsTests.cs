@@ -246,5 +246,36 @@ namespace Tests {
 			var concepts = (LingoConceptEditor)mMain.FindActiveContainedEditor();
 			Assert.Equal(new[] { "Install", "Setup" }, Column(concepts.SourceSegmentTable, "Source"));
 		}
+
+		/// <summary>Clicks the link to href in a page shown as text (Mono's browser renders nothing).</summary>
+		static void ClickLink(Control view, string href) {
+			foreach (LinkLabel label in All(view).OfType<LinkLabel>())
+				foreach (LinkLabel.Link link in label.Links)
+					if ((string)link.LinkData == href) {
+						typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+							.Invoke(label, new object[] { new LinkLabelLinkClickedEventArgs(link) });
+						return;
+					}
+			throw new InvalidOperationException("no link to " + href);
+		}
+
+		[Fact]
+		public void ReportViewerShowsAReportWhoseLinksOpenProjectFilesInTheirEditors() {
+			WriteBoth("topic.htm", TopicText);
+			File.WriteAllText(Path.Combine(mDir, "more.html"), "<html><body><p>Totals</p></body></html>");
+			string report = Path.Combine(mDir, "report.html");
+			File.WriteAllText(report, "<html><body><h1>Statistics</h1><p><a href='Target/topic.htm'>topic.htm</a> 2 segments</p><p><a href='more.html'>More</a></p></body></html>");
+			var viewer = Open<LingoReportViewer>(report, "topic.htm");
+			Assert.Contains("Statistics", All(viewer).OfType<LinkLabel>().Select(l => l.Text));
+
+			ClickLink(viewer, "Target/topic.htm");
+			var topic = (LingoTopicEditor)mMain.FindActiveContainedEditor();
+			Assert.Equal(Path.Combine(mDir, "Target", "topic.htm"), topic.CurrentUrl.ToString());
+			Assert.Contains("Statistics", All(viewer).OfType<LinkLabel>().Select(l => l.Text));
+
+			// A page the project does not translate opens in the viewer itself.
+			ClickLink(viewer, "more.html");
+			Assert.Equal(new[] { "Totals" }, All(viewer).OfType<LinkLabel>().Select(l => l.Text));
+		}
 	}
 }
