@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -276,6 +277,34 @@ namespace Tests {
 			// A page the project does not translate opens in the viewer itself.
 			ClickLink(viewer, "more.html");
 			Assert.Equal(new[] { "Totals" }, All(viewer).OfType<LinkLabel>().Select(l => l.Text));
+		}
+
+		/// <summary>The back color a cell is painted with (after the grid's CellFormatting).</summary>
+		static Color PaintedBackColor(DataGridViewCell cell) {
+			var style = cell.InheritedStyle;
+			var args = new object[] { cell.Value, cell.RowIndex, style, null, null, DataGridViewDataErrorContexts.Display };
+			typeof(DataGridViewCell).GetMethod("GetFormattedValue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null,
+				new[] { typeof(object), typeof(int), typeof(DataGridViewCellStyle).MakeByRefType(), typeof(System.ComponentModel.TypeConverter), typeof(System.ComponentModel.TypeConverter), typeof(DataGridViewDataErrorContexts) }, null)
+				.Invoke(cell, args);
+			return ((DataGridViewCellStyle)args[2]).BackColor;
+		}
+
+		[Fact]
+		public void GridColorsToggleBetweenPlainTextAndTheStatusColors() {
+			var editor = Open<LingoTopicEditor>(WriteBoth("topic.htm", TopicText), "topic.htm");
+			Translate(editor, 1, "Eins.");
+			DataGridViewCell cell = editor.TargetSegmentTable["Translation", 1];
+			Color approved = cell.Style.BackColor;
+			Assert.NotEqual(Color.White.ToArgb(), approved.ToArgb());
+			Assert.Equal(approved, PaintedBackColor(cell));
+
+			var toggle = new ViewToggleGridViewColorsCommand();
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, toggle));
+			Assert.True(CommandRouter.QueryState(mMain, mMain, toggle, null, false).Checked);
+			Assert.Equal(Color.White, PaintedBackColor(cell));
+			Assert.Equal(approved, cell.Style.BackColor);
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, toggle));
+			Assert.Equal(approved, PaintedBackColor(cell));
 		}
 	}
 }

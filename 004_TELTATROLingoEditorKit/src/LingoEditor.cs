@@ -226,6 +226,11 @@ namespace TELTATRO.LingoEditorKit
 				return OnMenuTranslationStatusCommand(cc);
 			}
 
+			if (cc.Command is ViewToggleGridViewColorsCommand)
+			{
+				return OnViewToggleGridViewColorsCommand(cc);
+			}
+
 			if (cc.Command is NavigateFirstPageCommand)
 			{
 				return OnNavigateFirstPageCommand(cc);
