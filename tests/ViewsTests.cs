@@ -306,5 +306,61 @@ namespace Tests {
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, toggle));
 			Assert.Equal(approved, PaintedBackColor(cell));
 		}
+
+		static void WriteImage(string path, Color color) {
+			using (var bmp = new Bitmap(40, 20)) {
+				using (Graphics g = Graphics.FromImage(bmp))
+					g.Clear(color);
+				bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+			}
+		}
+
+		/// <summary>Answers the next file dialog with a file name (Mono's file dialog is a form of the program).</summary>
+		static void AnswerFileDialog(string fileName) {
+			var timer = new Timer { Interval = 200 };
+			timer.Tick += (s, e) => {
+				foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "DialogForm").ToList()) {
+					var name = All(form).OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+					var open = All(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Open");
+					if (name == null || open == null)
+						continue;
+					timer.Stop();
+					name.Text = fileName;
+					open.PerformClick();
+					return;
+				}
+			};
+			timer.Start();
+		}
+
+		[Fact]
+		public void PictureEditorTranslatesTheTextLayerPreviewsAndReplacesTheBackground() {
+			foreach (string folder in new[] { "Source", "Target" }) {
+				string dir = Path.Combine(mDir, folder);
+				WriteImage(Path.Combine(dir, "shot.png"), Color.Blue);
+				File.WriteAllText(Path.Combine(dir, "shot.png.props"), "<ImageText><Text id='1'>Click here</Text></ImageText>");
+				File.WriteAllText(Path.Combine(dir, "shot.png.skl"), "<html><body><img src='shot.png'/></body></html>");
+				File.WriteAllText(Path.Combine(dir, "shot.png.xlf"), "<xliff version='1.2' xmlns='urn:oasis:names:tc:xliff:document:1.2'><file original='shot.png' source-language='en' target-language='de' datatype='image'>"
+					+ "<header><skl><external-file href='shot.png.skl'/></skl></header><body><trans-unit id='1'><source>Click here</source></trans-unit></body></file></xliff>");
+			}
+			string target = Path.Combine(mDir, "Target", "shot.png");
+			var editor = Open<LingoPictureEditor>(target, "shot.png");
+			Assert.Equal(new[] { "Click here" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 0, "Hier klicken");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains(">Hier klicken</target>", File.ReadAllText(target + ".xlf"));
+			Assert.True(File.Exists(target + ".props"));
+
+			var preview = All(editor).OfType<PreviewPaneView>().Single();
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
+			Assert.True(preview.Visible);
+			Assert.Single(All(preview).OfType<PictureBox>().Where(p => p.Image != null));
+
+			string localized = Path.Combine(mDir, "localized.png");
+			WriteImage(localized, Color.Red);
+			AnswerFileDialog(localized);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new FileReplaceBackgroundImageCommand()));
+			Assert.Contains(localized, File.ReadAllText(target + ".skl"));
+		}
 	}
 }

@@ -4,6 +4,7 @@ using System.Xml;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.LingoProjectKit;
 
 namespace TELTATRO.LingoEditorKit {
 	/// <summary>
@@ -76,8 +77,21 @@ namespace TELTATRO.LingoEditorKit {
 				Show(mTargetView, mEditor.TargetDocument);
 				Show(mSourceView, mEditor.SourceDocument);
 			} catch (Exception e) when (e is System.IO.IOException || e is XmlException) {
+				// Without the preview page (a template not installed) a picture is shown by itself.
+				if (mUrl.HasExtensionIn(LingoProject.ImageExtensionList)) {
+					Show(mTargetView, ImagePage(mUrl));
+					Show(mSourceView, null);
+					return;
+				}
 				SetEmptyNote("(no preview available: " + e.Message + ")");
 			}
+		}
+
+		static XmlDocument ImagePage(IUrl image) {
+			var doc = new XmlDocument();
+			doc.LoadXml("<html><head/><body><img/></body></html>");
+			((XmlElement)doc.DocumentElement.LastChild.FirstChild).SetAttribute("src", image.ToFileSystemPath());
+			return doc;
 		}
 
 		void Show(Control view, XmlDocument doc) {
