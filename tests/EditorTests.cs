@@ -353,8 +353,14 @@ namespace Tests {
 		/// <summary>Opens the project in the main window, then its file as File List > Open does.</summary>
 		readonly List<string> mSaid = new List<string>();
 
+		DialogResult mAnswer = DialogResult.Yes;
+
+		void Answer(DialogResult answer) {
+			mAnswer = answer;
+		}
+
 		LingoXliffEditor Open(IUrl project) {
-			UserAgent.Responder = (m, b) => { mSaid.Add(m); Console.WriteLine("UA: " + m); return DialogResult.Yes; };
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return mAnswer; };
 			if (mMain == null) {
 				mMain = new LingoMdiEditor();
 				mForm = new Form { Width = 1000, Height = 700 };
@@ -441,6 +447,46 @@ namespace Tests {
 			editor = Open(null);
 			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 0));
 			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+		}
+
+		static void Type(BaseLingoEditorPaneView pane, string text) {
+			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+			box.SelectText(0, box.DisplayText.Length);
+			box.InsertText(text);
+		}
+
+		[Fact]
+		public void PagesOfAHundredAskToSaveOrDiscardChanges() {
+			var editor = Open(MakeProject(150));
+			var pane = Pane(editor);
+			Assert.Equal(100, editor.SourceSegmentTable.RowCount);
+			Assert.Equal(2, editor.PageCount);
+			Assert.False(CommandRouter.QueryState(editor, editor, new NavigatePreviousPageCommand(), null, false).Enabled);
+			Assert.Equal("of 2", CommandRouter.QueryState(editor, editor, new NavigatePageCountCommand(), null, false).Caption);
+
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigateNextPageCommand()));
+			Assert.Equal(1, editor.CurrentPage);
+			Assert.Equal(50, editor.SourceSegmentTable.RowCount);
+			Assert.Equal("Segment 101", Cell(editor.SourceSegmentTable, "Source", 0));
+			Assert.Equal("Segment 101", pane.SourceSegmentEditor.TextControl.GetSegment());
+			Assert.False(CommandRouter.QueryState(editor, editor, new NavigateNextPageCommand(), null, false).Enabled);
+
+			// A changed page: Cancel stays, No drops the change, Yes saves it.
+			Type(pane, "Eins");
+			Answer(DialogResult.Cancel);
+			Assert.False(CommandRouter.TryInvoke(editor, editor, new NavigateFirstPageCommand()));
+			Assert.Equal(1, editor.CurrentPage);
+			Answer(DialogResult.No);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigatePageIndexCommand(), 1));
+			Assert.Equal(0, editor.CurrentPage);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigateLastPageCommand()));
+			Assert.Equal("Segment 101", Cell(editor.TargetSegmentTable, "Translation", 0));
+			Type(pane, "Eins");
+			Answer(DialogResult.Yes);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigatePreviousPageCommand()));
+			Assert.Equal(0, editor.CurrentPage);
+			Assert.Contains(">Eins</target>", Xliff(Target));
+			Assert.Equal(0, editor.Modified);
 		}
 	}
 }

@@ -1667,9 +1667,10 @@ namespace TELTATRO.LingoEditorKit
 
         protected virtual void GoToPage(int p)
         {
-            // Suggestion workers refer to row indices on the old page, so they are stopped before
-            // the rows are reloaded.
+            // Suggestion workers and undo steps refer to row indices on the old page, so they are
+            // stopped and dropped before the rows are reloaded.
             this.AbortBackgroundWorkers();
+            this.OperationManager.Clear();
             this.CurrentPage = p;
             this.LoadData();
             this.UpdateUI();

@@ -160,6 +160,12 @@ namespace TELTATRO.LingoEditorKit
 				++SourceSegmentTable.InSetSelection;
 				++TargetSegmentTable.InSetSelection;
 				
+				// With no unsaved change (opened, saved, or changes discarded) the rows come from the file.
+				if ( XliffFile != null && Modified == 0 )
+				{
+					XliffFile.Restore();
+				}
+
 				if ( XliffFile != null )
 				{
 					var tuSegmentPairs = HarvestSegmentPairs(XliffFile.TranslationUnits);

@@ -58,7 +58,7 @@ namespace TELTATRO.GridViewEditorKit {
 
 		/// <summary>Above zero, values are set without recording an operation (while loading).</summary>
 		public int DisableOperations { get; set; }
-		/// <summary>Above zero while the selection is set by code.</summary>
+		/// <summary>Above zero while the selection is set by code: the grid does not report selection changes then.</summary>
 		public int InSetSelection { get; set; }
 		/// <summary>Above zero while the grid itself runs a change to its cells.</summary>
 		public int InOperation { get; protected set; }
@@ -94,6 +94,18 @@ namespace TELTATRO.GridViewEditorKit {
 					return top < grid.ClientSize.Height;
 				}
 			}
+		}
+
+		protected override void OnSelectionChanged(EventArgs e) {
+			if (InSetSelection == 0)
+				base.OnSelectionChanged(e);
+		}
+
+		/// <summary>Rows loaded by code come unselected (Mono selects the first row added to a shown grid).</summary>
+		protected override void OnRowsAdded(DataGridViewRowsAddedEventArgs e) {
+			base.OnRowsAdded(e);
+			if (InSetSelection > 0 && SelectedCells.Count > 0)
+				ClearSelection();
 		}
 
 		public GridViewEditor Editor {
