@@ -488,5 +488,59 @@ namespace Tests {
 			Assert.Contains(">Eins</target>", Xliff(Target));
 			Assert.Equal(0, editor.Modified);
 		}
+
+		[Fact]
+		public void StatusesAreColouredKeptInTheFileAndTheFileStatusIsSetFromTheToolbar() {
+			IUrl project = MakeProject(3);
+			string xlf = Target.ToFileSystemPath() + ".xlf";
+			File.WriteAllText(xlf, File.ReadAllText(xlf).Replace("<source>Segment 2</source>", "<source>Segment 2</source><target state=\"needs-review-translation\">Zwei</target>"));
+			var editor = Open(project);
+			var pane = Pane(editor);
+			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 1].Value);
+			Assert.Equal(SegmentStatus.Approved, pane.RowStatusByColor(editor.TargetSegmentTable.Rows[1]));
+			Assert.Equal(SegmentStatus.NotStarted, pane.RowStatusByColor(editor.TargetSegmentTable.Rows[0]));
+
+			// The Status combo lists the file statuses and shows the file's; a choice is saved in the project.
+			var state = CommandRouter.QueryState(editor, editor, new MenuTranslationStatusCommand(), null, true);
+			Assert.Equal("untranslated", ((FileTranslationStatus)state.Value).Code);
+			Assert.Equal(4, state.Items.Count);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new MenuTranslationStatusCommand(), FileTranslationStatus.StatusWithCode("translated")));
+			Assert.Equal("translated", LingoProject.Create(project).GetTranslationStatus(Target).Code);
+			Assert.True(CommandRouter.QueryState(editor, editor, new MenuTranslationStatusCommand(), FileTranslationStatus.StatusWithCode("translated"), false).Checked);
+			editor.Project.SetTranslationStatus(Target, FileTranslationStatus.StatusWithCode("bundled"));
+			Assert.False(CommandRouter.QueryState(editor, editor, new MenuTranslationStatusCommand(), null, false).Enabled);
+		}
+
+		[Fact]
+		public void AcceptChecksTheTagsAndTagsCanBeCopiedOrTheSourceRestored() {
+			var editor = Open(MakeProject(2, i => i == 1 ? "Click <g id=\"1\">Save</g> now<x id=\"2\"/>" : "Plain"));
+			var pane = Pane(editor);
+			Select(editor, 0);
+			Type(pane, "Jetzt speichern");
+			Answer(DialogResult.OK);
+			Assert.False(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
+			Assert.Contains("do not match", mSaid.Last());
+			Assert.NotEqual(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+			Assert.True(editor.TargetSegmentTable.Rows[0].Selected);
+
+			// Copy tag 1 wraps the selected word; all tags adds the rest.
+			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+			box.SelectText(6, 15);
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditRetrieveTagCommand(), 1));
+			Assert.Equal("Jetzt <g id=\"1\">speichern</g>", pane.TargetSegmentEditor.TextControl.GetSegment());
+			box.SelectText(box.DisplayText.Length, box.DisplayText.Length);
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditRetrieveTagCommand(), 2));
+			Assert.Equal("Jetzt <g id=\"1\">speichern</g><x id=\"2\"/>", pane.TargetSegmentEditor.TextControl.GetSegment());
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
+			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+
+			// Revert to source puts the source back and the status to not started, as one step.
+			Select(editor, 0);
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditCopySourceCommand()));
+			Assert.Equal("Click Save now", Cell(editor.TargetSegmentTable, "Translation", 0));
+			Assert.Equal(SegmentStatus.NotStarted, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+		}
 	}
 }

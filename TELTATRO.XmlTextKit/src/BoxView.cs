@@ -366,8 +366,10 @@ namespace TELTATRO.XmlTextKit {
 		public void RunWrapSelectedTextOperation(string open, string close, string operationName) {
 			if (ReadOnly)
 				return;
+			// Rendered together, so that an element's start and end (a g tag) make one pair of tags.
+			const string selectionMark = "\uE000";
 			string selected = FromShown(mText.SelectedText);
-			ReplaceSelection(Render(open) + selected + Render(close));
+			ReplaceSelection(Render(open + selectionMark + close).Replace(selectionMark, selected));
 		}
 
 		/// <summary>The word at the caret, or the selected text.</summary>
