@@ -490,6 +490,34 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void FindWalksThePagesAndReplaceAllChangesEveryPage() {
+			var editor = Open(MakeProject(150));
+			var find = new FindAndReplaceContext { Phrase = "Segment 120" };
+			FindSelection found = editor.Find(find);
+			Assert.NotNull(found);
+			Assert.Equal(1, editor.CurrentPage);
+			Assert.True(editor.SourceSegmentTable.Rows[19].Selected);
+			Assert.False(found.CanReplace);
+			// The next match is the copy in the target, which can be replaced.
+			found = editor.Find(find);
+			Assert.True(found.CanReplace);
+			find.ReplacePhrase = "Satz 120";
+			editor.Replace(find);
+			Assert.Equal("Satz 120", Cell(editor.TargetSegmentTable, "Translation", 19));
+			Assert.Equal("Segment 120", Cell(editor.SourceSegmentTable, "Source", 19));
+
+			// Replace all on every page saves the file; the source stays.
+			Answer(DialogResult.Yes);
+			var all = new FindAndReplaceContext { Phrase = "Segment", ReplacePhrase = "Abschnitt" };
+			Assert.Equal(149, editor.ReplaceAll(all));
+			Assert.Equal(0, editor.Modified);
+			string xlf = Xliff(Target);
+			Assert.Equal(149, xlf.Split(new[] { ">Abschnitt " }, StringSplitOptions.None).Length - 1);
+			Assert.Contains(">Satz 120</target>", xlf);
+			Assert.Equal(150, xlf.Split(new[] { "<source>Segment " }, StringSplitOptions.None).Length - 1);
+		}
+
+		[Fact]
 		public void StatusesAreColouredKeptInTheFileAndTheFileStatusIsSetFromTheToolbar() {
 			IUrl project = MakeProject(3);
 			string xlf = Target.ToFileSystemPath() + ".xlf";
