@@ -490,6 +490,50 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void JoinedAndSplitSegmentsAreSavedAndUndone() {
+			var editor = Open(MakeProject(4));
+			editor.SourceSegmentTable.ClearSelection();
+			editor.SourceSegmentTable.Rows[1].Selected = true;
+			editor.SourceSegmentTable.Rows[2].Selected = true;
+			Assert.True(editor.TargetSegmentTable.Rows[2].Selected);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditJoinSegmentsCommand()));
+			Assert.Equal(3, editor.SourceSegmentTable.RowCount);
+			Assert.Equal("Segment 2 Segment 3", Cell(editor.SourceSegmentTable, "Source", 1));
+			Assert.Equal("Segment 2 Segment 3", Cell(editor.TargetSegmentTable, "Translation", 1));
+			Assert.Equal("Segment 4", Cell(editor.SourceSegmentTable, "Source", 2));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Assert.Equal(4, editor.SourceSegmentTable.RowCount);
+			Assert.Equal("Segment 3", Cell(editor.TargetSegmentTable, "Translation", 2));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditRedoCommand()));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains("<source>Segment 2 Segment 3</source>", Xliff(Target));
+
+			// Split at the point chosen in the dialog: the right part goes to the row below, the rows below move down.
+			Select(editor, 1);
+			UserAgent.Responder = null;
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) => {
+				foreach (SplitSegmentDialog dialog in System.Windows.Forms.Application.OpenForms.OfType<SplitSegmentDialog>().ToList()) {
+					timer.Stop();
+					dialog.SplitPoint = 10;
+					dialog.DialogResult = DialogResult.OK;
+				}
+			};
+			timer.Start();
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditSplitSegmentCommand()));
+			timer.Dispose();
+			string[] Column(DataGridView grid, string name) => grid.Rows.Cast<DataGridViewRow>().Select(r => Cell(grid, name, r.Index)).ToArray();
+			Assert.Equal(new[] { "Segment 1", "Segment 2", "Segment 3", "Segment 4" }, Column(editor.SourceSegmentTable, "Source"));
+			Assert.Equal(new[] { "Segment 1", "Segment 2 Segment 3", "", "Segment 4" }, Column(editor.TargetSegmentTable, "Translation"));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Assert.Equal(new[] { "Segment 1", "Segment 2 Segment 3", "Segment 4" }, Column(editor.SourceSegmentTable, "Source"));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditRedoCommand()));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains("<source>Segment 3</source>", Xliff(Target));
+			Assert.Contains("<source>Segment 4</source>", Xliff(Target));
+		}
+
+		[Fact]
 		public void FindWalksThePagesAndReplaceAllChangesEveryPage() {
 			var editor = Open(MakeProject(150));
 			var find = new FindAndReplaceContext { Phrase = "Segment 120" };

@@ -1671,6 +1671,7 @@ namespace TELTATRO.LingoEditorKit
             // stopped and dropped before the rows are reloaded.
             this.AbortBackgroundWorkers();
             this.OperationManager.Clear();
+            this.mRemovedRows.Clear();
             this.CurrentPage = p;
             this.LoadData();
             this.UpdateUI();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -26,14 +27,28 @@ namespace TELTATRO.LingoEditorKit
 			TargetSegmentTable.Rows.Clear();
 		}
 
-		/// <summary>Adds blank rows at the end of both grids.</summary>
+		/// <summary>The rows RemoveBlankRows took off, last removed on top: they hold the file's segments.</summary>
+		readonly Stack<DataGridViewRow[]> mRemovedRows = new Stack<DataGridViewRow[]>();
+
+		/// <summary>Adds blank rows at the end of both grids: the rows removed before, else new ones.</summary>
 		public void AddBlankRows(int count)
 		{
 			for (int i = 0; i < count; i++)
 			{
-				SpawnNewRow(SourceSegmentTable);
-				SpawnNewRow(TargetSegmentTable);
+				if (mRemovedRows.Count > 0)
+				{
+					DataGridViewRow[] rows = mRemovedRows.Pop();
+					SourceSegmentTable.Rows.Add(rows[0]);
+					TargetSegmentTable.Rows.Add(rows[1]);
+					continue;
+				}
+				LoadBlankRow(SpawnNewRow(SourceSegmentTable), SpawnNewRow(TargetSegmentTable));
 			}
+		}
+
+		/// <summary>Gives a blank row added at the end its place in the file.</summary>
+		protected virtual void LoadBlankRow(DataGridViewRow sourceRow, DataGridViewRow targetRow)
+		{
 		}
 
 		/// <summary>Removes the rows at the end that are blank in both grids; the number removed.</summary>
@@ -43,6 +58,7 @@ namespace TELTATRO.LingoEditorKit
 			while (SourceSegmentTable.RowCount > 0 && SourceSegmentTable.RowCount == TargetSegmentTable.RowCount
 				&& IsBlank(SourceSegmentTable.Rows[SourceSegmentTable.RowCount - 1]) && IsBlank(TargetSegmentTable.Rows[TargetSegmentTable.RowCount - 1]))
 			{
+				mRemovedRows.Push(new[] { SourceSegmentTable.Rows[SourceSegmentTable.RowCount - 1], TargetSegmentTable.Rows[TargetSegmentTable.RowCount - 1] });
 				SourceSegmentTable.Rows.RemoveAt(SourceSegmentTable.RowCount - 1);
 				TargetSegmentTable.Rows.RemoveAt(TargetSegmentTable.RowCount - 1);
 				removed++;
@@ -102,6 +118,11 @@ namespace TELTATRO.LingoEditorKit
 				op.AddChange(new AddBlankAlignFileEditorChange(1, TargetSegmentTable.Rows[row]));
 			}
 			op.AddChange(new SplitAlignFileEditorChange(SourceSegmentTable["Source", row], null, splitIndex));
+			if (needsBlank)
+			{
+				// Each shift added a row to both grids: the one left blank in both goes again.
+				op.AddChange(new RemoveBlankAlignFileEditorChange(new List<System.Windows.Forms.DataGridCell>(), SourceSegmentTable));
+			}
 			op.Run();
 			return true;
 		}

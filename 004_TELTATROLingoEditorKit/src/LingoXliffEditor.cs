@@ -279,6 +279,21 @@ namespace TELTATRO.LingoEditorKit
 			return SegmentStatus.Untranslated;
 		}
 
+		/// <summary>A blank row added at the end (a split pushing segments down) gets a new unit of the file.</summary>
+		protected override void LoadBlankRow(DataGridViewRow sourceRow, DataGridViewRow targetRow)
+		{
+			if ( XliffFile == null )
+			{
+				return;
+			}
+
+			TranslationUnit tu = XliffFile.AddTranslationUnit();
+			sourceRow.Tag = tu;
+			targetRow.Tag = tu;
+			sourceRow.Cells["Source"].Tag = tu.Source.Segments[0];
+			targetRow.Cells["Translation"].Tag = tu.Target.Segments[0];
+		}
+
 		void LoadSegment(Segment seg, DataGridViewRow row, string columnName, TargetState state)
 		{
 			row.Cells[columnName].Value = seg.DisplayString.TrimEnd();
@@ -357,6 +372,14 @@ namespace TELTATRO.LingoEditorKit
 
 				Segment s = this.TargetSegmentTable[attribute, index].Tag as Segment;
 				s.TokenizedString = val;
+
+				return s.DisplayString.TrimEnd();
+			}
+			else if ( attribute == "Source" )
+			{
+				// Joining and splitting move source text between rows.
+				Segment s = this.SourceSegmentTable[attribute, index].Tag as Segment;
+				s.TokenizedString = value as ITokenizedString ?? TokenizedString.CreateFromXliff(Convert.ToString(value));
 
 				return s.DisplayString.TrimEnd();
 			}

@@ -20,9 +20,10 @@ namespace TELTATRO.AlignFileEditorKit
 		public SplitAlignFileEditorChange(DataGridViewCell source, DataGridViewCell target, int splitindex)
 		{
 			mOriginalCell = ComputeAddress(source);
-			// Prefers the tokenized Tag over the display Value. Do casts this entry to
-			// ITokenizedString, so a cell without a tokenized Tag cannot be split.
-			CellData[mOriginalCell] = source.Tag ?? source.Value ?? string.Empty;
+			GridView = source.DataGridView as CustomDataGridView;
+			// The segment as its editor gives it (a grid editor's cell Tag may hold its own model).
+			// Do casts this entry to ITokenizedString, so a cell without a segment cannot be split.
+			CellData[mOriginalCell] = GetCell(mOriginalCell);
 			if (target == null)
 			{
 				mNewCell = new DataGridCell(mOriginalCell.RowNumber + 1, mOriginalCell.ColumnNumber);
@@ -59,6 +60,8 @@ namespace TELTATRO.AlignFileEditorKit
 			ITokenizedString sourceRight = CellData[mNewCell] as ITokenizedString;
 
 			ITokenizedString sourceS = sourceLeft.Append(sourceRight);
+			// Kept whole again, so that a redo splits the whole segment.
+			CellData[mOriginalCell] = sourceS;
 			this.SetCell(mOriginalCell, sourceS);
 			// The lower cell is cleared but not removed; removing a blank inserted by the same
 			// operation is left to that change's own undo.
@@ -107,12 +110,14 @@ namespace TELTATRO.AlignFileEditorKit
 
 			for (int i = 0; i < GridView.ColumnCount; i++)
 			{
-				// SortOrder keeps its row numbering and never moves with the content.
-				if (i == GridView.Columns["SortOrder"].Index)
+				// SortOrder keeps its row numbering and never moves with the content; hidden
+				// columns and a status column (an enum) stay with their row too.
+				DataGridViewColumn column = GridView.Columns[i];
+				if (i == GridView.Columns["SortOrder"].Index || !column.Visible || (column.ValueType != null && column.ValueType.IsEnum))
 					continue; // skip it
 
 				DataGridCell fromCell = new DataGridCell(ReferenceRow, i);
-				CellData[fromCell] = GridView[i, ReferenceRow].Tag ?? GridView[i, ReferenceRow].Value ?? string.Empty;
+				CellData[fromCell] = GetCell(fromCell);
 
 				CellsToShift = this.LowerNeighbors(fromCell, 1);
 
@@ -125,8 +130,7 @@ namespace TELTATRO.AlignFileEditorKit
 
 				foreach (DataGridCell cell in CellsToShift)
 				{
-					DataGridViewCell dgv = GridView[cell.ColumnNumber, cell.RowNumber];
-					CellData[cell] = dgv.Tag ?? dgv.Value ?? string.Empty;
+					CellData[cell] = GetCell(cell);
 				}
 
 				DoShift(1, false);

@@ -201,7 +201,9 @@ namespace TELTATRO.AlignFileEditorKit
 			foreach (DataGridViewCell c in cells)
 			{
 				GridView = c.DataGridView as CustomDataGridView;
-				if (c.OwningColumn.Name != "SortOrder" && c.Visible)
+				// Text is joined; the sort order and a status column (an enum) are not.
+				bool status = c.OwningColumn.ValueType != null && c.OwningColumn.ValueType.IsEnum;
+				if (c.OwningColumn.Name != "SortOrder" && c.Visible && !status)
 					addresses.Add(ComputeAddress(c));
 			}
 			foreach (var column in addresses.GroupBy(c => c.ColumnNumber))

@@ -116,6 +116,23 @@ namespace TELTATRO.XliffKit {
 			}
 		}
 
+		/// <summary>Adds an empty unit at the end of the last file's body, numbered after the others.</summary>
+		public TranslationUnit AddTranslationUnit() {
+			XmlElement file = Files.Last();
+			XmlElement body = Descendants(file, "body").FirstOrDefault() ?? file;
+			int id = 0;
+			foreach (XmlElement u in Descendants(file, "trans-unit")) {
+				int n;
+				if (int.TryParse(u.GetAttribute("id"), out n) && n > id)
+					id = n;
+			}
+			XmlElement tu = mDocument.CreateElement("trans-unit", file.NamespaceURI);
+			tu.SetAttribute("id", (id + 1).ToString());
+			tu.AppendChild(mDocument.CreateElement("source", file.NamespaceURI));
+			body.AppendChild(tu);
+			return new TranslationUnit(tu, file.GetAttribute("target-language"));
+		}
+
 		public void Save() {
 			mDocument.Save(Url.ToFileSystemPath());
 		}
