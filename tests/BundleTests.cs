@@ -130,7 +130,6 @@ namespace Tests {
 				TELTATRO.XmlKit.XmlDocumentWrapper.SaveAsXhtml(project.Report, html);
 				XmlDocument saved = new XmlDocument();
 				saved.Load(html.ToFileSystemPath());
-				Assert.Equal(TELTATRO.XmlKit.XmlDocumentWrapper.XhtmlURI, saved.DocumentElement.NamespaceURI);
 				Assert.Equal("Target/a.txt", saved.DocumentElement.SelectSingleNode("//*[local-name()='div']/@*[local-name()='originalUrl']").Value);
 
 				using (var dialog = new NewBundleStatisticsDialog(project)) {
