@@ -111,6 +111,56 @@ namespace Tests {
 			}
 		}
 
+		/// <summary>Shows a progress dialog until its task ends; it closes itself unless it logged errors.</summary>
+		static void RunToEnd(GenerateDialog dialog) {
+			dialog.Show();
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!dialog.IsDisposed && ((Control)dialog.CancelButton).Text != "Close" && watch.Elapsed.TotalSeconds < 60) {
+				System.Windows.Forms.Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+			if (!dialog.IsDisposed)
+				dialog.Close();
+		}
+
+		[Fact]
+		public void UpdatingFromANewerOriginalKeepsTheTranslationsOfUnchangedSegments() {
+			IUrl url = MakeProject();
+			LingoProject project = LingoProject.Create(url);
+			string xliff = XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath();
+			Translate(xliff, "1", "Hallo Welt.");
+			Translate(xliff, "2", "Auf Wiedersehen.");
+			string newer = Path.Combine(mDir, "newer");
+			Directory.CreateDirectory(newer);
+			File.WriteAllText(Path.Combine(newer, "a.txt"), "Hello world.\n\nGood night.\n");
+			File.Copy(Path.Combine(project.SourceFolder.ToFileSystemPath(), "b.txt"), Path.Combine(newer, "b.txt"));
+			var tm = TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
+			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Good night."), TokenizedString.Create("Gute Nacht."), 100), "de", OverwriteMode.Default);
+			try {
+				var dialog = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "a.txt")), tm);
+				RunToEnd(dialog);
+				Assert.False(dialog.Failed);
+				Assert.Equal(1, dialog.DiffFiles);
+				Assert.Equal(0, dialog.NewFiles);
+			} finally {
+				((LingoTranslationMemoryController)tm).Close();
+			}
+			project = LingoProject.Create(url);
+			Assert.Equal("Hello world.\n\nGood night.\n", File.ReadAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "a.txt")));
+			var segments = project.GetSegments(Target(project, "a.txt"));
+			Assert.Equal(new[] { "Hello world.", "Good night." }, segments.Select(x => x.Source));
+			Assert.Equal(new[] { "Hallo Welt.", "Gute Nacht." }, segments.Select(x => x.Target));
+			Assert.Contains("DiffStatus=\"New\"", File.ReadAllText(xliff));
+			Assert.Equal(Path.Combine(newer, "a.txt"), project.BasisFiles.Single().ToString());
+			Assert.Equal(2, project.Files.Count());
+
+			// The same original again: nothing has changed.
+			var again = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "a.txt")), null);
+			RunToEnd(again);
+			Assert.True(again.UserAborted);
+			Assert.Contains("Unable to find any files that have changed.", mSaid);
+		}
+
 		[Fact]
 		public void StatisticsCountTheSegmentsAndWordsOfAFileByItsBestMemoryMatch() {
 			LingoProject project = LingoProject.Create(MakeProject());

@@ -30,6 +30,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnFileMergeBundleCommand(cc);
 			if (cc.Command is ToolsComputeStatisticsCommand)
 				return OnToolsComputeStatisticsCommand(cc);
+			if (cc.Command is ProjectRunDiffCommand)
+				return OnProjectRunDiffCommand(cc);
 			return false;
 		}
 
@@ -142,6 +144,25 @@ namespace TELTATRO.LingoMdiEditorKit {
 			IUrl url = new Url(Path.Combine(Path.GetTempPath(), string.Format("Statistics {0} {1:yyyyMMdd HHmmss}.html", mProject.Name, DateTime.Now)));
 			XmlDocumentWrapper.SaveAsXhtml(report, url);
 			OpenEditorForUrl(url);
+			return true;
+		}
+	
+		/// <summary>Updates the project from a newer version of its original, chosen by the user; the project is read again after.</summary>
+		bool OnProjectRunDiffCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = mProject != null;
+				return true;
+			}
+			string original = ChooseFile(new OpenFileDialog { Filter = "All files (*.*)|*.*", Title = "Update Project from a Newer Original" });
+			if (original == null)
+				return true;
+			ProjectDiffProgressDialog dialog = new ProjectDiffProgressDialog(mProject, new Url(original), AssureTranslationMemoryProvider());
+			using (dialog)
+				dialog.ShowDialog(FindForm());
+			mProject.Reload();
+			ShowFileList();
+			if (!dialog.Failed && !dialog.UserAborted)
+				UA.ConfirmOK(string.Format("The project was updated: {0} changed and {1} new files.", dialog.DiffFiles, dialog.NewFiles));
 			return true;
 		}
 	}

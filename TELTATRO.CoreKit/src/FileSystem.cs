@@ -22,7 +22,7 @@ namespace TELTATRO.CoreKit {
 	/// <summary>
 	/// File operations on urls: collecting files by pattern, copying, moving, deleting.
 	/// </summary>
-	public class FileSystem {
+	public partial class FileSystem {
 		static FileSystem sShared;
 		readonly UrlList mExcludeFolders = new UrlList();
 		Regex mExcludeFilter;

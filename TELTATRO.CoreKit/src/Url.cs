@@ -7,7 +7,7 @@ namespace TELTATRO.CoreKit {
 	/// <summary>
 	/// A location: a file or folder path, a "resources:" path inside the installed program, or a web address.
 	/// </summary>
-	public interface IUrl {
+	public partial interface IUrl {
 		string Name { get; }
 		string NameWithoutExtension { get; }
 		string Extension { get; }
@@ -35,7 +35,7 @@ namespace TELTATRO.CoreKit {
 		IUrl ToRelative(IUrl basis);
 	}
 
-	public class Url : IUrl {
+	public partial class Url : IUrl {
 		string mValue;
 
 		public Url(string value) {

@@ -22,7 +22,22 @@ namespace TELTATRO.LingoProjectKit {
 			mFiles = new UrlList();
 			mFiles.AddRange(files.Where(u => u.HasExtensionIn(LingoProject.TranslatableExtensionList)));
 			BadXmlFiles = new Dictionary<IUrl, XmlException>();
+			IgnoreXliff = true;
 		}
+
+		/// <summary>With ignoreXliff false, the XLIFF beside each file goes along with it.</summary>
+		public CopyProjectController(IUrl originalFolder, IEnumerable<IUrl> files, IUrl targetFolder, string language, bool ignoreXliff)
+			: this(originalFolder, files, targetFolder, language) {
+			IgnoreXliff = ignoreXliff;
+		}
+
+		public bool IgnoreXliff { get; private set; }
+
+		/// <summary>A file already at its place is left as it is (and not counted as copied).</summary>
+		public bool LeaveExisting { get; set; }
+
+		/// <summary>The copies of XML files keep their language.</summary>
+		public bool SkipLanguageUpdating { get; set; }
 
 		public IUrl OriginalFolder { get; private set; }
 		public IUrl TargetFolder { get; private set; }
@@ -57,9 +72,16 @@ namespace TELTATRO.LingoProjectKit {
 				ExecContext.ThrowOnAborted();
 				ExecContext.SetStatus2(file.Name);
 				IUrl target = file.ToReplacedPrefix(OriginalFolder, TargetFolder);
+				if (LeaveExisting && target.DoesFileExist()) {
+					ExecContext.IncProgress2(1);
+					continue;
+				}
 				FileSystem.Shared.CopyFile(file, target);
 				mCopiedFiles.Add(file);
-				if (IsXml(file) && !BadXmlFiles.ContainsKey(file)) {
+				IUrl xliff = file.AddExtension(XliffGeneratorController.XliffExtension);
+				if (!IgnoreXliff && xliff.DoesFileExist())
+					FileSystem.Shared.CopyFile(xliff, target.AddExtension(XliffGeneratorController.XliffExtension));
+				if (IsXml(file) && !SkipLanguageUpdating && !BadXmlFiles.ContainsKey(file)) {
 					try {
 						XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 						doc.Load(target);

@@ -52,7 +52,7 @@ namespace TELTATRO.LingoProjectKit {
 		void Export(IUrl target, IUrl output) {
 			FileSystem.Shared.CreateDirectory(output.ToFolder());
 			XliffFile xliff = XliffFile.GetXliff(target, Project.SourceLanguage, Project.Language);
-			IUrl source = Project.LookupSourceOf(target);
+			IUrl source = Project.GetSourceUrl(target);
 			if (xliff != null && source != null && source.DoesFileExist()) {
 				List<string> units = xliff.TranslationUnits.Select(tu => Translation(tu)).ToList();
 				if (source.HasExtensionIn("xml"))
@@ -64,8 +64,9 @@ namespace TELTATRO.LingoProjectKit {
 			if (target.HasExtensionIn(LingoProject.TopicExtensionList) && GlobalVariables.InTrial) {
 				XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 				doc.Load(target);
-				foreach (XmlNode text in doc.SelectNodes("//*[local-name()='body']//text()"))
-					text.Value = Scramble(text.Value);
+				foreach (XmlNode segment in ProjectSegmenterController.SegmentNodes(doc).Where(LingoProject.IsTranslated))
+					foreach (XmlNode text in segment.SelectNodes(".//text()"))
+						text.Value = Scramble(text.Value);
 				doc.Save(output.ToFileSystemPath());
 				return;
 			}

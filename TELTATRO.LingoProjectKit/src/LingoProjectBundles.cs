@@ -22,7 +22,10 @@ namespace TELTATRO.LingoProjectKit {
 	}
 
 	/// <summary>What the bundle, statistics, review and export jobs need of a project.</summary>
-	public partial class LingoProject {
+	public partial class LingoProject : IDisposable {
+		/// <summary>Folders of version control systems, which are no part of a project's originals.</summary>
+		public const string SourceControlFolderFilter = ".svn;_svn;.hg;.git;CVS";
+
 		/// <summary>The last statistics report (XHTML) computed for the project.</summary>
 		public XmlDocument Report { get; set; }
 
@@ -62,12 +65,6 @@ namespace TELTATRO.LingoProjectKit {
 			get { return IsAuthoringProject ? TELTATRO.Stubs.AuthoringApplication.Name : null; }
 		}
 
-		/// <summary>The source of a project file given by its source or target.</summary>
-		public IUrl LookupSourceOf(IUrl url) {
-			LingoProjectFile file = Files.FirstOrDefault(f => url.Equals(f.Target) || url.Equals(f.Source));
-			return file == null ? null : file.Source;
-		}
-
 		/// <summary>
 		/// The segments of a project file (its target): the units of its XLIFF, else the sentences of
 		/// its target topic paired with those of its source.
@@ -84,26 +81,121 @@ namespace TELTATRO.LingoProjectKit {
 				}
 				return list;
 			}
-			IUrl source = LookupSourceOf(target);
+			IUrl source = GetSourceUrl(target);
 			if (!target.HasExtensionIn(TopicExtensionList) || source == null || !source.DoesFileExist() || !target.DoesFileExist())
 				return list;
-			List<string> sources = TopicSegments(source);
-			List<string> targets = TopicSegments(target);
+			List<XmlNode> sources = TopicSegments(source);
+			List<XmlNode> targets = TopicSegments(target);
 			for (int i = 0; i < sources.Count; i++) {
-				string t = i < targets.Count ? targets[i] : sources[i];
-				list.Add(new ProjectSegment { Source = sources[i], Target = t, IsTranslated = t != sources[i] });
+				XmlNode t = i < targets.Count ? targets[i] : sources[i];
+				list.Add(new ProjectSegment { Source = sources[i].InnerText, Target = t.InnerText, IsTranslated = IsTranslated(t) });
 			}
 			return list;
 		}
 
-		static List<string> TopicSegments(IUrl topic) {
+		/// <summary>A topic segment is translated once accepted, translated or reviewed (not while empty or only proposed).</summary>
+		public static bool IsTranslated(XmlNode segment) {
+			SegmentStatus status = LingoFile.GetStatusForSegment(segment);
+			return status == SegmentStatus.Finalized || status == SegmentStatus.Translated || status == SegmentStatus.Reviewed;
+		}
+
+		static List<XmlNode> TopicSegments(IUrl topic) {
 			XmlDocument doc = new XmlDocument();
 			try {
 				doc.Load(topic);
 			} catch (XmlException) {
-				return new List<string>();
+				return new List<XmlNode>();
 			}
-			return ProjectSegmenterController.Segments(doc).ToList();
+			return ProjectSegmenterController.SegmentNodes(doc).ToList();
 		}
+	
+		#region Updating from a newer original
+
+		/// <summary>The project's copies of its sources, in the order of the project file.</summary>
+		public ICollection<IUrl> SourceProjectFiles {
+			get { return Files.Where(f => f.Source != null).Select(f => f.Source).ToList(); }
+		}
+
+		/// <summary>True when a source lies in a subfolder of Source: the originals were a folder tree.</summary>
+		public bool HasSubfolders {
+			get { return SourceProjectFiles.Any(u => !u.ToFolder().EqualsNormalizedPlain(SourceFolder)); }
+		}
+
+		/// <summary>The files the project keeps beside the keyword maps.</summary>
+		public IUrl DataFolder {
+			get { return BaseUrl.AddFolder("Data"); }
+		}
+
+		/// <summary>The project's cache file, named after the project; made empty when there is none yet.</summary>
+		public IUrl CacheUrl {
+			get {
+				IUrl url = BaseUrl.AddFile(Name + ".licache");
+				if (!url.DoesFileExist())
+					File.WriteAllText(url.ToFileSystemPath(), "<LingoCache/>");
+				return url;
+			}
+		}
+
+		/// <summary>The files in Source, but for property files.</summary>
+		public UrlList CollectSourceFiles() {
+			return CollectSourceFiles(FileSystem.Shared);
+		}
+
+		public UrlList CollectSourceFiles(FileSystem fs) {
+			UrlList list = new UrlList();
+			list.AddRange(fs.CollectFiles(SourceFolder, "*", FileTreeOperation.EntireTree).Where(u => !u.HasExtensionIn(FileSystem.PropertyFileExtension)));
+			return list;
+		}
+
+		/// <summary>The files among relevant (below newerFolder) that Source lacks or holds with other contents.</summary>
+		public IEnumerable<IUrl> GetUpdateCandidates(IUrl newerFolder, IEnumerable<IUrl> relevant) {
+			foreach (IUrl u in relevant) {
+				if (!u.DoesFileExist())
+					continue;
+				IUrl current = u.ToReplacedPrefix(newerFolder, SourceFolder);
+				if (!current.DoesFileExist() || !File.ReadAllBytes(u.ToFileSystemPath()).SequenceEqual(File.ReadAllBytes(current.ToFileSystemPath())))
+					yield return u;
+			}
+		}
+
+		/// <summary>Gives the first original the project was made from another name (in its folder).</summary>
+		public void RenameBasisProject(string name) {
+			XmlNode basis = XmlNodeWrapper.LookupChild(mDocument.DocumentElement, "BasisFile");
+			if (basis == null)
+				return;
+			IUrl url = new Url(basis.GetAttributeString("Url", ""));
+			basis.SetAttribute("Url", url.ToFolder().AddFile(name).ToString());
+			Save();
+		}
+
+		public void SetFileDiffStatus(IUrl url, XmlDiffStatus status) {
+			SetFileProperty(url, XmlNodeWrapper.DiffStatusAttribute, status);
+		}
+
+		public void SetFileTagsForFile(IUrl url, StringList tags) {
+			SetFileProperty(url, "Tags", tags == null || tags.Count == 0 ? null : tags.ToString());
+		}
+
+		/// <summary>Drops a file (given by its source or target) from the project, with its copies and XLIFF.</summary>
+		public void RemoveFile(IUrl url) {
+			XmlNode node = FindFileNode(url);
+			if (node == null)
+				return;
+			foreach (IUrl u in new[] { node.GetAttributeUrl("Source", BaseUrl), node.GetAttributeUrl("Target", BaseUrl) }) {
+				if (u == null)
+					continue;
+				FileSystem.Shared.DeleteFile(u);
+				FileSystem.Shared.DeleteFile(XliffFile.XliffUrlFor(u));
+				FileSystem.Shared.DeleteFile(FileSystem.Shared.GetFilePropertyFile(u));
+			}
+			node.ParentNode.RemoveChild(node);
+			Save();
+		}
+
+		/// <summary>The project holds no open files; nothing is left to release.</summary>
+		public void Dispose() {
+		}
+
+		#endregion
 	}
 }

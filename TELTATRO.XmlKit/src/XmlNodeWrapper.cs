@@ -281,6 +281,11 @@ namespace TELTATRO.XmlKit {
 			return XmlNodeWrapper.LookupChild(parent, name);
 		}
 
+		/// <summary>The first child element of that name whose attribute has the value; null when none.</summary>
+		public static XmlNode LookupChildWithAttribute(this XmlNode parent, string name, string attribute, string value) {
+			return XmlNodeWrapper.LookupChildren(parent, name).Cast<XmlNode>().FirstOrDefault(n => XmlNodeWrapper.GetAttributeString(n, attribute, null) == value);
+		}
+
 		public static XmlNode AquireChild(this XmlNode parent, string name) {
 			return XmlNodeWrapper.AquireChild(parent, name);
 		}

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+
+using TELTATRO.CoreKit;
+using TELTATRO.XliffKit;
+using TELTATRO.XmlKit;
+using TranslationUnit = TELTATRO.XliffKit.TranslationUnit;
+
+namespace TELTATRO.LingoProjectKit {
+	/// <summary>
+	/// Compares an updated project (made from a newer original, in a temporary folder) with the
+	/// current one, file by file for the files the update holds anew: a unit or topic segment whose
+	/// source the current project has takes its translation and state, any other is marked new
+	/// (DiffStatus). The XLIFF stays beside the updated source for ProjectDiffApplierController; a
+	/// topic's merged translation goes straight to the updated project's target.
+	/// </summary>
+	public class ProjectDifferController : Controller {
+		public ProjectDifferController(LingoProject current, LingoProject updated) {
+			Current = current;
+			Updated = updated;
+		}
+
+		public LingoProject Current { get; private set; }
+		public LingoProject Updated { get; private set; }
+
+		/// <summary>The number of files with new or dropped segments.</summary>
+		public int DiffFiles { get; private set; }
+
+		public void ComputeDiff() {
+			List<LingoProjectFile> files = Updated.Files.Where(f => f.Source != null && f.Target != null && f.Source.DoesFileExist()).ToList();
+			ExecContext.SetProgress2(0, files.Count);
+			foreach (LingoProjectFile file in files) {
+				ExecContext.ThrowOnAborted();
+				ExecContext.IncProgress2(1);
+				ExecContext.SetStatus2(file.Source.Name);
+				IUrl currentTarget = file.Target.ToReplacedPrefix(Updated.BaseUrl, Current.BaseUrl);
+				bool changed;
+				XliffFile xliff = XliffFile.GetXliff(file.Source, Updated.SourceLanguage, Updated.Language);
+				if (xliff != null)
+					changed = DiffXliff(xliff, XliffFile.GetXliff(currentTarget, Current.SourceLanguage, Current.Language));
+				else if (file.Source.HasExtensionIn(LingoProject.TopicExtensionList))
+					changed = DiffTopic(file, Current.GetSourceUrl(currentTarget), currentTarget);
+				else
+					continue;
+				if (changed) {
+					DiffFiles++;
+					Updated.SetFileDiffStatus(file.Target, XmlDiffStatus.Changed);
+					ExecContext.LogStandard(string.Format("{0} has changed.", file.Source.Name));
+				}
+			}
+		}
+
+		static void MarkNew(XmlNode node) {
+			XmlNodeWrapper.SetAttribute(node, XmlNodeWrapper.DiffStatusAttribute, XmlDiffStatus.New);
+		}
+
+		bool DiffXliff(XliffFile updated, XliffFile current) {
+			var old = new Dictionary<string, Queue<TranslationUnit>>();
+			if (current != null)
+				foreach (TranslationUnit tu in current.TranslationUnits) {
+					Queue<TranslationUnit> q;
+					if (!old.TryGetValue(tu.Source.Element.InnerXml, out q))
+						old[tu.Source.Element.InnerXml] = q = new Queue<TranslationUnit>();
+					q.Enqueue(tu);
+				}
+			bool changed = false;
+			foreach (TranslationUnit tu in updated.TranslationUnits) {
+				Queue<TranslationUnit> q;
+				if (old.TryGetValue(tu.Source.Element.InnerXml, out q) && q.Count > 0) {
+					TranslationUnit was = q.Dequeue();
+					tu.Target.Element.InnerXml = was.Target.Element.InnerXml;
+					tu.Target.State = was.Target.State;
+				} else {
+					MarkNew(tu.Element);
+					changed = true;
+				}
+			}
+			updated.Save();
+			return changed || old.Values.Any(q => q.Count > 0);
+		}
+
+		bool DiffTopic(LingoProjectFile file, IUrl currentSource, IUrl currentTarget) {
+			var old = new Dictionary<string, Queue<XmlNode>>();
+			if (currentSource != null && currentSource.DoesFileExist() && currentTarget.DoesFileExist()) {
+				List<XmlNode> sources = Segments(currentSource).ToList();
+				List<XmlNode> targets = Segments(currentTarget).ToList();
+				for (int i = 0; i < sources.Count && i < targets.Count; i++) {
+					Queue<XmlNode> q;
+					if (!old.TryGetValue(sources[i].InnerText, out q))
+						old[sources[i].InnerText] = q = new Queue<XmlNode>();
+					q.Enqueue(targets[i]);
+				}
+			}
+			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+			doc.Load(file.Source);
+			if (!string.IsNullOrEmpty(Updated.Language))
+				doc.DocumentElement.SetAttribute("xml:lang", Updated.Language);
+			bool changed = false;
+			foreach (XmlNode segment in ProjectSegmenterController.SegmentNodes(doc).ToList()) {
+				Queue<XmlNode> q;
+				if (old.TryGetValue(segment.InnerText, out q) && q.Count > 0) {
+					XmlNode was = q.Dequeue();
+					segment.InnerXml = was.InnerXml;
+					LingoFile.SetStatusForSegment(segment, LingoFile.GetStatusForSegment(was));
+				} else {
+					MarkNew(segment);
+					changed = true;
+				}
+			}
+			doc.Save(file.Target.ToFileSystemPath());
+			return changed || old.Values.Any(q => q.Count > 0);
+		}
+
+		static IEnumerable<XmlNode> Segments(IUrl topic) {
+			XmlDocument doc = new XmlDocument();
+			try {
+				doc.Load(topic);
+			} catch (XmlException) {
+				return Enumerable.Empty<XmlNode>();
+			}
+			return ProjectSegmenterController.SegmentNodes(doc);
+		}
+	}
+}
