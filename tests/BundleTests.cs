@@ -162,6 +162,40 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void UpdateTopicsWritesTheTranslatedKeywordsIntoTheTopics() {
+			string dir = Path.Combine(mDir, "T.lingo");
+			string topic = "<html><body><keyword term=\"Printing;Paper\"/><concept term=\"Output\"/><p><segment>Print.</segment></p></body></html>";
+			foreach (string sub in new[] { "Source", "Target" }) {
+				Directory.CreateDirectory(Path.Combine(dir, sub));
+				File.WriteAllText(Path.Combine(dir, sub, "t.htm"), topic);
+			}
+			File.WriteAllText(Path.Combine(dir, "T.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'><ProjectFile Source='Source/t.htm' Target='Target/t.htm'/></LingoProject>");
+			IUrl url = new Url(Path.Combine(dir, "T.liproj"));
+			LingoProject project = LingoProject.Create(url);
+			project.UpdateIndexCache(project.SourceFolder.AddFile("t.htm"));
+			project.UpdateAlinkCache(project.SourceFolder.AddFile("t.htm"));
+			project.IndexMap.Entries.First(e => e.SourceTokenizedString.DisplayString == "Printing").TargetTokenizedString = TokenizedString.Create("Drucken");
+			project.IndexMap.Save();
+			project.ConceptMap.Entries.Single().TargetTokenizedString = TokenizedString.Create("Ausgabe");
+			project.ConceptMap.Save();
+
+			var main = new LingoMdiEditor();
+			var form = new Form();
+			main.Dock = DockStyle.Fill;
+			form.Controls.Add(main);
+			form.Show();
+			using (form) {
+				main.OpenEditorForUrl(url);
+				Assert.True(CommandRouter.TryInvoke(main, main, new ProjectUpdateTopicsCommand()));
+			}
+			string target = File.ReadAllText(Path.Combine(dir, "Target", "t.htm"));
+			Assert.Contains("<keyword term=\"Drucken;Paper\" />", target);
+			Assert.Contains("<concept term=\"Ausgabe\" />", target);
+			Assert.Equal(topic, File.ReadAllText(Path.Combine(dir, "Source", "t.htm")));
+			Assert.Equal("The keywords and concepts of 1 topics were updated.", mSaid.Last());
+		}
+
+		[Fact]
 		public void StatisticsCountTheSegmentsAndWordsOfAFileByItsBestMemoryMatch() {
 			LingoProject project = LingoProject.Create(MakeProject());
 			Translate(XliffFile.XliffUrlFor(Target(project, "b.txt")).ToFileSystemPath(), "3", "Schliess es jetzt bitte.");

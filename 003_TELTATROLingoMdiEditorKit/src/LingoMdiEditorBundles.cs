@@ -32,6 +32,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnToolsComputeStatisticsCommand(cc);
 			if (cc.Command is ProjectRunDiffCommand)
 				return OnProjectRunDiffCommand(cc);
+			if (cc.Command is ProjectUpdateTopicsCommand)
+				return OnProjectUpdateTopicsCommand(cc);
 			return false;
 		}
 
@@ -163,6 +165,24 @@ namespace TELTATRO.LingoMdiEditorKit {
 			ShowFileList();
 			if (!dialog.Failed && !dialog.UserAborted)
 				UA.ConfirmOK(string.Format("The project was updated: {0} changed and {1} new files.", dialog.DiffFiles, dialog.NewFiles));
+			return true;
+		}
+	
+		/// <summary>Writes the translated index keywords and concepts into the project's translated topics.</summary>
+		bool OnProjectUpdateTopicsCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = mProject != null && mProject.SupportsKeywords;
+				return true;
+			}
+			var update = new UpdateTopicsController(mProject);
+			Cursor cursor = Cursor.Current;
+			Cursor.Current = Cursors.WaitCursor;
+			try {
+				update.Process();
+			} finally {
+				Cursor.Current = cursor;
+			}
+			UA.ConfirmOK(string.Format("The keywords and concepts of {0} topics were updated.", update.UpdatedTopics));
 			return true;
 		}
 	}
