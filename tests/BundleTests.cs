@@ -93,6 +93,9 @@ namespace Tests {
 				ZipFile.ExtractToDirectory(bundle, work);
 				Assert.Equal(new[] { "a.txt.xlf", "b.txt.xlf" }, Directory.GetFiles(Path.Combine(work, "Target")).Select(Path.GetFileName).OrderBy(n => n));
 				Translate(Path.Combine(work, "Target", "a.txt.xlf"), "1", "Hallo Welt.");
+				// A unit whose source the translator changed is not merged.
+				Translate(Path.Combine(work, "Target", "a.txt.xlf"), "2", "Tschuess.");
+				File.WriteAllText(Path.Combine(work, "Target", "a.txt.xlf"), File.ReadAllText(Path.Combine(work, "Target", "a.txt.xlf")).Replace("Good bye.</source>", "Bye.</source>"));
 				// An entry outside the translation is not merged.
 				string completed = Path.Combine(mDir, "completed.zip");
 				Directory.CreateDirectory(Path.Combine(work, "Source"));
