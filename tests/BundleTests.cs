@@ -31,6 +31,8 @@ namespace Tests {
 
 		public void Dispose() {
 			UserAgent.Responder = null;
+			// The export dialog keeps its folder in the settings; the test's folder is not kept.
+			new Registry(Registry.Shared, "ExportProjectDialog").Set("mTarget", null);
 			Directory.Delete(mDir, true);
 		}
 
@@ -162,6 +164,37 @@ namespace Tests {
 			RunToEnd(again);
 			Assert.True(again.UserAborted);
 			Assert.Contains("Unable to find any files that have changed.", mSaid);
+		}
+
+		[Fact]
+		public void UpdatingATopicProjectKeepsTheTranslatedSegmentsAndMarksTheNewOne() {
+			string orig = Path.Combine(mDir, "orig");
+			Directory.CreateDirectory(orig);
+			File.WriteAllText(Path.Combine(orig, "t.htm"), "<html><body><p>One. Two.</p><p>Three.</p></body></html>");
+			var generate = new GenerateDialog("en", "de", new UrlList { new Url(Path.Combine(orig, "t.htm")) }, mDir, "TP");
+			RunToEnd(generate);
+			LingoProject project = LingoProject.Create(generate.NewProjectUrl);
+			string target = Path.Combine(project.TargetFolder.ToFileSystemPath(), "t.htm");
+			XmlDocument doc = new XmlDocument();
+			doc.Load(target);
+			foreach (XmlNode segment in ProjectSegmenterController.SegmentNodes(doc)) {
+				segment.InnerXml = segment.InnerText.ToUpperInvariant();
+				LingoFile.SetStatusForSegment(segment, SegmentStatus.Finalized);
+			}
+			doc.Save(target);
+			string newer = Path.Combine(mDir, "newer");
+			Directory.CreateDirectory(newer);
+			File.WriteAllText(Path.Combine(newer, "t.htm"), "<html><body><p>One. Two changed.</p><p>Three.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "t.htm")), null);
+			RunToEnd(dialog);
+			Assert.False(dialog.Failed);
+			Assert.Equal(1, dialog.DiffFiles);
+			project = LingoProject.Create(generate.NewProjectUrl);
+			var segments = project.GetSegments(project.TargetFolder.AddFile("t.htm"));
+			Assert.Equal(new[] { "ONE.", "Two changed.", "THREE." }, segments.Select(x => x.Target));
+			Assert.Equal(new[] { true, false, true }, segments.Select(x => x.IsTranslated));
+			Assert.Contains("DiffStatus=\"New\">Two changed.", File.ReadAllText(target));
 		}
 
 		[Fact]

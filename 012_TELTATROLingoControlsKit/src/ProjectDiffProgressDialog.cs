@@ -382,7 +382,8 @@ namespace TELTATRO.LingoControlsKit
                 ExecContext.IncProgress(1);
 
                 // before we write out new delta XLIFFs, update the index and concept maps
-                if (newProject.SupportsKeywords)
+                // (a project whose topics hold no keywords or no concepts has no such map)
+                if (newProject.SupportsKeywords && newProject.IndexMap != null && newProject.ConceptMap != null && Project.IndexMap != null && Project.ConceptMap != null)
                 {
                     ExecContext.LogStandard("Updating the keywords...");
                     ExecContext.SetStatus("Updating keywords...");
