@@ -30,6 +30,10 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnFileMergeBundleCommand(cc);
 			if (cc.Command is ToolsComputeStatisticsCommand)
 				return OnToolsComputeStatisticsCommand(cc);
+			if (cc.Command is ProjectRunDiffCommand)
+				return OnProjectRunDiffCommand(cc);
+			if (cc.Command is ProjectUpdateTopicsCommand)
+				return OnProjectUpdateTopicsCommand(cc);
 			return false;
 		}
 
@@ -142,6 +146,43 @@ namespace TELTATRO.LingoMdiEditorKit {
 			IUrl url = new Url(Path.Combine(Path.GetTempPath(), string.Format("Statistics {0} {1:yyyyMMdd HHmmss}.html", mProject.Name, DateTime.Now)));
 			XmlDocumentWrapper.SaveAsXhtml(report, url);
 			OpenEditorForUrl(url);
+			return true;
+		}
+	
+		/// <summary>Updates the project from a newer version of its original, chosen by the user; the project is read again after.</summary>
+		bool OnProjectRunDiffCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = mProject != null;
+				return true;
+			}
+			string original = ChooseFile(new OpenFileDialog { Filter = "All files (*.*)|*.*", Title = "Update Project from a Newer Original" });
+			if (original == null)
+				return true;
+			ProjectDiffProgressDialog dialog = new ProjectDiffProgressDialog(mProject, new Url(original), AssureTranslationMemoryProvider());
+			using (dialog)
+				dialog.ShowDialog(FindForm());
+			mProject.Reload();
+			ShowFileList();
+			if (!dialog.Failed && !dialog.UserAborted)
+				UA.ConfirmOK(string.Format("The project was updated: {0} changed and {1} new files.", dialog.DiffFiles, dialog.NewFiles));
+			return true;
+		}
+	
+		/// <summary>Writes the translated index keywords and concepts into the project's translated topics.</summary>
+		bool OnProjectUpdateTopicsCommand(CommandContext cc) {
+			if (cc.InUpdate) {
+				cc.Enabled = mProject != null && mProject.SupportsKeywords;
+				return true;
+			}
+			var update = new UpdateTopicsController(mProject);
+			Cursor cursor = Cursor.Current;
+			Cursor.Current = Cursors.WaitCursor;
+			try {
+				update.Process();
+			} finally {
+				Cursor.Current = cursor;
+			}
+			UA.ConfirmOK(string.Format("The keywords and concepts of {0} topics were updated.", update.UpdatedTopics));
 			return true;
 		}
 	}
