@@ -8,6 +8,8 @@ using System.Xml;
 using Mono.Data.Sqlite;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.GridViewEditorKit;
+using TELTATRO.LingoDatabaseEditorKit;
 using TELTATRO.LingoEditorKit;
 using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTranslationDictionaryKit;
@@ -172,6 +174,69 @@ namespace Tests {
 			} finally {
 				UserAgent.Responder = null;
 				mdi.Dispose();
+			}
+		}
+
+		[Fact]
+		public void TheDictionaryEditorSearchesEditsAddsDeletesAndSaves() {
+			using (var dictionary = NewDictionary(null))
+				dictionary.Upload(Pairs("house", "Haus", null, "horse", "Pferd", null, "tree", "Baum", "Nature"));
+			var editor = new TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
+			// the search filter is a setting kept between runs
+			var filter = new TELTATRO.CoreKit.Registry(TELTATRO.CoreKit.Registry.Shared, "LingoDictionaryDatabaseGridViewEditor");
+			filter.Set("Filter", null);
+			try {
+				editor.Open(new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb")));
+				LingoDatabaseGridViewEditor grid = ((SearchDialogPage)editor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+				Func<string, int> row = left => grid.GridView.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Left"].Value == left).Index;
+				Assert.Equal(3, grid.GridView.RowCount);
+				Assert.Equal("German", grid.GridView.Columns["Right"].HeaderText);
+				Assert.Equal("Nature", grid.GridView["Category", row("tree")].Value);
+
+				grid.GridView.RunSetOperation(row("tree"), "Right", "Strauch");
+				grid.GridView.ClearSelection();
+				grid.GridView.Rows[row("horse")].Selected = true;
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditDeleteCommand()));
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditNewCommand()));
+				int added = grid.GridView.RowCount - 1;
+				grid.GridView.RunSetOperation(added, "Left", "hose");
+				grid.GridView.RunSetOperation(added, "Right", "Hose");
+				Assert.True(CommandRouter.TryInvoke(grid, this, new FileSaveCommand()));
+
+				Assert.True(CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "ho*"));
+				Assert.Equal(new[] { "Haus", "Hose" }, grid.GridView.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["Right"].Value).OrderBy(v => v));
+			} finally {
+				filter.Set("Filter", null);
+				editor.Dispose();
+			}
+			using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf"))))
+				Assert.Equal(new[] { "Haus", "Hose", "Strauch" }, Rights(dictionary.Search("*")));
+		}
+
+		[Fact]
+		public void SynchronizeNowBringsInTheWordsOfTheDictionaryChosenOnceItsWordsAreNumbered() {
+			using (var remote = NewDictionary("Remote")) {
+				var words = new XmlDocument();
+				words.LoadXml("<Dictionary><Hyphenation><Word>Haus</Word><Rule>Haus</Rule></Hyphenation><Hyphenation><Word>Fenster</Word><Rule>Fens-ter</Rule></Hyphenation></Dictionary>");
+				remote.UploadNew(words);
+			}
+			string remoteUrl = Path.Combine(mFolder, "Remote.en_de.mcddbf", "Remote.en_de.mcddb");
+			var numbering = new TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
+			numbering.Open(new Url(remoteUrl));
+			Assert.True(CommandRouter.TryInvoke(numbering, this, new PatchDatabaseCommand()));
+			numbering.Dispose();
+
+			NewDictionary(null).Dispose();
+			var editor = new TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
+			try {
+				editor.Open(new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb")));
+				var page = (LocalDictionaryDialogPage)editor.PropertiesDialog.FindPage("Overview");
+				Assert.Equal(DialogResult.OK, page.Synchronize(remoteUrl));
+				var local = (LingoDictionaryDatabaseWrapper)editor.DatabaseWrapper;
+				Assert.Equal(2, local.GetLastSyncID());
+				Assert.Equal(new[] { "Fens-ter", "Haus" }, local.Download(1, 2).DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n["Rule"].InnerText).OrderBy(r => r));
+			} finally {
+				editor.Dispose();
 			}
 		}
 	}

@@ -120,6 +120,8 @@ namespace Tests {
 			Add(tb, "screen", "Bildschirm");
 			// the editor opens the file as a termbase of its own, closed with it
 			using (var grid = new LingoTermbaseDatabaseGridViewEditor { Termbase = new Termbase(url) }) {
+				// the search filter is a setting kept between runs
+				grid.Registry.Set("Filter", null);
 				grid.Init();
 				grid.Open(url);
 				DataGridViewRow[] rows = grid.GridView.Rows.Cast<DataGridViewRow>().ToArray();
@@ -151,7 +153,7 @@ namespace Tests {
 
 				Assert.True(CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "druck*"));
 				Assert.Equal("printing device", grid.GridView.Rows.Cast<DataGridViewRow>().Single().Cells["Terms_1"].Value);
-				CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "*");
+				grid.Registry.Set("Filter", null);
 			}
 			XmlDocument doc = tb.TermbaseDatabaseWrapper.Search("*");
 			Assert.Equal(2, Tbx.TermEntries(doc).Count());

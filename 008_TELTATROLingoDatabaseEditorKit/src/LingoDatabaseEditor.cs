@@ -117,6 +117,8 @@ namespace TELTATRO.LingoDatabaseEditorKit
                 return OnToolsFillDictionaryCommand(cc);
             if (cc.Command is ToolsSetupDictionariesCommand)
                 return OnToolsSetupDictionariesCommand(cc);
+            if (cc.Command is PatchDatabaseCommand)
+                return OnPatchDatabaseCommand(cc);
             return base.OnCommand(cc);
         }
 
@@ -281,7 +283,36 @@ namespace TELTATRO.LingoDatabaseEditorKit
 
         protected override bool OnControlClicked(Control c)
         {
+            if (c == mBrowse)
+            {
+                using (OpenFileDialog dialog = new OpenFileDialog { Filter = "Dictionaries (*.mcddb)|*.mcddb|All files (*.*)|*.*", Title = "Synchronize with Dictionary" })
+                {
+                    if (dialog.ShowDialog(TopLevelControl) == DialogResult.OK)
+                        Synchronize(dialog.FileName);
+                }
+                return true;
+            }
             return base.OnControlClicked(c);
+        }
+
+        /// <summary>
+        /// Brings the new words and the changes of another dictionary into this one, in the
+        /// progress dialog; OK when it went through without warnings.
+        /// </summary>
+        public DialogResult Synchronize(string remoteDatabase)
+        {
+            DictionaryDatabaseWrapper local = Database as DictionaryDatabaseWrapper;
+            if (local == null)
+                return DialogResult.Cancel;
+            using (SyncProgressDialog sync = new SyncProgressDialog())
+            {
+                sync.DatabaseWrapper = local;
+                sync.RemoteDatabase = remoteDatabase;
+                sync.LeftLanguage = local.LeftLanguage;
+                sync.RightLanguage = local.RightLanguage;
+                sync.ExecContext = new ExecContext(sync);
+                return sync.ShowDialog(TopLevelControl);
+            }
         }
 
         protected override void OnDialogInit(EventArgs e)

@@ -44,6 +44,22 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			return root != null && root[attribute] != null;
 		}
 
+		/// <summary>A column is the text of the row's child element of that name when it has one, else its attribute.</summary>
+		public override object GetColumn(XmlNode root, string attribute)
+		{
+			if (IsChildNodeAttribute(root, attribute))
+				return root[attribute].InnerText;
+			return base.GetColumn(root, attribute);
+		}
+
+		public override void SetColumn(XmlNode root, string attribute, string value)
+		{
+			if (IsChildNodeAttribute(root, attribute))
+				root[attribute].InnerText = value ?? string.Empty;
+			else
+				base.SetColumn(root, attribute, value);
+		}
+
 		public override void Init()
 		{
 			base.Init();

@@ -23,6 +23,12 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			return new LingoDictionaryDatabaseGridViewEditor();
 		}
 
+		protected override void BuildStandardToolStripItems(System.Windows.Forms.ToolStrip strip)
+		{
+			base.BuildStandardToolStripItems(strip);
+			new PatchDatabaseCommand().AddTo(this, strip);
+		}
+
 		protected override Dialog CreateBasicPage()
 		{
 			return new LocalDictionaryDialogPage();

@@ -60,6 +60,9 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		protected override void LoadColumns(GridViewPaneView view)
 		{
 			base.LoadColumns(view);
+			// The two sides of a pair; LoadData names them after the dictionary's languages.
+			view.AddStandardTextColumn("Left", "Left", false);
+			view.AddStandardTextColumn("Right", "Right", false);
 			DataGridViewCellStyle editCellStyle = new DataGridViewCellStyle();
 			DataGridViewTextBoxColumn editColumn = new DataGridViewTextBoxColumn();
 			editColumn.DefaultCellStyle = editCellStyle;
@@ -71,6 +74,12 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			editColumn.Visible = true;
 			view.Columns.Add(editColumn);
 			LoadFillerColumn(view);
+		}
+
+		/// <summary>A new pair, in the form the dictionary's search gives its rows.</summary>
+		public override string CreateNewItemSource()
+		{
+			return "<Word><Left/><Right/></Word>";
 		}
 
 		protected override IDatabaseWrapper CreateDatabaseWrapper()
