@@ -53,6 +53,7 @@ namespace Tests {
 				start.UpdateUI(null);
 				wizard.GoNext();
 				var lang = wizard.CurrentPage;
+				Assert.Equal(Registry.Shared.GetString("DefaultLanguages/TargetLanguage", "ja"), Find<ComboBox>(lang, "attribute_TargetLanguage").SelectedValue);
 				Find<ComboBox>(lang, "attribute_SourceLanguage").SelectedValue = "en";
 				Find<ComboBox>(lang, "attribute_TargetLanguage").SelectedValue = "de";
 				wizard.GoNext();
@@ -129,7 +130,8 @@ namespace Tests {
 			guard.Start();
 			var tm = (LingoTranslationMemoryController)TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
 			var upload = new BatchUploadController("en", "de", tm, OverwriteMode.Default);
-			upload.TranslationsToUpload = new[] { new TranslationSuggestion(TokenizedString.Create("First line."), TokenizedString.Create("Erste Zeile."), 0) };
+			upload.TranslationsToUpload = new[] { new TranslationSuggestion(TokenizedString.Create("First line."), TokenizedString.Create("Erste Zeile."), 0),
+				new TranslationSuggestion(TokenizedString.Create("Two."), TokenizedString.Create("Zwei."), 1) };
 			upload.Upload();
 			using (guard)
 			using (Host(main)) {
@@ -147,7 +149,11 @@ namespace Tests {
 				Assert.Equal(2, byName["notes.txt"].SegmentCount);
 				Assert.Equal(4, byName["topic.htm"].SegmentCount);
 				Assert.Equal(new[] { "b", "a:keyword" }, byName["topic.htm"].Tags);
-				Assert.Contains("One. Two.", File.ReadAllText(byName["topic.htm"].Target.ToFileSystemPath()));
+				// The topic's sentences are in segments; the memory translated one of them.
+				XmlDocument topic = new XmlDocument();
+				topic.Load(byName["topic.htm"].Target.ToFileSystemPath());
+				Assert.Equal(new[] { "Title", "One.", "Zwei.", "Bad & good bold." }, ProjectSegmenterController.SegmentNodes(topic).Select(n => n.InnerText));
+				Assert.Equal(SegmentStatus.Exact, LingoFile.GetStatusForSegment(ProjectSegmenterController.SegmentNodes(topic).ElementAt(2)));
 				Assert.Equal(files.Select(u => u.ToString()), project.BasisFiles.Select(u => u.ToString()));
 
 				XmlDocument xlf = new XmlDocument();
@@ -303,6 +309,34 @@ namespace Tests {
 			} finally {
 				UserAgent.Responder = null;
 			}
+		}
+
+		/// <summary>Getting Started's "Start a new project" hands its name and folder to File > New Project's wizard.</summary>
+		[Fact]
+		public void GettingStartedsNewProjectChoiceOpensTheWizardWithItsNameAndFolder() {
+			var bag = new PropertyBag(DialogPropertyPath.Delimiter);
+			bag["attribute_Action"] = TELTATRO.ControlsKit.GettingStartedDialogPage.ActionCreate;
+			bag["attribute_Name"] = "Sample";
+			bag["attribute_Folder"] = mDir;
+			string name = null, folder = null;
+			var look = new Timer { Interval = 100 };
+			look.Tick += (s, e) => {
+				var wizard = System.Windows.Forms.Application.OpenForms.OfType<NewProjectWizardDialog>().FirstOrDefault();
+				if (wizard == null)
+					return;
+				look.Stop();
+				name = wizard.Name;
+				folder = wizard.Folder;
+				wizard.CloseDialog(DialogResult.Cancel);
+			};
+			var main = new LingoMdiEditor();
+			look.Start();
+			using (look)
+			using (Host(main))
+				Assert.False(CommandRouter.TryInvoke(main, main, new FileNewCommand(), bag));
+			Assert.Equal("Sample", name);
+			Assert.Equal(mDir, folder);
+			Assert.Null(main.GetCurrentProject());
 		}
 
 		[Fact]
