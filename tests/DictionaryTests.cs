@@ -11,6 +11,7 @@ using TELTATRO.CoreKit;
 using TELTATRO.GridViewEditorKit;
 using TELTATRO.LingoDatabaseEditorKit;
 using TELTATRO.LingoEditorKit;
+using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTranslationDictionaryKit;
 using Xunit;
@@ -57,8 +58,13 @@ namespace Tests {
 			return found.DocumentElement.ChildNodes.Cast<XmlNode>().Select(w => w["Right"].InnerText).OrderBy(s => s).ToArray();
 		}
 
+		/// <summary>
+		/// A dictionary made where the program looks, three pairs imported into it; in the Lingo editor
+		/// Ctrl+D opens the Dictionary pane, which looks up the word at the caret, and Retrieve Term puts
+		/// the term in its place.
+		/// </summary>
 		[Fact]
-		public void ImportedTermsAreFoundInANewDictionaryAsTheDictionaryPaneLooksThemUp() {
+		public void ImportedTermsAreFoundInANewDictionaryByTheDictionaryPaneAndOneIsInserted() {
 			string file = Path.Combine(mFolder, "terms.txt");
 			File.WriteAllText(file, "Term\tGerman\tFrench\r\nCode\tde\tfr\r\n-\t-\t-\r\nhouse\tHaus\tmaison\r\ntree\tBaum\t\r\ncar\tAuto\tvoiture\r\n");
 			IDictionary<string, IList<ITranslationSuggestion>> imported = TerminologyImporter.Import(new Url(file));
@@ -71,22 +77,31 @@ namespace Tests {
 			Assert.Single(manager.Databases);
 			var upload = Pairs(imported["de"].SelectMany(p => new[] { p.SourceSegment.DisplayString, p.TargetSegment.DisplayString, null }).ToArray());
 			Assert.Equal(3, manager.Upload(upload));
+			foreach (var db in manager.Databases)
+				db.Dispose();
 
-			IList<IDictionaryTerm> terms = new DictionaryManager("en", "de").Lookup("House");
-			IDictionaryTerm term = Assert.Single(terms);
-			Assert.Equal("Haus", term.ResultTerm);
-			Assert.Equal("house", term.SourceTerm);
-			Assert.Null(term.TermClass);
-			Assert.Equal(userFolder.AddFolder("en_de.mcddbf").AddFile("en_de.mdf").ToString(), term.Dictionary.ToString());
+			using (var lingo = new LingoWindow(mFolder, "The House is old.")) {
+				Assert.True(lingo.Main.LookupAccelerator(Keys.Control | Keys.D));
+				var dictionaryPane = (DictionaryPaneView)lingo.Main.FindPaneView("Dictionary");
+				lingo.Select(0);
+				lingo.Focus(lingo.Pane.TargetSegmentEditor, 6, 0);
+				dictionaryPane.InitiateUpdate();
+				Assert.Equal(1, dictionaryPane.Table.RowCount);
+				Assert.Equal("Haus", dictionaryPane[0]);
+				Assert.Equal("en_de", dictionaryPane.Table["Dictionary", 0].Value);
+				Assert.Equal(userFolder.AddFolder("en_de.mcddbf").ToFileSystemPath(), dictionaryPane.Table["Path", 0].Value);
+
+				dictionaryPane.Table.CurrentCell = dictionaryPane.Table["Term", 0];
+				Assert.True(CommandRouter.TryInvoke(dictionaryPane, this, new EditRetrieveDictionaryTermCommand()));
+				Assert.Equal("The Haus is old.", lingo.Pane.NewTranslation.DisplayString);
+			}
 
 			// the stored hash is the same in every runtime, so the file can move between them
-			using (var connection = new SqliteConnection("Data Source=" + term.Dictionary.ToFileSystemPath())) {
+			using (var connection = new SqliteConnection("Data Source=" + userFolder.AddFolder("en_de.mcddbf").AddFile("en_de.mdf").ToFileSystemPath())) {
 				connection.Open();
 				var command = new SqliteCommand("SELECT [Hash] FROM [Terms] WHERE [TermText] = 'house'", connection);
 				Assert.Equal(217793883L, Convert.ToInt64(command.ExecuteScalar()));
 			}
-			foreach (var db in manager.Databases)
-				db.Dispose();
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -7,12 +8,16 @@ using System.Xml;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.GridViewEditorKit;
+using TELTATRO.LingoControlsKit;
 using TELTATRO.LingoDatabaseEditorKit;
+using TELTATRO.LingoEditorKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTermbaseKit;
 using TELTATRO.TextUtilitiesKit;
+using TELTATRO.XmlEditorKit;
 using TELTATRO.XmlKit;
+using TELTATRO.XmlTextKit;
 using Xunit;
 
 namespace Tests {
@@ -49,37 +54,60 @@ namespace Tests {
 			return (T)parent.Controls.Find(name, true).First();
 		}
 
-		/// <summary>Add New Term as the editor pane runs it, then the lookup the Termbase pane makes.</summary>
+		/// <summary>
+		/// Add New Term from a segment in the Lingo editor, then the Termbase pane on another segment:
+		/// it finds the terms, Retrieve Term puts one in the target, Refresh looks again.
+		/// </summary>
 		[Fact]
-		public void TwoTermsAddedFromASegmentAreFoundInASegmentsText() {
-			IUrl url = NewTermbase("Manual");
-			var md = new AddMultipleTermsDialog();
-			md.TermbaseAdminController = mController;
-			md.SourceContext = TokenizedString.Create("Open the main window and the file menu.");
-			md.TargetContext = TokenizedString.Create("Öffnen Sie das Hauptfenster und das Dateimenü.");
-			md.SourceTerms = new StringList { "main window" };
-			md.TargetTerms = new StringList { "Hauptfenster" };
-			md.Language1 = "en";
-			md.Language2 = "de";
-			md.Show();
-			Find<TextBox>(md, "SourceTerms").AppendText(Environment.NewLine + "file menu");
-			Find<TextBox>(md, "TargetTerms").AppendText(Environment.NewLine + "Dateimenü");
-			((Button)md.AcceptButton).PerformClick();
-			Assert.Equal(DialogResult.OK, md.DialogResult);
-			Assert.Equal(url, md.DestinationTermbase.DatabaseWrapper.SourceUrl);
-			for (int i = 0; i < md.SourceTerms.Count && i < md.TargetTerms.Count; i++) {
-				var t1 = new TermbaseTerm(md.Language1, TokenizedString.CreateFromTagged(md.SourceTerms[i]).DisplayString, md.SourceContext.DisplayString);
-				var t2 = new TermbaseTerm(md.Language2, TokenizedString.CreateFromTagged(md.TargetTerms[i]).DisplayString, md.TargetContext.DisplayString);
-				md.DestinationTermbase.Add(t1, t2);
-			}
-			md.Dispose();
+		public void TermsAddedFromASegmentAreFoundInTheTermbasePaneAndOneIsInserted() {
+			var references = new Registry(Registry.Shared, "Termbases");
+			string saved = references.GetString("Referenced", null);
+			references.Set("Referenced", null);
+			using (var lingo = new LingoWindow(mDir, "Open the main window.", "Close the main window and the file menu.")) {
+				try {
+					IUrl url = new Url(Path.Combine(mDir, "Project.litdb"));
+					lingo.Main.TermbaseAdminController.CreateTermbase(url);
+					lingo.Main.OpenEditorForUrl(url);
+					var termbaseEditor = (LingoTermbaseDatabaseEditor)lingo.Main.FindContainedEditor(url);
+					LingoDatabaseGridViewEditor entries = ((SearchDialogPage)termbaseEditor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+					Assert.Equal(0, entries.GridView.RowCount);
+					lingo.Main.ActivateEditor(lingo.Editor);
+					BaseLingoEditorPaneView pane = lingo.Pane;
+					lingo.Select(0);
+					lingo.Focus(pane.SourceSegmentEditor, 9, 11);
+					WhenShown<AddMultipleTermsDialog>(dlg => {
+						Assert.Equal("main window", Find<TextBox>(dlg, "SourceTerms").Text);
+						Find<TextBox>(dlg, "SourceTerms").AppendText(Environment.NewLine + "file menu");
+						Find<TextBox>(dlg, "TargetTerms").Text = "Hauptfenster" + Environment.NewLine + "Dateimenü";
+						((Button)dlg.AcceptButton).PerformClick();
+					});
+					Assert.True(CommandRouter.TryInvoke(lingo.Editor, this, new ToolsUploadTermbaseTermCommand()));
+					Assert.Equal(2, entries.GridView.RowCount);
 
-			var hits = mController.SearchInTermbases("Close the Main Window first.").ToList();
-			Assert.Equal("main window", Assert.Single(hits).Key);
-			ITermbaseTerm term = Assert.Single(hits[0].Value.Terms);
-			Assert.Equal("Hauptfenster", term.Text);
-			Assert.Equal("Öffnen Sie das Hauptfenster und das Dateimenü.", term.Context);
-			Assert.Equal(2, mController.SearchInTermbases("file menu, main window").Count());
+					var termbasePane = lingo.OpenPane<TermbasePaneView>(new ViewOpenTermbasePaneCommand(), "Termbase");
+					lingo.Select(1);
+					lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
+					termbasePane.InitiateUpdate();
+					LingoWindow.WaitFor(() => termbasePane.Table.RowCount == 2);
+					Assert.Equal(new[] { "main window:Hauptfenster", "file menu:Dateimenü" },
+						termbasePane.Table.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value + ":" + r.Cells["Term"].Value));
+					Assert.Equal("Open the main window.", termbasePane.Table["Context", 0].Value);
+
+					lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
+					termbasePane.Table.CurrentCell = termbasePane.Table["Term", 0];
+					Assert.True(CommandRouter.TryInvoke(termbasePane, this, new EditRetrieveTermbaseTermCommand()));
+					Assert.Equal("Close the Hauptfenster and the file menu.", pane.NewTranslation.DisplayString);
+					Assert.Equal("Close the Hauptfenster and the file menu.", Convert.ToString(lingo.Editor.TargetSegmentTable["Translation", 1].Value));
+
+					// the inserted term is looked up again: terms are found in either language
+					Assert.True(CommandRouter.TryInvoke(termbasePane, this, new ViewRefreshCommand()));
+					LingoWindow.WaitFor(() => Convert.ToString(termbasePane.Table["Source", 0].Value) == "Hauptfenster");
+					Assert.Equal(new[] { "Hauptfenster:main window", "file menu:Dateimenü" },
+						termbasePane.Table.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value + ":" + r.Cells["Term"].Value));
+				} finally {
+					references.Set("Referenced", saved);
+				}
+			}
 		}
 
 		[Fact]
@@ -248,6 +276,81 @@ namespace Tests {
 				references.Set("Referenced", saved);
 				mdi.Dispose();
 			}
+		}
+	}
+
+	/// <summary>
+	/// The Lingo window (shown) on a project of one text file whose XLIFF holds the segments, English
+	/// to German, with the file open in its Lingo editor.
+	/// </summary>
+	sealed class LingoWindow : IDisposable {
+		readonly Form mForm = new Form { Width = 1100, Height = 700 };
+		public readonly LingoMdiEditor Main = new LingoMdiEditor();
+		public readonly LingoEditor Editor;
+
+		public LingoWindow(string folder, params string[] segments) {
+			string dir = Path.Combine(folder, "P.lingo");
+			Directory.CreateDirectory(Path.Combine(dir, "Source"));
+			Directory.CreateDirectory(Path.Combine(dir, "Target"));
+			File.WriteAllText(Path.Combine(dir, "Source", "a.txt"), "x");
+			File.WriteAllText(Path.Combine(dir, "Target", "a.txt"), "x");
+			string units = string.Concat(segments.Select((text, i) => "<trans-unit id=\"" + (i + 1) + "\"><source>" + text + "</source></trans-unit>"));
+			File.WriteAllText(Path.Combine(dir, "Target", "a.txt.xlf"), "<?xml version=\"1.0\"?><xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\">"
+				+ "<file original=\"a.txt\" source-language=\"en\" target-language=\"de\" datatype=\"plaintext\"><body>" + units + "</body></file></xliff>");
+			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'><ProjectFile Source='Source/a.txt' Target='Target/a.txt' segmentCount='"
+				+ segments.Length + "'/></LingoProject>");
+			Main.Dock = DockStyle.Fill;
+			mForm.Controls.Add(Main);
+			mForm.Show();
+			Main.OpenEditorForUrl(new Url(Path.Combine(dir, "P.liproj")));
+			Main.OpenEditorForUrl(new Url(Path.Combine(dir, "Target", "a.txt")));
+			Editor = (LingoEditor)Main.ContainedEditors.Single(e => e is LingoEditor);
+		}
+
+		public BaseLingoEditorPaneView Pane {
+			get { return All(Editor).OfType<BaseLingoEditorPaneView>().First(); }
+		}
+
+		static IEnumerable<Control> All(Control c) {
+			foreach (Control child in c.Controls) {
+				yield return child;
+				foreach (Control d in All(child))
+					yield return d;
+			}
+		}
+
+		public void Select(int row) {
+			Editor.SourceSegmentTable.ClearSelection();
+			Editor.SourceSegmentTable.Rows[row].Selected = true;
+		}
+
+		/// <summary>Opens a pane through the main window's command; its view.</summary>
+		public T OpenPane<T>(Command command, string name) where T : class {
+			Assert.True(CommandRouter.TryInvoke(Main, Main, command));
+			return (T)Main.FindPaneView(name);
+		}
+
+		/// <summary>The box focused with that text selected, as the user clicks and drags there.</summary>
+		public void Focus(XmlControlTextEditor segmentBox, int start, int length) {
+			mForm.Activate();
+			BoxView box = segmentBox.TextControl.BoxView;
+			box.Focus();
+			box.SelectText(start, length);
+			System.Windows.Forms.Application.DoEvents();
+		}
+
+		/// <summary>Lets the window work (background lookups) until done, at most ten seconds.</summary>
+		public static void WaitFor(Func<bool> done) {
+			DateTime end = DateTime.Now.AddSeconds(10);
+			while (!done() && DateTime.Now < end) {
+				System.Windows.Forms.Application.DoEvents();
+				System.Threading.Thread.Sleep(20);
+			}
+		}
+
+		public void Dispose() {
+			UserAgent.Responder = null;
+			mForm.Dispose();
 		}
 	}
 }

@@ -85,6 +85,12 @@ namespace TELTATRO.LingoMdiEditorKit {
 
 		/// <summary>The editor of a project's file or a database, from the editors' own factories; null when none opens it.</summary>
 		Editor CreateFileEditor(IUrl url) {
+			var database = LingoDatabaseEditorKit.LingoDatabaseEditor.CreateEditor(url) as PropertiesEditor;
+			if (database != null) {
+				database.OwnerEditor = this;
+				database.Open(url);
+				return database;
+			}
 			if (mProject == null)
 				return null;
 			Editor editor = LingoEditorKit.LingoEditor.CreateEditor(url, mProject);

@@ -216,6 +216,18 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			return false;
 		}
 
+		/// <summary>The database is searched again, as after others wrote to it; the file is not read again.</summary>
+		protected override bool OnFileReloadCommand(CommandContext cc)
+		{
+			if (cc.InUpdate)
+			{
+				cc.Enabled = DatabaseWrapper != null;
+				return true;
+			}
+			SearchAndLoad();
+			return true;
+		}
+
 		/// <summary>Uploads the changed document to the database, then searches again.</summary>
 		public override bool SaveTo(IUrl url)
 		{
