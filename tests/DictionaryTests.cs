@@ -91,8 +91,9 @@ namespace Tests {
 				Assert.Equal("en_de", dictionaryPane.Table["Dictionary", 0].Value);
 				Assert.Equal(userFolder.AddFolder("en_de.mcddbf").ToFileSystemPath(), dictionaryPane.Table["Path", 0].Value);
 
+				// Edit > Retrieve Term while the target box has the focus
 				dictionaryPane.Table.CurrentCell = dictionaryPane.Table["Term", 0];
-				Assert.True(CommandRouter.TryInvoke(dictionaryPane, this, new EditRetrieveDictionaryTermCommand()));
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new EditRetrieveDictionaryTermCommand()));
 				Assert.Equal("The Haus is old.", lingo.Pane.NewTranslation.DisplayString);
 			}
 

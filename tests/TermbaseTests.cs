@@ -110,6 +110,36 @@ namespace Tests {
 			}
 		}
 
+		/// <summary>The pane puts a term in place of the whole word when the text has it as one, and the segment keeps its tags.</summary>
+		[Fact]
+		public void RetrievedTermsReplaceWholeWordsFirstAndKeepTheTags() {
+			var references = new Registry(Registry.Shared, "Termbases");
+			string saved = references.GetString("Referenced", null);
+			references.Set("Referenced", null);
+			using (var lingo = new LingoWindow(mDir, "Two printers and the <g id=\"1\">printer</g>.", "A printerless desk.")) {
+				try {
+					IUrl url = new Url(Path.Combine(mDir, "Rules.litdb"));
+					lingo.Main.TermbaseAdminController.CreateTermbase(url);
+					Add(((TermbaseAdminController)lingo.Main.TermbaseAdminController).GetTermbase(url), "printer", "Drucker");
+					var termbasePane = lingo.OpenPane<TermbasePaneView>(new ViewOpenTermbasePaneCommand(), "Termbase");
+					foreach (int row in new[] { 0, 1 }) {
+						lingo.Select(row);
+						lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
+						termbasePane.InitiateUpdate();
+						LingoWindow.WaitFor(() => termbasePane.Table.RowCount == 1);
+						termbasePane.Table.CurrentCell = termbasePane.Table["Term", 0];
+						lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
+						Assert.True(CommandRouter.TryInvoke(termbasePane, this, new EditRetrieveTermbaseTermCommand()));
+					}
+					Assert.Equal("A Druckerless desk.", lingo.Pane.NewTranslation.XliffString);
+					lingo.Select(0);
+					Assert.Equal("Two printers and the <g id=\"1\">Drucker</g>.", lingo.Pane.NewTranslation.XliffString);
+				} finally {
+					references.Set("Referenced", saved);
+				}
+			}
+		}
+
 		[Fact]
 		public void AddTermsDialogAsksForATermbaseAndForTerms() {
 			string warned = null;
