@@ -353,8 +353,14 @@ namespace Tests {
 		/// <summary>Opens the project in the main window, then its file as File List > Open does.</summary>
 		readonly List<string> mSaid = new List<string>();
 
+		DialogResult mAnswer = DialogResult.Yes;
+
+		void Answer(DialogResult answer) {
+			mAnswer = answer;
+		}
+
 		LingoXliffEditor Open(IUrl project) {
-			UserAgent.Responder = (m, b) => { mSaid.Add(m); Console.WriteLine("UA: " + m); return DialogResult.Yes; };
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return mAnswer; };
 			if (mMain == null) {
 				mMain = new LingoMdiEditor();
 				mForm = new Form { Width = 1000, Height = 700 };
@@ -440,6 +446,172 @@ namespace Tests {
 			Assert.True(mMain.CloseEditor(editor));
 			editor = Open(null);
 			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 0));
+			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+		}
+
+		static void Type(BaseLingoEditorPaneView pane, string text) {
+			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+			box.SelectText(0, box.DisplayText.Length);
+			box.InsertText(text);
+		}
+
+		[Fact]
+		public void PagesOfAHundredAskToSaveOrDiscardChanges() {
+			var editor = Open(MakeProject(150));
+			var pane = Pane(editor);
+			Assert.Equal(100, editor.SourceSegmentTable.RowCount);
+			Assert.Equal(2, editor.PageCount);
+			Assert.False(CommandRouter.QueryState(editor, editor, new NavigatePreviousPageCommand(), null, false).Enabled);
+			Assert.Equal("of 2", CommandRouter.QueryState(editor, editor, new NavigatePageCountCommand(), null, false).Caption);
+
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigateNextPageCommand()));
+			Assert.Equal(1, editor.CurrentPage);
+			Assert.Equal(50, editor.SourceSegmentTable.RowCount);
+			Assert.Equal("Segment 101", Cell(editor.SourceSegmentTable, "Source", 0));
+			Assert.Equal("Segment 101", pane.SourceSegmentEditor.TextControl.GetSegment());
+			Assert.False(CommandRouter.QueryState(editor, editor, new NavigateNextPageCommand(), null, false).Enabled);
+
+			// A changed page: Cancel stays, No drops the change, Yes saves it.
+			Type(pane, "Eins");
+			Answer(DialogResult.Cancel);
+			Assert.False(CommandRouter.TryInvoke(editor, editor, new NavigateFirstPageCommand()));
+			Assert.Equal(1, editor.CurrentPage);
+			Answer(DialogResult.No);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigatePageIndexCommand(), 1));
+			Assert.Equal(0, editor.CurrentPage);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigateLastPageCommand()));
+			Assert.Equal("Segment 101", Cell(editor.TargetSegmentTable, "Translation", 0));
+			Type(pane, "Eins");
+			Answer(DialogResult.Yes);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigatePreviousPageCommand()));
+			Assert.Equal(0, editor.CurrentPage);
+			Assert.Contains(">Eins</target>", Xliff(Target));
+			Assert.Equal(0, editor.Modified);
+		}
+
+		[Fact]
+		public void JoinedAndSplitSegmentsAreSavedAndUndone() {
+			var editor = Open(MakeProject(4));
+			editor.SourceSegmentTable.ClearSelection();
+			editor.SourceSegmentTable.Rows[1].Selected = true;
+			editor.SourceSegmentTable.Rows[2].Selected = true;
+			Assert.True(editor.TargetSegmentTable.Rows[2].Selected);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditJoinSegmentsCommand()));
+			Assert.Equal(3, editor.SourceSegmentTable.RowCount);
+			Assert.Equal("Segment 2 Segment 3", Cell(editor.SourceSegmentTable, "Source", 1));
+			Assert.Equal("Segment 2 Segment 3", Cell(editor.TargetSegmentTable, "Translation", 1));
+			Assert.Equal("Segment 4", Cell(editor.SourceSegmentTable, "Source", 2));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Assert.Equal(4, editor.SourceSegmentTable.RowCount);
+			Assert.Equal("Segment 3", Cell(editor.TargetSegmentTable, "Translation", 2));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditRedoCommand()));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains("<source>Segment 2 Segment 3</source>", Xliff(Target));
+
+			// Split at the point chosen in the dialog: the right part goes to the row below, the rows below move down.
+			Select(editor, 1);
+			UserAgent.Responder = null;
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) => {
+				foreach (SplitSegmentDialog dialog in System.Windows.Forms.Application.OpenForms.OfType<SplitSegmentDialog>().ToList()) {
+					timer.Stop();
+					dialog.SplitPoint = 10;
+					dialog.DialogResult = DialogResult.OK;
+				}
+			};
+			timer.Start();
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditSplitSegmentCommand()));
+			timer.Dispose();
+			string[] Column(DataGridView grid, string name) => grid.Rows.Cast<DataGridViewRow>().Select(r => Cell(grid, name, r.Index)).ToArray();
+			Assert.Equal(new[] { "Segment 1", "Segment 2", "Segment 3", "Segment 4" }, Column(editor.SourceSegmentTable, "Source"));
+			Assert.Equal(new[] { "Segment 1", "Segment 2 Segment 3", "", "Segment 4" }, Column(editor.TargetSegmentTable, "Translation"));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Assert.Equal(new[] { "Segment 1", "Segment 2 Segment 3", "Segment 4" }, Column(editor.SourceSegmentTable, "Source"));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditRedoCommand()));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains("<source>Segment 3</source>", Xliff(Target));
+			Assert.Contains("<source>Segment 4</source>", Xliff(Target));
+		}
+
+		[Fact]
+		public void FindWalksThePagesAndReplaceAllChangesEveryPage() {
+			var editor = Open(MakeProject(150));
+			var find = new FindAndReplaceContext { Phrase = "Segment 120" };
+			FindSelection found = editor.Find(find);
+			Assert.NotNull(found);
+			Assert.Equal(1, editor.CurrentPage);
+			Assert.True(editor.SourceSegmentTable.Rows[19].Selected);
+			Assert.False(found.CanReplace);
+			// The next match is the copy in the target, which can be replaced.
+			found = editor.Find(find);
+			Assert.True(found.CanReplace);
+			find.ReplacePhrase = "Satz 120";
+			editor.Replace(find);
+			Assert.Equal("Satz 120", Cell(editor.TargetSegmentTable, "Translation", 19));
+			Assert.Equal("Segment 120", Cell(editor.SourceSegmentTable, "Source", 19));
+
+			// Replace all on every page saves the file; the source stays.
+			Answer(DialogResult.Yes);
+			var all = new FindAndReplaceContext { Phrase = "Segment", ReplacePhrase = "Abschnitt" };
+			Assert.Equal(149, editor.ReplaceAll(all));
+			Assert.Equal(0, editor.Modified);
+			string xlf = Xliff(Target);
+			Assert.Equal(149, xlf.Split(new[] { ">Abschnitt " }, StringSplitOptions.None).Length - 1);
+			Assert.Contains(">Satz 120</target>", xlf);
+			Assert.Equal(150, xlf.Split(new[] { "<source>Segment " }, StringSplitOptions.None).Length - 1);
+		}
+
+		[Fact]
+		public void StatusesAreColouredKeptInTheFileAndTheFileStatusIsSetFromTheToolbar() {
+			IUrl project = MakeProject(3);
+			string xlf = Target.ToFileSystemPath() + ".xlf";
+			File.WriteAllText(xlf, File.ReadAllText(xlf).Replace("<source>Segment 2</source>", "<source>Segment 2</source><target state=\"needs-review-translation\">Zwei</target>"));
+			var editor = Open(project);
+			var pane = Pane(editor);
+			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 1].Value);
+			Assert.Equal(SegmentStatus.Approved, pane.RowStatusByColor(editor.TargetSegmentTable.Rows[1]));
+			Assert.Equal(SegmentStatus.NotStarted, pane.RowStatusByColor(editor.TargetSegmentTable.Rows[0]));
+
+			// The Status combo lists the file statuses and shows the file's; a choice is saved in the project.
+			var state = CommandRouter.QueryState(editor, editor, new MenuTranslationStatusCommand(), null, true);
+			Assert.Equal("untranslated", ((FileTranslationStatus)state.Value).Code);
+			Assert.Equal(4, state.Items.Count);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new MenuTranslationStatusCommand(), FileTranslationStatus.StatusWithCode("translated")));
+			Assert.Equal("translated", LingoProject.Create(project).GetTranslationStatus(Target).Code);
+			Assert.True(CommandRouter.QueryState(editor, editor, new MenuTranslationStatusCommand(), FileTranslationStatus.StatusWithCode("translated"), false).Checked);
+			editor.Project.SetTranslationStatus(Target, FileTranslationStatus.StatusWithCode("bundled"));
+			Assert.False(CommandRouter.QueryState(editor, editor, new MenuTranslationStatusCommand(), null, false).Enabled);
+		}
+
+		[Fact]
+		public void AcceptChecksTheTagsAndTagsCanBeCopiedOrTheSourceRestored() {
+			var editor = Open(MakeProject(2, i => i == 1 ? "Click <g id=\"1\">Save</g> now<x id=\"2\"/>" : "Plain"));
+			var pane = Pane(editor);
+			Select(editor, 0);
+			Type(pane, "Jetzt speichern");
+			Answer(DialogResult.OK);
+			Assert.False(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
+			Assert.Contains("do not match", mSaid.Last());
+			Assert.NotEqual(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+			Assert.True(editor.TargetSegmentTable.Rows[0].Selected);
+
+			// Copy tag 1 wraps the selected word; all tags adds the rest.
+			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+			box.SelectText(6, 15);
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditRetrieveTagCommand(), 1));
+			Assert.Equal("Jetzt <g id=\"1\">speichern</g>", pane.TargetSegmentEditor.TextControl.GetSegment());
+			box.SelectText(box.DisplayText.Length, box.DisplayText.Length);
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditRetrieveTagCommand(), 2));
+			Assert.Equal("Jetzt <g id=\"1\">speichern</g><x id=\"2\"/>", pane.TargetSegmentEditor.TextControl.GetSegment());
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
+			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+
+			// Revert to source puts the source back and the status to not started, as one step.
+			Select(editor, 0);
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditCopySourceCommand()));
+			Assert.Equal("Click Save now", Cell(editor.TargetSegmentTable, "Translation", 0));
+			Assert.Equal(SegmentStatus.NotStarted, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
 			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
 		}
 	}

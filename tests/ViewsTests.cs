@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -7,6 +9,8 @@ using System.Xml;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoEditorKit;
+using TELTATRO.LingoProjectKit;
+using TELTATRO.XmlTextKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
@@ -120,6 +124,187 @@ namespace Tests {
 			} finally {
 				main.FindForm().Dispose();
 			}
+		}
+	}
+
+	/// <summary>The topic, page layout, picture and keyword editors, each on a file of its kind in a project opened in the main window.</summary>
+	[Collection("UI")]
+	public class FileEditorTests : IDisposable {
+		readonly string mDir = Path.Combine(Path.GetTempPath(), "fileedtest" + Guid.NewGuid().ToString("N"));
+		readonly List<string> mSaid = new List<string>();
+		LingoMdiEditor mMain;
+
+		public FileEditorTests() {
+			Directory.CreateDirectory(Path.Combine(mDir, "Source"));
+			Directory.CreateDirectory(Path.Combine(mDir, "Target"));
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return DialogResult.Yes; };
+		}
+
+		public void Dispose() {
+			UserAgent.Responder = null;
+			if (mMain != null)
+				mMain.FindForm().Dispose();
+			Directory.Delete(mDir, true);
+		}
+
+		/// <summary>The same file in Source and Target.</summary>
+		string WriteBoth(string name, string text) {
+			File.WriteAllText(Path.Combine(mDir, "Source", name), text);
+			File.WriteAllText(Path.Combine(mDir, "Target", name), text);
+			return Path.Combine(mDir, "Target", name);
+		}
+
+		/// <summary>Opens a project (en to de) of the files named in the main window, then the file at path as File List > Open does.</summary>
+		T Open<T>(string path, params string[] names) where T : Editor {
+			File.WriteAllText(Path.Combine(mDir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" + string.Concat(names.Select(n =>
+				"<ProjectFile Source='Source/" + n + "' Target='Target/" + n + "' segmentCount='2'/>")) + "</LingoProject>");
+			mMain = new LingoMdiEditor();
+			var form = new Form { Width = 1000, Height = 700 };
+			mMain.Dock = DockStyle.Fill;
+			form.Controls.Add(mMain);
+			form.Show();
+			mMain.OpenEditorForUrl(new Url(Path.Combine(mDir, "P.liproj")));
+			mMain.OpenEditorForUrl(new Url(path));
+			return mMain.ContainedEditors.OfType<T>().Single();
+		}
+
+		static IEnumerable<Control> All(Control c) {
+			foreach (Control child in c.Controls) {
+				yield return child;
+				foreach (Control d in All(child))
+					yield return d;
+			}
+		}
+
+		static string[] Column(DataGridView grid, string column) {
+			return grid.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[column].Value)).ToArray();
+		}
+
+		/// <summary>Types a translation into a row's segment box and accepts it.</summary>
+		static void Translate(LingoEditor editor, int row, string text) {
+			editor.SourceSegmentTable.ClearSelection();
+			editor.SourceSegmentTable.Rows[row].Selected = true;
+			var pane = All(editor).OfType<BaseLingoEditorPaneView>().First();
+			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+			box.SelectText(0, box.DisplayText.Length);
+			box.InsertText(text);
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
+		}
+
+		const string TopicText = "<html xmlns:MadCap='" + XmlDocumentWrapper.MadCapURI + "'><head><title>Intro</title></head><body>"
+			+ "<p><MadCap:segment>One.</MadCap:segment> <MadCap:segment>Two.</MadCap:segment></p><img src='logo.png' alt='Logo'/></body></html>";
+
+		[Fact]
+		public void TopicEditorTranslatesASegmentAndPreviewsTheTranslatedTopic() {
+			string target = WriteBoth("topic.htm", TopicText);
+			var editor = Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.Equal(new[] { "Intro", "One.", "Two.", "Logo" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 1, "Eins.");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			var doc = new XmlDocument();
+			doc.Load(target);
+			Assert.Equal("Eins.", doc.GetElementsByTagName("segment", XmlDocumentWrapper.MadCapURI)[0].InnerText);
+
+			var preview = All(editor).OfType<PreviewPaneView>().Single();
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
+			Assert.True(preview.Visible);
+			Assert.Contains("Eins. Two.", string.Join("\n", All(preview).OfType<LinkLabel>().Select(l => l.Text)));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
+			Assert.False(preview.Visible);
+		}
+
+		[Fact]
+		public void PageLayoutEditorTranslatesItsSegmentsAndImageTexts() {
+			string target = WriteBoth("layout.flpgl", "<CatapultPageLayout xmlns:MadCap='" + XmlDocumentWrapper.MadCapURI + "'><Frame>"
+				+ "<html xmlns='http://www.w3.org/1999/xhtml'><body><p><MadCap:segment>Page header</MadCap:segment></p><img src='a.png' alt='Logo' title='Company'/></body></html></Frame></CatapultPageLayout>");
+			var editor = Open<LingoPageLayoutEditor>(target, "layout.flpgl");
+			Assert.Equal(new[] { "Page header", "Logo", "Company" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 0, "Kopfzeile");
+			Translate(editor, 1, "Firmenlogo");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			string saved = File.ReadAllText(target);
+			Assert.Contains(">Kopfzeile</MadCap:segment>", saved);
+			Assert.Contains("alt=\"Firmenlogo\"", saved);
+		}
+
+		[Fact]
+		public void KeywordEditorsOpenFromTheViewMenuAndTranslateTheProjectsMaps() {
+			string target = WriteBoth("topic.htm", TopicText.Replace("<body>", "<body><MadCap:concept term='Setup'/>"));
+			File.WriteAllText(Path.Combine(mDir, "P.liindex"), "<IndexMap><Entry><Key>Printing</Key><NewValue/></Entry></IndexMap>");
+			File.WriteAllText(Path.Combine(mDir, "P.liconcept"), "<ConceptMap><Entry><Key>Install</Key><NewValue/></Entry></ConceptMap>");
+			Open<LingoTopicEditor>(target, "topic.htm");
+
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenIndexEditorCommand()));
+			var index = (LingoIndexEditor)mMain.FindActiveContainedEditor();
+			Assert.Equal("Keywords", index.Title);
+			Assert.Equal(new[] { "Printing" }, Column(index.SourceSegmentTable, "Source"));
+			Translate(index, 0, "Drucken");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains("<NewValue>Drucken</NewValue>", File.ReadAllText(Path.Combine(mDir, "P.liindex")));
+
+			// The concept map takes the topics' concept terms in first.
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenConceptEditorCommand()));
+			var concepts = (LingoConceptEditor)mMain.FindActiveContainedEditor();
+			Assert.Equal(new[] { "Install", "Setup" }, Column(concepts.SourceSegmentTable, "Source"));
+		}
+
+		/// <summary>Clicks the link to href in a page shown as text (Mono's browser renders nothing).</summary>
+		static void ClickLink(Control view, string href) {
+			foreach (LinkLabel label in All(view).OfType<LinkLabel>())
+				foreach (LinkLabel.Link link in label.Links)
+					if ((string)link.LinkData == href) {
+						typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+							.Invoke(label, new object[] { new LinkLabelLinkClickedEventArgs(link) });
+						return;
+					}
+			throw new InvalidOperationException("no link to " + href);
+		}
+
+		[Fact]
+		public void ReportViewerShowsAReportWhoseLinksOpenProjectFilesInTheirEditors() {
+			WriteBoth("topic.htm", TopicText);
+			File.WriteAllText(Path.Combine(mDir, "more.html"), "<html><body><p>Totals</p></body></html>");
+			string report = Path.Combine(mDir, "report.html");
+			File.WriteAllText(report, "<html><body><h1>Statistics</h1><p><a href='Target/topic.htm'>topic.htm</a> 2 segments</p><p><a href='more.html'>More</a></p></body></html>");
+			var viewer = Open<LingoReportViewer>(report, "topic.htm");
+			Assert.Contains("Statistics", All(viewer).OfType<LinkLabel>().Select(l => l.Text));
+
+			ClickLink(viewer, "Target/topic.htm");
+			var topic = (LingoTopicEditor)mMain.FindActiveContainedEditor();
+			Assert.Equal(Path.Combine(mDir, "Target", "topic.htm"), topic.CurrentUrl.ToString());
+			Assert.Contains("Statistics", All(viewer).OfType<LinkLabel>().Select(l => l.Text));
+
+			// A page the project does not translate opens in the viewer itself.
+			ClickLink(viewer, "more.html");
+			Assert.Equal(new[] { "Totals" }, All(viewer).OfType<LinkLabel>().Select(l => l.Text));
+		}
+
+		/// <summary>The back color a cell is painted with (after the grid's CellFormatting).</summary>
+		static Color PaintedBackColor(DataGridViewCell cell) {
+			var style = cell.InheritedStyle;
+			var args = new object[] { cell.Value, cell.RowIndex, style, null, null, DataGridViewDataErrorContexts.Display };
+			typeof(DataGridViewCell).GetMethod("GetFormattedValue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null,
+				new[] { typeof(object), typeof(int), typeof(DataGridViewCellStyle).MakeByRefType(), typeof(System.ComponentModel.TypeConverter), typeof(System.ComponentModel.TypeConverter), typeof(DataGridViewDataErrorContexts) }, null)
+				.Invoke(cell, args);
+			return ((DataGridViewCellStyle)args[2]).BackColor;
+		}
+
+		[Fact]
+		public void GridColorsToggleBetweenPlainTextAndTheStatusColors() {
+			var editor = Open<LingoTopicEditor>(WriteBoth("topic.htm", TopicText), "topic.htm");
+			Translate(editor, 1, "Eins.");
+			DataGridViewCell cell = editor.TargetSegmentTable["Translation", 1];
+			Color approved = cell.Style.BackColor;
+			Assert.NotEqual(Color.White.ToArgb(), approved.ToArgb());
+			Assert.Equal(approved, PaintedBackColor(cell));
+
+			var toggle = new ViewToggleGridViewColorsCommand();
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, toggle));
+			Assert.True(CommandRouter.QueryState(mMain, mMain, toggle, null, false).Checked);
+			Assert.Equal(Color.White, PaintedBackColor(cell));
+			Assert.Equal(approved, cell.Style.BackColor);
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, toggle));
+			Assert.Equal(approved, PaintedBackColor(cell));
 		}
 	}
 }

@@ -226,6 +226,11 @@ namespace TELTATRO.LingoEditorKit
 				return OnMenuTranslationStatusCommand(cc);
 			}
 
+			if (cc.Command is ViewToggleGridViewColorsCommand)
+			{
+				return OnViewToggleGridViewColorsCommand(cc);
+			}
+
 			if (cc.Command is NavigateFirstPageCommand)
 			{
 				return OnNavigateFirstPageCommand(cc);
@@ -1667,9 +1672,11 @@ namespace TELTATRO.LingoEditorKit
 
         protected virtual void GoToPage(int p)
         {
-            // Suggestion workers refer to row indices on the old page, so they are stopped before
-            // the rows are reloaded.
+            // Suggestion workers and undo steps refer to row indices on the old page, so they are
+            // stopped and dropped before the rows are reloaded.
             this.AbortBackgroundWorkers();
+            this.OperationManager.Clear();
+            this.mRemovedRows.Clear();
             this.CurrentPage = p;
             this.LoadData();
             this.UpdateUI();
