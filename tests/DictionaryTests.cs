@@ -8,7 +8,10 @@ using System.Xml;
 using Mono.Data.Sqlite;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.GridViewEditorKit;
+using TELTATRO.LingoDatabaseEditorKit;
 using TELTATRO.LingoEditorKit;
+using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoTranslationDictionaryKit;
 using Xunit;
@@ -55,8 +58,13 @@ namespace Tests {
 			return found.DocumentElement.ChildNodes.Cast<XmlNode>().Select(w => w["Right"].InnerText).OrderBy(s => s).ToArray();
 		}
 
+		/// <summary>
+		/// A dictionary made where the program looks, three pairs imported into it; in the Lingo editor
+		/// Ctrl+D opens the Dictionary pane, which looks up the word at the caret, and Retrieve Term puts
+		/// the term in its place.
+		/// </summary>
 		[Fact]
-		public void ImportedTermsAreFoundInANewDictionaryAsTheDictionaryPaneLooksThemUp() {
+		public void ImportedTermsAreFoundInANewDictionaryByTheDictionaryPaneAndOneIsInserted() {
 			string file = Path.Combine(mFolder, "terms.txt");
 			File.WriteAllText(file, "Term\tGerman\tFrench\r\nCode\tde\tfr\r\n-\t-\t-\r\nhouse\tHaus\tmaison\r\ntree\tBaum\t\r\ncar\tAuto\tvoiture\r\n");
 			IDictionary<string, IList<ITranslationSuggestion>> imported = TerminologyImporter.Import(new Url(file));
@@ -69,22 +77,32 @@ namespace Tests {
 			Assert.Single(manager.Databases);
 			var upload = Pairs(imported["de"].SelectMany(p => new[] { p.SourceSegment.DisplayString, p.TargetSegment.DisplayString, null }).ToArray());
 			Assert.Equal(3, manager.Upload(upload));
+			foreach (var db in manager.Databases)
+				db.Dispose();
 
-			IList<IDictionaryTerm> terms = new DictionaryManager("en", "de").Lookup("House");
-			IDictionaryTerm term = Assert.Single(terms);
-			Assert.Equal("Haus", term.ResultTerm);
-			Assert.Equal("house", term.SourceTerm);
-			Assert.Null(term.TermClass);
-			Assert.Equal(userFolder.AddFolder("en_de.mcddbf").AddFile("en_de.mdf").ToString(), term.Dictionary.ToString());
+			using (var lingo = new LingoWindow(mFolder, "The House is old.")) {
+				Assert.True(lingo.Main.LookupAccelerator(Keys.Control | Keys.D));
+				var dictionaryPane = (DictionaryPaneView)lingo.Main.FindPaneView("Dictionary");
+				lingo.Select(0);
+				lingo.Focus(lingo.Pane.TargetSegmentEditor, 6, 0);
+				dictionaryPane.InitiateUpdate();
+				Assert.Equal(1, dictionaryPane.Table.RowCount);
+				Assert.Equal("Haus", dictionaryPane[0]);
+				Assert.Equal("en_de", dictionaryPane.Table["Dictionary", 0].Value);
+				Assert.Equal(userFolder.AddFolder("en_de.mcddbf").ToFileSystemPath(), dictionaryPane.Table["Path", 0].Value);
+
+				// Edit > Retrieve Term while the target box has the focus
+				dictionaryPane.Table.CurrentCell = dictionaryPane.Table["Term", 0];
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new EditRetrieveDictionaryTermCommand()));
+				Assert.Equal("The Haus is old.", lingo.Pane.NewTranslation.DisplayString);
+			}
 
 			// the stored hash is the same in every runtime, so the file can move between them
-			using (var connection = new SqliteConnection("Data Source=" + term.Dictionary.ToFileSystemPath())) {
+			using (var connection = new SqliteConnection("Data Source=" + userFolder.AddFolder("en_de.mcddbf").AddFile("en_de.mdf").ToFileSystemPath())) {
 				connection.Open();
 				var command = new SqliteCommand("SELECT [Hash] FROM [Terms] WHERE [TermText] = 'house'", connection);
 				Assert.Equal(217793883L, Convert.ToInt64(command.ExecuteScalar()));
 			}
-			foreach (var db in manager.Databases)
-				db.Dispose();
 		}
 
 		[Fact]
@@ -172,6 +190,69 @@ namespace Tests {
 			} finally {
 				UserAgent.Responder = null;
 				mdi.Dispose();
+			}
+		}
+
+		[Fact]
+		public void TheDictionaryEditorSearchesEditsAddsDeletesAndSaves() {
+			using (var dictionary = NewDictionary(null))
+				dictionary.Upload(Pairs("house", "Haus", null, "horse", "Pferd", null, "tree", "Baum", "Nature"));
+			var editor = new TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
+			// the search filter is a setting kept between runs
+			var filter = new TELTATRO.CoreKit.Registry(TELTATRO.CoreKit.Registry.Shared, "LingoDictionaryDatabaseGridViewEditor");
+			filter.Set("Filter", null);
+			try {
+				editor.Open(new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb")));
+				LingoDatabaseGridViewEditor grid = ((SearchDialogPage)editor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+				Func<string, int> row = left => grid.GridView.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Left"].Value == left).Index;
+				Assert.Equal(3, grid.GridView.RowCount);
+				Assert.Equal("German", grid.GridView.Columns["Right"].HeaderText);
+				Assert.Equal("Nature", grid.GridView["Category", row("tree")].Value);
+
+				grid.GridView.RunSetOperation(row("tree"), "Right", "Strauch");
+				grid.GridView.ClearSelection();
+				grid.GridView.Rows[row("horse")].Selected = true;
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditDeleteCommand()));
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditNewCommand()));
+				int added = grid.GridView.RowCount - 1;
+				grid.GridView.RunSetOperation(added, "Left", "hose");
+				grid.GridView.RunSetOperation(added, "Right", "Hose");
+				Assert.True(CommandRouter.TryInvoke(grid, this, new FileSaveCommand()));
+
+				Assert.True(CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "ho*"));
+				Assert.Equal(new[] { "Haus", "Hose" }, grid.GridView.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["Right"].Value).OrderBy(v => v));
+			} finally {
+				filter.Set("Filter", null);
+				editor.Dispose();
+			}
+			using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf"))))
+				Assert.Equal(new[] { "Haus", "Hose", "Strauch" }, Rights(dictionary.Search("*")));
+		}
+
+		[Fact]
+		public void SynchronizeNowBringsInTheWordsOfTheDictionaryChosenOnceItsWordsAreNumbered() {
+			using (var remote = NewDictionary("Remote")) {
+				var words = new XmlDocument();
+				words.LoadXml("<Dictionary><Hyphenation><Word>Haus</Word><Rule>Haus</Rule></Hyphenation><Hyphenation><Word>Fenster</Word><Rule>Fens-ter</Rule></Hyphenation></Dictionary>");
+				remote.UploadNew(words);
+			}
+			string remoteUrl = Path.Combine(mFolder, "Remote.en_de.mcddbf", "Remote.en_de.mcddb");
+			var numbering = new TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
+			numbering.Open(new Url(remoteUrl));
+			Assert.True(CommandRouter.TryInvoke(numbering, this, new PatchDatabaseCommand()));
+			numbering.Dispose();
+
+			NewDictionary(null).Dispose();
+			var editor = new TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
+			try {
+				editor.Open(new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb")));
+				var page = (LocalDictionaryDialogPage)editor.PropertiesDialog.FindPage("Overview");
+				Assert.Equal(DialogResult.OK, page.Synchronize(remoteUrl));
+				var local = (LingoDictionaryDatabaseWrapper)editor.DatabaseWrapper;
+				Assert.Equal(2, local.GetLastSyncID());
+				Assert.Equal(new[] { "Fens-ter", "Haus" }, local.Download(1, 2).DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n["Rule"].InnerText).OrderBy(r => r));
+			} finally {
+				editor.Dispose();
 			}
 		}
 	}
