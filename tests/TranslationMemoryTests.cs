@@ -9,6 +9,7 @@ using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
+using TELTATRO.LingoControlsKit;
 using TELTATRO.LingoDatabaseEditorKit;
 using TELTATRO.GridViewEditorKit;
 using TELTATRO.LingoProjectKit;
@@ -204,7 +205,11 @@ namespace Tests {
 
 		/// <summary>A project whose two targets are XLIFF files, each unit's target given (null: not translated yet).</summary>
 		LingoProject Project(params string[][] files) {
-			string dir = Path.Combine(mDir, "P.lingo");
+			return Project("P", files);
+		}
+
+		LingoProject Project(string name, params string[][] files) {
+			string dir = Path.Combine(mDir, name + ".lingo");
 			Directory.CreateDirectory(Path.Combine(dir, "Target"));
 			string list = "";
 			for (int f = 0; f < files.Length; f++) {
@@ -214,8 +219,8 @@ namespace Tests {
 				File.WriteAllText(Path.Combine(dir, "Target", "f" + f + ".txt.xlf"), "<xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\"><file original=\"f.txt\" source-language=\"en\" target-language=\"de\" datatype=\"plaintext\"><body>" + units + "</body></file></xliff>");
 				list += string.Format("<ProjectFile Source='Source/f{0}.txt' Target='Target/f{0}.txt.xlf' segmentCount='1'/>", f);
 			}
-			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" + list + "</LingoProject>");
-			return LingoProject.Create(new Url(Path.Combine(dir, "P.liproj")));
+			File.WriteAllText(Path.Combine(dir, name + ".liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" + list + "</LingoProject>");
+			return LingoProject.Create(new Url(Path.Combine(dir, name + ".liproj")));
 		}
 
 		[Fact]
@@ -235,6 +240,37 @@ namespace Tests {
 			Assert.Equal("Öffnen Sie die <g id=\"1\">Datei</g>.", tm.Suggest("en", T("Open the <g id=\"1\">file</g>."), "de")[0].TargetSegment.XliffString);
 			Assert.Empty(tm.Suggest("en", T("Not yet."), "de"));
 			Assert.Empty(tm.Suggest("en", T("Same"), "de"));
+		}
+
+		/// <summary>Upload Entire Project fills the memory from one project, Apply TM to Project leverages it in another (the Translate menu's dialogs).</summary>
+		[Fact]
+		public void ProjectUploadAndLeverageRunInTheirProgressDialogs() {
+			var tm = Memory("menu");
+			LingoProject done = Project("Done", new[] { "Open the file.", "Öffnen Sie die Datei.", "Close it.", "Schließen Sie es." });
+			LingoProject fresh = Project("Fresh", new[] { "Open the file.", null, "Close it now.", null });
+			var said = new List<string>();
+			UserAgent.Responder = (m, b) => { said.Add(m); return DialogResult.OK; };
+			var guard = new Timer { Interval = 60000 };
+			guard.Tick += (s, e) => { foreach (Form f in System.Windows.Forms.Application.OpenForms.OfType<Dialog>().ToList()) f.Close(); };
+			guard.Start();
+			try {
+				using (var upload = new MultipleFileUploadProgressDialog(done, tm)) {
+					upload.ShowDialog();
+					Assert.False(upload.Failed);
+					Assert.Equal("Uploaded 2 translations to the translation memory", upload.ResultSummary);
+				}
+				using (var leverage = new SuggestProjectProgressDialog(fresh) { TranslationMemory = tm, Threshold = fresh.AcceptFuzzyThreshold })
+					leverage.ShowDialog();
+				Assert.Equal(new[] { "Applied 1 segments with 3 words from the translation memory" }, said);
+				var xlf = new XmlDocument();
+				xlf.Load(fresh.CollectFiles().Single().ToFileSystemPath());
+				var ns = new XmlNamespaceManager(xlf.NameTable);
+				ns.AddNamespace("x", "urn:oasis:names:tc:xliff:document:1.2");
+				Assert.Equal(new[] { "Öffnen Sie die Datei.", "Close it now." }, xlf.SelectNodes("//x:trans-unit/x:target", ns).Cast<XmlNode>().Select(n => n.InnerText));
+			} finally {
+				guard.Dispose();
+				UserAgent.Responder = null;
+			}
 		}
 
 		[Fact]

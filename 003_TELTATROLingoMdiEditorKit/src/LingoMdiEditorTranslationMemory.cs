@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.FileBrowserKit;
+using TELTATRO.LingoControlsKit;
 using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoProjectKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
 
 namespace TELTATRO.LingoMdiEditorKit {
@@ -90,6 +95,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 
 		bool OnTranslationMemoryCommand(CommandContext cc) {
 			Command c = cc.Command;
+			if (c is ToolsUploadProjectStringsCommand || c is ToolsSuggestProjectStringsCommand || (c is ToolsUploadStringsCommand && FileListOf(cc) != null))
+				return OnProjectTranslationMemoryCommand(cc);
 			if (c is ToolsPickProviderCommand || c is ToolsInstallDatabaseCommand) {
 				if (!cc.InUpdate) {
 					if (c is ToolsPickProviderCommand)
@@ -119,6 +126,51 @@ namespace TELTATRO.LingoMdiEditorKit {
 					ReportTmx(mTranslationMemory.ExportTmx(new Url(path)), "Exported {0} translation units to {1}.", path);
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// The project's translations go to the memory (Upload Entire Project, or Upload Selected
+		/// on files of the File List), or the memory's translations to the project (Apply TM to
+		/// Project), each in its progress dialog.
+		/// </summary>
+		bool OnProjectTranslationMemoryCommand(CommandContext cc) {
+			LingoProject project = mProject;
+			List<IUrl> files = null;
+			if (cc.Command is ToolsUploadStringsCommand) {
+				FileBrowserListView list = FileListOf(cc).ListView;
+				files = list == null ? new List<IUrl>() : list.SelectedFileBrowserNodes.Where(n => n.IsLeaf).Select(n => n.Url).ToList();
+			}
+			if (cc.InUpdate) {
+				cc.Enabled = project != null && (files == null || files.Count > 0);
+				return true;
+			}
+			ITranslationMemoryController tm = AssureTranslationMemoryProvider();
+			if (tm == null) {
+				cc.Aborted = true;
+				return true;
+			}
+			if (cc.Command is ToolsSuggestProjectStringsCommand) {
+				using (var dialog = new SuggestProjectProgressDialog(project) { TranslationMemory = tm, Threshold = project.AcceptFuzzyThreshold }) {
+					dialog.ShowDialog(FindForm());
+					if (dialog.Failed || dialog.UserAborted)
+						cc.Aborted = true;
+				}
+				return true;
+			}
+			using (var dialog = new MultipleFileUploadProgressDialog(project, tm, files)) {
+				dialog.ShowDialog(FindForm());
+				if (dialog.Failed || dialog.UserAborted)
+					cc.Aborted = true;
+				else
+					UA.ConfirmOK(dialog.ResultSummary);
+			}
+			return true;
+		}
+
+		/// <summary>The File List a command comes from, else null.</summary>
+		static FileBrowser FileListOf(CommandContext cc) {
+			FileBrowserListView list = cc.FirstResponder as FileBrowserListView;
+			return list != null ? list.FileBrowser : cc.FirstResponder as FileBrowser;
 		}
 
 		void ReportTmx(int count, string format, string path) {

@@ -7,7 +7,6 @@ using TELTATRO.CoreKit;
 using TELTATRO.LingoProjectKit;
 using TELTATRO.AppKit;
 using TELTATRO.TextUtilitiesKit;
-using TELTATRO.FramePluginKit;
 using TELTATRO.XmlKit;
 
 

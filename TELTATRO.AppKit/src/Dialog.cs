@@ -377,6 +377,9 @@ namespace TELTATRO.AppKit {
 		#region Background task and its reports
 
 		void StartBackgroundThread() {
+			// The work reports through the dialog (status, progress, log) unless it was given another context.
+			if (ExecContext == null)
+				ExecContext = new ExecContext(this);
 			mThread = new Thread(() => {
 				try {
 					OnDoBackgroundThreadTask(EventArgs.Empty);

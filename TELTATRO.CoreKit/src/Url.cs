@@ -48,6 +48,11 @@ namespace TELTATRO.CoreKit {
 		public Url(IUrl folder, string name) : this(Path.Combine(folder.ToFileSystemPath(), name)) {
 		}
 
+		/// <summary>A new file name with the extension in the temporary folder (the file is not made).</summary>
+		public static Url GenerateTemporary(string extension) {
+			return new Url(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "." + extension));
+		}
+
 		/// <summary>A system folder; one the system lacks (Program Files on Linux) is the shared data folder.</summary>
 		public Url(Environment.SpecialFolder folder) : this(Environment.GetFolderPath(folder).Length > 0
 			? Environment.GetFolderPath(folder) : Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) {
