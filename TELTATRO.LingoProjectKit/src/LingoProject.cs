@@ -112,12 +112,30 @@ namespace TELTATRO.LingoProjectKit {
 			get { return Files.Any(f => f.Source != null && f.Source.HasExtensionIn(TopicExtensionList)); }
 		}
 
+		/// <summary>The folder of the project's caches: its index and concept maps.</summary>
+		public IUrl DataFolder {
+			get { return BaseUrl.AddFolder("Data"); }
+		}
+
 		public IUrl IndexMapUrl {
-			get { return BaseUrl.AddFile(Name + "." + LingoIndexStringMap.Extension); }
+			get { return DataFolder.AddFile(Name + "." + LingoIndexStringMap.Extension); }
 		}
 
 		public IUrl ConceptMapUrl {
-			get { return BaseUrl.AddFile(Name + "." + LingoConceptStringMap.Extension); }
+			get { return DataFolder.AddFile(Name + "." + LingoConceptStringMap.Extension); }
+		}
+
+		/// <summary>The version control folders an update leaves out.</summary>
+		public const string SourceControlFolderFilter = ".svn;_svn;.git;.hg;.bzr;CVS*";
+
+		/// <summary>The copies in Source of the project's files.</summary>
+		public ICollection<IUrl> SourceProjectFiles {
+			get { return Files.Select(f => f.Source).Where(u => u != null).ToList(); }
+		}
+
+		/// <summary>Whether project files lie in folders below Source.</summary>
+		public bool HasSubfolders {
+			get { return SourceProjectFiles.Select(u => XmlNodeWrapper.MakeRelative(SourceFolder, u)).Any(r => !r.StartsWith("..") && r.Contains("/")); }
 		}
 
 		LingoStringMap mIndexMap;
@@ -220,6 +238,42 @@ namespace TELTATRO.LingoProjectKit {
 		/// <summary>Whether url is one of the project's files.</summary>
 		public bool CanTranslate(IUrl url) {
 			return url != null && url.IsLocalFile && FindFileNode(url) != null;
+		}
+
+		/// <summary>The files in the Source folder as they are on disk now.</summary>
+		public UrlList CollectSourceFiles() {
+			return CollectSourceFiles(FileSystem.Shared);
+		}
+
+		public UrlList CollectSourceFiles(FileSystem fs) {
+			return fs.CollectFiles(SourceFolder, "*", FileTreeOperation.SkipHidden);
+		}
+
+		/// <summary>Drops a file (given by its source or target) from the project and saves it.</summary>
+		public void RemoveFile(IUrl url) {
+			XmlNode node = FindFileNode(url);
+			if (node == null)
+				return;
+			node.ParentNode.RemoveChild(node);
+			Save();
+		}
+
+		/// <summary>Marks a file as new or changed by an update; None clears the mark.</summary>
+		public void SetFileDiffStatus(IUrl url, XmlDiffStatus status) {
+			SetFileProperty(url, XmlNodeWrapper.DiffStatusAttribute, status == XmlDiffStatus.None ? null : (object)status);
+		}
+
+		public void SetFileTagsForFile(IUrl url, StringList tags) {
+			SetFileProperty(url, "Tags", tags == null || tags.Count == 0 ? null : tags.ToString());
+		}
+
+		/// <summary>The project's basis (its first original) takes another file name, in the same folder.</summary>
+		public void RenameBasisProject(string name) {
+			XmlNode basis = XmlNodeWrapper.LookupChild(mDocument.DocumentElement, "BasisFile");
+			if (basis == null)
+				return;
+			basis.SetAttribute("Url", new Url(new Url(basis.GetAttributeString("Url", "")).ToFolder(), name).ToString());
+			Save();
 		}
 
 		/// <summary>The values a project file has besides its source and target: segment count, tags, status...</summary>

@@ -19,6 +19,9 @@ namespace TELTATRO.LingoProjectKit {
 		readonly IUrl mFolder;
 		readonly List<IUrl> mBadFiles;
 
+		public ProjectSegmenterController(IUrl folder, string language) : this(folder, language, null) {
+		}
+
 		public ProjectSegmenterController(IUrl folder, string language, List<IUrl> badFiles) {
 			mFolder = folder;
 			Language = language;

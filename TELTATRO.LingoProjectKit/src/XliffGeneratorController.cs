@@ -28,6 +28,9 @@ namespace TELTATRO.LingoProjectKit {
 		readonly string mExclude;
 		readonly List<GeneratedXliff> mGenerated = new List<GeneratedXliff>();
 
+		public XliffGeneratorController(IUrl folder, string sourceLanguage, string targetLanguage) : this(folder, sourceLanguage, targetLanguage, null) {
+		}
+
 		public XliffGeneratorController(IUrl folder, string sourceLanguage, string targetLanguage, string exclude) {
 			mFolder = folder;
 			SourceLanguage = sourceLanguage;
