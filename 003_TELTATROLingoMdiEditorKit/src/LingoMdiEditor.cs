@@ -85,7 +85,17 @@ namespace TELTATRO.LingoMdiEditorKit {
 
 		/// <summary>The editor of a project's file or a database, from the editors' own factories; null when none opens it.</summary>
 		Editor CreateFileEditor(IUrl url) {
-			return null;
+			if (mProject == null)
+				return null;
+			Editor editor = CreateViewerEditor(url) ?? LingoEditorKit.LingoEditor.CreateEditor(url, mProject);
+			var lingo = editor as LingoEditorKit.LingoEditor;
+			if (lingo != null) {
+				// Sized as its tab will be: the grids lay out their columns from their width.
+				lingo.Size = ClientSize;
+				lingo.Init();
+				lingo.Open(url);
+			}
+			return editor;
 		}
 
 		Editor CreateProjectEditor(IUrl url) {
@@ -194,9 +204,11 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return OnProjectPropertiesCommand(cc);
 			if (cc.Command is FileOpenThisFileCommand)
 				return OnFileOpenThisFileCommand(cc);
-			if (OnProjectCommand(cc))
+			if (OnProjectCommand(cc) || OnViewsCommand(cc))
 				return true;
 			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc) || OnPaneCommand(cc))
+				return true;
+			if (OnBundlesCommand(cc))
 				return true;
 			return base.OnCommand(cc);
 		}

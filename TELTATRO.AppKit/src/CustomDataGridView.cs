@@ -108,6 +108,22 @@ namespace TELTATRO.AppKit {
 			Invalidate();
 		}
 
+		/// <summary>A style set without font or colours takes the grid's, as the framework on Windows gives them.</summary>
+		protected override void OnDefaultCellStyleChanged(EventArgs e) {
+			DataGridViewCellStyle style = DefaultCellStyle;
+			if (style.Font == null)
+				style.Font = Font;
+			if (style.ForeColor.IsEmpty)
+				style.ForeColor = SystemColors.ControlText;
+			if (style.BackColor.IsEmpty)
+				style.BackColor = SystemColors.Window;
+			if (style.SelectionForeColor.IsEmpty)
+				style.SelectionForeColor = SystemColors.HighlightText;
+			if (style.SelectionBackColor.IsEmpty)
+				style.SelectionBackColor = SystemColors.Highlight;
+			base.OnDefaultCellStyleChanged(e);
+		}
+
 		protected override void OnPaint(PaintEventArgs e) {
 			base.OnPaint(e);
 			if (mEmptyNote != null && RowCount == 0) {
