@@ -38,7 +38,7 @@ namespace TELTATRO.LingoProjectKit {
 			get { return mFiles.Select(u => u.ToReplacedPrefix(OriginalFolder, TargetFolder).ToUrl()); }
 		}
 
-		/// <summary>The original files that were copied.</summary>
+		/// <summary>The copies made, in the target folder.</summary>
 		public IEnumerable<IUrl> CopiedFiles {
 			get { return mCopiedFiles; }
 		}
@@ -58,7 +58,7 @@ namespace TELTATRO.LingoProjectKit {
 				ExecContext.SetStatus2(file.Name);
 				IUrl target = file.ToReplacedPrefix(OriginalFolder, TargetFolder);
 				FileSystem.Shared.CopyFile(file, target);
-				mCopiedFiles.Add(file);
+				mCopiedFiles.Add(target);
 				if (IsXml(file) && !BadXmlFiles.ContainsKey(file)) {
 					try {
 						XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
