@@ -15,7 +15,13 @@ namespace TELTATRO.LingoProjectKit {
 		readonly UrlList mFiles;
 		readonly List<IUrl> mCopiedFiles = new List<IUrl>();
 
-		public CopyProjectController(IUrl originalFolder, IEnumerable<IUrl> files, IUrl targetFolder, string language) {
+		public CopyProjectController(IUrl originalFolder, IEnumerable<IUrl> files, IUrl targetFolder, string language)
+			: this(originalFolder, files, targetFolder, language, true) {
+		}
+
+		/// <summary>With ignoreXliff false, the XLIFF and skeleton the project wrote beside a file go along with it.</summary>
+		public CopyProjectController(IUrl originalFolder, IEnumerable<IUrl> files, IUrl targetFolder, string language, bool ignoreXliff) {
+			IgnoreXliff = ignoreXliff;
 			OriginalFolder = originalFolder;
 			TargetFolder = targetFolder;
 			Language = language;
@@ -27,6 +33,13 @@ namespace TELTATRO.LingoProjectKit {
 		public IUrl OriginalFolder { get; private set; }
 		public IUrl TargetFolder { get; private set; }
 		public string Language { get; private set; }
+		public bool IgnoreXliff { get; private set; }
+
+		/// <summary>A file already in the target folder is kept, not copied over.</summary>
+		public bool LeaveExisting { get; set; }
+
+		/// <summary>The copies of XML files keep their language.</summary>
+		public bool SkipLanguageUpdating { get; set; }
 
 		/// <summary>The names of the files to copy, for the log.</summary>
 		public string OriginalFiles {
@@ -57,9 +70,19 @@ namespace TELTATRO.LingoProjectKit {
 				ExecContext.ThrowOnAborted();
 				ExecContext.SetStatus2(file.Name);
 				IUrl target = file.ToReplacedPrefix(OriginalFolder, TargetFolder);
+				if (LeaveExisting && target.DoesFileExist()) {
+					ExecContext.IncProgress2(1);
+					continue;
+				}
 				FileSystem.Shared.CopyFile(file, target);
 				mCopiedFiles.Add(target);
-				if (IsXml(file) && !BadXmlFiles.ContainsKey(file)) {
+				if (!IgnoreXliff) {
+					IUrl xlf = file.AddExtension(XliffGeneratorController.XliffExtension);
+					foreach (IUrl beside in new[] { xlf, xlf.ToExtension(TELTATRO.XliffKit.XliffFile.SkeletonExtension) })
+						if (beside.DoesFileExist())
+							FileSystem.Shared.CopyFile(beside, beside.ToReplacedPrefix(OriginalFolder, TargetFolder));
+				}
+				if (IsXml(file) && !SkipLanguageUpdating && !BadXmlFiles.ContainsKey(file)) {
 					try {
 						XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 						doc.Load(target);
