@@ -201,6 +201,22 @@ namespace Tests {
 			}
 		}
 
+		/// <summary>An update of a project takes the new files and those whose text changed; a topic the project segmented is unchanged.</summary>
+		[Fact]
+		public void UpdateCandidatesAreTheNewAndChangedFilesOfANewerOriginal() {
+			var files = new UrlList { new Url(Write("notes.txt", "Hello.")), new Url(Write("topic.htm", "<html><body><p>One. Two.</p></body></html>")) };
+			using (var generate = new Generate(files, "U", mDir)) {
+				generate.RunToEnd();
+				string newer = Path.Combine(mDir, "newer");
+				Directory.CreateDirectory(newer);
+				File.WriteAllText(Path.Combine(newer, "topic.htm"), "<html><body><p>One.  Two.</p></body></html>");
+				File.WriteAllText(Path.Combine(newer, "notes.txt"), "Hello again.");
+				File.WriteAllText(Path.Combine(newer, "more.txt"), "New.");
+				var relevant = Directory.GetFiles(newer).Select(f => (IUrl)new Url(f)).ToList();
+				Assert.Equal(new[] { "more.txt", "notes.txt" }, generate.Project.GetUpdateCandidates(new Url(newer), relevant).Select(u => u.Name).OrderBy(n => n));
+			}
+		}
+
 		[Fact]
 		public void AnOfficeDocumentIsRefusedWhileNoOfficeSuiteIsInstalled() {
 			string said = null;

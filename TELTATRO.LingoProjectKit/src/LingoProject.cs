@@ -249,6 +249,37 @@ namespace TELTATRO.LingoProjectKit {
 			return fs.CollectFiles(SourceFolder, "*", FileTreeOperation.SkipHidden);
 		}
 
+		/// <summary>
+		/// The files of a newer original (under newerOriginalFolder) that are new to the project or
+		/// whose content differs from their copy in Source: the text of XML files (which the copies
+		/// carry with a language and segments), the bytes of other files.
+		/// </summary>
+		public IEnumerable<IUrl> GetUpdateCandidates(IUrl newerOriginalFolder, IEnumerable<IUrl> relevant) {
+			foreach (IUrl u in relevant) {
+				if (!u.DoesFileExist())
+					continue;
+				IUrl copy = u.ToReplacedPrefix(newerOriginalFolder, SourceFolder);
+				if (!copy.DoesFileExist() || !SameContent(u, copy))
+					yield return u;
+			}
+		}
+
+		static bool SameContent(IUrl a, IUrl b) {
+			if (!a.HasExtensionIn(TopicExtensionList) && !a.HasExtensionIn("xml"))
+				return File.ReadAllBytes(a.ToFileSystemPath()).SequenceEqual(File.ReadAllBytes(b.ToFileSystemPath()));
+			try {
+				return Text(a) == Text(b);
+			} catch (XmlException) {
+				return false;
+			}
+		}
+
+		static string Text(IUrl url) {
+			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+			doc.Load(url.ToFileSystemPath());
+			return System.Text.RegularExpressions.Regex.Replace(doc.DocumentElement.InnerText, @"\s+", " ").Trim();
+		}
+
 		/// <summary>Drops a file (given by its source or target) from the project and saves it.</summary>
 		public void RemoveFile(IUrl url) {
 			XmlNode node = FindFileNode(url);
