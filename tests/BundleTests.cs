@@ -31,6 +31,8 @@ namespace Tests {
 
 		public void Dispose() {
 			UserAgent.Responder = null;
+			// The export dialog keeps its folder in the settings; the test's folder is not kept.
+			new Registry(Registry.Shared, "ExportProjectDialog").Set("mTarget", null);
 			Directory.Delete(mDir, true);
 		}
 
@@ -93,6 +95,9 @@ namespace Tests {
 				ZipFile.ExtractToDirectory(bundle, work);
 				Assert.Equal(new[] { "a.txt.xlf", "b.txt.xlf" }, Directory.GetFiles(Path.Combine(work, "Target")).Select(Path.GetFileName).OrderBy(n => n));
 				Translate(Path.Combine(work, "Target", "a.txt.xlf"), "1", "Hallo Welt.");
+				// A unit whose source the translator changed is not merged.
+				Translate(Path.Combine(work, "Target", "a.txt.xlf"), "2", "Tschuess.");
+				File.WriteAllText(Path.Combine(work, "Target", "a.txt.xlf"), File.ReadAllText(Path.Combine(work, "Target", "a.txt.xlf")).Replace("Good bye.</source>", "Bye.</source>"));
 				// An entry outside the translation is not merged.
 				string completed = Path.Combine(mDir, "completed.zip");
 				Directory.CreateDirectory(Path.Combine(work, "Source"));
@@ -109,6 +114,121 @@ namespace Tests {
 				Assert.False(segments[1].IsTranslated);
 				Assert.Equal("Hello world.\n\nGood bye.\n", File.ReadAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "a.txt")));
 			}
+		}
+
+		/// <summary>Shows a progress dialog until its task ends; it closes itself unless it logged errors.</summary>
+		static void RunToEnd(GenerateDialog dialog) {
+			dialog.Show();
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!dialog.IsDisposed && ((Control)dialog.CancelButton).Text != "Close" && watch.Elapsed.TotalSeconds < 60) {
+				System.Windows.Forms.Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+			if (!dialog.IsDisposed)
+				dialog.Close();
+		}
+
+		[Fact]
+		public void UpdatingFromANewerOriginalKeepsTheTranslationsOfUnchangedSegments() {
+			IUrl url = MakeProject();
+			LingoProject project = LingoProject.Create(url);
+			string xliff = XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath();
+			Translate(xliff, "1", "Hallo Welt.");
+			Translate(xliff, "2", "Auf Wiedersehen.");
+			string newer = Path.Combine(mDir, "newer");
+			Directory.CreateDirectory(newer);
+			File.WriteAllText(Path.Combine(newer, "a.txt"), "Hello world.\n\nGood night.\n");
+			File.Copy(Path.Combine(project.SourceFolder.ToFileSystemPath(), "b.txt"), Path.Combine(newer, "b.txt"));
+			var tm = TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
+			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Good night."), TokenizedString.Create("Gute Nacht."), 100), "de", OverwriteMode.Default);
+			try {
+				var dialog = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "a.txt")), tm);
+				RunToEnd(dialog);
+				Assert.False(dialog.Failed);
+				Assert.Equal(1, dialog.DiffFiles);
+				Assert.Equal(0, dialog.NewFiles);
+			} finally {
+				((LingoTranslationMemoryController)tm).Close();
+			}
+			project = LingoProject.Create(url);
+			Assert.Equal("Hello world.\n\nGood night.\n", File.ReadAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "a.txt")));
+			var segments = project.GetSegments(Target(project, "a.txt"));
+			Assert.Equal(new[] { "Hello world.", "Good night." }, segments.Select(x => x.Source));
+			Assert.Equal(new[] { "Hallo Welt.", "Gute Nacht." }, segments.Select(x => x.Target));
+			Assert.Contains("DiffStatus=\"New\"", File.ReadAllText(xliff));
+			Assert.Equal(Path.Combine(newer, "a.txt"), project.BasisFiles.Single().ToString());
+			Assert.Equal(2, project.Files.Count());
+
+			// The same original again: nothing has changed.
+			var again = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "a.txt")), null);
+			RunToEnd(again);
+			Assert.True(again.UserAborted);
+			Assert.Contains("Unable to find any files that have changed.", mSaid);
+		}
+
+		[Fact]
+		public void UpdatingATopicProjectKeepsTheTranslatedSegmentsAndMarksTheNewOne() {
+			string orig = Path.Combine(mDir, "orig");
+			Directory.CreateDirectory(orig);
+			File.WriteAllText(Path.Combine(orig, "t.htm"), "<html><body><p>One. Two.</p><p>Three.</p></body></html>");
+			var generate = new GenerateDialog("en", "de", new UrlList { new Url(Path.Combine(orig, "t.htm")) }, mDir, "TP");
+			RunToEnd(generate);
+			LingoProject project = LingoProject.Create(generate.NewProjectUrl);
+			string target = Path.Combine(project.TargetFolder.ToFileSystemPath(), "t.htm");
+			XmlDocument doc = new XmlDocument();
+			doc.Load(target);
+			foreach (XmlNode segment in ProjectSegmenterController.SegmentNodes(doc)) {
+				segment.InnerXml = segment.InnerText.ToUpperInvariant();
+				LingoFile.SetStatusForSegment(segment, SegmentStatus.Finalized);
+			}
+			doc.Save(target);
+			string newer = Path.Combine(mDir, "newer");
+			Directory.CreateDirectory(newer);
+			File.WriteAllText(Path.Combine(newer, "t.htm"), "<html><body><p>One. Two changed.</p><p>Three.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "t.htm")), null);
+			RunToEnd(dialog);
+			Assert.False(dialog.Failed);
+			Assert.Equal(1, dialog.DiffFiles);
+			project = LingoProject.Create(generate.NewProjectUrl);
+			var segments = project.GetSegments(project.TargetFolder.AddFile("t.htm"));
+			Assert.Equal(new[] { "ONE.", "Two changed.", "THREE." }, segments.Select(x => x.Target));
+			Assert.Equal(new[] { true, false, true }, segments.Select(x => x.IsTranslated));
+			Assert.Contains("DiffStatus=\"New\">Two changed.", File.ReadAllText(target));
+		}
+
+		[Fact]
+		public void UpdateTopicsWritesTheTranslatedKeywordsIntoTheTopics() {
+			string dir = Path.Combine(mDir, "T.lingo");
+			string topic = "<html><body><keyword term=\"Printing;Paper\"/><concept term=\"Output\"/><p><segment>Print.</segment></p></body></html>";
+			foreach (string sub in new[] { "Source", "Target" }) {
+				Directory.CreateDirectory(Path.Combine(dir, sub));
+				File.WriteAllText(Path.Combine(dir, sub, "t.htm"), topic);
+			}
+			File.WriteAllText(Path.Combine(dir, "T.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'><ProjectFile Source='Source/t.htm' Target='Target/t.htm'/></LingoProject>");
+			IUrl url = new Url(Path.Combine(dir, "T.liproj"));
+			LingoProject project = LingoProject.Create(url);
+			project.UpdateIndexCache(project.SourceFolder.AddFile("t.htm"));
+			project.UpdateAlinkCache(project.SourceFolder.AddFile("t.htm"));
+			project.IndexMap.Entries.First(e => e.SourceTokenizedString.DisplayString == "Printing").TargetTokenizedString = TokenizedString.Create("Drucken");
+			project.IndexMap.Save();
+			project.ConceptMap.Entries.Single().TargetTokenizedString = TokenizedString.Create("Ausgabe");
+			project.ConceptMap.Save();
+
+			var main = new LingoMdiEditor();
+			var form = new Form();
+			main.Dock = DockStyle.Fill;
+			form.Controls.Add(main);
+			form.Show();
+			using (form) {
+				main.OpenEditorForUrl(url);
+				Assert.True(CommandRouter.TryInvoke(main, main, new ProjectUpdateTopicsCommand()));
+			}
+			string target = File.ReadAllText(Path.Combine(dir, "Target", "t.htm"));
+			Assert.Contains("<keyword term=\"Drucken;Paper\" />", target);
+			Assert.Contains("<concept term=\"Ausgabe\" />", target);
+			Assert.Equal(topic, File.ReadAllText(Path.Combine(dir, "Source", "t.htm")));
+			Assert.Equal("The keywords and concepts of 1 topics were updated.", mSaid.Last());
 		}
 
 		[Fact]

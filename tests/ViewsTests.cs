@@ -230,8 +230,9 @@ namespace Tests {
 		[Fact]
 		public void KeywordEditorsOpenFromTheViewMenuAndTranslateTheProjectsMaps() {
 			string target = WriteBoth("topic.htm", TopicText.Replace("<body>", "<body><MadCap:concept term='Setup'/>"));
-			File.WriteAllText(Path.Combine(mDir, "P.liindex"), "<IndexMap><Entry><Key>Printing</Key><NewValue/></Entry></IndexMap>");
-			File.WriteAllText(Path.Combine(mDir, "P.liconcept"), "<ConceptMap><Entry><Key>Install</Key><NewValue/></Entry></ConceptMap>");
+			Directory.CreateDirectory(Path.Combine(mDir, "Data"));
+			File.WriteAllText(Path.Combine(mDir, "Data", "P.liindex"), "<IndexMap><Entry><Key>Printing</Key><NewValue/></Entry></IndexMap>");
+			File.WriteAllText(Path.Combine(mDir, "Data", "P.liconcept"), "<ConceptMap><Entry><Key>Install</Key><NewValue/></Entry></ConceptMap>");
 			Open<LingoTopicEditor>(target, "topic.htm");
 
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenIndexEditorCommand()));
@@ -240,7 +241,7 @@ namespace Tests {
 			Assert.Equal(new[] { "Printing" }, Column(index.SourceSegmentTable, "Source"));
 			Translate(index, 0, "Drucken");
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
-			Assert.Contains("<NewValue>Drucken</NewValue>", File.ReadAllText(Path.Combine(mDir, "P.liindex")));
+			Assert.Contains("<NewValue>Drucken</NewValue>", File.ReadAllText(Path.Combine(mDir, "Data", "P.liindex")));
 
 			// The concept map takes the topics' concept terms in first.
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenConceptEditorCommand()));

@@ -22,7 +22,7 @@ namespace TELTATRO.LingoProjectKit {
 	}
 
 	/// <summary>What the bundle, statistics, review and export jobs need of a project.</summary>
-	public partial class LingoProject {
+	public partial class LingoProject : IDisposable {
 		/// <summary>The last statistics report (XHTML) computed for the project.</summary>
 		public XmlDocument Report { get; set; }
 
@@ -62,12 +62,6 @@ namespace TELTATRO.LingoProjectKit {
 			get { return IsAuthoringProject ? TELTATRO.Stubs.AuthoringApplication.Name : null; }
 		}
 
-		/// <summary>The source of a project file given by its source or target.</summary>
-		public IUrl LookupSourceOf(IUrl url) {
-			LingoProjectFile file = Files.FirstOrDefault(f => url.Equals(f.Target) || url.Equals(f.Source));
-			return file == null ? null : file.Source;
-		}
-
 		/// <summary>
 		/// The segments of a project file (its target): the units of its XLIFF, else the sentences of
 		/// its target topic paired with those of its source.
@@ -84,26 +78,50 @@ namespace TELTATRO.LingoProjectKit {
 				}
 				return list;
 			}
-			IUrl source = LookupSourceOf(target);
+			IUrl source = GetSourceUrl(target);
 			if (!target.HasExtensionIn(TopicExtensionList) || source == null || !source.DoesFileExist() || !target.DoesFileExist())
 				return list;
-			List<string> sources = TopicSegments(source);
-			List<string> targets = TopicSegments(target);
+			List<XmlNode> sources = TopicSegments(source);
+			List<XmlNode> targets = TopicSegments(target);
 			for (int i = 0; i < sources.Count; i++) {
-				string t = i < targets.Count ? targets[i] : sources[i];
-				list.Add(new ProjectSegment { Source = sources[i], Target = t, IsTranslated = t != sources[i] });
+				XmlNode t = i < targets.Count ? targets[i] : sources[i];
+				list.Add(new ProjectSegment { Source = sources[i].InnerText, Target = t.InnerText, IsTranslated = IsTranslated(t) });
 			}
 			return list;
 		}
 
-		static List<string> TopicSegments(IUrl topic) {
+		/// <summary>A topic segment is translated once accepted, translated or reviewed (not while empty or only proposed).</summary>
+		public static bool IsTranslated(XmlNode segment) {
+			SegmentStatus status = LingoFile.GetStatusForSegment(segment);
+			return status == SegmentStatus.Finalized || status == SegmentStatus.Translated || status == SegmentStatus.Reviewed;
+		}
+
+		static List<XmlNode> TopicSegments(IUrl topic) {
 			XmlDocument doc = new XmlDocument();
 			try {
 				doc.Load(topic);
 			} catch (XmlException) {
-				return new List<string>();
+				return new List<XmlNode>();
 			}
-			return ProjectSegmenterController.Segments(doc).ToList();
+			return ProjectSegmenterController.SegmentNodes(doc).ToList();
 		}
+	
+		#region Updating from a newer original
+
+		/// <summary>The project's cache file, named after the project; made empty when there is none yet.</summary>
+		public IUrl CacheUrl {
+			get {
+				IUrl url = BaseUrl.AddFile(Name + ".licache");
+				if (!url.DoesFileExist())
+					File.WriteAllText(url.ToFileSystemPath(), "<LingoCache/>");
+				return url;
+			}
+		}
+
+		/// <summary>The project holds no open files; nothing is left to release.</summary>
+		public void Dispose() {
+		}
+
+		#endregion
 	}
 }
