@@ -133,6 +133,7 @@ namespace Tests {
 		readonly string mDir = Path.Combine(Path.GetTempPath(), "fileedtest" + Guid.NewGuid().ToString("N"));
 		readonly List<string> mSaid = new List<string>();
 		LingoMdiEditor mMain;
+		int mSegmentCount = 2;
 
 		public FileEditorTests() {
 			Directory.CreateDirectory(Path.Combine(mDir, "Source"));
@@ -157,7 +158,7 @@ namespace Tests {
 		/// <summary>Opens a project (en to de) of the files named in the main window, then the file at path as File List > Open does.</summary>
 		T Open<T>(string path, params string[] names) where T : Editor {
 			File.WriteAllText(Path.Combine(mDir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" + string.Concat(names.Select(n =>
-				"<ProjectFile Source='Source/" + n + "' Target='Target/" + n + "' segmentCount='2'/>")) + "</LingoProject>");
+				"<ProjectFile Source='Source/" + n + "' Target='Target/" + n + "' segmentCount='" + mSegmentCount + "'/>")) + "</LingoProject>");
 			mMain = new LingoMdiEditor();
 			var form = new Form { Width = 1000, Height = 700 };
 			mMain.Dock = DockStyle.Fill;
@@ -211,6 +212,14 @@ namespace Tests {
 			Assert.Contains("Eins. Two.", string.Join("\n", All(preview).OfType<LinkLabel>().Select(l => l.Text)));
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
 			Assert.False(preview.Visible);
+		}
+
+		[Fact]
+		public void TopicPreviewIsRefusedFromFiveHundredSegments() {
+			mSegmentCount = 500;
+			var editor = Open<LingoTopicEditor>(WriteBoth("topic.htm", TopicText), "topic.htm");
+			Assert.Contains(mSaid, m => m.Contains("too big"));
+			Assert.False(CommandRouter.QueryState(editor, editor, new ViewTogglePreviewModeCommand(), null, false).Enabled);
 		}
 
 		[Fact]
