@@ -105,6 +105,11 @@ namespace Tests {
 			string source = Write("Source/topic.htm", "<html><body><p>One. Two.</body></html>");
 			LingoMdiEditor main = OpenProject("topic.htm");
 			try {
+				// The translation editor cannot open it: the user is sent to the Correction Editor.
+				main.OpenEditorForUrl(new Url(source));
+				Assert.Contains("Open With > Text Editor", mSaid);
+				Assert.Empty(main.ContainedEditors.OfType<LingoTopicEditor>());
+
 				main.OpenEditorForUrl(new Url(source) { OpenAs = "fixxml" });
 				var editor = main.ContainedEditors.OfType<LingoTextEditor>().Single();
 				Assert.Equal("<html><body><p>One. Two.</body></html>", editor.TextBox.Text);

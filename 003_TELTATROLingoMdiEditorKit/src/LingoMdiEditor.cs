@@ -77,7 +77,14 @@ namespace TELTATRO.LingoMdiEditorKit {
 		protected override Editor CreateEditor(IUrl url) {
 			if (url.HasExtensionIn(LingoProject.Extension))
 				return CreateProjectEditor(url);
-			Editor editor = CreateFileEditor(url);
+			Editor editor;
+			try {
+				editor = CreateFileEditor(url);
+			} catch (XmlException e) {
+				// A file whose XML is broken is fixed first, in the Correction Editor.
+				UA.ReportWarning(string.Format("{0} is not well-formed XML, so it cannot be translated until it is fixed: open it with Open With > Text Editor.\n\n{1}", url.Name, e.Message));
+				return null;
+			}
 			if (editor == null)
 				UA.ReportWarning(string.Format("There is no editor in Lingo for {0}.", url.ToUIString()));
 			return editor;
