@@ -27,6 +27,7 @@ namespace TELTATRO.AppKit {
 		UserAgent mUA = new UserAgent();
 		PropertyBag mPropertyBag;
 		Thread mThread;
+		volatile bool mTaskDone;
 		bool mInitialized;
 
 		public Dialog() {
@@ -113,7 +114,7 @@ namespace TELTATRO.AppKit {
 		public bool Failed { get; set; }
 
 		public bool IsBackgroundThreadRunning {
-			get { return mThread != null && mThread.IsAlive; }
+			get { return mThread != null && mThread.IsAlive && !mTaskDone; }
 		}
 
 		public virtual IOutputControl OutputControl {
@@ -386,6 +387,7 @@ namespace TELTATRO.AppKit {
 			// The work reports through the dialog (status, progress, log) unless it was given another context.
 			if (ExecContext == null)
 				ExecContext = new ExecContext(this);
+			mTaskDone = false;
 			mThread = new Thread(() => {
 				try {
 					OnDoBackgroundThreadTask(EventArgs.Empty);
@@ -396,6 +398,8 @@ namespace TELTATRO.AppKit {
 					Failed = true;
 					LogException(e.Message);
 				}
+				// The task is over before the dialog hears of it, so that its closing is not taken for a cancel.
+				mTaskDone = true;
 				OnUI(() => OnBackgroundThreadFinished(EventArgs.Empty));
 			});
 			mThread.IsBackground = true;
