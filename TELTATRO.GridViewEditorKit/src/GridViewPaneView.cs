@@ -79,6 +79,11 @@ namespace TELTATRO.GridViewEditorKit {
 		/// only once it has painted it, and the editors scroll until the selected row is displayed.
 		/// </summary>
 		class GridViewRow : DataGridViewRow {
+			/// <summary>Sizing to the text keeps the minimum height (Mono measures by the grid's font and sets the height past the minimum).</summary>
+			public override int GetPreferredHeight(int rowIndex, DataGridViewAutoSizeRowMode autoSizeRowMode, bool fixedWidth) {
+				return Math.Max(base.GetPreferredHeight(rowIndex, autoSizeRowMode, fixedWidth), MinimumHeight);
+			}
+
 			public override bool Displayed {
 				get {
 					DataGridView grid = DataGridView;
@@ -93,6 +98,19 @@ namespace TELTATRO.GridViewEditorKit {
 							top += grid.Rows[i].Height;
 					return top < grid.ClientSize.Height;
 				}
+			}
+		}
+
+		/// <summary>
+		/// Rows are at least as high as the cell font needs: Mono draws no text at all in a row too
+		/// low for its font, and sizes rows to their text by the grid's own font.
+		/// </summary>
+		protected override void OnDefaultCellStyleChanged(EventArgs e) {
+			base.OnDefaultCellStyleChanged(e);
+			System.Drawing.Font font = DefaultCellStyle.Font;
+			if (font != null && RowTemplate.MinimumHeight < font.Height + 9) {
+				RowTemplate.MinimumHeight = font.Height + 9;
+				RowTemplate.Height = font.Height + 9;
 			}
 		}
 
