@@ -144,6 +144,8 @@ namespace TELTATRO.LingoEditorKit
                 // Runs the content-changed handler once right away, so the editor records the
                 // freshly loaded translation before any typing.
                 BoxView_ContentChanged(null, null);
+                // The box view stays from segment to segment, so the handler is attached once.
+                this.TargetSegmentEditor.TextControl.BoxView.ContentChanged -= BoxView_ContentChanged;
                 this.TargetSegmentEditor.TextControl.BoxView.ContentChanged += BoxView_ContentChanged;
                 this.TargetSegmentEditor.Tag = value;
             }

@@ -690,7 +690,15 @@ namespace TELTATRO.XmlTextKit {
 		public virtual void LoadDocument(BoxDocument doc) {
 			BoxDocument = doc;
 			BoxView view = mView;
-			if (view == null || view.Layout == null || view.Document != doc) {
+			if (view != null && view.Layout != null && view.Document != doc) {
+				// The view in place shows the new document: replacing it would drop the keyboard
+				// focus while the user types from segment to segment (Mono loses it for good).
+				view.Layout.BoxViews.Remove(view);
+				BoxLayout layout = doc.GetLayout(mLayoutSettings.Clone());
+				layout.BoxViews.Add(view);
+				view.Layout = layout;
+			}
+			if (view == null || view.Layout == null) {
 				if (view != null) {
 					Controls.Remove(view);
 					view.Dispose();
