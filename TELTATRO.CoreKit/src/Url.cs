@@ -7,7 +7,7 @@ namespace TELTATRO.CoreKit {
 	/// <summary>
 	/// A location: a file or folder path, a "resources:" path inside the installed program, or a web address.
 	/// </summary>
-	public interface IUrl {
+	public partial interface IUrl {
 		string Name { get; }
 		string NameWithoutExtension { get; }
 		string Extension { get; }
@@ -35,7 +35,7 @@ namespace TELTATRO.CoreKit {
 		IUrl ToRelative(IUrl basis);
 	}
 
-	public class Url : IUrl {
+	public partial class Url : IUrl {
 		string mValue;
 
 		public Url(string value) {
@@ -49,6 +49,11 @@ namespace TELTATRO.CoreKit {
 		}
 
 		public Url(IUrl folder, string name) : this(Path.Combine(folder.ToFileSystemPath(), name)) {
+		}
+
+		/// <summary>A new file name with the extension in the temporary folder (the file is not made).</summary>
+		public static Url GenerateTemporary(string extension) {
+			return new Url(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "." + extension));
 		}
 
 		/// <summary>A system folder; one the system lacks (Program Files on Linux) is the shared data folder.</summary>
