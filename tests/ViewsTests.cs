@@ -133,6 +133,7 @@ namespace Tests {
 		readonly string mDir = Path.Combine(Path.GetTempPath(), "fileedtest" + Guid.NewGuid().ToString("N"));
 		readonly List<string> mSaid = new List<string>();
 		LingoMdiEditor mMain;
+		int mSegmentCount = 2;
 
 		public FileEditorTests() {
 			Directory.CreateDirectory(Path.Combine(mDir, "Source"));
@@ -157,7 +158,7 @@ namespace Tests {
 		/// <summary>Opens a project (en to de) of the files named in the main window, then the file at path as File List > Open does.</summary>
 		T Open<T>(string path, params string[] names) where T : Editor {
 			File.WriteAllText(Path.Combine(mDir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" + string.Concat(names.Select(n =>
-				"<ProjectFile Source='Source/" + n + "' Target='Target/" + n + "' segmentCount='2'/>")) + "</LingoProject>");
+				"<ProjectFile Source='Source/" + n + "' Target='Target/" + n + "' segmentCount='" + mSegmentCount + "'/>")) + "</LingoProject>");
 			mMain = new LingoMdiEditor();
 			var form = new Form { Width = 1000, Height = 700 };
 			mMain.Dock = DockStyle.Fill;
@@ -211,6 +212,14 @@ namespace Tests {
 			Assert.Contains("Eins. Two.", string.Join("\n", All(preview).OfType<LinkLabel>().Select(l => l.Text)));
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
 			Assert.False(preview.Visible);
+		}
+
+		[Fact]
+		public void TopicPreviewIsRefusedFromFiveHundredSegments() {
+			mSegmentCount = 500;
+			var editor = Open<LingoTopicEditor>(WriteBoth("topic.htm", TopicText), "topic.htm");
+			Assert.Contains(mSaid, m => m.Contains("too big"));
+			Assert.False(CommandRouter.QueryState(editor, editor, new ViewTogglePreviewModeCommand(), null, false).Enabled);
 		}
 
 		[Fact]
@@ -306,6 +315,62 @@ namespace Tests {
 			Assert.Equal(approved, cell.Style.BackColor);
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, toggle));
 			Assert.Equal(approved, PaintedBackColor(cell));
+		}
+
+		static void WriteImage(string path, Color color) {
+			using (var bmp = new Bitmap(40, 20)) {
+				using (Graphics g = Graphics.FromImage(bmp))
+					g.Clear(color);
+				bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+			}
+		}
+
+		/// <summary>Answers the next file dialog with a file name (Mono's file dialog is a form of the program).</summary>
+		static void AnswerFileDialog(string fileName) {
+			var timer = new Timer { Interval = 200 };
+			timer.Tick += (s, e) => {
+				foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "DialogForm").ToList()) {
+					var name = All(form).OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+					var open = All(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Open");
+					if (name == null || open == null)
+						continue;
+					timer.Stop();
+					name.Text = fileName;
+					open.PerformClick();
+					return;
+				}
+			};
+			timer.Start();
+		}
+
+		[Fact]
+		public void PictureEditorTranslatesTheTextLayerPreviewsAndReplacesTheBackground() {
+			foreach (string folder in new[] { "Source", "Target" }) {
+				string dir = Path.Combine(mDir, folder);
+				WriteImage(Path.Combine(dir, "shot.png"), Color.Blue);
+				File.WriteAllText(Path.Combine(dir, "shot.png.props"), "<ImageText><Text id='1'>Click here</Text></ImageText>");
+				File.WriteAllText(Path.Combine(dir, "shot.png.skl"), "<html><body><img src='shot.png'/></body></html>");
+				File.WriteAllText(Path.Combine(dir, "shot.png.xlf"), "<xliff version='1.2' xmlns='urn:oasis:names:tc:xliff:document:1.2'><file original='shot.png' source-language='en' target-language='de' datatype='image'>"
+					+ "<header><skl><external-file href='shot.png.skl'/></skl></header><body><trans-unit id='1'><source>Click here</source></trans-unit></body></file></xliff>");
+			}
+			string target = Path.Combine(mDir, "Target", "shot.png");
+			var editor = Open<LingoPictureEditor>(target, "shot.png");
+			Assert.Equal(new[] { "Click here" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 0, "Hier klicken");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains(">Hier klicken</target>", File.ReadAllText(target + ".xlf"));
+			Assert.True(File.Exists(target + ".props"));
+
+			var preview = All(editor).OfType<PreviewPaneView>().Single();
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
+			Assert.True(preview.Visible);
+			Assert.Single(All(preview).OfType<PictureBox>().Where(p => p.Image != null));
+
+			string localized = Path.Combine(mDir, "localized.png");
+			WriteImage(localized, Color.Red);
+			AnswerFileDialog(localized);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new FileReplaceBackgroundImageCommand()));
+			Assert.Contains(localized, File.ReadAllText(target + ".skl"));
 		}
 	}
 }
