@@ -273,6 +273,56 @@ namespace Tests {
 			}
 		}
 
+		/// <summary>Edit Translation Memory opens the memory in the database editor: page, filter by language pair, edit, add, delete, save.</summary>
+		[Fact]
+		public void TranslationMemoryIsEditedInTheDatabaseEditor() {
+			string kept = Registry.Shared.GetString("TranslationMemory", null);
+			var tm = Memory("db");
+			Upload(tm, OverwriteMode.Default, Pair("One", "Eins", 0), Pair("Two <g id=\"1\">bold</g>", "Zwei <g id=\"1\">fett</g>", 1));
+			new BatchUploadController("fr", "de", tm, OverwriteMode.Default) { TranslationsToUpload = new[] { Pair("Un", "Eins", 0) } }.Upload();
+			tm.Close();
+			var said = new List<string>();
+			UserAgent.Responder = (m, b) => { said.Add(m); return DialogResult.Yes; };
+			var main = new LingoMdiEditor();
+			var form = new Form { Size = new System.Drawing.Size(900, 600) };
+			try {
+				main.Dock = DockStyle.Fill;
+				form.Controls.Add(main);
+				form.Show();
+				Assert.True(main.AttachTranslationMemory(tm.ConnectionUrl));
+				Assert.True(CommandRouter.TryInvoke(main, this, new EditDatabaseCommand()));
+				var editor = (TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor)main.FindContainedEditor(tm.ConnectionUrl);
+				Assert.Equal(3, editor.SourceSegmentTable.RowCount);
+				Assert.Equal(new[] { "One", "Two bold", "Un" }, editor.SourceSegmentTable.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
+
+				editor.TargetSegmentTable.RunSetOperation(1, "Translation", T("Zwo <g id=\"1\">fett</g>"));
+				Assert.True(CommandRouter.TryInvoke(editor, this, new EditNewCommand()));
+				Assert.Equal(4, editor.TargetSegmentTable.RowCount);
+				editor.SourceSegmentTable.RunSetOperation(3, "Source", T("Four"));
+				editor.TargetSegmentTable.RunSetOperation(3, "TargetLanguage", "de");
+				editor.TargetSegmentTable.RunSetOperation(3, "Translation", T("Vier"));
+				editor.SourceSegmentTable.ClearSelection();
+				editor.SourceSegmentTable.Rows[0].Selected = true;
+				Assert.True(CommandRouter.TryInvoke(editor.SourceSegmentTable, this, new EditDeleteCommand()));
+				Assert.Equal(3, editor.SourceSegmentTable.RowCount);
+
+				// Changing the language filter asks to save first (Yes saves), then shows that pair's entries.
+				Assert.True(CommandRouter.TryInvoke(editor, this, new TELTATRO.LingoEditorKit.ToolsChooseLanguagePairCommand(), new LanguagePair("fr", "de")));
+				Assert.Single(said);
+				Assert.Equal(0, editor.Modified);
+				Assert.Equal(new[] { "Un" }, editor.SourceSegmentTable.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
+			} finally {
+				UserAgent.Responder = null;
+				((LingoTranslationMemoryController)main.TranslationMemory)?.Close();
+				form.Dispose();
+				Registry.Shared.Set("TranslationMemory", kept);
+			}
+			var check = Memory("db");
+			Assert.Equal("Zwo <g id=\"1\">fett</g>", check.Suggest("en", T("Two <g id=\"1\">bold</g>"), "de")[0].TargetSegment.XliffString);
+			Assert.Equal("Vier", check.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);
+			Assert.Empty(check.Suggest("en", T("One"), "de"));
+		}
+
 		[Fact]
 		public void DatabaseEditorSearchesEditsAddsDeletesAndSaves() {
 			var tm = Memory("grid");

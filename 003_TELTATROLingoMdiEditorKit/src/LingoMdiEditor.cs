@@ -85,6 +85,9 @@ namespace TELTATRO.LingoMdiEditorKit {
 
 		/// <summary>The editor of a project's file or a database, from the editors' own factories; null when none opens it.</summary>
 		Editor CreateFileEditor(IUrl url) {
+			Editor database = LingoEditorKit.LingoDatabaseEditor.CreateEditor(url);
+			if (database != null)
+				return OpenDatabaseEditor(database, url);
 			if (mProject == null)
 				return null;
 			Editor editor = CreateViewerEditor(url) ?? LingoEditorKit.LingoEditor.CreateEditor(url, mProject);

@@ -167,6 +167,21 @@ namespace TELTATRO.LingoMdiEditorKit {
 			return true;
 		}
 
+		/// <summary>A database (memory, dictionary, termbase) in its editor, opened; null when it cannot be opened.</summary>
+		Editor OpenDatabaseEditor(Editor editor, IUrl url) {
+			editor.OwnerEditor = this;
+			var grid = editor as GridViewEditorKit.GridViewEditor;
+			if (grid != null) {
+				grid.Size = ClientSize;
+				grid.Init();
+				grid.Open(url);
+			}
+			var properties = editor as PropertiesEditor;
+			if (properties != null)
+				properties.Open(url);
+			return editor;
+		}
+
 		/// <summary>The File List a command comes from, else null.</summary>
 		static FileBrowser FileListOf(CommandContext cc) {
 			FileBrowserListView list = cc.FirstResponder as FileBrowserListView;

@@ -368,20 +368,11 @@ namespace TELTATRO.LingoEditorKit {
 
         private LanguagePair GetLanguagesFromProject(IProject proj)
         {
-            // The project type is read through reflection from the assembly file in the app
-            // folder. If that file is missing an ApplicationException is thrown. SourceLanguage
-            // gives the source, and Language gives the target.
-            string classname = "LingoProject";
-            string projAssemblyName = "TELTATRO.LingoProjectKit";
+            // The project's properties are read through reflection on the project's own type, which
+            // is part of this program. SourceLanguage gives the source, and Language gives the target.
             string propName = "Language";
             string propSourceName = "SourceLanguage";
-            Url urlToProjAssembly = new Url(String.Format("app:{0}.dll", projAssemblyName));
-            if (!urlToProjAssembly.DoesFileExist()) {
-                throw new ApplicationException();
-            }
-
-            var projAssembly = System.Reflection.Assembly.LoadFile(urlToProjAssembly.ToFileSystemPath());
-            var loadedType = projAssembly.GetType(string.Format("{0}.{1}", projAssemblyName, classname));
+            var loadedType = proj.GetType();
             PropertyInfo msourceprop = loadedType.GetProperty(propSourceName);
             PropertyInfo mtargetprop = loadedType.GetProperty(propName);
             var mgetmethod = msourceprop.GetGetMethod();
@@ -574,12 +565,12 @@ namespace TELTATRO.LingoEditorKit {
         protected virtual void LoadLanguagePairs(DialogItemList list)
         {
             list.Clear();
-            // A null item stands for no filter and is always offered first, even when no
-            // translation memory is attached.
+            // A null item stands for no filter and is always offered first, even when the
+            // database is not a translation memory.
             list.Add(new DialogItem(null, "All Languages"));
 
-            var lpDbWrapper = TranslationMemory as LingoTranslationMemoryController;
-            if (lpDbWrapper == null || lpDbWrapper.DatabaseWrapper == null) {
+            var lpDbWrapper = DatabaseWrapper as LingoTranslationMemoryDatabaseWrapper;
+            if (lpDbWrapper == null) {
                 return;
             }
 

@@ -2,16 +2,9 @@ namespace TELTATRO.LingoEditorKit
 {
 	using System.Collections.Generic;
 	using TELTATRO;
-	using TELTATRO.Collections;
-	using TELTATRO.Csv;
-	using TELTATRO.IO;
-	using TELTATRO.Reflection;
-	using TELTATRO.Xml;
 
 	using TELTATRO.AppKit;
-	using TELTATRO.ComponentModel;
 	using TELTATRO.CoreKit;
-	using TELTATRO.Exceptions;
 	using TELTATRO.LingoDatabaseEditorKit;
 	using TELTATRO.LingoProjectKit;
 	using TELTATRO.LingoTermbaseKit;

@@ -654,6 +654,7 @@ namespace TELTATRO.LingoEditorKit
 			}
 
 			ResumeLayout();
+			PostInitCapabilities();
 		}
 
 		private void SourceSegmentTable_Click(object sender, EventArgs e)

@@ -103,7 +103,7 @@ namespace TELTATRO.LingoEditorKit
         {
             TranslationMemoryController tmc = TranslationMemoryController.Create(CurrentUrl);
             if (tmc == null || tmc.DatabaseWrapper == null)
-                throw new ApplicationException(string.Format("Failed to connect to the Translation Memory {0}", TranslationMemory.ConnectionUrl));
+                throw new ApplicationException(string.Format("Failed to connect to the Translation Memory {0}", CurrentUrl));
             return tmc.DatabaseWrapper;
         }
         #endregion
@@ -149,7 +149,7 @@ namespace TELTATRO.LingoEditorKit
         {
             base.OnOpened();
 
-            SmallImage = SmallTypeImage = ExternalImageManager.GetSmallImageForExtension(CurrentUrl.ToExtension("lidb"));
+            SmallImage = SmallTypeImage = ApplicationResources.Shared.ExternalImageManager.GetSmallImageForExtension(CurrentUrl.ToExtension("lidb"));
         }
 
 		protected override bool OnFilePropertiesCommand(CommandContext cc)

@@ -15,25 +15,15 @@ namespace TELTATRO.LingoDatabaseEditorKit
 	/// </summary>
 	public abstract class LingoDatabaseGridViewEditor : GridViewEditor
 	{
-		public bool CanDelete { get; set; }
 		public bool CanPaste { get; set; }
-		/// <summary>Deleted entries are marked Deleted="true" for the upload instead of being dropped from the document.</summary>
-		public bool MarkDeleted { get; set; }
-		public bool HideExtension { get; set; }
 
 		/// <summary>The database editor that shows this grid on its page.</summary>
 		public Editor ParentEditor { get; set; }
 
 		protected abstract IDatabaseWrapper CreateDatabaseWrapper();
 
-		/// <summary>The XML of a new entry; null when the database takes none.</summary>
-		public virtual string CreateNewItemSource()
-		{
-			return null;
-		}
-
-		/// <summary>The element whose children are the rows.</summary>
-		public virtual XmlNode RootDataElement
+		/// <summary>The element whose children are the rows: the document element of the last search.</summary>
+		public override XmlNode RootDataElement
 		{
 			get { return DatabaseDocument == null ? null : DatabaseDocument.DocumentElement; }
 		}
@@ -58,7 +48,6 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			DatabaseWrapper.ExecContext = ExecContext;
 			DatabaseWrapper.ComputeFullCount = true;
 			DatabaseWrapper.Connect();
-			SearchAndLoad();
 			base.OnOpened();
 		}
 
@@ -80,17 +69,19 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			try
 			{
 				foreach (XmlElement node in root.ChildNodes.OfType<XmlElement>().ToList())
-				{
-					if (node.GetAttribute("Deleted") == "true")
-						continue;
-					Rows.Add(node);
-					LoadNode(node, SpawnNewRow());
-				}
+					if (node.GetAttribute("Deleted") != "true")
+						AddRow(node);
 			}
 			finally
 			{
 				GridView.DisableOperations--;
 			}
+		}
+
+		public override void AddRow(XmlNode node)
+		{
+			Rows.Add(node);
+			base.AddRow(node);
 		}
 
 		/// <summary>A blank last column that takes the spare width.</summary>
@@ -129,8 +120,6 @@ namespace TELTATRO.LingoDatabaseEditorKit
 
 		public override bool OnCommand(CommandContext cc)
 		{
-			if (cc.Command is EditNewCommand)
-				return OnEditNewCommand(cc);
 			if (cc.Command is EditDeleteCommand)
 				return OnEditDeleteCommand(cc);
 			if (cc.Command is TELTATRO.FileBrowserKit.EditPropertiesCommand)
@@ -140,33 +129,6 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			return base.OnCommand(cc);
 		}
 
-		protected virtual bool OnEditNewCommand(CommandContext cc)
-		{
-			string source = CreateNewItemSource();
-			if (cc.InUpdate)
-			{
-				cc.Enabled = source != null && RootDataElement != null;
-				return true;
-			}
-			XmlDocumentFragment fragment = DatabaseDocument.CreateDocumentFragment();
-			fragment.InnerXml = source;
-			XmlNode node = RootDataElement.AppendChild(fragment.FirstChild);
-			GridView.DisableOperations++;
-			try
-			{
-				Rows.Add(node);
-				LoadNode(node, SpawnNewRow());
-			}
-			finally
-			{
-				GridView.DisableOperations--;
-			}
-			Modified++;
-			GridView.ClearSelection();
-			GridView.Rows[GridView.RowCount - 1].Selected = true;
-			return true;
-		}
-
 		protected virtual bool OnEditDeleteCommand(CommandContext cc)
 		{
 			if (cc.InUpdate)
@@ -174,19 +136,7 @@ namespace TELTATRO.LingoDatabaseEditorKit
 				cc.Enabled = CanDelete && GridView.SelectedRows.Count > 0;
 				return true;
 			}
-			foreach (DataGridViewRow row in GridView.SelectedRows.Cast<DataGridViewRow>().OrderByDescending(r => r.Index).ToList())
-			{
-				XmlElement node = GetNodeAt(row.Index) as XmlElement;
-				if (node == null)
-					continue;
-				if (MarkDeleted)
-					node.SetAttribute("Deleted", "true");
-				else
-					node.ParentNode.RemoveChild(node);
-				Rows.Remove(node);
-				GridView.Rows.Remove(row);
-			}
-			Modified++;
+			GridView.Delete();
 			return true;
 		}
 

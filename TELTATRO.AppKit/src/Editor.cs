@@ -14,7 +14,11 @@ namespace TELTATRO.AppKit {
 	/// A window's content that responds to commands. Contained editors have the main window as
 	/// their owner; what concerns the whole program goes to the root editor.
 	/// </summary>
-	public class Editor : UserControl, IResponder {
+	/// <summary>A document window of the program.</summary>
+	public interface IEditor {
+	}
+
+	public class Editor : UserControl, IResponder, IEditor {
 		UserAgent mUA = new UserAgent();
 
 		public Editor OwnerEditor { get; set; }

@@ -111,6 +111,13 @@ namespace TELTATRO.GridViewEditorKit {
 		public virtual string TypeLabel { get; set; }
 		public string HelpSystemCSHID { get; set; }
 		public bool SkipLoadSettings { get; set; }
+		public bool HideExtension { get; set; }
+
+		/// <summary>What the editor can do with its file.</summary>
+		public bool CanSave { get; set; } = true;
+		public bool CanSaveAs { get; set; } = true;
+		public bool CanSaveTo { get; set; } = true;
+		public bool CanAutoReload { get; set; } = true;
 		public bool Modal { get; set; }
 		/// <summary>The images of the editor's window tab and of its file type.</summary>
 		public System.Drawing.Image SmallImage { get; set; }
@@ -318,13 +325,120 @@ namespace TELTATRO.GridViewEditorKit {
 			Document = doc;
 		}
 
-		/// <summary>Loads one row per child of the document element.</summary>
+		/// <summary>Loads one row per element under RootDataElement (the document element by default); entries marked deleted are left out.</summary>
 		protected virtual void LoadData() {
-			if (Document == null || Document.DocumentElement == null || GridView == null)
+			XmlNode root = RootDataElement;
+			if (root == null || GridView == null)
 				return;
-			foreach (XmlNode node in Document.DocumentElement.ChildNodes)
-				if (node is XmlElement)
-					LoadNode(node, SpawnNewRow());
+			foreach (XmlNode node in root.ChildNodes.Cast<XmlNode>().ToList())
+				if (node is XmlElement && ((XmlElement)node).GetAttribute("Deleted") != "true")
+					AddRow(node);
+		}
+
+		/// <summary>The element whose children are the rows.</summary>
+		public virtual XmlNode RootDataElement {
+			get { return Document == null ? null : Document.DocumentElement; }
+		}
+
+		/// <summary>Shows a node as a new row.</summary>
+		public virtual void AddRow(XmlNode node) {
+			LoadNode(node, SpawnNewRow());
+		}
+
+		/// <summary>Takes a row off the grid (its node stays or is marked deleted).</summary>
+		public virtual void RemoveRow(int displayIndex) {
+			GridView.Rows.RemoveAt(displayIndex);
+		}
+
+		/// <summary>Deleted entries are marked Deleted="true" for the save instead of being dropped from the document.</summary>
+		public bool MarkDeleted { get; set; }
+		public bool CanDelete { get; set; }
+
+		/// <summary>Deletes the entry of a row: marks or removes its node, then takes the row off.</summary>
+		public virtual void DeleteRow(int displayIndex) {
+			XmlElement node = GetNodeAt(displayIndex) as XmlElement;
+			if (node != null) {
+				if (MarkDeleted)
+					node.SetAttribute("Deleted", "true");
+				else if (node.ParentNode != null)
+					node.ParentNode.RemoveChild(node);
+				Rows.Remove(node);
+			}
+			RemoveRow(displayIndex);
+			Modified++;
+		}
+
+		/// <summary>The XML of a new entry; null when the editor makes none.</summary>
+		public virtual string CreateNewItemSource() {
+			return null;
+		}
+
+		/// <summary>Adds an entry made from CreateNewItemSource under RootDataElement, as the last row.</summary>
+		protected virtual bool OnEditNewCommand(CommandContext cc) {
+			string source = CreateNewItemSource();
+			XmlNode root = RootDataElement;
+			if (cc.InUpdate) {
+				cc.Enabled = source != null && root != null;
+				return true;
+			}
+			XmlDocumentFragment fragment = root.OwnerDocument.CreateDocumentFragment();
+			fragment.InnerXml = source;
+			XmlNode node = root.AppendChild(fragment.FirstChild);
+			++GridView.DisableOperations;
+			try {
+				AddRow(node);
+			} finally {
+				--GridView.DisableOperations;
+			}
+			Modified++;
+			OnAfterNewAdded(cc);
+			return true;
+		}
+
+		/// <summary>A new entry was added: its row is selected.</summary>
+		public virtual void OnAfterNewAdded(CommandContext cc) {
+			if (GridView == null || GridView.RowCount == 0)
+				return;
+			GridView.ClearSelection();
+			DataGridViewRow row = GridView.Rows[GridView.RowCount - 1];
+			row.Selected = true;
+			if (GridView.CurrentCell == null || GridView.CurrentCell.RowIndex != row.Index)
+				GridView.CurrentCell = row.Cells.Cast<DataGridViewCell>().FirstOrDefault(c => c.Visible);
+		}
+
+		/// <summary>A note the grid shows in place of rows ("(no results found)").</summary>
+		public bool HasEmptyNote {
+			get { return GridView != null && GridView.HasEmptyNote; }
+		}
+
+		public void SetEmptyNote(string note) {
+			if (GridView != null)
+				GridView.SetEmptyNote(note);
+		}
+
+		public void ResetEmptyNote() {
+			if (GridView != null)
+				GridView.ResetEmptyNote();
+		}
+
+		/// <summary>Gives the grid the focus.</summary>
+		public virtual void SelectPrimary() {
+			if (GridView != null)
+				GridView.Select();
+		}
+
+		/// <summary>Gives the rows their look (colours by state); plain rows need none.</summary>
+		protected virtual void LoadRowStyles() {
+		}
+
+		/// <summary>True when the editor opens files asked to be opened as that kind.</summary>
+		public virtual bool Opens(string openAs) {
+			return false;
+		}
+
+		/// <summary>The file's own properties; an editor that shows none leaves the command to others.</summary>
+		protected virtual bool OnFilePropertiesCommand(CommandContext cc) {
+			return false;
 		}
 
 		/// <summary>The node of a row: the loader's entry in Rows for an editor that uses row nodes, else the row's tag.</summary>
@@ -349,7 +463,10 @@ namespace TELTATRO.GridViewEditorKit {
 		protected virtual void SortOnOpened() {
 		}
 
+		/// <summary>An editor of a database shows the first search once it is open.</summary>
 		protected virtual void OnOpened() {
+			if (DatabaseWrapper != null)
+				SearchAndLoad();
 		}
 
 		protected virtual void OnSaved() {
@@ -439,6 +556,8 @@ namespace TELTATRO.GridViewEditorKit {
 				return OnFileReloadCommand(cc);
 			if (cc.Command is ViewSearchFilterCommand)
 				return OnViewSearchFilterCommand(cc);
+			if (cc.Command is EditNewCommand)
+				return OnEditNewCommand(cc);
 			if (cc.Command is ViewToggleShowInfoBarCommand) {
 				if (cc.InUpdate)
 					cc.Checked = EnableInfoBar;

@@ -87,6 +87,9 @@ namespace TELTATRO.GridViewEditorKit {
 					int first = grid.FirstDisplayedScrollingRowIndex;
 					if (!grid.Visible || !Visible || first < 0 || Index < first)
 						return false;
+					// The first row in view counts as shown even when the grid is too low to show it whole.
+					if (Index == first)
+						return true;
 					int top = grid.ColumnHeadersVisible ? grid.ColumnHeadersHeight : 0;
 					for (int i = first; i < Index; i++)
 						if (grid.Rows[i].Visible)
@@ -94,6 +97,13 @@ namespace TELTATRO.GridViewEditorKit {
 					return top < grid.ClientSize.Height;
 				}
 			}
+		}
+
+		/// <summary>Selection changes made while the selection is set by code (InSetSelection) are not told.</summary>
+		protected override void OnSelectionChanged(EventArgs e) {
+			if (InSetSelection > 0)
+				return;
+			base.OnSelectionChanged(e);
 		}
 
 		public GridViewEditor Editor {
@@ -285,11 +295,10 @@ namespace TELTATRO.GridViewEditorKit {
 			get { return new GridSelection(this); }
 		}
 
-		/// <summary>Removes the selected rows.</summary>
+		/// <summary>Deletes the entries of the selected rows through the editor, bottom row first.</summary>
 		public void Delete() {
-			foreach (DataGridViewRow row in SelectedRows.Cast<DataGridViewRow>().ToList())
-				if (!row.IsNewRow)
-					Rows.Remove(row);
+			foreach (DataGridViewRow row in SelectedRows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).OrderByDescending(r => r.Index).ToList())
+				Editor.DeleteRow(row.Index);
 		}
 
 		/// <summary>What the selection gives the clipboard in a format; the grid's own text by default.</summary>
