@@ -1,0 +1,363 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
+using TELTATRO.LingoControlsKit;
+using TELTATRO.LingoMdiEditorApi;
+using TELTATRO.LingoMdiEditorKit;
+using TELTATRO.LingoProjectKit;
+using TELTATRO.LingoTranslationMemoryInterfaceKit;
+using TELTATRO.TextUtilitiesKit;
+using TELTATRO.XliffKit;
+using Xunit;
+
+namespace Tests {
+	[Collection("UI")]
+	public class BundleTests : IDisposable {
+		readonly string mDir = Path.Combine(Path.GetTempPath(), "bundletest" + Guid.NewGuid().ToString("N"));
+		readonly List<string> mSaid = new List<string>();
+
+		public BundleTests() {
+			Directory.CreateDirectory(mDir);
+			GlobalVariables.InTrial = true;
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return b == MessageBoxButtons.YesNo ? DialogResult.No : DialogResult.OK; };
+		}
+
+		public void Dispose() {
+			UserAgent.Responder = null;
+			// The export dialog keeps its folder in the settings; the test's folder is not kept.
+			new Registry(Registry.Shared, "ExportProjectDialog").Set("mTarget", null);
+			Directory.Delete(mDir, true);
+		}
+
+		/// <summary>A project of two text files, their targets and XLIFFs made by the project's controllers.</summary>
+		IUrl MakeProject() {
+			string dir = Path.Combine(mDir, "P.lingo");
+			Directory.CreateDirectory(Path.Combine(dir, "Source"));
+			File.WriteAllText(Path.Combine(dir, "Source", "a.txt"), "Hello world.\n\nGood bye.\n");
+			File.WriteAllText(Path.Combine(dir, "Source", "b.txt"), "Open the file.\nOpen the file.\nClose it now please.\n");
+			IUrl baseUrl = new Url(dir);
+			var files = new UrlList { baseUrl.AddFolder("Source").AddFile("a.txt"), baseUrl.AddFolder("Source").AddFile("b.txt") };
+			new CopyProjectController(baseUrl.AddFolder("Source"), files, baseUrl.AddFolder("Target"), "de").Copy();
+			new XliffGeneratorController(baseUrl.AddFolder("Target"), "en", "de", null).Generate();
+			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" +
+				"<ProjectFile Source='Source/a.txt' Target='Target/a.txt' segmentCount='2'/>" +
+				"<ProjectFile Source='Source/b.txt' Target='Target/b.txt' segmentCount='3'/></LingoProject>");
+			return baseUrl.AddFile("P.liproj");
+		}
+
+		static IUrl Target(LingoProject p, string name) {
+			return p.TargetFolder.AddFile(name);
+		}
+
+		/// <summary>Translates a unit of an XLIFF as a translator's tool would.</summary>
+		static void Translate(string xliffPath, string id, string text) {
+			XmlDocument doc = new XmlDocument();
+			doc.Load(xliffPath);
+			var ns = new XmlNamespaceManager(doc.NameTable);
+			ns.AddNamespace("x", XliffFile.Namespace);
+			var target = (XmlElement)doc.SelectSingleNode("//x:trans-unit[@id='" + id + "']/x:target", ns);
+			target.InnerText = text;
+			target.SetAttribute("state", "translated");
+			doc.Save(xliffPath);
+		}
+
+		static Dictionary<string, int[]> Rows(DataGridView grid) {
+			return grid.Rows.Cast<DataGridViewRow>().ToDictionary(r => r.Tag.ToString(),
+				r => new[] { Convert.ToInt32(r.Cells["Segments"].Value), Convert.ToInt32(r.Cells["Words"].Value) });
+		}
+
+		[Fact]
+		public void ABundleShowsItsStatisticsAndMergingItBackCarriesATranslation() {
+			{
+				LingoProject project = LingoProject.Create(MakeProject());
+				// As the main window does it: the statistics of the files, shown, then the bundle.
+				new GatherStatisticsController(project, null).Process();
+				Dictionary<string, int[]> shown;
+				using (var dialog = new NewBundleStatisticsDialog(project)) {
+					dialog.Show();
+					shown = Rows(dialog.Controls.OfType<BundleStatisticsDataGridView>().Single());
+				}
+				Assert.Equal(new[] { 5, 14 }, shown["total"]);
+				Assert.Equal(new[] { 1, 3 }, shown["duplicates"]);
+				var creator = new NewBundleController(project, null);
+				creator.Process();
+
+				string bundle = Directory.GetFiles(project.ExportingFolder.ToFileSystemPath(), "*.zip").Single();
+				Assert.Equal(creator.Bundle.ToString(), bundle);
+				string work = Path.Combine(mDir, "translator");
+				ZipFile.ExtractToDirectory(bundle, work);
+				Assert.Equal(new[] { "a.txt.xlf", "b.txt.xlf" }, Directory.GetFiles(Path.Combine(work, "Target")).Select(Path.GetFileName).OrderBy(n => n));
+				Translate(Path.Combine(work, "Target", "a.txt.xlf"), "1", "Hallo Welt.");
+				// A unit whose source the translator changed is not merged.
+				Translate(Path.Combine(work, "Target", "a.txt.xlf"), "2", "Tschuess.");
+				File.WriteAllText(Path.Combine(work, "Target", "a.txt.xlf"), File.ReadAllText(Path.Combine(work, "Target", "a.txt.xlf")).Replace("Good bye.</source>", "Bye.</source>"));
+				// An entry outside the translation is not merged.
+				string completed = Path.Combine(mDir, "completed.zip");
+				Directory.CreateDirectory(Path.Combine(work, "Source"));
+				File.WriteAllText(Path.Combine(work, "Source", "a.txt"), "changed");
+				ZipFile.CreateFromDirectory(work, completed);
+
+				using (var merge = new BundleMergerProgressDialog(project, null, new Url(completed))) {
+					Assert.Equal(DialogResult.OK, merge.ShowDialog());
+					Assert.Equal(1, merge.Merger.MergedSegments);
+				}
+				var segments = project.GetSegments(Target(project, "a.txt"));
+				Assert.Equal("Hallo Welt.", segments[0].Target);
+				Assert.True(segments[0].IsTranslated);
+				Assert.False(segments[1].IsTranslated);
+				Assert.Equal("Hello world.\n\nGood bye.\n", File.ReadAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "a.txt")));
+			}
+		}
+
+		/// <summary>Shows a progress dialog until its task ends; it closes itself unless it logged errors.</summary>
+		static void RunToEnd(GenerateDialog dialog) {
+			dialog.Show();
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!dialog.IsDisposed && ((Control)dialog.CancelButton).Text != "Close" && watch.Elapsed.TotalSeconds < 60) {
+				System.Windows.Forms.Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+			if (!dialog.IsDisposed)
+				dialog.Close();
+		}
+
+		[Fact]
+		public void UpdatingFromANewerOriginalKeepsTheTranslationsOfUnchangedSegments() {
+			IUrl url = MakeProject();
+			LingoProject project = LingoProject.Create(url);
+			string xliff = XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath();
+			Translate(xliff, "1", "Hallo Welt.");
+			Translate(xliff, "2", "Auf Wiedersehen.");
+			string newer = Path.Combine(mDir, "newer");
+			Directory.CreateDirectory(newer);
+			File.WriteAllText(Path.Combine(newer, "a.txt"), "Hello world.\n\nGood night.\n");
+			File.Copy(Path.Combine(project.SourceFolder.ToFileSystemPath(), "b.txt"), Path.Combine(newer, "b.txt"));
+			var tm = TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
+			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Good night."), TokenizedString.Create("Gute Nacht."), 100), "de", OverwriteMode.Default);
+			try {
+				var dialog = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "a.txt")), tm);
+				RunToEnd(dialog);
+				Assert.False(dialog.Failed);
+				Assert.Equal(1, dialog.DiffFiles);
+				Assert.Equal(0, dialog.NewFiles);
+			} finally {
+				((LingoTranslationMemoryController)tm).Close();
+			}
+			project = LingoProject.Create(url);
+			Assert.Equal("Hello world.\n\nGood night.\n", File.ReadAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "a.txt")));
+			var segments = project.GetSegments(Target(project, "a.txt"));
+			Assert.Equal(new[] { "Hello world.", "Good night." }, segments.Select(x => x.Source));
+			Assert.Equal(new[] { "Hallo Welt.", "Gute Nacht." }, segments.Select(x => x.Target));
+			Assert.Contains("DiffStatus=\"New\"", File.ReadAllText(xliff));
+			Assert.Equal(Path.Combine(newer, "a.txt"), project.BasisFiles.Single().ToString());
+			Assert.Equal(2, project.Files.Count());
+
+			// The same original again: nothing has changed.
+			var again = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "a.txt")), null);
+			RunToEnd(again);
+			Assert.True(again.UserAborted);
+			Assert.Contains("Unable to find any files that have changed.", mSaid);
+		}
+
+		[Fact]
+		public void UpdatingATopicProjectKeepsTheTranslatedSegmentsAndMarksTheNewOne() {
+			string orig = Path.Combine(mDir, "orig");
+			Directory.CreateDirectory(orig);
+			File.WriteAllText(Path.Combine(orig, "t.htm"), "<html><body><p>One. Two.</p><p>Three.</p></body></html>");
+			var generate = new GenerateDialog("en", "de", new UrlList { new Url(Path.Combine(orig, "t.htm")) }, mDir, "TP");
+			RunToEnd(generate);
+			LingoProject project = LingoProject.Create(generate.NewProjectUrl);
+			string target = Path.Combine(project.TargetFolder.ToFileSystemPath(), "t.htm");
+			XmlDocument doc = new XmlDocument();
+			doc.Load(target);
+			foreach (XmlNode segment in ProjectSegmenterController.SegmentNodes(doc)) {
+				segment.InnerXml = segment.InnerText.ToUpperInvariant();
+				LingoFile.SetStatusForSegment(segment, SegmentStatus.Finalized);
+			}
+			doc.Save(target);
+			string newer = Path.Combine(mDir, "newer");
+			Directory.CreateDirectory(newer);
+			File.WriteAllText(Path.Combine(newer, "t.htm"), "<html><body><p>One. Two changed.</p><p>Three.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "t.htm")), null);
+			RunToEnd(dialog);
+			Assert.False(dialog.Failed);
+			Assert.Equal(1, dialog.DiffFiles);
+			project = LingoProject.Create(generate.NewProjectUrl);
+			var segments = project.GetSegments(project.TargetFolder.AddFile("t.htm"));
+			Assert.Equal(new[] { "ONE.", "Two changed.", "THREE." }, segments.Select(x => x.Target));
+			Assert.Equal(new[] { true, false, true }, segments.Select(x => x.IsTranslated));
+			Assert.Contains("DiffStatus=\"New\">Two changed.", File.ReadAllText(target));
+		}
+
+		[Fact]
+		public void UpdateTopicsWritesTheTranslatedKeywordsIntoTheTopics() {
+			string dir = Path.Combine(mDir, "T.lingo");
+			string topic = "<html><body><keyword term=\"Printing;Paper\"/><concept term=\"Output\"/><p><segment>Print.</segment></p></body></html>";
+			foreach (string sub in new[] { "Source", "Target" }) {
+				Directory.CreateDirectory(Path.Combine(dir, sub));
+				File.WriteAllText(Path.Combine(dir, sub, "t.htm"), topic);
+			}
+			File.WriteAllText(Path.Combine(dir, "T.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'><ProjectFile Source='Source/t.htm' Target='Target/t.htm'/></LingoProject>");
+			IUrl url = new Url(Path.Combine(dir, "T.liproj"));
+			LingoProject project = LingoProject.Create(url);
+			project.UpdateIndexCache(project.SourceFolder.AddFile("t.htm"));
+			project.UpdateAlinkCache(project.SourceFolder.AddFile("t.htm"));
+			project.IndexMap.Entries.First(e => e.SourceTokenizedString.DisplayString == "Printing").TargetTokenizedString = TokenizedString.Create("Drucken");
+			project.IndexMap.Save();
+			project.ConceptMap.Entries.Single().TargetTokenizedString = TokenizedString.Create("Ausgabe");
+			project.ConceptMap.Save();
+
+			var main = new LingoMdiEditor();
+			var form = new Form();
+			main.Dock = DockStyle.Fill;
+			form.Controls.Add(main);
+			form.Show();
+			using (form) {
+				main.OpenEditorForUrl(url);
+				Assert.True(CommandRouter.TryInvoke(main, main, new ProjectUpdateTopicsCommand()));
+			}
+			string target = File.ReadAllText(Path.Combine(dir, "Target", "t.htm"));
+			Assert.Contains("<keyword term=\"Drucken;Paper\" />", target);
+			Assert.Contains("<concept term=\"Ausgabe\" />", target);
+			Assert.Equal(topic, File.ReadAllText(Path.Combine(dir, "Source", "t.htm")));
+			Assert.Equal("The keywords and concepts of 1 topics were updated.", mSaid.Last());
+		}
+
+		[Fact]
+		public void StatisticsCountTheSegmentsAndWordsOfAFileByItsBestMemoryMatch() {
+			LingoProject project = LingoProject.Create(MakeProject());
+			Translate(XliffFile.XliffUrlFor(Target(project, "b.txt")).ToFileSystemPath(), "3", "Schliess es jetzt bitte.");
+			var tm = TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
+			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Hello world."), TokenizedString.Create("Hallo Welt."), 100), "de", OverwriteMode.Default);
+			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Open the files."), TokenizedString.Create("Oeffne die Dateien."), 100), "de", OverwriteMode.Default);
+			try {
+				using (var progress = new GatherStatisticsProgressDialog(project, tm)) {
+					progress.ExecContext = new ExecContext(progress);
+					Assert.Equal(DialogResult.OK, progress.ShowDialog());
+					Assert.Same(progress.Report, project.Report);
+				}
+				Assert.Equal("Finished calculating statistics.", mSaid.Single());
+				// The report as the main window saves it for the report viewer.
+				IUrl html = new Url(Path.Combine(mDir, "report.html"));
+				TELTATRO.XmlKit.XmlDocumentWrapper.SaveAsXhtml(project.Report, html);
+				XmlDocument saved = new XmlDocument();
+				saved.Load(html.ToFileSystemPath());
+				Assert.Equal("Target/a.txt", saved.DocumentElement.SelectSingleNode("//*[local-name()='div']/@*[local-name()='originalUrl']").Value);
+
+				using (var dialog = new NewBundleStatisticsDialog(project)) {
+					// The whole project, from the report's summary table.
+					var grid = new BundleStatisticsDataGridView(dialog);
+					var rows = Rows(grid);
+					Assert.Equal(new[] { 5, 14 }, rows["total"]);
+					Assert.Equal(new[] { 1, 2 }, rows["is_100"]);
+					Assert.Equal(new[] { 1, 3 }, rows["duplicates"]);
+					Assert.Equal(new[] { 1, 4 }, rows["is_translated"]);
+					Assert.Equal(new[] { 1, 3 }, rows["is_85_94"]);
+					Assert.Equal(new[] { 1, 2 }, rows["is_0_49"]);
+
+					// One file, summed from its part of the report.
+					dialog.FilesForStatistics = new[] { Target(project, "a.txt") };
+					rows = Rows(new BundleStatisticsDataGridView(dialog));
+					Assert.Equal(new[] { 2, 4 }, rows["total"]);
+					Assert.Equal(new[] { 1, 2 }, rows["is_0_49"]);
+				}
+			} finally {
+				((LingoTranslationMemoryController)tm).Close();
+			}
+		}
+
+		[Fact]
+		public void AReviewCopyIsWrittenAsPdfWhileWordNeedsTheOfficeSuite() {
+			LingoProject project = LingoProject.Create(MakeProject());
+			Translate(XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath(), "1", "Hallo (Welt).");
+			string folder = Path.Combine(mDir, "review");
+			using (var wizard = new SaveFilesForReviewWizardDialog(project)) {
+				wizard.FilesPage.CheckOnly(new[] { Target(project, "a.txt") });
+				wizard.Show();
+				wizard.FilesPage.Controls.Find("mFolder", true)[0].Text = folder;
+				wizard.FinishButton.PerformClick();
+				Assert.Equal("Generate", wizard.CurrentPageName);
+			}
+			string pdf = File.ReadAllText(Path.Combine(folder, "a.txt.pdf"));
+			Assert.StartsWith("%PDF-1.4", pdf);
+			Assert.Contains("(1. Hello world.) Tj", pdf);
+			Assert.Contains("Hallo \\(Welt\\).", pdf);
+			Assert.Contains("[not translated] Good bye.", pdf);
+			Assert.DoesNotContain("b.txt", string.Join(" ", Directory.GetFiles(folder)));
+			int xref = int.Parse(pdf.Substring(pdf.LastIndexOf("startxref") + 10).Split('\n')[0]);
+			Assert.StartsWith("xref", pdf.Substring(xref));
+
+			using (var wizard = new SaveFilesForReviewWizardDialog(project)) {
+				wizard.Show();
+				wizard.FilesPage.Controls.Find("mFolder", true)[0].Text = Path.Combine(mDir, "word");
+				((ComboBox)wizard.FilesPage.Controls.Find("mKind", true)[0]).SelectedIndex = 1;
+				wizard.FinishButton.PerformClick();
+			}
+			Assert.Contains("office suite", mSaid.Last());
+			Assert.False(Directory.Exists(Path.Combine(mDir, "word")));
+		}
+
+		[Fact]
+		public void ExportWritesTheTargetsInTheOriginalsFormScrambledInTrial() {
+			LingoProject project = LingoProject.Create(MakeProject());
+			Translate(XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath(), "1", "Hallo Welt.");
+			using (var dialog = new ExportProjectDialog { Project = project }) {
+				dialog.Show();
+				dialog.Controls.Find("mTarget", true)[0].Text = mDir;
+				dialog.Controls.Find("mName", true)[0].Text = "Out";
+				((Button)dialog.AcceptButton).PerformClick();
+				Assert.Equal(DialogResult.OK, dialog.DialogResult);
+			}
+			Assert.Contains("trial mode", mSaid[0]);
+			Assert.Contains("successfully exported", mSaid[1]);
+			string[] lines = File.ReadAllLines(Path.Combine(mDir, "Out", "a.txt"));
+			Assert.Equal(3, lines.Length);
+			Assert.NotEqual("Hallo Welt.", lines[0]);
+			Assert.Matches("^[A-Z][a-z]{4} [A-Z][a-z]{3}\\.$", lines[0]);
+			Assert.Equal(new[] { "", "Good bye." }, lines.Skip(1));
+			Assert.Equal("Open the file.", File.ReadAllLines(Path.Combine(mDir, "Out", "b.txt"))[0]);
+
+			// Out of trial the translation is written as it is; the destination must be new.
+			GlobalVariables.InTrial = false;
+			try {
+				using (var dialog = new ExportProjectDialog { Project = project }) {
+					dialog.Show();
+					dialog.Controls.Find("mTarget", true)[0].Text = mDir;
+					dialog.Controls.Find("mName", true)[0].Text = "Out";
+					Assert.False(dialog.AcceptButton is Button b && b.Enabled);
+					dialog.Controls.Find("mName", true)[0].Text = "Out2";
+					((Button)dialog.AcceptButton).PerformClick();
+				}
+			} finally {
+				GlobalVariables.InTrial = true;
+			}
+			Assert.Equal("Hallo Welt.", File.ReadAllLines(Path.Combine(mDir, "Out2", "a.txt"))[0]);
+		}
+
+		[Fact]
+		public void AnExportedAuthoringProjectCannotBeOpenedWithoutTheAuthoringApplication() {
+			IUrl url = MakeProject();
+			LingoProject project = LingoProject.Create(url);
+			File.WriteAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "Help.flprj"), "<CatapultProject/>");
+			File.WriteAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "Help.flprj"), "<CatapultProject/>");
+			project.Document.DocumentElement.InnerXml = "<ProjectFile Source='Source/Help.flprj' Target='Target/Help.flprj'/>";
+			project.Save();
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return b == MessageBoxButtons.YesNo ? DialogResult.Yes : DialogResult.OK; };
+			using (var dialog = new ExportProjectDialog { Project = project }) {
+				dialog.Show();
+				dialog.Controls.Find("mTarget", true)[0].Text = mDir;
+				((Button)dialog.AcceptButton).PerformClick();
+			}
+			Assert.True(File.Exists(Path.Combine(mDir, "Help.flprj")));
+			Assert.Contains("could not be found", mSaid.Last());
+		}
+	}
+}
