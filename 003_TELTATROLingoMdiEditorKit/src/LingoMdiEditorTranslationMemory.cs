@@ -95,6 +95,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 
 		bool OnTranslationMemoryCommand(CommandContext cc) {
 			Command c = cc.Command;
+			if (c is ViewOpenSuggestionsPaneCommand || c is ViewOpenDatabaseSegmentEditPaneCommand)
+				return OnTranslationMemoryPaneCommand(cc);
 			if (c is ToolsUploadProjectStringsCommand || c is ToolsSuggestProjectStringsCommand || (c is ToolsUploadStringsCommand && FileListOf(cc) != null))
 				return OnProjectTranslationMemoryCommand(cc);
 			if (c is ToolsPickProviderCommand || c is ToolsInstallDatabaseCommand) {
@@ -164,6 +166,44 @@ namespace TELTATRO.LingoMdiEditorKit {
 				else
 					UA.ConfirmOK(dialog.ResultSummary);
 			}
+			return true;
+		}
+
+		const string SuggestionsPaneName = "Suggestions";
+		const string DatabaseSegmentEditPaneName = "DatabaseSegmentEdit";
+		bool mTranslationMemoryPanesLoaded;
+
+		/// <summary>Makes the views of the Suggestions and Segment Editor panes.</summary>
+		class TranslationMemoryPaneLoader : IPaneLoader {
+			public IPaneView NewPaneView(Pane pane) {
+				if (pane.Name == SuggestionsPaneName)
+					return new LingoDatabaseEditorKit.SuggestionsPaneView();
+				if (pane.Name == DatabaseSegmentEditPaneName)
+					return new LingoDatabaseEditorKit.DatabaseSegmentEditPaneView();
+				return null;
+			}
+		}
+
+		/// <summary>Opens the Suggestions pane, or the Segment Editor pane of the memory's editor, or brings it to the front.</summary>
+		bool OnTranslationMemoryPaneCommand(CommandContext cc) {
+			bool suggestions = cc.Command is ViewOpenSuggestionsPaneCommand;
+			string name = suggestions ? SuggestionsPaneName : DatabaseSegmentEditPaneName;
+			Pane pane = PaneDock.FindPane(name);
+			if (cc.InUpdate) {
+				cc.Checked = pane != null;
+				return true;
+			}
+			if (pane == null) {
+				if (!mTranslationMemoryPanesLoaded) {
+					AddPaneLoader(new TranslationMemoryPaneLoader());
+					mTranslationMemoryPanesLoaded = true;
+				}
+				pane = new Pane { Name = name, Title = suggestions ? "Suggestions" : "Segment Editor", Dock = DockStyle.Bottom };
+				pane.Image = cc.Command.Image;
+				PaneDock.InstallPane(pane);
+				LoadPaneView(pane);
+			}
+			pane.BringPaneToFrontAndFocus();
 			return true;
 		}
 

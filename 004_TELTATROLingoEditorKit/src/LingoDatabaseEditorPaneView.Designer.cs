@@ -6,7 +6,7 @@ using TELTATRO.AppKit;
 
 namespace TELTATRO.LingoEditorKit
 {
-    public class LingoDatabaseEditorPaneView : BaseLingoEditorPaneView
+    public partial class LingoDatabaseEditorPaneView : BaseLingoEditorPaneView
     {
         /// <summary>
         /// Required method for Designer support - do not modify 

@@ -229,6 +229,25 @@ namespace TELTATRO.AppKit {
 			SplitterMoved += (s, e) => SaveDistance();
 		}
 
+		/// <summary>Puts the splitter where it was saved under RegistryName, else at that share of the width (or height).</summary>
+		public void LoadSettings(float ratio) {
+			object v = null;
+			try {
+				if (!string.IsNullOrEmpty(mRegistryName))
+					v = System.Windows.Forms.Application.UserAppDataRegistry.GetValue(mRegistryName + "_SplitterDistance");
+			} catch (Exception) {
+			}
+			int d;
+			if (v == null || !int.TryParse(v.ToString(), out d) || d <= 0)
+				d = (int)((Orientation == Orientation.Vertical ? Width : Height) * ratio);
+			try {
+				if (d > 0)
+					SplitterDistance = d;
+			} catch (Exception) {
+				// A position that does not fit is left as laid out.
+			}
+		}
+
 		void SaveDistance() {
 			if (!string.IsNullOrEmpty(mRegistryName) && Created) {
 				try {

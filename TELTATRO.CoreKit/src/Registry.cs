@@ -59,6 +59,10 @@ namespace TELTATRO.CoreKit {
 			name = i < 0 ? key : key.Substring(i + 1);
 		}
 
+		public string GetString(string key) {
+			return GetString(key, null);
+		}
+
 		public string GetString(string key, string defaultValue) {
 			string subKey, name;
 			Split(key, out subKey, out name);
