@@ -659,6 +659,7 @@ namespace TELTATRO.LingoEditorKit
 			}
 
 			ResumeLayout();
+			PostInitCapabilities();
 		}
 
 		private void SourceSegmentTable_Click(object sender, EventArgs e)
