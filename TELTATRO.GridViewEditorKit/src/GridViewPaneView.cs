@@ -79,6 +79,11 @@ namespace TELTATRO.GridViewEditorKit {
 		/// only once it has painted it, and the editors scroll until the selected row is displayed.
 		/// </summary>
 		class GridViewRow : DataGridViewRow {
+			/// <summary>Sizing to the text keeps the minimum height (Mono measures by the grid's font and sets the height past the minimum).</summary>
+			public override int GetPreferredHeight(int rowIndex, DataGridViewAutoSizeRowMode autoSizeRowMode, bool fixedWidth) {
+				return Math.Max(base.GetPreferredHeight(rowIndex, autoSizeRowMode, fixedWidth), MinimumHeight);
+			}
+
 			public override bool Displayed {
 				get {
 					DataGridView grid = DataGridView;
@@ -87,12 +92,28 @@ namespace TELTATRO.GridViewEditorKit {
 					int first = grid.FirstDisplayedScrollingRowIndex;
 					if (!grid.Visible || !Visible || first < 0 || Index < first)
 						return false;
+					// The first row in view counts as shown even when the grid is too low to show it whole.
+					if (Index == first)
+						return true;
 					int top = grid.ColumnHeadersVisible ? grid.ColumnHeadersHeight : 0;
 					for (int i = first; i < Index; i++)
 						if (grid.Rows[i].Visible)
 							top += grid.Rows[i].Height;
 					return top < grid.ClientSize.Height;
 				}
+			}
+		}
+
+		/// <summary>
+		/// Rows are at least as high as the cell font needs: Mono draws no text at all in a row too
+		/// low for its font, and sizes rows to their text by the grid's own font.
+		/// </summary>
+		protected override void OnDefaultCellStyleChanged(EventArgs e) {
+			base.OnDefaultCellStyleChanged(e);
+			System.Drawing.Font font = DefaultCellStyle.Font;
+			if (font != null && RowTemplate.MinimumHeight < font.Height + 9) {
+				RowTemplate.MinimumHeight = font.Height + 9;
+				RowTemplate.Height = font.Height + 9;
 			}
 		}
 
@@ -297,11 +318,10 @@ namespace TELTATRO.GridViewEditorKit {
 			get { return new GridSelection(this); }
 		}
 
-		/// <summary>Removes the selected rows.</summary>
+		/// <summary>Deletes the entries of the selected rows through the editor, bottom row first.</summary>
 		public void Delete() {
-			foreach (DataGridViewRow row in SelectedRows.Cast<DataGridViewRow>().ToList())
-				if (!row.IsNewRow)
-					Rows.Remove(row);
+			foreach (DataGridViewRow row in SelectedRows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).OrderByDescending(r => r.Index).ToList())
+				Editor.DeleteRow(row.Index);
 		}
 
 		/// <summary>What the selection gives the clipboard in a format; the grid's own text by default.</summary>
