@@ -95,6 +95,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 			if (lingo != null) {
 				// Sized as its tab will be: the grids lay out their columns from their width.
 				lingo.Size = ClientSize;
+				// Owned before it opens, so that it finds the main window's translation memory.
+				lingo.OwnerEditor = this;
 				lingo.Init();
 				lingo.Open(url);
 			}

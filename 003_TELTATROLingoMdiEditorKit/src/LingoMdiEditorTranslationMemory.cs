@@ -33,10 +33,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 		/// until the user declines once) asks to choose or install one. Null when there is none.
 		/// </summary>
 		public override ITranslationMemoryController AssureTranslationMemoryProvider() {
-			if (mTranslationMemory != null)
-				return mTranslationMemory;
-			string chosen = Registry.Shared.GetString(TranslationMemoryKey, null);
-			if (!string.IsNullOrEmpty(chosen) && File.Exists(chosen) && AttachTranslationMemory(new Url(chosen)))
+			if (ChosenTranslationMemory() != null)
 				return mTranslationMemory;
 			if (CommandRouter.Updating || mTranslationMemoryDeclined)
 				return null;
@@ -46,6 +43,16 @@ namespace TELTATRO.LingoMdiEditorKit {
 			else if (answer == DialogResult.No)
 				InstallTranslationMemory();
 			mTranslationMemoryDeclined = mTranslationMemory == null;
+			return mTranslationMemory;
+		}
+
+		/// <summary>The attached memory, else the one chosen before (attached now, without asking); null when there is none.</summary>
+		LingoTranslationMemoryController ChosenTranslationMemory() {
+			if (mTranslationMemory != null)
+				return mTranslationMemory;
+			string chosen = Registry.Shared.GetString(TranslationMemoryKey, null);
+			if (!string.IsNullOrEmpty(chosen) && File.Exists(chosen))
+				AttachTranslationMemory(new Url(chosen));
 			return mTranslationMemory;
 		}
 
@@ -111,7 +118,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 			if (!(c is ToolsUpdateDatabaseCommand || c is EditDatabaseCommand || c is ToolsImportTMXCommand || c is ToolsExportTMXCommand))
 				return false;
 			if (cc.InUpdate) {
-				cc.Enabled = mTranslationMemory != null;
+				cc.Enabled = ChosenTranslationMemory() != null;
 				return true;
 			}
 			if (c is EditDatabaseCommand)
