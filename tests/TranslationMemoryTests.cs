@@ -323,32 +323,41 @@ namespace Tests {
 			Assert.Empty(check.Suggest("en", T("One"), "de"));
 		}
 
+		/// <summary>The older (property page) database editor edits the attached memory on its Entries page: search, edit, add, delete, save.</summary>
 		[Fact]
-		public void DatabaseEditorSearchesEditsAddsDeletesAndSaves() {
+		public void OlderDatabaseEditorEditsTheAttachedMemoryOnItsEntriesPage() {
+			string kept = Registry.Shared.GetString("TranslationMemory", null);
 			var tm = Memory("grid");
 			Upload(tm, OverwriteMode.Default, Pair("One", "Eins", 0), Pair("Two <g id=\"1\">bold</g>", "Zwei <g id=\"1\">fett</g>", 1), Pair("Three", "Drei", 2));
-			using (var grid = new LingoTranslationMemoryDatabaseGridViewEditor()) {
-				grid.Init();
-				grid.Open(tm.ConnectionUrl);
-				Assert.Equal(3, grid.GridView.RowCount);
-				Assert.Equal("Zwei <g id=\"1\">fett</g>", grid.GridView["Translation", 1].Value);
+			var main = new LingoMdiEditor();
+			try {
+				Assert.True(main.AttachTranslationMemory(tm.ConnectionUrl));
+				using (var editor = new TELTATRO.LingoDatabaseEditorKit.LingoTranslationMemoryDatabaseEditor { OwnerEditor = main }) {
+					editor.Open(tm.ConnectionUrl);
+					var grid = ((SearchDialogPage)editor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+					Assert.Equal(3, grid.GridView.RowCount);
+					Assert.Equal("Zwei <g id=\"1\">fett</g>", grid.GridView["Translation", 1].Value);
+					Assert.False(CommandRouter.QueryState(editor, this, new FileSaveCommand(), null, false).Enabled);
 
-				grid.GridView.RunSetOperation(1, "Translation", "Zwo <g id=\"1\">fett</g>");
-				Assert.True(CommandRouter.TryInvoke(grid, this, new EditNewCommand()));
-				grid.GridView.RunSetOperation(3, "Source", "Four");
-				grid.GridView.RunSetOperation(3, "TargetLanguage", "de");
-				grid.GridView.RunSetOperation(3, "Translation", "Vier");
-				grid.GridView.ClearSelection();
-				grid.GridView.Rows[0].Selected = true;
-				Assert.True(CommandRouter.TryInvoke(grid, this, new EditDeleteCommand()));
-				Assert.Equal(3, grid.GridView.RowCount);
-				Assert.True(grid.Modified > 0);
-				Assert.True(grid.Save());
-				Assert.Equal(0, grid.Modified);
+					grid.GridView.RunSetOperation(1, "Translation", "Zwo <g id=\"1\">fett</g>");
+					Assert.True(CommandRouter.TryInvoke(editor, this, new EditNewCommand()));
+					grid.GridView.RunSetOperation(3, "Source", "Four");
+					grid.GridView.RunSetOperation(3, "TargetLanguage", "de");
+					grid.GridView.RunSetOperation(3, "Translation", "Vier");
+					grid.GridView.ClearSelection();
+					grid.GridView.Rows[0].Selected = true;
+					Assert.True(CommandRouter.TryInvoke(editor, this, new EditDeleteCommand()));
+					Assert.Equal(3, grid.GridView.RowCount);
+					Assert.True(CommandRouter.TryInvoke(editor, this, new FileSaveCommand()));
+					Assert.False(editor.HasChangesToSave());
 
-				Assert.True(CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "F*"));
-				Assert.Equal(new[] { "Four" }, grid.GridView.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
-				CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "*");
+					Assert.True(CommandRouter.TryInvoke(editor, this, new ViewSearchFilterCommand(), "F*"));
+					Assert.Equal(new[] { "Four" }, grid.GridView.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
+					CommandRouter.TryInvoke(editor, this, new ViewSearchFilterCommand(), "*");
+				}
+			} finally {
+				((LingoTranslationMemoryController)main.TranslationMemory).Close();
+				Registry.Shared.Set("TranslationMemory", kept);
 			}
 			Assert.Equal("Zwo <g id=\"1\">fett</g>", tm.Suggest("en", T("Two <g id=\"1\">bold</g>"), "de")[0].TargetSegment.XliffString);
 			Assert.Equal("Vier", tm.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);

@@ -139,7 +139,7 @@ namespace TELTATRO.CoreKit {
 		public override bool OnCommand(CommandContext cc) {
 			if (cc.Command is FileSaveCommand) {
 				if (cc.InUpdate) {
-					cc.Enabled = CanSave && Modified != 0;
+					cc.Enabled = CanSave && HasChangesToSave();
 					return true;
 				}
 				if (!SaveTo(CurrentUrl)) {
@@ -163,7 +163,7 @@ namespace TELTATRO.CoreKit {
 		}
 
 		/// <summary>True when there are changes not saved yet.</summary>
-		public bool HasChangesToSave() {
+		public virtual bool HasChangesToSave() {
 			return Modified != 0;
 		}
 
