@@ -28,7 +28,7 @@ namespace TELTATRO.LingoEditorKit
     /// stay aligned by sort order, scroll position and row height. The pane also edits the selected
     /// translation and pushes finished pairs to the translation memory and termbase.
     /// </summary>
-    public abstract class BaseLingoEditorPaneView : UserControl, ILingoEditorPaneView, IPaneView, IResponder, System.Collections.IComparer, ITokenizedSelectedTextProvider, ISelectedTextProvider, ICurrentWordContext
+    public abstract partial class BaseLingoEditorPaneView : UserControl, ILingoEditorPaneView, IPaneView, IResponder, System.Collections.IComparer, ITokenizedSelectedTextProvider, ISelectedTextProvider, ICurrentWordContext
     {
         public abstract LingoGridViewPaneView SourceSegmentTable { get; protected set; }
         public abstract LingoGridViewPaneView TargetSegmentTable { get; protected set; }

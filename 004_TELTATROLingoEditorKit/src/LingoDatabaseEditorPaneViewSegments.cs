@@ -29,42 +29,32 @@ namespace TELTATRO.LingoEditorKit
 			set { if (SelectedRow >= 0) TargetSegmentTable.RunSetOperation(SelectedRow, "TargetLanguage", value); }
 		}
 
-		public ITokenizedString GetSelectedSourceText()
+		ITokenizedString ILingoTranslationView.GetSelectedSourceText()
 		{
 			return SelectedRow < 0 ? null : SourceSegmentTable.Rows[SelectedRow].Cells["Source"].Tag as ITokenizedString;
 		}
 
-		public ITokenizedString GetSelectedTranslatedText()
+		ITokenizedString ILingoTranslationView.GetSelectedTranslatedText()
 		{
 			return SelectedRow < 0 ? null : TargetSegmentTable.Rows[SelectedRow].Cells["Translation"].Tag as ITokenizedString;
 		}
 
 		/// <summary>The row index of the selected entry; null when none (or several) is selected.</summary>
-		public object GetSelectedTranslatedSelection()
+		object ILingoTranslationView.GetSelectedTranslatedSelection()
 		{
 			return SelectedRow < 0 ? null : (object)SelectedRow;
 		}
 
-		public void SetSelectedSourceText(ITokenizedString text, object selection, bool propagate)
+		void ILingoDoubleTranslationView.SetSelectedSourceText(ITokenizedString text, object selection, bool propagate)
 		{
 			if (selection is int)
 				SourceSegmentTable.RunSetOperation((int)selection, "Source", text);
 		}
 
-		public void SetSelectedTranslatedText(ITokenizedString text, object selection, bool propagate)
+		void ILingoTranslationView.SetSelectedTranslatedText(ITokenizedString text, object selection, bool propagate)
 		{
 			if (selection is int)
 				TargetSegmentTable.RunSetOperation((int)selection, "Translation", text);
-		}
-
-		public void MoveNext()
-		{
-			CommandRouter.TryInvoke(this, this, new EditMoveDownCommand());
-		}
-
-		public void MovePrevious()
-		{
-			CommandRouter.TryInvoke(this, this, new EditMoveUpCommand());
 		}
 	}
 }
