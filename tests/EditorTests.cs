@@ -585,7 +585,7 @@ namespace Tests {
 
 		[Fact]
 		public void AcceptChecksTheTagsAndTagsCanBeCopiedOrTheSourceRestored() {
-			var editor = Open(MakeProject(2, i => i == 1 ? "Click <g id=\"1\">Save</g> now<x id=\"2\"/>" : "Plain"));
+			var editor = Open(MakeProject(2, i => i == 1 ? "Click <g id=\"1\">Save</g> now<x id=\"2\"/>" : "<bpt id=\"1\">[b]</bpt>x<ept id=\"1\">[/b]</ept> <bpt id=\"2\">[i]</bpt>y<ept id=\"2\">[/i]</ept>"));
 			var pane = Pane(editor);
 			Select(editor, 0);
 			Type(pane, "Jetzt speichern");
@@ -605,6 +605,17 @@ namespace Tests {
 			Assert.Equal("Jetzt <g id=\"1\">speichern</g><x id=\"2\"/>", pane.TargetSegmentEditor.TextControl.GetSegment());
 			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
 			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+
+			// Tags that are all there but cross each other are refused as well; Accept and Go Back moves up.
+			Select(editor, 1);
+			pane.TargetSegmentEditor.TextControl.LoadSegment("<bpt id=\"1\">[b]</bpt>x<bpt id=\"2\">[i]</bpt>y<ept id=\"1\">[/b]</ept><ept id=\"2\">[/i]</ept>", "de", null);
+			Assert.False(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveUpCommand()));
+			Assert.Contains("out of order", mSaid.Last());
+			pane.TargetSegmentEditor.TextControl.LoadSegment("<bpt id=\"2\">[i]</bpt>y<ept id=\"2\">[/i]</ept> <bpt id=\"1\">[b]</bpt>x<ept id=\"1\">[/b]</ept>", "de", null);
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveUpCommand()));
+			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 1].Value);
+			Assert.Equal("y x", Cell(editor.TargetSegmentTable, "Translation", 1));
+			Assert.True(editor.TargetSegmentTable.Rows[0].Selected);
 
 			// Revert to source puts the source back and the status to not started, as one step.
 			Select(editor, 0);
