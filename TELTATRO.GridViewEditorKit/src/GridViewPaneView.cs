@@ -79,9 +79,25 @@ namespace TELTATRO.GridViewEditorKit {
 		/// only once it has painted it, and the editors scroll until the selected row is displayed.
 		/// </summary>
 		class GridViewRow : DataGridViewRow {
-			/// <summary>Sizing to the text keeps the minimum height (Mono measures by the grid's font and sets the height past the minimum).</summary>
+			/// <summary>
+			/// The height the text of the shown cells needs in their column's width, at least the
+			/// minimum (Mono measures hidden cells too, by the grid's font, and sets the height past
+			/// the minimum).
+			/// </summary>
 			public override int GetPreferredHeight(int rowIndex, DataGridViewAutoSizeRowMode autoSizeRowMode, bool fixedWidth) {
-				return Math.Max(base.GetPreferredHeight(rowIndex, autoSizeRowMode, fixedWidth), MinimumHeight);
+				if (DataGridView == null || rowIndex < 0)
+					return Math.Max(base.GetPreferredHeight(rowIndex, autoSizeRowMode, fixedWidth), MinimumHeight);
+				int height = MinimumHeight;
+				foreach (DataGridViewCell cell in DataGridView.Rows[rowIndex].Cells) {
+					string text = cell.OwningColumn.Visible ? Convert.ToString(cell.FormattedValue) : null;
+					if (string.IsNullOrEmpty(text))
+						continue;
+					DataGridViewCellStyle style = cell.InheritedStyle;
+					TextFormatFlags flags = style.WrapMode == DataGridViewTriState.True ? TextFormatFlags.WordBreak : TextFormatFlags.SingleLine;
+					System.Drawing.Size size = TextRenderer.MeasureText(text, style.Font, new System.Drawing.Size(Math.Max(1, cell.OwningColumn.Width - 6), int.MaxValue), flags);
+					height = Math.Max(height, size.Height + 9);
+				}
+				return height;
 			}
 
 			public override bool Displayed {
