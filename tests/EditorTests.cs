@@ -595,6 +595,11 @@ namespace Tests {
 			Assert.NotEqual(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
 			Assert.True(editor.TargetSegmentTable.Rows[0].Selected);
 
+			// The Tags drop-down offers each tag of the source and all of them.
+			var tagsButton = new ToolStripDropDownButton();
+			CommandRouter.QueryState(pane, tagsButton, new MenuAvailableTagsCommand(), null, true);
+			Assert.Equal(new[] { "Copy tag 1", "Copy tag 2", "Add All Tags" }, tagsButton.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+
 			// Copy tag 1 wraps the selected word; all tags adds the rest.
 			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
 			box.SelectText(6, 15);
