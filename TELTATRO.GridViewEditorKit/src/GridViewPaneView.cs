@@ -108,6 +108,9 @@ namespace TELTATRO.GridViewEditorKit {
 					int first = grid.FirstDisplayedScrollingRowIndex;
 					if (!grid.Visible || !Visible || first < 0 || Index < first)
 						return false;
+					// The first row in view counts as shown even when the grid is too low to show it whole.
+					if (Index == first)
+						return true;
 					int top = grid.ColumnHeadersVisible ? grid.ColumnHeadersHeight : 0;
 					for (int i = first; i < Index; i++)
 						if (grid.Rows[i].Visible)
@@ -331,11 +334,10 @@ namespace TELTATRO.GridViewEditorKit {
 			get { return new GridSelection(this); }
 		}
 
-		/// <summary>Removes the selected rows.</summary>
+		/// <summary>Deletes the entries of the selected rows through the editor, bottom row first.</summary>
 		public void Delete() {
-			foreach (DataGridViewRow row in SelectedRows.Cast<DataGridViewRow>().ToList())
-				if (!row.IsNewRow)
-					Rows.Remove(row);
+			foreach (DataGridViewRow row in SelectedRows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).OrderByDescending(r => r.Index).ToList())
+				Editor.DeleteRow(row.Index);
 		}
 
 		/// <summary>What the selection gives the clipboard in a format; the grid's own text by default.</summary>
