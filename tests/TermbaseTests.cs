@@ -122,11 +122,13 @@ namespace Tests {
 					lingo.Main.TermbaseAdminController.CreateTermbase(url);
 					Add(((TermbaseAdminController)lingo.Main.TermbaseAdminController).GetTermbase(url), "printer", "Drucker");
 					var termbasePane = lingo.OpenPane<TermbasePaneView>(new ViewOpenTermbasePaneCommand(), "Termbase");
+					var expected = new[] { "Two printers and the Drucker.", "A Druckerless desk." };
 					foreach (int row in new[] { 0, 1 }) {
 						lingo.Select(row);
 						lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
 						termbasePane.InitiateUpdate();
-						LingoWindow.WaitFor(() => termbasePane.Table.RowCount == 1);
+						// until the lookup of this segment's text is in
+						LingoWindow.WaitFor(() => termbasePane.Table.RowCount == 1 && termbasePane[0].DisplayString == expected[row]);
 						termbasePane.Table.CurrentCell = termbasePane.Table["Term", 0];
 						lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
 						Assert.True(CommandRouter.TryInvoke(termbasePane, this, new EditRetrieveTermbaseTermCommand()));
