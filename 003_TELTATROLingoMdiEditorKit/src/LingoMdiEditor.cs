@@ -23,7 +23,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 	/// <summary>
 	/// Lingo's main window: the project, its File List and panes, and a tab for each open file.
 	/// </summary>
-	public partial class LingoMdiEditor : MdiEditor {
+	public partial class LingoMdiEditor : LingoTranslationMemoryInterfaceKit.TranslationMemoryMdiEditor {
 		protected override void BuildMenus() {
 			AddToMenu("&File", new FileNewCommand { Caption = "&New Project..." }, new FileOpenCommand(), new FileCloseProjectCommand(), null,
 				new FileSaveCommand(), new FileCloseCommand(), null,

@@ -14,90 +14,13 @@ using TELTATRO.LingoTranslationMemoryInterfaceKit;
 
 namespace TELTATRO.LingoMdiEditorKit {
 	/// <summary>
-	/// The translation memory the main window is attached to, and the Translate menu that
-	/// chooses, installs, updates and edits it. The choice is kept in the settings.
+	/// The Translate menu of the main window's translation memory: chooses, installs, updates and edits it.
 	/// </summary>
 	public partial class LingoMdiEditor {
-		const string TranslationMemoryKey = "TranslationMemory";
-		const string TranslationMemoryFilter = "Translation memories (*.lidb)|*.lidb|All files (*.*)|*.*";
 		const string TmxFilter = "TMX files (*.tmx)|*.tmx|All files (*.*)|*.*";
-		LingoTranslationMemoryController mTranslationMemory;
-		bool mTranslationMemoryDeclined;
 
-		public override ITranslationMemoryController TranslationMemory {
-			get { return mTranslationMemory; }
-		}
-
-		/// <summary>
-		/// The attached memory; else the one chosen before, else (outside a menu update, and
-		/// until the user declines once) asks to choose or install one. Null when there is none.
-		/// </summary>
-		public override ITranslationMemoryController AssureTranslationMemoryProvider() {
-			if (ChosenTranslationMemory() != null)
-				return mTranslationMemory;
-			if (CommandRouter.Updating || mTranslationMemoryDeclined)
-				return null;
-			DialogResult answer = UA.ConfirmYesNoCancel("Lingo has no translation memory yet.\nChoose 'Yes' to choose a translation memory, 'No' to install a new one.");
-			if (answer == DialogResult.Yes)
-				ChooseTranslationMemory();
-			else if (answer == DialogResult.No)
-				InstallTranslationMemory();
-			mTranslationMemoryDeclined = mTranslationMemory == null;
-			return mTranslationMemory;
-		}
-
-		/// <summary>The attached memory, else the one chosen before (attached now, without asking); null when there is none.</summary>
-		LingoTranslationMemoryController ChosenTranslationMemory() {
-			if (mTranslationMemory != null)
-				return mTranslationMemory;
-			string chosen = Registry.Shared.GetString(TranslationMemoryKey, null);
-			if (!string.IsNullOrEmpty(chosen) && File.Exists(chosen))
-				AttachTranslationMemory(new Url(chosen));
-			return mTranslationMemory;
-		}
-
-		/// <summary>Attaches the memory at the url (a new file becomes a new memory) and keeps the choice; false when it cannot be opened.</summary>
-		public bool AttachTranslationMemory(IUrl url) {
-			TranslationMemoryController tm = TranslationMemoryController.Create(url);
-			if (tm == null) {
-				UA.ReportWarning(string.Format("Failed to connect to the Translation Memory {0}", url.ToUIString()));
-				return false;
-			}
-			if (mTranslationMemory != null)
-				mTranslationMemory.Close();
-			mTranslationMemory = (LingoTranslationMemoryController)tm;
-			mTranslationMemoryDeclined = false;
-			Registry.Shared.Set(TranslationMemoryKey, url.ToFileSystemPath());
-			if (ExecContext != null)
-				ExecContext.SetStatus(string.Format("Translation memory: {0}", tm.DatabaseName));
-			return true;
-		}
-
-		string AskFile(FileDialog dialog, string title) {
-			if (string.IsNullOrEmpty(dialog.Filter))
-				dialog.Filter = TranslationMemoryFilter;
-			dialog.Title = title;
-			using (dialog)
-				return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.FileName : null;
-		}
-
-		void ChooseTranslationMemory() {
-			string path = AskFile(new OpenFileDialog { CheckFileExists = true }, "Choose Translation Memory");
-			if (path != null)
-				AttachTranslationMemory(new Url(path));
-		}
-
-		void InstallTranslationMemory() {
-			string path = AskFile(new SaveFileDialog { DefaultExt = TranslationMemoryController.Extension, FileName = "TranslationMemory.lidb" }, "Install Translation Memory");
-			if (path == null)
-				return;
-			if (mTranslationMemory != null && string.Equals(Path.GetFullPath(path), Path.GetFullPath(mTranslationMemory.ConnectionUrl.ToFileSystemPath())))
-				mTranslationMemory.Close();
-			// The file dialog has asked before an existing file is replaced.
-			if (File.Exists(path))
-				File.Delete(path);
-			if (AttachTranslationMemory(new Url(path)))
-				UA.ConfirmOK(string.Format("Installed the translation memory {0}.", mTranslationMemory.DatabaseName));
+		protected override string ProgramName {
+			get { return "Lingo"; }
 		}
 
 		bool OnTranslationMemoryCommand(CommandContext cc) {
