@@ -562,6 +562,43 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void TheFindPaneFindsReplacesAllAcrossPagesAndFindsInTheProjectsFiles() {
+			IUrl project = MakeProject(150);
+			string dir = Path.Combine(mDir, "P.lingo");
+			File.WriteAllText(Path.Combine(dir, "Source", "b.txt"), "x");
+			File.WriteAllText(Path.Combine(dir, "Target", "b.txt"), "x");
+			File.WriteAllText(Path.Combine(dir, "Target", "b.txt.xlf"), Xliff(Target).Replace("a.txt", "b.txt").Replace("Segment 2<", "Segment 42 again<"));
+			File.WriteAllText(project.ToFileSystemPath(), File.ReadAllText(project.ToFileSystemPath()).Replace("</LingoProject>", "<ProjectFile Source='Source/b.txt' Target='Target/b.txt' segmentCount='150'/></LingoProject>"));
+			var editor = Open(project);
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new EditFindCommand()));
+			var pane = (FindAndReplacePaneView)mMain.FindPaneView(FindAndReplacePaneView.PaneName);
+			// As when the user works in the file's grid.
+			FindAndReplacePaneViews.CurrentFindAndReplaceable = editor;
+			pane.FindBox.Text = "Segment 120";
+			Assert.NotNull(pane.FindNext());
+			Assert.Equal(1, editor.CurrentPage);
+			Assert.True(editor.SourceSegmentTable.Rows[19].Selected);
+
+			Answer(DialogResult.Yes);
+			pane.FindBox.Text = "Segment";
+			pane.ReplaceBox.Text = "Abschnitt";
+			Assert.Equal(150, pane.ReplaceAll());
+			Assert.Contains("150", pane.StatusText);
+			Assert.Equal(150, Xliff(Target).Split(new[] { ">Abschnitt " }, StringSplitOptions.None).Length - 1);
+
+			pane.FindBox.Text = "Segment 42";
+			pane.FindInFiles();
+			Assert.Equal(new[] { "a.txt Source 42", "b.txt Source 2", "b.txt Source 42", "b.txt Translation 2", "b.txt Translation 42" }, pane.Results.Items.Cast<ListViewItem>().Select(i => i.Text + " " + i.SubItems[1].Text).ToArray());
+			Assert.Single(mMain.ContainedEditors.OfType<LingoXliffEditor>());
+			pane.Results.Items[3].Selected = true;
+			pane.OpenSelected();
+			var b = (LingoXliffEditor)mMain.FindActiveContainedEditor();
+			Assert.Equal("b.txt", b.CurrentUrl.Name);
+			Assert.True(b.TargetSegmentTable.Rows[1].Selected);
+			Assert.Equal("Segment 42 again", Cell(b.TargetSegmentTable, "Translation", 1));
+		}
+
+		[Fact]
 		public void StatusesAreColouredKeptInTheFileAndTheFileStatusIsSetFromTheToolbar() {
 			IUrl project = MakeProject(3);
 			string xlf = Target.ToFileSystemPath() + ".xlf";

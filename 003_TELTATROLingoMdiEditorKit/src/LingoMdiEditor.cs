@@ -29,7 +29,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				new FileSaveCommand(), new FileCloseCommand(), null,
 				new FileCreateBundleCommand(), new FileMergeBundleCommand(), new FileSendForReviewCommand(), new FileExportProjectCommand(), null,
 				new FileExitCommand());
-			AddToMenu("&Edit", new EditUndoCommand(), new EditRedoCommand(), null,
+			AddToMenu("&Edit", new EditUndoCommand(), new EditRedoCommand(), new EditFindCommand(), null,
 				new EditCopySourceCommand(), new EditRetrieveTagCommand(), new EditInsertTranslationCommand(),
 				new EditInsertTranslationMoveDownCommand(), new EditInsertTranslationMoveUpCommand(), null,
 				new EditJoinSegmentsCommand(), new EditSplitSegmentCommand(), null,
@@ -220,7 +220,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				return true;
 			if (OnTermbaseCommand(cc) || OnTranslationMemoryCommand(cc) || OnPaneCommand(cc))
 				return true;
-			if (OnBundlesCommand(cc))
+			if (OnBundlesCommand(cc) || OnFindCommand(cc))
 				return true;
 			return base.OnCommand(cc);
 		}

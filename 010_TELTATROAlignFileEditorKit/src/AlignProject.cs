@@ -97,6 +97,11 @@ namespace TELTATRO.AlignFileEditorKit
 			get { return mPairs; }
 		}
 
+		public IEnumerable<IUrl> TargetProjectFiles
+		{
+			get { return mPairs.Select(p => p.TargetFile.Url).ToList(); }
+		}
+
 		public static string XmlExtensionList
 		{
 			get { return LingoProject.TopicExtensionList.Aggregate("xml", (list, e) => list + ";" + e); }

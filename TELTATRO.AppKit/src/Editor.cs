@@ -8,6 +8,8 @@ using TELTATRO.CoreKit;
 namespace TELTATRO.AppKit {
 	/// <summary>A project the main window holds open.</summary>
 	public interface IProject {
+		/// <summary>The files a translator works on, which find in files searches.</summary>
+		IEnumerable<IUrl> TargetProjectFiles { get; }
 	}
 
 	/// <summary>
@@ -121,6 +123,18 @@ namespace TELTATRO.AppKit {
 		public virtual void OpenEditorForUrl(IUrl url) {
 			if (OwnerEditor != null)
 				OwnerEditor.OpenEditorForUrl(url);
+		}
+
+		/// <summary>Opens a file for find in files and searches it; the hits go to the context's Results.</summary>
+		public virtual void FindInFile(Url url, FindAndReplaceContext context) {
+		}
+
+		/// <summary>Shows the place a url points at (a find result's url carries its FindSelection as Tag).</summary>
+		protected virtual void SelectFromUrl(IUrl url) {
+		}
+
+		internal void ShowFromUrl(IUrl url) {
+			SelectFromUrl(url);
 		}
 
 		/// <summary>The termbases of the program, which the main window holds.</summary>

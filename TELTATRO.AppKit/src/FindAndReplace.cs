@@ -1,6 +1,8 @@
 using System;
 using System.Text.RegularExpressions;
 
+using TELTATRO.CoreKit;
+
 namespace TELTATRO.AppKit {
 	/// <summary>What to find (and what to put in its place).</summary>
 	public class FindAndReplaceContext {
@@ -10,6 +12,8 @@ namespace TELTATRO.AppKit {
 		/// <summary>A pattern to find instead of the phrase.</summary>
 		public Regex Regex { get; set; }
 		public bool FindingInFiles { get; set; }
+		/// <summary>The hits of a find in files: a url of the file for each, its Tag the FindSelection.</summary>
+		public UrlList Results { get; } = new UrlList();
 
 		/// <summary>The pattern the phrase (or the regex) stands for.</summary>
 		public Regex Pattern {

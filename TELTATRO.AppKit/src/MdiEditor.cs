@@ -243,6 +243,12 @@ namespace TELTATRO.AppKit {
 				AddContainedEditor(editor);
 			}
 			ActivateEditor(editor);
+			editor.ShowFromUrl(url);
+		}
+
+		/// <summary>An editor of a url that no tab shows, as find in files searches with; null when this window has none for it.</summary>
+		public Editor CreateUnshownEditor(IUrl url) {
+			return CreateEditor(url);
 		}
 
 		public void AddContainedEditor(Editor editor) {

@@ -46,6 +46,12 @@ namespace TELTATRO.AppKit {
 		public override Keys ShortcutKeys { get { return Keys.Y | Keys.Control; } }
 	}
 
+	[EditCommandGroup]
+	public class EditFindCommand : Command {
+		public override string MenuTitle { get { return "&Find and Replace..."; } }
+		public override Keys ShortcutKeys { get { return Keys.F | Keys.Control; } }
+	}
+
 	[ViewCommandGroup]
 	public class ViewRefreshCommand : Command {
 		public override string MenuTitle { get { return "&Refresh"; } }

@@ -670,15 +670,15 @@ namespace TELTATRO.GridViewEditorKit {
 			return true;
 		}
 
-		/// <summary>Finds in a file opened for searching; the grid's hits go to its FindResults.</summary>
-		public virtual void FindInFile(Url url, FindAndReplaceContext context) {
+		/// <summary>Finds in a file opened for searching; the grid's hits go to its FindResults and the context's Results.</summary>
+		public override void FindInFile(Url url, FindAndReplaceContext context) {
 			Open(url);
 			if (GridView != null)
 				GridView.FindAll(url, context);
 		}
 
 		/// <summary>Shows the place a url of a find result points at.</summary>
-		protected virtual void SelectFromUrl(IUrl url) {
+		protected override void SelectFromUrl(IUrl url) {
 			FindSelection sel = url == null ? null : url.Tag as FindSelection;
 			if (sel != null && GridView != null)
 				GridView.HighlightFindSelection(GridView.CellFromSelection(sel), sel);

@@ -273,8 +273,10 @@ namespace TELTATRO.GridViewEditorKit {
 
 		public void FindAll(Url url, FindAndReplaceContext fc) {
 			mFindResults.Clear();
-			for (FindSelection sel = FindFrom(0, 0, fc); sel != null; sel = FindFrom(sel.NodeRange.FromPath[1] + 1, 0, fc))
+			for (FindSelection sel = FindFrom(0, 0, fc); sel != null; sel = FindFrom(sel.NodeRange.FromPath[1] + 1, 0, fc)) {
 				mFindResults.Add(sel);
+				fc.Results.Add(new Url(url) { Tag = sel });
+			}
 		}
 
 		public DataGridViewCell CellFromSelection(FindSelection sel) {
