@@ -18,14 +18,14 @@ namespace TELTATRO.AppKit {
 	public class FindAndReplacePaneView : PaneView, IUIUpdateConsumer {
 		public const string PaneName = "FindAndReplace";
 
-		readonly TextBox mFind = new TextBox { Left = 6, Top = 22, Width = 260, Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right };
-		readonly TextBox mReplace = new TextBox { Left = 6, Top = 64, Width = 260, Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right };
+		readonly TextBox mFind = new TextBox { Left = 6, Top = 22, Width = 260 };
+		readonly TextBox mReplace = new TextBox { Left = 6, Top = 64, Width = 260 };
 		readonly CheckBox mMatchCase = new CheckBox { Text = "Match case", Left = 6, Top = 88, Width = 200 };
 		readonly Button mFindNext = new Button { Text = "Find Next", Left = 6, Top = 114, Width = 84 };
 		readonly Button mReplaceOne = new Button { Text = "Replace", Left = 94, Top = 114, Width = 84 };
 		readonly Button mReplaceAll = new Button { Text = "Replace All", Left = 182, Top = 114, Width = 84 };
 		readonly Button mFindInFiles = new Button { Text = "Find in Files", Left = 6, Top = 142, Width = 100 };
-		readonly Label mStatus = new Label { Left = 6, Top = 170, Width = 260, Height = 18, Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right };
+		readonly Label mStatus = new Label { Left = 6, Top = 170, Width = 260, Height = 18 };
 		readonly ListView mResults = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false };
 		FindAndReplaceContext mContext;
 		IFindAndReplaceable mSearched;
