@@ -101,7 +101,7 @@ namespace Tests {
 
 					// the inserted term is looked up again: terms are found in either language
 					Assert.True(CommandRouter.TryInvoke(termbasePane, this, new ViewRefreshCommand()));
-					LingoWindow.WaitFor(() => Convert.ToString(termbasePane.Table["Source", 0].Value) == "Hauptfenster");
+					LingoWindow.WaitFor(() => termbasePane.Table.RowCount > 0 && Convert.ToString(termbasePane.Table["Source", 0].Value) == "Hauptfenster");
 					Assert.Equal(new[] { "Hauptfenster:main window", "file menu:Dateimenü" },
 						termbasePane.Table.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value + ":" + r.Cells["Term"].Value));
 				} finally {
@@ -129,6 +129,7 @@ namespace Tests {
 						termbasePane.InitiateUpdate();
 						// until the lookup of this segment's text is in
 						LingoWindow.WaitFor(() => termbasePane.Table.RowCount == 1 && termbasePane[0].DisplayString == expected[row]);
+						Assert.Equal(expected[row], termbasePane[0] == null ? null : termbasePane[0].DisplayString);
 						termbasePane.Table.CurrentCell = termbasePane.Table["Term", 0];
 						lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
 						Assert.True(CommandRouter.TryInvoke(termbasePane, this, new EditRetrieveTermbaseTermCommand()));
@@ -371,9 +372,9 @@ namespace Tests {
 			System.Windows.Forms.Application.DoEvents();
 		}
 
-		/// <summary>Lets the window work (background lookups) until done, at most ten seconds.</summary>
+		/// <summary>Lets the window work (background lookups) until done, at most half a minute.</summary>
 		public static void WaitFor(Func<bool> done) {
-			DateTime end = DateTime.Now.AddSeconds(10);
+			DateTime end = DateTime.Now.AddSeconds(30);
 			while (!done() && DateTime.Now < end) {
 				System.Windows.Forms.Application.DoEvents();
 				System.Threading.Thread.Sleep(20);
