@@ -318,6 +318,7 @@ namespace Tests {
 	/// </summary>
 	sealed class LingoWindow : IDisposable {
 		readonly Form mForm = new Form { Width = 1100, Height = 700 };
+		readonly System.Threading.SynchronizationContext mSynchronizationContext;
 		public readonly LingoMdiEditor Main = new LingoMdiEditor();
 		public readonly LingoEditor Editor;
 
@@ -332,6 +333,9 @@ namespace Tests {
 				+ "<file original=\"a.txt\" source-language=\"en\" target-language=\"de\" datatype=\"plaintext\"><body>" + units + "</body></file></xliff>");
 			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'><ProjectFile Source='Source/a.txt' Target='Target/a.txt' segmentCount='"
 				+ segments.Length + "'/></LingoProject>");
+			// background lookups report back to this thread, which the test pumps
+			mSynchronizationContext = System.Threading.SynchronizationContext.Current;
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			Main.Dock = DockStyle.Fill;
 			mForm.Controls.Add(Main);
 			mForm.Show();
@@ -384,6 +388,7 @@ namespace Tests {
 		public void Dispose() {
 			UserAgent.Responder = null;
 			mForm.Dispose();
+			System.Threading.SynchronizationContext.SetSynchronizationContext(mSynchronizationContext);
 		}
 	}
 }
