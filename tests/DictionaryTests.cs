@@ -255,5 +255,52 @@ namespace Tests {
 				editor.Dispose();
 			}
 		}
+
+		/// <summary>The dictionary as the Lingo window opens it: its pairs in rows, a term typed in the target box, a pair added and one deleted, saved.</summary>
+		[Fact]
+		public void TheLingoWindowsDictionaryEditorEditsAddsDeletesAndSaves() {
+			using (var dictionary = NewDictionary(null))
+				dictionary.Upload(Pairs("house", "Haus", null, "tree", "Baum", null));
+			var filter = new TELTATRO.CoreKit.Registry(TELTATRO.CoreKit.Registry.Shared, "LingoDictionaryDatabaseEditor");
+			filter.Set("Filter", null);
+			using (var lingo = new LingoWindow(mFolder, "The house.")) {
+				var url = new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb"));
+				lingo.Main.OpenEditorForUrl(url);
+				var editor = lingo.Main.ContainedEditors.OfType<TELTATRO.LingoEditorKit.LingoDictionaryDatabaseEditor>().Single();
+				Func<string, int> row = left => editor.SourceSegmentTable.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Source"].Value == left).Index;
+				Assert.Equal(2, editor.TargetSegmentTable.RowCount);
+				Assert.Equal("Baum", editor.TargetSegmentTable["Translation", row("tree")].Value);
+				Assert.Equal("German", editor.TargetSegmentTable["TargetLanguage", row("tree")].Value);
+
+				editor.SourceSegmentTable.ClearSelection();
+				editor.SourceSegmentTable.Rows[row("tree")].Selected = true;
+				BaseLingoEditorPaneView pane = FindPane(editor);
+				TELTATRO.XmlTextKit.BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+				box.SelectText(0, 4);
+				box.InsertText("Strauch");
+				Assert.Equal("Strauch", editor.TargetSegmentTable["Translation", row("tree")].Value);
+
+				editor.SourceSegmentTable.ClearSelection();
+				editor.SourceSegmentTable.Rows[row("house")].Selected = true;
+				Assert.True(CommandRouter.TryInvoke(editor.SourceSegmentTable, this, new EditDeleteCommand()));
+				Assert.True(CommandRouter.TryInvoke(editor, this, new EditNewCommand()));
+				int added = editor.TargetSegmentTable.RowCount - 1;
+				editor.SourceSegmentTable.RunSetOperation(added, "Source", "car");
+				editor.TargetSegmentTable.RunSetOperation(added, "Translation", "Auto");
+				Assert.True(CommandRouter.TryInvoke(editor, this, new FileSaveCommand()));
+			}
+			filter.Set("Filter", null);
+			using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf"))))
+				Assert.Equal(new[] { "Auto", "Strauch" }, Rights(dictionary.Search("*")));
+		}
+
+		static BaseLingoEditorPaneView FindPane(Control c) {
+			foreach (Control child in c.Controls) {
+				var found = child as BaseLingoEditorPaneView ?? FindPane(child);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
 	}
 }

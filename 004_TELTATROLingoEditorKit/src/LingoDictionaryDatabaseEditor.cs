@@ -66,6 +66,99 @@ namespace TELTATRO.LingoEditorKit
             return DictionaryDatabaseWrapper.Create(this.Document);
         }
 
+        /// <summary>
+        /// The pairs the search returned, as Word elements: the Left term is the source of a row,
+        /// the Right one its translation.
+        /// </summary>
+        public override System.Xml.XmlNode RootDataElement
+        {
+            get { return DatabaseDocument == null ? base.RootDataElement : DatabaseDocument.DocumentElement; }
+        }
+
+        public override string CreateNewItemSource()
+        {
+            return "<Word><Left/><Right/></Word>";
+        }
+
+        public override void AddRow(System.Xml.XmlNode node)
+        {
+            ++SourceSegmentTable.DisableOperations;
+            ++TargetSegmentTable.DisableOperations;
+            try
+            {
+                Rows.Add(node);
+                System.Windows.Forms.DataGridViewRow source = SpawnNewRow(SourceSegmentTable);
+                System.Windows.Forms.DataGridViewRow target = SpawnNewRow(TargetSegmentTable);
+                source.Tag = target.Tag = node;
+                DictionaryDatabaseWrapper dictionary = DatabaseWrapper as DictionaryDatabaseWrapper;
+                source.Cells["SourceLanguage"].Value = XmlLanguageManager.Shared.GetName(dictionary == null ? null : dictionary.LeftLanguage);
+                target.Cells["TargetLanguage"].Value = XmlLanguageManager.Shared.GetName(dictionary == null ? null : dictionary.RightLanguage);
+                ShowTerm(SourceSegmentTable, source.Index, "Source", node["Left"]);
+                ShowTerm(TargetSegmentTable, target.Index, "Translation", node["Right"]);
+                ResetEmptyNote();
+            }
+            finally
+            {
+                --SourceSegmentTable.DisableOperations;
+                --TargetSegmentTable.DisableOperations;
+            }
+        }
+
+        /// <summary>The row goes from both tables; they stay quiet until both have lost it.</summary>
+        public override void RemoveRow(int displayIndex)
+        {
+            ++SourceSegmentTable.InSetSelection;
+            ++TargetSegmentTable.InSetSelection;
+            try
+            {
+                SourceSegmentTable.Rows.RemoveAt(displayIndex);
+                TargetSegmentTable.Rows.RemoveAt(displayIndex);
+            }
+            finally
+            {
+                --SourceSegmentTable.InSetSelection;
+                --TargetSegmentTable.InSetSelection;
+            }
+        }
+
+        static void ShowTerm(GridViewEditorKit.GridViewPaneView table, int index, string column, System.Xml.XmlNode term)
+        {
+            ITokenizedString text = TextUtilitiesKit.TokenizedString.Create(term == null ? string.Empty : term.InnerText);
+            table[column, index].Tag = text;
+            table[column, index].Value = text.DisplayString;
+        }
+
+        /// <summary>The selected row takes the terms of the segment boxes, as one undoable step; a pair has no status.</summary>
+        public override Dictionary<int, SegmentStatus> InsertTranslation(bool propagate)
+        {
+            var rows = new Dictionary<int, SegmentStatus>();
+            if (SourceSegmentTable.SelectedRows.Count != 1 || TargetSegmentTable.SelectedRows.Count != 1)
+                return rows;
+            int index = TargetSegmentTable.SelectedRows[0].Index;
+            Operation op = StartOperation("Translation");
+            if (Original != null && !Original.Equals(SourceSegmentTable["Source", index].Tag))
+                SourceSegmentTable.RunSetOperation(index, "Source", Original);
+            if (NewTranslation != null && !NewTranslation.Equals(TargetSegmentTable["Translation", index].Tag))
+                TargetSegmentTable.RunSetOperation(index, "Translation", NewTranslation);
+            op.Run();
+            return rows;
+        }
+
+        /// <summary>A term typed in a row goes to its pair's Left or Right element.</summary>
+        protected override object SetRowColumn(int index, string attribute, PropertyPath rootpath, object value)
+        {
+            if (attribute != "Source" && attribute != "Translation")
+                return base.SetRowColumn(index, attribute, rootpath, value);
+            ITokenizedString text = value as ITokenizedString ?? TextUtilitiesKit.TokenizedString.Create(System.Convert.ToString(value));
+            System.Xml.XmlNode node = GetNodeAt(SourceSegmentTable.DisplayIndex2SrcIndex(index)) as System.Xml.XmlNode;
+            if (node != null)
+                XmlNodeWrapper.AquireChild(node, attribute == "Source" ? "Left" : "Right").InnerText = text.DisplayString;
+            GridViewEditorKit.GridViewPaneView table = attribute == "Source" ? SourceSegmentTable : TargetSegmentTable;
+            table[attribute, index].Tag = text;
+            table[attribute, index].Value = text.DisplayString;
+            return text.DisplayString;
+        }
+
         public override string ComputeTitle()
         {
             if (CurrentUrl == null)
