@@ -228,6 +228,22 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void TopicSegmentsMissingFromTheTargetLeaveTheOtherRowsOnTheirOwnSegments() {
+			string body = "<p><MadCap:segment>One.</MadCap:segment></p>{0}<p><MadCap:segment>Three.</MadCap:segment></p>";
+			File.WriteAllText(Path.Combine(mDir, "Source", "topic.htm"), TopicText.Replace("<p><MadCap:segment>One.</MadCap:segment> <MadCap:segment>Two.</MadCap:segment></p>",
+				string.Format(body, "<div><p><MadCap:segment>Two.</MadCap:segment></p></div>")));
+			string target = Path.Combine(mDir, "Target", "topic.htm");
+			File.WriteAllText(target, TopicText.Replace("<p><MadCap:segment>One.</MadCap:segment> <MadCap:segment>Two.</MadCap:segment></p>", string.Format(body, "")));
+			var editor = Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.Equal(new[] { "Intro", "One.", "Three.", "Logo" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 2, "Drei.");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			var doc = new XmlDocument();
+			doc.Load(target);
+			Assert.Equal(new[] { "One.", "Drei." }, doc.GetElementsByTagName("segment", XmlDocumentWrapper.MadCapURI).Cast<XmlNode>().Select(n => n.InnerText));
+		}
+
+		[Fact]
 		public void PageLayoutEditorTranslatesItsSegmentsAndImageTexts() {
 			string target = WriteBoth("layout.flpgl", "<CatapultPageLayout xmlns:MadCap='" + XmlDocumentWrapper.MadCapURI + "'><Frame>"
 				+ "<html xmlns='http://www.w3.org/1999/xhtml'><body><p><MadCap:segment>Page header</MadCap:segment></p><img src='a.png' alt='Logo' title='Company'/></body></html></Frame></CatapultPageLayout>");

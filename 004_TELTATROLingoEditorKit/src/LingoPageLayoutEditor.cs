@@ -220,8 +220,9 @@ namespace TELTATRO.LingoEditorKit
 
         protected override void SetSourceRowStatus(int rowIndex, SegmentStatus status)
         {
-            // Row indexes are page-relative; adding Offset maps them into the full segment list.
-            XmlNode target = this.FoundSegmentData[rowIndex + this.Offset].TargetNode;
+            // The row's path finds its node in the target: segments left out of the page for want
+            // of a source or target node leave no gap in the rows.
+            XmlNode target = (XmlNode)this.GetNodeAt(rowIndex);
             LingoProjectKit.LingoFile.SetStatusForSegment(target, status);
             base.SetSourceRowStatus(rowIndex, status);
         }
@@ -238,7 +239,7 @@ namespace TELTATRO.LingoEditorKit
             // cell writes below still use the display index.
             int index2 = this.TargetSegmentTable.DisplayIndex2SrcIndex(index);
             string src_xpath = this.Rows[index2] as string;
-            XmlNode target = FoundSegmentData[index2 + this.Offset].TargetNode;
+            XmlNode target = (XmlNode)this.GetNodeAt(index2);
             if (attribute == "SegmentStatus")
             {
                 SegmentStatus status = (SegmentStatus)value;
