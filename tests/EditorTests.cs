@@ -315,6 +315,7 @@ namespace Tests {
 	using TELTATRO.LingoMdiEditorApi;
 	using TELTATRO.LingoMdiEditorKit;
 	using TELTATRO.LingoProjectKit;
+	using TELTATRO.LingoTranslationMemoryInterfaceKit;
 
 	[Collection("UI")]
 	public class LingoEditorTests : IDisposable {
@@ -629,6 +630,44 @@ namespace Tests {
 			Assert.Equal(SegmentStatus.NotStarted, editor.TargetSegmentTable["SegmentStatus", 0].Value);
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
 			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
+		}
+
+		/// <summary>Suggest (Translate menu) fills the file's untranslated segments from exact matches of the memory; the editor shows them as changes to save.</summary>
+		[Fact]
+		public void SuggestFillsUntranslatedSegmentsFromExactMatches() {
+			string kept = Registry.Shared.GetString("TranslationMemory", null);
+			var tm = TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
+			new BatchUploadController("en", "de", tm, OverwriteMode.Default) {
+				TranslationsToUpload = new[] { new TranslationSuggestion(TokenizedString.CreateFromXliff("Segment 2"), TokenizedString.CreateFromXliff("Abschnitt 2"), 0) }
+			}.Upload();
+			((LingoTranslationMemoryController)tm).Close();
+			try {
+				var editor = Open(MakeProject(3));
+				Assert.True(mMain.AttachTranslationMemory(tm.ConnectionUrl));
+				Assert.True(CommandRouter.TryInvoke(editor, editor, new ToolsSuggestStringsCommand()));
+				Assert.Equal("Applied 1 segments with 2 words from the translation memory", mSaid.Last());
+				Assert.Equal(new[] { "Segment 1", "Abschnitt 2", "Segment 3" }, Enumerable.Range(0, 3).Select(i => Cell(editor.TargetSegmentTable, "Translation", i)));
+				Assert.Equal(SegmentStatus.Translated, editor.TargetSegmentTable["SegmentStatus", 1].Value);
+				Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+				Assert.Contains("state=\"translated\">Abschnitt 2</target>", Xliff(Target));
+			} finally {
+				((LingoTranslationMemoryController)mMain.TranslationMemory)?.Close();
+				Registry.Shared.Set("TranslationMemory", kept);
+			}
+		}
+
+		/// <summary>Verify checks the tags of the translated segments as Accept does and names those that differ from their source.</summary>
+		[Fact]
+		public void VerifyReportsTranslationsWhoseTagsDifferFromTheSource() {
+			var editor = Open(MakeProject(3, i => "Click <g id=\"1\">Save</g> " + i));
+			editor.TargetSegmentTable.RunSetOperation(0, "Translation", TokenizedString.CreateFromXliff("<g id=\"1\">Speichern</g> 1"));
+			editor.TargetSegmentTable.RunSetOperation(2, "Translation", TokenizedString.CreateFromXliff("Speichern 3"));
+			Answer(DialogResult.OK);
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ToolsVerifyStringsCommand()));
+			Assert.Equal("Segment 3: the tags in the translation and in the original do not match.", mSaid.Last());
+			editor.TargetSegmentTable.RunSetOperation(2, "Translation", TokenizedString.CreateFromXliff("<g id=\"1\">Speichern</g> 3"));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new ToolsVerifyStringsCommand()));
+			Assert.Equal("The tags of all 2 translated segments match their source.", mSaid.Last());
 		}
 	}
 }

@@ -271,6 +271,11 @@ namespace TELTATRO.LingoEditorKit
 				return OnEditSplitSegmentCommand(cc);
 			}
 
+			if (cc.Command is ToolsSuggestStringsCommand || cc.Command is ToolsVerifyStringsCommand)
+			{
+				return OnTranslationMemoryStringsCommand(cc);
+			}
+
 			return base.OnCommand(cc);
 		}
 

@@ -42,7 +42,8 @@ namespace TELTATRO.LingoProjectKit {
 				int segments = ReplacedSegmentCount, words = ReplacedWordCount;
 				XliffFile xliff = XliffFile.GetXliff(url, mProject.SourceLanguage, mProject.Language);
 				if (xliff != null) {
-					ApplyToXliff(xliff);
+					if (ApplyToXliff(xliff))
+						xliff.Save();
 				} else if (url.HasExtensionIn(LingoProject.TopicExtensionList) && url.DoesFileExist()) {
 					ApplyToTopic(url);
 				}
@@ -65,7 +66,8 @@ namespace TELTATRO.LingoProjectKit {
 			ReplacedWordCount += Regex.Matches(source.DisplayString, @"\S+").Count;
 		}
 
-		void ApplyToXliff(XliffFile xliff) {
+		/// <summary>Fills the XLIFF's units not yet translated (not saved); true when it took translations.</summary>
+		public bool ApplyToXliff(XliffFile xliff) {
 			bool changed = false;
 			foreach (TranslationUnit tu in xliff.TranslationUnits) {
 				TargetState state = tu.Target.State;
@@ -86,8 +88,7 @@ namespace TELTATRO.LingoProjectKit {
 					changed = true;
 				}
 			}
-			if (changed)
-				xliff.Save();
+			return changed;
 		}
 
 		void ApplyToTopic(IUrl url) {
