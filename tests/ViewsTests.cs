@@ -105,6 +105,11 @@ namespace Tests {
 			string source = Write("Source/topic.htm", "<html><body><p>One. Two.</body></html>");
 			LingoMdiEditor main = OpenProject("topic.htm");
 			try {
+				// The translation editor cannot open it: the user is sent to the Correction Editor.
+				main.OpenEditorForUrl(new Url(source));
+				Assert.Contains("Open With > Text Editor", mSaid);
+				Assert.Empty(main.ContainedEditors.OfType<LingoTopicEditor>());
+
 				main.OpenEditorForUrl(new Url(source) { OpenAs = "fixxml" });
 				var editor = main.ContainedEditors.OfType<LingoTextEditor>().Single();
 				Assert.Equal("<html><body><p>One. Two.</body></html>", editor.TextBox.Text);
@@ -220,6 +225,22 @@ namespace Tests {
 			var editor = Open<LingoTopicEditor>(WriteBoth("topic.htm", TopicText), "topic.htm");
 			Assert.Contains(mSaid, m => m.Contains("too big"));
 			Assert.False(CommandRouter.QueryState(editor, editor, new ViewTogglePreviewModeCommand(), null, false).Enabled);
+		}
+
+		[Fact]
+		public void TopicSegmentsMissingFromTheTargetLeaveTheOtherRowsOnTheirOwnSegments() {
+			string body = "<p><MadCap:segment>One.</MadCap:segment></p>{0}<p><MadCap:segment>Three.</MadCap:segment></p>";
+			File.WriteAllText(Path.Combine(mDir, "Source", "topic.htm"), TopicText.Replace("<p><MadCap:segment>One.</MadCap:segment> <MadCap:segment>Two.</MadCap:segment></p>",
+				string.Format(body, "<div><p><MadCap:segment>Two.</MadCap:segment></p></div>")));
+			string target = Path.Combine(mDir, "Target", "topic.htm");
+			File.WriteAllText(target, TopicText.Replace("<p><MadCap:segment>One.</MadCap:segment> <MadCap:segment>Two.</MadCap:segment></p>", string.Format(body, "")));
+			var editor = Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.Equal(new[] { "Intro", "One.", "Three.", "Logo" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 2, "Drei.");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			var doc = new XmlDocument();
+			doc.Load(target);
+			Assert.Equal(new[] { "One.", "Drei." }, doc.GetElementsByTagName("segment", XmlDocumentWrapper.MadCapURI).Cast<XmlNode>().Select(n => n.InnerText));
 		}
 
 		[Fact]

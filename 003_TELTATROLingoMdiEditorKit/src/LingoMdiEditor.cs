@@ -23,7 +23,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 	/// <summary>
 	/// Lingo's main window: the project, its File List and panes, and a tab for each open file.
 	/// </summary>
-	public partial class LingoMdiEditor : MdiEditor {
+	public partial class LingoMdiEditor : LingoTranslationMemoryInterfaceKit.TranslationMemoryMdiEditor {
 		protected override void BuildMenus() {
 			AddToMenu("&File", new FileNewCommand { Caption = "&New Project..." }, new FileOpenCommand(), new FileCloseProjectCommand(), null,
 				new FileSaveCommand(), new FileCloseCommand(), null,
@@ -77,7 +77,14 @@ namespace TELTATRO.LingoMdiEditorKit {
 		protected override Editor CreateEditor(IUrl url) {
 			if (url.HasExtensionIn(LingoProject.Extension))
 				return CreateProjectEditor(url);
-			Editor editor = CreateFileEditor(url);
+			Editor editor;
+			try {
+				editor = CreateFileEditor(url);
+			} catch (XmlException e) {
+				// A file whose XML is broken is fixed first, in the Correction Editor.
+				UA.ReportWarning(string.Format("{0} is not well-formed XML, so it cannot be translated until it is fixed: open it with Open With > Text Editor.\n\n{1}", url.Name, e.Message));
+				return null;
+			}
 			if (editor == null)
 				UA.ReportWarning(string.Format("There is no editor in Lingo for {0}.", url.ToUIString()));
 			return editor;
@@ -95,6 +102,8 @@ namespace TELTATRO.LingoMdiEditorKit {
 			if (lingo != null) {
 				// Sized as its tab will be: the grids lay out their columns from their width.
 				lingo.Size = ClientSize;
+				// Owned before it opens, so that it finds the main window's translation memory.
+				lingo.OwnerEditor = this;
 				lingo.Init();
 				lingo.Open(url);
 			}
