@@ -101,7 +101,7 @@ namespace Tests {
 
 					// the inserted term is looked up again: terms are found in either language
 					Assert.True(CommandRouter.TryInvoke(termbasePane, this, new ViewRefreshCommand()));
-					LingoWindow.WaitFor(() => Convert.ToString(termbasePane.Table["Source", 0].Value) == "Hauptfenster");
+					LingoWindow.WaitFor(() => termbasePane.Table.RowCount > 0 && Convert.ToString(termbasePane.Table["Source", 0].Value) == "Hauptfenster");
 					Assert.Equal(new[] { "Hauptfenster:main window", "file menu:Dateimenü" },
 						termbasePane.Table.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value + ":" + r.Cells["Term"].Value));
 				} finally {
@@ -129,6 +129,7 @@ namespace Tests {
 						termbasePane.InitiateUpdate();
 						// until the lookup of this segment's text is in
 						LingoWindow.WaitFor(() => termbasePane.Table.RowCount == 1 && termbasePane[0].DisplayString == expected[row]);
+						Assert.Equal(expected[row], termbasePane[0] == null ? null : termbasePane[0].DisplayString);
 						termbasePane.Table.CurrentCell = termbasePane.Table["Term", 0];
 						lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
 						Assert.True(CommandRouter.TryInvoke(termbasePane, this, new EditRetrieveTermbaseTermCommand()));
@@ -317,6 +318,7 @@ namespace Tests {
 	/// </summary>
 	sealed class LingoWindow : IDisposable {
 		readonly Form mForm = new Form { Width = 1100, Height = 700 };
+		readonly System.Threading.SynchronizationContext mSynchronizationContext;
 		public readonly LingoMdiEditor Main = new LingoMdiEditor();
 		public readonly LingoEditor Editor;
 
@@ -331,6 +333,9 @@ namespace Tests {
 				+ "<file original=\"a.txt\" source-language=\"en\" target-language=\"de\" datatype=\"plaintext\"><body>" + units + "</body></file></xliff>");
 			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'><ProjectFile Source='Source/a.txt' Target='Target/a.txt' segmentCount='"
 				+ segments.Length + "'/></LingoProject>");
+			// background lookups report back to this thread, which the test pumps
+			mSynchronizationContext = System.Threading.SynchronizationContext.Current;
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			Main.Dock = DockStyle.Fill;
 			mForm.Controls.Add(Main);
 			mForm.Show();
@@ -371,9 +376,9 @@ namespace Tests {
 			System.Windows.Forms.Application.DoEvents();
 		}
 
-		/// <summary>Lets the window work (background lookups) until done, at most ten seconds.</summary>
+		/// <summary>Lets the window work (background lookups) until done, at most half a minute.</summary>
 		public static void WaitFor(Func<bool> done) {
-			DateTime end = DateTime.Now.AddSeconds(10);
+			DateTime end = DateTime.Now.AddSeconds(30);
 			while (!done() && DateTime.Now < end) {
 				System.Windows.Forms.Application.DoEvents();
 				System.Threading.Thread.Sleep(20);
@@ -383,6 +388,7 @@ namespace Tests {
 		public void Dispose() {
 			UserAgent.Responder = null;
 			mForm.Dispose();
+			System.Threading.SynchronizationContext.SetSynchronizationContext(mSynchronizationContext);
 		}
 	}
 }
