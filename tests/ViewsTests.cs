@@ -120,14 +120,54 @@ namespace Tests {
 
 				editor.TextBox.Text = "<html><body><p>One. Two.</p></body></html>";
 				Assert.True(CommandRouter.TryInvoke(editor, editor, new FileSaveCommand()));
-				Assert.Equal(editor.TextBox.Text, File.ReadAllText(source));
 				Assert.Contains("reopening it from the file list", mSaid);
 				var target = new XmlDocument();
 				target.Load(Path.Combine(mDir, "Target/topic.htm"));
 				Assert.Equal("de", target.DocumentElement.GetAttribute("xml:lang"));
 				Assert.Equal(new[] { "One.", "Two." }, target.GetElementsByTagName("segment", XmlDocumentWrapper.MadCapURI).Cast<XmlNode>().Select(n => n.InnerText));
+				// The source is kept segmented as well, so its segments pair with the target's.
+				target.Load(source);
+				Assert.Equal(new[] { "One.", "Two." }, target.GetElementsByTagName("segment", XmlDocumentWrapper.MadCapURI).Cast<XmlNode>().Select(n => n.InnerText));
 			} finally {
 				main.FindForm().Dispose();
+			}
+		}
+
+		[Fact]
+		public void ABrokenTopicOfANewProjectIsFixedFromTheFileListAndThenTranslated() {
+			string good = Write("good.htm", "<html><body><p>Fine.</p></body></html>");
+			string bad = Write("bad.htm", "<html><body><p>One. Two.</body></html>");
+			var generate = new TELTATRO.LingoControlsKit.GenerateDialog("en", "de", new UrlList { new Url(good), new Url(bad) }, mDir, "New");
+			generate.Show();
+			while (!generate.IsDisposed && ((Control)generate.CancelButton).Text != "Close")
+				System.Windows.Forms.Application.DoEvents();
+			generate.Dispose();
+			Assert.Contains("Found malformed XML", mSaid);
+			var main = new LingoMdiEditor { Dock = DockStyle.Fill };
+			var form = new Form { Width = 900, Height = 700 };
+			form.Controls.Add(main);
+			form.Show();
+			try {
+				main.OpenEditorForUrl(generate.NewProjectUrl);
+				var browser = ((TELTATRO.LingoFileBrowserKit.LingoFileBrowserPaneView)main.FindPaneView(LingoMdiEditor.FileListPaneName)).FileBrowser;
+				// The File List shows the translation; the broken copy is opened from the Source folder.
+				Assert.Equal(new[] { "bad.htm", "good.htm" }, browser.ListView.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(t => t));
+				TreeNode root = browser.FolderTree.Nodes[0];
+				browser.FolderTree.SelectedNode = root.Nodes.Cast<TreeNode>().Single(n => n.Text == "Source");
+				browser.ListView.Items.Cast<ListViewItem>().Single(i => i.Text == "bad.htm").Selected = true;
+				Assert.True(CommandRouter.TryInvoke(browser, browser, new TELTATRO.FileBrowserKit.FileOpenWithCommand(), "fixxml"));
+				var editor = main.ContainedEditors.OfType<LingoTextEditor>().Single();
+				editor.TextBox.Text = "<html><body><p>One. Two.</p></body></html>";
+				Assert.True(CommandRouter.TryInvoke(editor, editor, new FileSaveCommand()));
+				Assert.Contains("reopening it from the file list", mSaid);
+
+				browser.FolderTree.SelectedNode = root;
+				browser.ListView.Items.Cast<ListViewItem>().Single(i => i.Text == "bad.htm").Selected = true;
+				Assert.True(CommandRouter.TryInvoke(browser, browser, new TELTATRO.FileBrowserKit.ViewOpenSelectionCommand()));
+				var topic = main.ContainedEditors.OfType<LingoTopicEditor>().Single();
+				Assert.Equal(new[] { "One.", "Two." }, topic.SourceSegmentTable.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value as string));
+			} finally {
+				form.Dispose();
 			}
 		}
 	}

@@ -135,6 +135,9 @@ namespace TELTATRO.LingoEditorKit
             {
                 Document = xml;
             }
+            // The corrected file is kept segmented, as project creation leaves its topics, so its
+            // segments pair with those of its target.
+            XmlDocumentWrapper.SaveAsXhtml(Document, this.CurrentUrl);
 
             if (is_source.HasValue)
             {

@@ -33,6 +33,13 @@ namespace TELTATRO.LingoFileBrowserKit
             return node;
         }
 
+        /// <summary>A project file's copy in Source is listed only under a folder chosen below the project's; elsewhere the file is listed by its translation.</summary>
+        public override bool MatchesPattern(IUrl url)
+        {
+            IUrl target = Project.GetTargetUrl(url);
+            return base.MatchesPattern(url) && (target == null || target.Equals(url) || SelectedFolderNode != null && SelectedFolderNode.Parent != null);
+        }
+
         public override IEnumerable<string> GetPropertyNames(GenericFileBrowserNode node)
         {
             return base.GetPropertyNames(node).Concat(Project == null ? Enumerable.Empty<string>() : Project.GetFilePropertyNames(node.Url));

@@ -56,7 +56,7 @@ namespace TELTATRO.LingoFileBrowserKit
 
             // Only project files that pass the browser's filter become items; an empty project or
             // no match leaves the list empty.
-            foreach( var u in Project.CollectFiles().Where(u => fb.MatchesPattern(u)) ) {
+            foreach( var u in Project.CollectFiles().Union(Project.Files.Select(f => f.Source)).Where(u => fb.MatchesPattern(u)) ) {
                 var n = fb.CreateFileBrowserNode(null, u, false) as LingoFileBrowserNode;
                 var li = new FileBrowserListViewItem();
 
