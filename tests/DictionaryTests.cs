@@ -229,30 +229,28 @@ namespace Tests {
 				Assert.Equal(new[] { "Haus", "Hose", "Strauch" }, Rights(dictionary.Search("*")));
 		}
 
+		/// <summary>In the Lingo window's dictionary editor: Assign Sync IDs numbers a dictionary's words, Properties shows the page whose Synchronize Now... brings them into another.</summary>
 		[Fact]
-		public void SynchronizeNowBringsInTheWordsOfTheDictionaryChosenOnceItsWordsAreNumbered() {
+		public void TheLingoWindowsDictionaryEditorAssignsSyncIdsAndSynchronizesFromItsProperties() {
 			using (var remote = NewDictionary("Remote")) {
 				var words = new XmlDocument();
 				words.LoadXml("<Dictionary><Hyphenation><Word>Haus</Word><Rule>Haus</Rule></Hyphenation><Hyphenation><Word>Fenster</Word><Rule>Fens-ter</Rule></Hyphenation></Dictionary>");
 				remote.UploadNew(words);
 			}
-			string remoteUrl = Path.Combine(mFolder, "Remote.en_de.mcddbf", "Remote.en_de.mcddb");
-			var numbering = new TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
-			numbering.Open(new Url(remoteUrl));
-			Assert.True(CommandRouter.TryInvoke(numbering, this, new PatchDatabaseCommand()));
-			numbering.Dispose();
-
 			NewDictionary(null).Dispose();
-			var editor = new TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
-			try {
-				editor.Open(new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb")));
-				var page = (LocalDictionaryDialogPage)editor.PropertiesDialog.FindPage("Overview");
+			string remoteUrl = Path.Combine(mFolder, "Remote.en_de.mcddbf", "Remote.en_de.mcddb");
+			using (var lingo = new LingoWindow(mFolder, "The house.")) {
+				lingo.Main.OpenEditorForUrl(new Url(remoteUrl));
+				Assert.True(CommandRouter.TryInvoke(lingo.Main.FindActiveContainedEditor(), this, new PatchDatabaseCommand()));
+				lingo.Main.OpenEditorForUrl(new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb")));
+				var editor = (TELTATRO.LingoEditorKit.LingoDictionaryDatabaseEditor)lingo.Main.FindActiveContainedEditor();
+				Assert.True(CommandRouter.TryInvoke(editor, this, new FilePropertiesCommand()));
+				var properties = (TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor)lingo.Main.FindActiveContainedEditor();
+				var page = (LocalDictionaryDialogPage)properties.PropertiesDialog.CurrentPage;
 				Assert.Equal(DialogResult.OK, page.Synchronize(remoteUrl));
 				var local = (LingoDictionaryDatabaseWrapper)editor.DatabaseWrapper;
 				Assert.Equal(2, local.GetLastSyncID());
 				Assert.Equal(new[] { "Fens-ter", "Haus" }, local.Download(1, 2).DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n["Rule"].InnerText).OrderBy(r => r));
-			} finally {
-				editor.Dispose();
 			}
 		}
 

@@ -481,6 +481,10 @@ namespace TELTATRO.LingoEditorKit {
                 return OnToolsChooseLanguagePairCommand(cc);
             }
 
+            if (cc.Command is PatchDatabaseCommand) {
+                return OnPatchDatabaseCommand(cc);
+            }
+
             return base.OnCommand(cc);
         }
 

@@ -61,6 +61,32 @@ namespace TELTATRO.LingoEditorKit
             CanSave = true;
         }
 
+        protected override void BuildStandardToolStripItems(System.Windows.Forms.ToolStrip strip)
+        {
+            base.BuildStandardToolStripItems(strip);
+            new PatchDatabaseCommand().AddTo(this, strip);
+            new FilePropertiesCommand().AddTo(this, strip);
+        }
+
+        /// <summary>
+        /// The dictionary's properties editor, in a tab of the main window at its Overview page, where
+        /// "Synchronize Now..." is.
+        /// </summary>
+        protected override bool OnFilePropertiesCommand(CommandContext cc)
+        {
+            MdiEditor main = RootEditor as MdiEditor;
+            if (cc.InUpdate)
+            {
+                cc.Enabled = main != null && CurrentUrl != null;
+                return true;
+            }
+            var properties = new LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
+            properties.Open(CurrentUrl);
+            properties.PropertiesDialog.ShowPage("Overview");
+            main.AddContainedEditor(properties);
+            return true;
+        }
+
         protected override IDatabaseWrapper CreateDatabaseWrapper()
         {
             return DictionaryDatabaseWrapper.Create(this.Document);

@@ -30,6 +30,12 @@ namespace TELTATRO.AppKit {
 	}
 
 	[FileCommandGroup]
+	public class FilePropertiesCommand : Command {
+		public override string MenuTitle { get { return "P&roperties..."; } }
+		public override string ToolTipText { get { return "Show the file's properties"; } }
+	}
+
+	[FileCommandGroup]
 	public class FileExitCommand : Command {
 		public override string MenuTitle { get { return "E&xit"; } }
 	}

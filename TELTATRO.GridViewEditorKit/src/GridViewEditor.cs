@@ -556,6 +556,8 @@ namespace TELTATRO.GridViewEditorKit {
 			}
 			if (cc.Command is FileReloadCommand)
 				return OnFileReloadCommand(cc);
+			if (cc.Command is FilePropertiesCommand)
+				return OnFilePropertiesCommand(cc);
 			if (cc.Command is ViewSearchFilterCommand)
 				return OnViewSearchFilterCommand(cc);
 			if (cc.Command is EditNewCommand)
