@@ -82,7 +82,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 				editor = CreateFileEditor(url);
 			} catch (XmlException e) {
 				// A file whose XML is broken is fixed first, in the Correction Editor.
-				UA.ReportWarning(string.Format("{0} is not well-formed XML, so it cannot be translated until it is fixed: open it with Open With > Text Editor.\n\n{1}", url.Name, e.Message));
+				UA.ReportWarning(string.Format("{0} is not well-formed XML, so it cannot be translated until it is fixed: open its copy in the Source folder with Open With > Text Editor.\n\n{1}", url.Name, e.Message));
 				return null;
 			}
 			if (editor == null)
