@@ -379,7 +379,7 @@ namespace Tests {
 		}
 
 		static void WriteImage(string path, Color color) {
-			using (var bmp = new Bitmap(40, 20)) {
+			using (var bmp = new Bitmap(120, 40)) {
 				using (Graphics g = Graphics.FromImage(bmp))
 					g.Clear(color);
 				bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
@@ -406,32 +406,49 @@ namespace Tests {
 
 		[Fact]
 		public void PictureEditorTranslatesTheTextLayerPreviewsAndReplacesTheBackground() {
-			foreach (string folder in new[] { "Source", "Target" }) {
-				string dir = Path.Combine(mDir, folder);
-				WriteImage(Path.Combine(dir, "shot.png"), Color.Blue);
-				File.WriteAllText(Path.Combine(dir, "shot.png.props"), "<ImageText><Text id='1'>Click here</Text></ImageText>");
-				File.WriteAllText(Path.Combine(dir, "shot.png.skl"), "<html><body><img src='shot.png'/></body></html>");
-				File.WriteAllText(Path.Combine(dir, "shot.png.xlf"), "<xliff version='1.2' xmlns='urn:oasis:names:tc:xliff:document:1.2'><file original='shot.png' source-language='en' target-language='de' datatype='image'>"
-					+ "<header><skl><external-file href='shot.png.skl'/></skl></header><body><trans-unit id='1'><source>Click here</source></trans-unit></body></file></xliff>");
-			}
-			string target = Path.Combine(mDir, "Target", "shot.png");
-			var editor = Open<LingoPictureEditor>(target, "shot.png");
+			string image = Path.Combine(mDir, "shot.png");
+			WriteImage(image, Color.Blue);
+			File.WriteAllText(image + ".props", "<ImageProperties><TextLayer X='4' Y='4'>Click here</TextLayer></ImageProperties>");
+			var generate = new TELTATRO.LingoControlsKit.GenerateDialog("en", "de", new UrlList { new Url(image) }, mDir, "New");
+			generate.Show();
+			while (!generate.IsDisposed && ((Control)generate.CancelButton).Text != "Close")
+				System.Windows.Forms.Application.DoEvents();
+			generate.Dispose();
+			mMain = new LingoMdiEditor { Dock = DockStyle.Fill };
+			var form = new Form { Width = 1000, Height = 700 };
+			form.Controls.Add(mMain);
+			form.Show();
+			mMain.OpenEditorForUrl(generate.NewProjectUrl);
+			var browser = ((TELTATRO.LingoFileBrowserKit.LingoFileBrowserPaneView)mMain.FindPaneView(LingoMdiEditor.FileListPaneName)).FileBrowser;
+			browser.ListView.Items.Cast<ListViewItem>().Single(i => i.Text == "shot.png").Selected = true;
+			Assert.True(CommandRouter.TryInvoke(browser, browser, new TELTATRO.FileBrowserKit.ViewOpenSelectionCommand()));
+			var editor = mMain.ContainedEditors.OfType<LingoPictureEditor>().Single();
+			string target = editor.CurrentUrl.ToFileSystemPath();
 			Assert.Equal(new[] { "Click here" }, Column(editor.SourceSegmentTable, "Source"));
 			Translate(editor, 0, "Hier klicken");
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
 			Assert.Contains(">Hier klicken</target>", File.ReadAllText(target + ".xlf"));
-			Assert.True(File.Exists(target + ".props"));
 
+			// The preview draws the translation over the background: the target is no longer the plain source.
 			var preview = All(editor).OfType<PreviewPaneView>().Single();
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
 			Assert.True(preview.Visible);
 			Assert.Single(All(preview).OfType<PictureBox>().Where(p => p.Image != null));
+			Assert.NotEqual(File.ReadAllBytes(image), File.ReadAllBytes(target));
+			Assert.Equal(Color.Blue.ToArgb(), Pixels(target).Last());
+			Assert.Contains(Pixels(target), p => p != Color.Blue.ToArgb());
 
 			string localized = Path.Combine(mDir, "localized.png");
 			WriteImage(localized, Color.Red);
 			AnswerFileDialog(localized);
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new FileReplaceBackgroundImageCommand()));
 			Assert.Contains(localized, File.ReadAllText(target + ".skl"));
+			Assert.Equal(Color.Red.ToArgb(), Pixels(target).Last());
+		}
+
+		static int[] Pixels(string path) {
+			using (var bmp = new Bitmap(new MemoryStream(File.ReadAllBytes(path))))
+				return Enumerable.Range(0, bmp.Width * bmp.Height).Select(i => bmp.GetPixel(i % bmp.Width, i / bmp.Width).ToArgb()).ToArray();
 		}
 	}
 }

@@ -76,6 +76,10 @@ namespace TELTATRO.LingoProjectKit {
 				}
 				FileSystem.Shared.CopyFile(file, target);
 				mCopiedFiles.Add(target);
+				// A picture's property file (its text layers) goes with it.
+				IUrl props = FileSystem.Shared.GetFilePropertyFile(file);
+				if (props.DoesFileExist())
+					FileSystem.Shared.CopyFile(props, props.ToReplacedPrefix(OriginalFolder, TargetFolder));
 				if (!IgnoreXliff) {
 					IUrl xlf = file.AddExtension(XliffGeneratorController.XliffExtension);
 					foreach (IUrl beside in new[] { xlf, xlf.ToExtension(TELTATRO.XliffKit.XliffFile.SkeletonExtension) })

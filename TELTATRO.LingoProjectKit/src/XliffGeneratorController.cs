@@ -7,6 +7,7 @@ using System.Xml;
 
 using TELTATRO.CoreKit;
 using TELTATRO.XmlKit;
+using TELTATRO.XliffKit;
 
 namespace TELTATRO.LingoProjectKit {
 	/// <summary>An XLIFF written for a file: the file, the XLIFF and its number of units.</summary>
@@ -18,7 +19,11 @@ namespace TELTATRO.LingoProjectKit {
 
 	/// <summary>
 	/// Writes an XLIFF 1.2 file beside each plain text and XML file of a folder: a trans-unit per
-	/// text line (plain text) or text node (XML), its target prefilled with the source.
+	/// text line (plain text) or text node (XML), its target prefilled with the source. An image with
+	/// a property file gets an XLIFF (datatype image) of its text layers and a skeleton (name.ext.skl)
+	/// that holds the background image and where each layer is drawn. The property file lists the
+	/// layers, one text each with the point where it is drawn:
+	/// &lt;ImageProperties&gt;&lt;TextLayer X="10" Y="20"&gt;Click here&lt;/TextLayer&gt;&lt;/ImageProperties&gt;
 	/// </summary>
 	public class XliffGeneratorController : Controller {
 		public const string XliffNamespace = "urn:oasis:names:tc:xliff:document:1.2";
@@ -48,23 +53,33 @@ namespace TELTATRO.LingoProjectKit {
 		public void Generate() {
 			Regex excluded = string.IsNullOrEmpty(mExclude) ? null : new Regex("^(" + string.Join("|",
 				mExclude.Split(';').Where(p => p.Length > 0).Select(p => Regex.Escape(p).Replace(@"\*", ".*").Replace(@"\?", "."))) + ")$", RegexOptions.IgnoreCase);
-			UrlList files = FileSystem.Shared.CollectFiles(mFolder, string.Join(";", LingoProject.XliffSourceExtensionList.Select(e => "*." + e)), FileTreeOperation.SkipHidden);
+			UrlList files = FileSystem.Shared.CollectFiles(mFolder, string.Join(";", LingoProject.XliffSourceExtensionList.Concat(LingoProject.ImageExtensionList).Select(e => "*." + e)), FileTreeOperation.SkipHidden);
 			ExecContext.SetProgress2(0, files.Count);
 			foreach (IUrl file in files) {
 				ExecContext.ThrowOnAborted();
 				ExecContext.IncProgress2(1);
 				if (excluded != null && excluded.IsMatch(file.Name))
 					continue;
+				bool image = file.HasExtensionIn(LingoProject.ImageExtensionList);
+				if (image && !FileSystem.Shared.GetFilePropertyFile(file).DoesFileExist())
+					continue;
 				ExecContext.SetStatus2(file.Name);
 				List<string> units;
+				List<XmlNode> layers = null;
 				try {
-					units = file.HasExtensionIn("xml") ? XmlUnits(file) : TextUnits(file);
+					if (image) {
+						layers = TextLayers(file);
+						units = layers.Select(l => l.InnerText.Trim()).ToList();
+					} else
+						units = file.HasExtensionIn("xml") ? XmlUnits(file) : TextUnits(file);
 				} catch (XmlException e) {
 					ExecContext.LogException(string.Format("{0}: {1}", file.ToUIString(), e.Message));
 					continue;
 				}
 				IUrl xlf = file.AddExtension(XliffExtension);
 				Write(file, xlf, units);
+				if (image)
+					WriteSkeleton(file, xlf, layers);
 				mGenerated.Add(new GeneratedXliff { Original = file, SourceUrl = xlf, Count = units.Count });
 			}
 		}
@@ -79,6 +94,31 @@ namespace TELTATRO.LingoProjectKit {
 			return doc.SelectNodes("//text()").Cast<XmlNode>().Select(n => n.Value.Trim()).Where(s => s.Length > 0).ToList();
 		}
 
+		static List<XmlNode> TextLayers(IUrl image) {
+			XmlDocument doc = new XmlDocument();
+			doc.Load(FileSystem.Shared.GetFilePropertyFile(image));
+			return doc.SelectNodes("//TextLayer").Cast<XmlNode>().ToList();
+		}
+
+		/// <summary>
+		/// The skeleton of a picture: its background image (kept in the skeleton, so the drawn target
+		/// can replace the image file) and a TextLayer per unit, with the unit's id and the point.
+		/// </summary>
+		static void WriteSkeleton(IUrl image, IUrl xlf, List<XmlNode> layers) {
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<Picture><img/></Picture>");
+			doc.DocumentElement.LookupChild("img").SetAttribute("src", "data:image/" + image.Extension.ToLowerInvariant() + ";base64,"
+				+ Convert.ToBase64String(File.ReadAllBytes(image.ToFileSystemPath())));
+			int id = 1;
+			foreach (XmlNode layer in layers) {
+				XmlNode skl = doc.DocumentElement.AddChild("TextLayer");
+				skl.SetAttribute("id", id++);
+				skl.SetAttribute("X", XmlNodeWrapper.GetAttributeString(layer, "X", "0"));
+				skl.SetAttribute("Y", XmlNodeWrapper.GetAttributeString(layer, "Y", "0"));
+			}
+			doc.Save(xlf.ToExtension(XliffFile.SkeletonExtension));
+		}
+
 		void Write(IUrl original, IUrl xlf, List<string> units) {
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml("<xliff version=\"1.2\" xmlns=\"" + XliffNamespace + "\"><file><body/></file></xliff>");
@@ -86,8 +126,11 @@ namespace TELTATRO.LingoProjectKit {
 			file.SetAttribute("original", original.Name);
 			file.SetAttribute("source-language", SourceLanguage);
 			file.SetAttribute("target-language", TargetLanguage);
-			file.SetAttribute("datatype", original.HasExtensionIn("xml") ? "xml" : "plaintext");
+			bool image = original.HasExtensionIn(LingoProject.ImageExtensionList);
+			file.SetAttribute("datatype", image ? "image" : original.HasExtensionIn("xml") ? "xml" : "plaintext");
 			XmlNode body = file.LookupChild("body");
+			if (image)
+				file.InsertBefore(doc.CreateElement("header", XliffNamespace), body).AddChild("skl").AddChild("external-file").SetAttribute("href", xlf.ToExtension(XliffFile.SkeletonExtension).Name);
 			int id = 1;
 			foreach (string text in units) {
 				XmlNode tu = body.AddChild("trans-unit");

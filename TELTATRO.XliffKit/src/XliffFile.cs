@@ -137,9 +137,52 @@ namespace TELTATRO.XliffKit {
 			mDocument.Save(Url.ToFileSystemPath());
 		}
 
-		/// <summary>Drops the changes not saved: reads the file again.</summary>
+		/// <summary>
+		/// Drops the changes not saved: reads the file again. A picture's XLIFF (datatype image) then
+		/// draws its texts (the source where a target is empty) over the skeleton's background at
+		/// each TextLayer's X and Y and writes the picture over its original.
+		/// </summary>
 		public void Restore() {
 			mDocument = Load(Url);
+			XmlElement file = Files.FirstOrDefault();
+			if (file != null && file.GetAttribute("datatype") == "image" && Skeleton != null && Skeleton.DoesFileExist())
+				DrawPicture();
+		}
+
+		void DrawPicture() {
+			XmlDocument skl = new XmlDocument();
+			skl.Load(Skeleton.ToFileSystemPath());
+			XmlElement img = Descendants(skl.DocumentElement, "img").First();
+			string src = img.GetAttribute("src");
+			// The background is kept in the skeleton, or is the file that Replace Background Image chose.
+			byte[] background = src.StartsWith("data:") ? Convert.FromBase64String(src.Substring(src.IndexOf(',') + 1))
+				: File.ReadAllBytes(Path.IsPathRooted(src) ? src : Path.Combine(Skeleton.ToFolder().ToFileSystemPath(), src));
+			Dictionary<string, string> texts = new Dictionary<string, string>();
+			foreach (TranslationUnit tu in TranslationUnits)
+				texts[tu.ID] = tu.Target.Element.InnerText.Length > 0 ? tu.Target.Element.InnerText : tu.Source.Element.InnerText;
+			using (System.Drawing.Image image = System.Drawing.Image.FromStream(new MemoryStream(background)))
+			using (System.Drawing.Bitmap picture = new System.Drawing.Bitmap(image.Width, image.Height))
+			using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(picture))
+			using (System.Drawing.Font font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 12f)) {
+				g.DrawImage(image, 0, 0, image.Width, image.Height);
+				foreach (XmlElement layer in Descendants(skl.DocumentElement, "TextLayer")) {
+					string text;
+					if (texts.TryGetValue(layer.GetAttribute("id"), out text))
+						g.DrawString(text, font, System.Drawing.Brushes.Black, float.Parse(layer.GetAttribute("X"), System.Globalization.CultureInfo.InvariantCulture),
+							float.Parse(layer.GetAttribute("Y"), System.Globalization.CultureInfo.InvariantCulture));
+				}
+				picture.Save(Original.ToFileSystemPath(), ImageFormatFor(Original.Extension));
+			}
+		}
+
+		static System.Drawing.Imaging.ImageFormat ImageFormatFor(string extension) {
+			switch (extension.ToLowerInvariant()) {
+			case "jpg": case "jpeg": return System.Drawing.Imaging.ImageFormat.Jpeg;
+			case "gif": return System.Drawing.Imaging.ImageFormat.Gif;
+			case "bmp": return System.Drawing.Imaging.ImageFormat.Bmp;
+			case "tif": case "tiff": return System.Drawing.Imaging.ImageFormat.Tiff;
+			default: return System.Drawing.Imaging.ImageFormat.Png;
+			}
 		}
 	}
 
