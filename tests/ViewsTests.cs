@@ -444,6 +444,7 @@ namespace Tests {
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new FileReplaceBackgroundImageCommand()));
 			Assert.Contains(localized, File.ReadAllText(target + ".skl"));
 			Assert.Equal(Color.Red.ToArgb(), Pixels(target).Last());
+			Assert.Single(All(preview).OfType<PictureBox>().Where(p => p.Image != null));
 		}
 
 		static int[] Pixels(string path) {

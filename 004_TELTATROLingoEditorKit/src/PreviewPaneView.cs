@@ -73,18 +73,24 @@ namespace TELTATRO.LingoEditorKit {
 			if (mEditor == null || mUrl == null)
 				return;
 			ResetEmptyNote();
+			bool image = mUrl.HasExtensionIn(LingoProject.ImageExtensionList);
 			try {
-				Show(mTargetView, mEditor.TargetDocument);
-				Show(mSourceView, mEditor.SourceDocument);
-			} catch (Exception e) when (e is System.IO.IOException || e is XmlException) {
-				// Without the preview page (a template not installed) a picture is shown by itself.
-				if (mUrl.HasExtensionIn(LingoProject.ImageExtensionList)) {
-					Show(mTargetView, ImagePage(mUrl));
-					Show(mSourceView, null);
+				XmlDocument target = mEditor.TargetDocument;
+				// The picture editor keeps a page that failed to load, empty, and hands it on again.
+				if (target.DocumentElement != null || !image) {
+					Show(mTargetView, target);
+					Show(mSourceView, mEditor.SourceDocument);
 					return;
 				}
-				SetEmptyNote("(no preview available: " + e.Message + ")");
+			} catch (Exception e) when (e is System.IO.IOException || e is XmlException) {
+				if (!image) {
+					SetEmptyNote("(no preview available: " + e.Message + ")");
+					return;
+				}
 			}
+			// Without the preview page (a template not installed) a picture is shown by itself.
+			Show(mTargetView, ImagePage(mUrl));
+			Show(mSourceView, null);
 		}
 
 		static XmlDocument ImagePage(IUrl image) {
