@@ -392,7 +392,7 @@ namespace Tests {
 			timer.Tick += (s, e) => {
 				foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "DialogForm").ToList()) {
 					var name = All(form).OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
-					var open = All(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Open");
+					var open = All(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save");
 					if (name == null || open == null)
 						continue;
 					timer.Stop();
@@ -445,6 +445,12 @@ namespace Tests {
 			Assert.Contains(localized, File.ReadAllText(target + ".skl"));
 			Assert.Equal(Color.Red.ToArgb(), Pixels(target).Last());
 			Assert.Single(All(preview).OfType<PictureBox>().Where(p => p.Image != null));
+
+			// Save To writes the picture's property file, as Save does, beside another image.
+			string copy = Path.Combine(mDir, "copy.png");
+			AnswerFileDialog(copy);
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveToCommand()));
+			Assert.Equal(File.ReadAllText(target + ".props"), File.ReadAllText(copy + ".props"));
 		}
 
 		static int[] Pixels(string path) {

@@ -26,7 +26,7 @@ namespace TELTATRO.LingoMdiEditorKit {
 	public partial class LingoMdiEditor : LingoTranslationMemoryInterfaceKit.TranslationMemoryMdiEditor {
 		protected override void BuildMenus() {
 			AddToMenu("&File", new FileNewCommand { Caption = "&New Project..." }, new FileOpenCommand(), new FileCloseProjectCommand(), null,
-				new FileSaveCommand(), new FileCloseCommand(), null,
+				new FileSaveCommand(), new FileSaveToCommand(), new FileCloseCommand(), null,
 				new FileCreateBundleCommand(), new FileMergeBundleCommand(), new FileSendForReviewCommand(), new FileExportProjectCommand(), null,
 				new FileExitCommand());
 			AddToMenu("&Edit", new EditUndoCommand(), new EditRedoCommand(), new EditFindCommand(), null,

@@ -24,6 +24,12 @@ namespace TELTATRO.AppKit {
 	}
 
 	[FileCommandGroup]
+	public class FileSaveToCommand : Command {
+		public override string MenuTitle { get { return "Save &To..."; } }
+		public override string ToolTipText { get { return "Save the current file's translation to another place"; } }
+	}
+
+	[FileCommandGroup]
 	public class FileCloseCommand : Command {
 		public override string MenuTitle { get { return "&Close"; } }
 		public override Keys ShortcutKeys { get { return Keys.F4 | Keys.Control; } }

@@ -540,6 +540,15 @@ namespace TELTATRO.GridViewEditorKit {
 					cc.Failed = true;
 				return true;
 			}
+			if (cc.Command is FileSaveToCommand) {
+				if (cc.InUpdate)
+					cc.Enabled = CanSaveTo && CurrentUrl != null;
+				else
+					using (SaveFileDialog dialog = new SaveFileDialog { FileName = CurrentUrl.Name, Title = "Save To" })
+						if (dialog.ShowDialog(FindForm()) == DialogResult.OK && !SaveTo(new Url(dialog.FileName)))
+							cc.Failed = true;
+				return true;
+			}
 			if (cc.Command is EditUndoCommand) {
 				if (cc.InUpdate)
 					cc.Enabled = OperationManager.CanUndo;
