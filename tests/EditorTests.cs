@@ -436,6 +436,8 @@ namespace Tests {
 			Assert.Equal(SegmentStatus.InPreview, editor.TargetSegmentTable["SegmentStatus", 2].Value);
 			Assert.True(editor.TargetSegmentTable.Rows[1].Selected);
 			Assert.Equal("Segment 2", pane.TargetSegmentEditor.TextControl.GetSegment());
+			// The box in place shows it, so the typing focus stays (Mono drops it with a new box).
+			Assert.Same(box, pane.TargetSegmentEditor.TextControl.BoxView);
 
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
 			Assert.Equal(0, editor.Modified);

@@ -554,17 +554,15 @@ namespace TELTATRO.XmlTextKit {
 				}
 				return true;
 			}
-			if (cc.Command is EditUndoCommand) {
-				if (cc.InUpdate)
-					cc.Enabled = !ReadOnly && mText.CanUndo;
-				else
+			if (cc.Command is EditUndoCommand && !ReadOnly && mText.CanUndo) {
+				// With nothing to undo in the box, the editor's own steps are undone.
+				if (!cc.InUpdate)
 					mText.Undo();
 				return true;
 			}
-			if (cc.Command is EditRedoCommand) {
-				if (cc.InUpdate)
-					cc.Enabled = !ReadOnly && mText.CanRedo;
-				else
+			if (cc.Command is EditRedoCommand && !ReadOnly && mText.CanRedo) {
+				// With nothing to redo in the box, the editor's own steps are redone.
+				if (!cc.InUpdate)
 					mText.Redo();
 				return true;
 			}
@@ -690,10 +688,12 @@ namespace TELTATRO.XmlTextKit {
 		public virtual void LoadDocument(BoxDocument doc) {
 			BoxDocument = doc;
 			BoxView view = mView;
-			if (view != null && view.Layout != null && view.Document != doc) {
-				// The view in place shows the new document: replacing it would drop the keyboard
-				// focus while the user types from segment to segment (Mono loses it for good).
-				view.Layout.BoxViews.Remove(view);
+			if (view != null && view.Document != doc) {
+				// The view in place shows the new document, also when the old one was disposed:
+				// replacing it would drop the keyboard focus while the user types from segment to
+				// segment (Mono loses it for good).
+				if (view.Layout != null)
+					view.Layout.BoxViews.Remove(view);
 				BoxLayout layout = doc.GetLayout(mLayoutSettings.Clone());
 				layout.BoxViews.Add(view);
 				view.Layout = layout;
