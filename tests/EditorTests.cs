@@ -683,6 +683,8 @@ namespace Tests {
 			try {
 				var editor = Open(MakeProject(3));
 				Assert.True(mMain.AttachTranslationMemory(tm.ConnectionUrl));
+				editor.UpdateUI();
+				Assert.True(All(editor).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.Tag is CommandBinding && ((CommandBinding)i.Tag).Command is TELTATRO.LingoMdiEditorApi.ToolsUploadAllStringsCommand).Enabled);
 				Assert.True(CommandRouter.TryInvoke(editor, editor, new ToolsSuggestStringsCommand()));
 				Assert.Equal("Applied 1 segments with 2 words from the translation memory", mSaid.Last());
 				Assert.Equal(new[] { "Segment 1", "Abschnitt 2", "Segment 3" }, Enumerable.Range(0, 3).Select(i => Cell(editor.TargetSegmentTable, "Translation", i)));

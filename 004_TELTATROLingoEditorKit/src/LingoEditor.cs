@@ -276,6 +276,12 @@ namespace TELTATRO.LingoEditorKit
 				return OnTranslationMemoryStringsCommand(cc);
 			}
 
+			// The editor's own Upload buttons reach the pane view also when the focus is not in it.
+			if ((cc.Command is ToolsUploadStringsCommand || cc.Command is ToolsUploadAllStringsCommand) && PaneView.OnCommand(cc))
+			{
+				return true;
+			}
+
 			return base.OnCommand(cc);
 		}
 
