@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using TELTATRO.AppKit;
+using TELTATRO.AppKit.Controls;
 using TELTATRO.ControlsKit;
 using TELTATRO.CoreKit;
 

@@ -10,6 +10,7 @@ using System.Drawing;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.ControlsKit;
 using TELTATRO.XmlKit;
 using TELTATRO.XmlTextKit;
 using TELTATRO.XmlEditorKit;
@@ -17,6 +18,7 @@ using TELTATRO.XmlTextApi;
 using TELTATRO.GridViewEditorKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.LingoProjectKit;
+using TELTATRO.LingoDatabaseEditorKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.CatapultProjectKit;
 using TELTATRO.XliffKit;
@@ -1684,9 +1686,10 @@ namespace TELTATRO.LingoEditorKit
 
         protected virtual void GoToPage(int p)
         {
-            // Suggestion workers and undo steps refer to row indices on the old page, so they are
-            // stopped and dropped before the rows are reloaded.
+            // Suggestion workers refer to row indices on the old page, so they are stopped before
+            // the rows are reloaded.
             this.AbortBackgroundWorkers();
+            // Undo steps refer to them too, and are dropped.
             this.OperationManager.Clear();
             this.mRemovedRows.Clear();
             this.CurrentPage = p;

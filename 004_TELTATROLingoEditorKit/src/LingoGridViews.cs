@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using TELTATRO.AppKit;
+using TELTATRO.CatapultProjectKit;
 using TELTATRO.CoreKit;
 using TELTATRO.GridViewEditorKit;
 using TELTATRO.LingoProjectKit;

@@ -53,6 +53,15 @@ namespace TELTATRO.LingoEditorKit
             }
         }
 
+        /// <summary>The program's image manager, which gives the editor its tab image.</summary>
+        ExternalImageManager ExternalImageManager
+        {
+            get
+            {
+                return ApplicationResources.Shared.ExternalImageManager;
+            }
+        }
+
         #endregion // Properties
         #region Lifecycle
 
@@ -149,7 +158,7 @@ namespace TELTATRO.LingoEditorKit
         {
             base.OnOpened();
 
-            SmallImage = SmallTypeImage = ApplicationResources.Shared.ExternalImageManager.GetSmallImageForExtension(CurrentUrl.ToExtension("lidb"));
+            SmallImage = SmallTypeImage = ExternalImageManager.GetSmallImageForExtension(CurrentUrl.ToExtension("lidb"));
         }
 
 		protected override bool OnFilePropertiesCommand(CommandContext cc)

@@ -1030,7 +1030,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             // Ok, go and download the entries:
             int maxTransfer = 200;
             // Both ends are inclusive. From local 0 to other 450 the requests are 1–200, 201–400
-            // and 401–600, which ends past 450 and is harmless. The watermark each batch stores is the other side's overall last change ID, not the
+            // and 401–600, which ends past 450 and is harmless.
+            // The watermark each batch stores is the other side's overall last change ID, not the
             // batch end.
             for ( int firstId = localID + 1; firstId <= otherID; firstId += maxTransfer )
             {

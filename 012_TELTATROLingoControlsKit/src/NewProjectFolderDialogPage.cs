@@ -6,6 +6,7 @@ namespace TELTATRO.LingoControlsKit
   using TELTATRO.AppKit;
   using TELTATRO.CoreKit;
   using TELTATRO.XmlKit;
+  using TELTATRO.XliffKit;
 
 
   //---------------------------------------------------------------------------
