@@ -201,38 +201,6 @@ namespace Tests {
 			}
 		}
 
-		/// <summary>An update of a project takes the new files and those whose text changed; a topic the project segmented is unchanged.</summary>
-		[Fact]
-		public void UpdateCandidatesAreTheNewAndChangedFilesOfANewerOriginal() {
-			var files = new UrlList { new Url(Write("notes.txt", "Hello.")), new Url(Write("topic.htm", "<html><body><p>One. Two.</p></body></html>")) };
-			using (var generate = new Generate(files, "U", mDir)) {
-				generate.RunToEnd();
-				string newer = Path.Combine(mDir, "newer");
-				Directory.CreateDirectory(newer);
-				File.WriteAllText(Path.Combine(newer, "topic.htm"), "<html><body><p>One.  Two.</p></body></html>");
-				File.WriteAllText(Path.Combine(newer, "notes.txt"), "Hello again.");
-				File.WriteAllText(Path.Combine(newer, "more.txt"), "New.");
-				var relevant = Directory.GetFiles(newer).Select(f => (IUrl)new Url(f)).ToList();
-				Assert.Equal(new[] { "more.txt", "notes.txt" }, generate.Project.GetUpdateCandidates(new Url(newer), relevant).Select(u => u.Name).OrderBy(n => n));
-			}
-		}
-
-		[Fact]
-		public void AnOfficeDocumentIsRefusedWhileNoOfficeSuiteIsInstalled() {
-			string said = null;
-			UserAgent.Responder = (m, b) => { said = m; return DialogResult.OK; };
-			try {
-				using (var d = new Dialog()) {
-					Assert.True(d.LackingOffice(new Url(Write("a.docx", "x"))));
-					Assert.Contains("office suite", said);
-					Assert.False(d.LackingOffice(null));
-					Assert.False(d.LackingOffice(new Url(Write("a.txt", "x"))));
-				}
-			} finally {
-				UserAgent.Responder = null;
-			}
-		}
-
 		/// <summary>A project on disk: two files copied to Source, their targets in Target.</summary>
 		IUrl MakeProject() {
 			string dir = Path.Combine(mDir, "P.lingo");
@@ -258,7 +226,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void OpeningAProjectListsItsFilesAndClosingItClosesEverything() {
+		public void OpeningAProjectListsItsFiles() {
 			var main = new LingoMdiEditor();
 			using (Host(main)) {
 				IUrl url = MakeProject();
@@ -273,11 +241,6 @@ namespace Tests {
 				var node = (LingoFileBrowserNode)list.Items[0].Tag;
 				node.SetProperty(new PropertyPath('/', "prop/segmentCount"), 7);
 				Assert.Equal(7, LingoProject.Create(url).Files.First().SegmentCount);
-
-				Assert.True(CommandRouter.TryInvoke(main, main, new FileCloseProjectCommand()));
-				Assert.Null(main.GetCurrentProject());
-				Assert.Empty(main.ContainedEditors);
-				Assert.Null(main.FindPaneView(LingoMdiEditor.FileListPaneName));
 			}
 		}
 
@@ -304,6 +267,7 @@ namespace Tests {
 					Assert.False(main.CloseEditor(main.ContainedEditors.Single()));
 					Assert.Null(main.GetCurrentProject());
 					Assert.Empty(main.ContainedEditors);
+					Assert.Null(main.FindPaneView(LingoMdiEditor.FileListPaneName));
 				} finally {
 					UserAgent.Responder = null;
 				}

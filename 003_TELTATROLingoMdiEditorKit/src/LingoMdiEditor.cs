@@ -15,13 +15,6 @@ using TELTATRO.TextUtilitiesKit;
 
 namespace TELTATRO.LingoMdiEditorKit
 {
-  [FileCommandGroup]
-  public class FileCloseProjectCommand : Command
-  {
-    public override string MenuTitle { get { return "Close Project"; } }
-    public override string ToolTipText { get { return "Close the current project"; } }
-  }
-
   /// <summary>
   /// Lingo's main window: the project, its File List and panes, and a tab for each open file.
   /// </summary>
@@ -29,7 +22,7 @@ namespace TELTATRO.LingoMdiEditorKit
   {
     protected override void BuildMenus()
     {
-      AddToMenu("&File", new FileNewCommand { Caption = "&New Project..." }, new FileOpenCommand(), new FileCloseProjectCommand(), null,
+      AddToMenu("&File", new FileNewCommand { Caption = "&New Project..." }, new FileOpenCommand(), null,
         new FileSaveCommand(), new FileSaveToCommand(), new FileCloseCommand(), null,
         new FileCreateBundleCommand(), new FileMergeBundleCommand(), new FileSendForReviewCommand(), new FileExportProjectCommand(), null,
         new FileExitCommand());
@@ -37,8 +30,7 @@ namespace TELTATRO.LingoMdiEditorKit
         new EditCopySourceCommand(), new EditRetrieveTagCommand(), new EditInsertTranslationCommand(),
         new EditInsertTranslationMoveDownCommand(), new EditInsertTranslationMoveUpCommand(), null,
         new EditJoinSegmentsCommand(), new EditSplitSegmentCommand(), null,
-        new EditRetrieveSuggestionCommand(), new EditRetrieveDictionaryTermCommand(), new EditRetrieveTermbaseTermCommand(),
-        new EditTranslateSelectionCommand(), new EditTranslateTitleCommand());
+        new EditRetrieveSuggestionCommand(), new EditRetrieveDictionaryTermCommand(), new EditRetrieveTermbaseTermCommand());
       AddToMenu("&View", new ViewOpenFileListCommand(), new ViewOpenSuggestionsPaneCommand(), new ViewOpenDictionaryPaneCommand(),
         new ViewOpenTermbasePaneCommand(), new ViewOpenDatabaseSegmentEditPaneCommand(), null,
         new ViewOpenIndexEditorCommand(), new ViewOpenConceptEditorCommand(), null,
@@ -239,8 +231,6 @@ namespace TELTATRO.LingoMdiEditorKit
 
     public override bool OnCommand(CommandContext cc)
     {
-      if (cc.Command is FileCloseProjectCommand)
-        return OnFileCloseProjectCommand(cc);
       if (cc.Command is ViewOpenFileListCommand)
         return OnViewOpenFileListCommand(cc);
       if (cc.Command is ProjectPropertiesCommand)
@@ -254,18 +244,6 @@ namespace TELTATRO.LingoMdiEditorKit
       if (OnBundlesCommand(cc) || OnFindCommand(cc))
         return true;
       return base.OnCommand(cc);
-    }
-
-    bool OnFileCloseProjectCommand(CommandContext cc)
-    {
-      if (cc.InUpdate)
-      {
-        cc.Enabled = mProject != null;
-        return true;
-      }
-      if (!CloseProject())
-        cc.Aborted = true;
-      return true;
     }
 
     bool OnViewOpenFileListCommand(CommandContext cc)
