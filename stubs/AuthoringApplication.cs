@@ -4,8 +4,8 @@ using TELTATRO.CoreKit;
 
 namespace TELTATRO.Stubs {
 	public static class AuthoringApplication {
-		public const string Name = "Catapult";
-		public const string ApplicationID = "Catapult.Application";
+		public const string Name = "Authoring Tool";
+		public const string ApplicationID = "AuthoringTool.Application";
 
 		/// <summary>The program's path; null, as it is not installed.</summary>
 		public static IUrl InstallPath {

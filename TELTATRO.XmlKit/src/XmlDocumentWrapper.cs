@@ -19,7 +19,7 @@ namespace TELTATRO.XmlKit {
 	public static class XmlDocumentWrapper {
 		public const string XhtmlURI = "http://www.w3.org/1999/xhtml";
 		/// <summary>The namespace of the authoring tool's own elements in its topics and layouts.</summary>
-		public const string MadCapURI = "urn:authoring-tool:MadCap";
+		public const string MadCapURI = "urn:authoring-tool:segments";
 
 		static XmlReaderSettings ReaderSettings {
 			get { return new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }; }

@@ -5,8 +5,8 @@ using System.Xml;
 
 namespace TELTATRO.XmlKit {
 	/// <summary>
-	/// Splits the text of a document's block elements into sentences, each wrapped in a
-	/// MadCap:segment element: the units the topic editors translate.
+	/// Splits the text of a document's block elements into sentences, each wrapped in a segment
+	/// element of the authoring tool's namespace: the units the topic editors translate.
 	/// </summary>
 	public class XmlSegmenter {
 		static readonly string[] BlockElements = { "title", "p", "li", "h1", "h2", "h3", "h4", "h5", "h6", "td", "th", "dt", "dd", "caption", "pre" };
