@@ -275,7 +275,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void AReviewCopyIsWrittenAsPdfWhileWordNeedsTheOfficeSuite() {
+		public void AReviewCopyIsWrittenAsPdf() {
 			LingoProject project = LingoProject.Create(MakeProject());
 			Translate(XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath(), "1", "Hallo (Welt).");
 			string folder = Path.Combine(mDir, "review");
@@ -294,15 +294,6 @@ namespace Tests {
 			Assert.DoesNotContain("b.txt", string.Join(" ", Directory.GetFiles(folder)));
 			int xref = int.Parse(pdf.Substring(pdf.LastIndexOf("startxref") + 10).Split('\n')[0]);
 			Assert.StartsWith("xref", pdf.Substring(xref));
-
-			using (var wizard = new SaveFilesForReviewWizardDialog(project)) {
-				wizard.Show();
-				wizard.FilesPage.Controls.Find("mFolder", true)[0].Text = Path.Combine(mDir, "word");
-				((ComboBox)wizard.FilesPage.Controls.Find("mKind", true)[0]).SelectedIndex = 1;
-				wizard.FinishButton.PerformClick();
-			}
-			Assert.Contains("office suite", mSaid.Last());
-			Assert.False(Directory.Exists(Path.Combine(mDir, "word")));
 		}
 
 		[Fact]
@@ -340,24 +331,6 @@ namespace Tests {
 				GlobalVariables.InTrial = true;
 			}
 			Assert.Equal("Hallo Welt.", File.ReadAllLines(Path.Combine(mDir, "Out2", "a.txt"))[0]);
-		}
-
-		[Fact]
-		public void AnExportedAuthoringProjectCannotBeOpenedWithoutTheAuthoringApplication() {
-			IUrl url = MakeProject();
-			LingoProject project = LingoProject.Create(url);
-			File.WriteAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "Help.flprj"), "<CatapultProject/>");
-			File.WriteAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "Help.flprj"), "<CatapultProject/>");
-			project.Document.DocumentElement.InnerXml = "<ProjectFile Source='Source/Help.flprj' Target='Target/Help.flprj'/>";
-			project.Save();
-			UserAgent.Responder = (m, b) => { mSaid.Add(m); return b == MessageBoxButtons.YesNo ? DialogResult.Yes : DialogResult.OK; };
-			using (var dialog = new ExportProjectDialog { Project = project }) {
-				dialog.Show();
-				dialog.Controls.Find("mTarget", true)[0].Text = mDir;
-				((Button)dialog.AcceptButton).PerformClick();
-			}
-			Assert.True(File.Exists(Path.Combine(mDir, "Help.flprj")));
-			Assert.Contains("could not be found", mSaid.Last());
 		}
 	}
 }

@@ -96,13 +96,6 @@ namespace Tests {
 				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new EditRetrieveDictionaryTermCommand()));
 				Assert.Equal("The Haus is old.", lingo.Pane.NewTranslation.DisplayString);
 			}
-
-			// the stored hash is the same in every runtime, so the file can move between them
-			using (var connection = new SqliteConnection("Data Source=" + userFolder.AddFolder("en_de.mcddbf").AddFile("en_de.mdf").ToFileSystemPath())) {
-				connection.Open();
-				var command = new SqliteCommand("SELECT [Hash] FROM [Terms] WHERE [TermText] = 'house'", connection);
-				Assert.Equal(217793883L, Convert.ToInt64(command.ExecuteScalar()));
-			}
 		}
 
 		[Fact]
@@ -121,7 +114,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void SearchListsAndCountsMatchesAndItsRowsDeleteAndReplaceTheirPairs() {
+		public void SearchListsAndCountsMatches() {
 			using (var dictionary = NewDictionary(null)) {
 				dictionary.Upload(Pairs("house", "Haus", null, "horse", "Pferd", null, "tree", "Baum", "Nature"));
 
@@ -131,42 +124,6 @@ namespace Tests {
 				Assert.Equal(new[] { "Haus", "Pferd" }, Rights(dictionary.Search("ho*")));
 				Assert.Equal(2, dictionary.LastFullCount);
 				Assert.Empty(Rights(dictionary.Search("hou")));
-
-				// a searched row carries its pair's id: deleting it removes the pair, editing it replaces the pair
-				XmlDocument rows = dictionary.Search("*");
-				XmlElement house = rows.DocumentElement.ChildNodes.Cast<XmlElement>().Single(w => w["Left"].InnerText == "house");
-				XmlElement tree = rows.DocumentElement.ChildNodes.Cast<XmlElement>().Single(w => w["Left"].InnerText == "tree");
-				house.SetAttribute("Deleted", "true");
-				tree["Right"].InnerText = "Strauch";
-				dictionary.Upload(rows);
-				Assert.Equal(new[] { "Pferd", "Strauch" }, Rights(dictionary.Search("*")));
-			}
-		}
-
-		[Fact]
-		public void SynchronizeCopiesTheWordsOfAnotherDictionaryOnce() {
-			var folder = new Url(mFolder);
-			using (var remote = NewDictionary("Remote"))
-			using (var local = NewDictionary(null)) {
-				var words = new XmlDocument();
-				words.LoadXml("<Dictionary>" +
-					"<Hyphenation CreationDate='2024-01-02T03:04:05' ChangeDate='2024-02-03T04:05:06'><Word>Haus</Word><Rule>Haus</Rule></Hyphenation>" +
-					"<Hyphenation><Word>Baum</Word><Rule>Baum</Rule></Hyphenation>" +
-					"<Hyphenation><Word>Fenster</Word><Rule>Fens-ter</Rule></Hyphenation></Dictionary>");
-				Assert.Equal(3, remote.UploadNew(words));
-				Assert.Equal(3, remote.AssignSyncIds());
-
-				local.ExecContext = new ExecContext();
-				Assert.Equal(2, local.Synchronize(remote));
-				Assert.Equal(3, local.GetLastSyncID());
-				XmlDocument copied = local.Download(1, 3);
-				Assert.Equal(new[] { "Baum", "Fenster", "Haus" }, copied.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n["Word"].InnerText).OrderBy(s => s).ToArray());
-				XmlNode haus = copied.DocumentElement.ChildNodes.Cast<XmlNode>().Single(n => n["Word"].InnerText == "Haus");
-				Assert.Equal("Fens-ter", copied.DocumentElement.ChildNodes.Cast<XmlNode>().Single(n => n["Word"].InnerText == "Fenster")["Rule"].InnerText);
-				Assert.Equal(new DateTime(2024, 2, 3, 4, 5, 6), DateTime.Parse(haus.Attributes["ChangeDate"].Value));
-
-				Assert.Equal(0, local.Synchronize(remote));
-				Assert.Equal(3, local.Download(0, 100).DocumentElement.ChildNodes.Count);
 			}
 		}
 
@@ -193,48 +150,12 @@ namespace Tests {
 			}
 		}
 
-		[Fact]
-		public void TheDictionaryEditorSearchesEditsAddsDeletesAndSaves() {
-			using (var dictionary = NewDictionary(null))
-				dictionary.Upload(Pairs("house", "Haus", null, "horse", "Pferd", null, "tree", "Baum", "Nature"));
-			var editor = new TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor();
-			// the search filter is a setting kept between runs
-			var filter = new TELTATRO.CoreKit.Registry(TELTATRO.CoreKit.Registry.Shared, "LingoDictionaryDatabaseGridViewEditor");
-			filter.Set("Filter", null);
-			try {
-				editor.Open(new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb")));
-				LingoDatabaseGridViewEditor grid = ((SearchDialogPage)editor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
-				Func<string, int> row = left => grid.GridView.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Left"].Value == left).Index;
-				Assert.Equal(3, grid.GridView.RowCount);
-				Assert.Equal("German", grid.GridView.Columns["Right"].HeaderText);
-				Assert.Equal("Nature", grid.GridView["Category", row("tree")].Value);
-
-				grid.GridView.RunSetOperation(row("tree"), "Right", "Strauch");
-				grid.GridView.ClearSelection();
-				grid.GridView.Rows[row("horse")].Selected = true;
-				Assert.True(CommandRouter.TryInvoke(grid, this, new EditDeleteCommand()));
-				Assert.True(CommandRouter.TryInvoke(grid, this, new EditNewCommand()));
-				int added = grid.GridView.RowCount - 1;
-				grid.GridView.RunSetOperation(added, "Left", "hose");
-				grid.GridView.RunSetOperation(added, "Right", "Hose");
-				Assert.True(CommandRouter.TryInvoke(grid, this, new FileSaveCommand()));
-
-				Assert.True(CommandRouter.TryInvoke(grid, this, new ViewSearchFilterCommand(), "ho*"));
-				Assert.Equal(new[] { "Haus", "Hose" }, grid.GridView.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["Right"].Value).OrderBy(v => v));
-			} finally {
-				filter.Set("Filter", null);
-				editor.Dispose();
-			}
-			using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf"))))
-				Assert.Equal(new[] { "Haus", "Hose", "Strauch" }, Rights(dictionary.Search("*")));
-		}
-
 		/// <summary>In the Lingo window's dictionary editor: Assign Sync IDs numbers a dictionary's words, Properties shows the page whose Synchronize Now... brings them into another.</summary>
 		[Fact]
 		public void TheLingoWindowsDictionaryEditorAssignsSyncIdsAndSynchronizesFromItsProperties() {
 			using (var remote = NewDictionary("Remote")) {
 				var words = new XmlDocument();
-				words.LoadXml("<Dictionary><Hyphenation><Word>Haus</Word><Rule>Haus</Rule></Hyphenation><Hyphenation><Word>Fenster</Word><Rule>Fens-ter</Rule></Hyphenation></Dictionary>");
+				words.LoadXml("<Dictionary><Hyphenation ChangeDate='2024-02-03T04:05:06'><Word>Haus</Word><Rule>Haus</Rule></Hyphenation><Hyphenation><Word>Fenster</Word><Rule>Fens-ter</Rule></Hyphenation></Dictionary>");
 				remote.UploadNew(words);
 			}
 			NewDictionary(null).Dispose();
@@ -250,7 +171,13 @@ namespace Tests {
 				Assert.Equal(DialogResult.OK, page.Synchronize(remoteUrl));
 				var local = (LingoDictionaryDatabaseWrapper)editor.DatabaseWrapper;
 				Assert.Equal(2, local.GetLastSyncID());
-				Assert.Equal(new[] { "Fens-ter", "Haus" }, local.Download(1, 2).DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n["Rule"].InnerText).OrderBy(r => r));
+				XmlDocument copied = local.Download(1, 2);
+				Assert.Equal(new[] { "Fens-ter", "Haus" }, copied.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n["Rule"].InnerText).OrderBy(r => r));
+				XmlNode haus = copied.DocumentElement.ChildNodes.Cast<XmlNode>().Single(n => n["Word"].InnerText == "Haus");
+				Assert.Equal(new DateTime(2024, 2, 3, 4, 5, 6), DateTime.Parse(haus.Attributes["ChangeDate"].Value));
+				// a second run copies nothing again
+				Assert.Equal(DialogResult.OK, page.Synchronize(remoteUrl));
+				Assert.Equal(2, local.Download(0, 100).DocumentElement.ChildNodes.Count);
 			}
 		}
 

@@ -436,7 +436,7 @@ namespace Tests {
 			Assert.Equal(SegmentStatus.InPreview, editor.TargetSegmentTable["SegmentStatus", 2].Value);
 			Assert.True(editor.TargetSegmentTable.Rows[1].Selected);
 			Assert.Equal("Segment 2", pane.TargetSegmentEditor.TextControl.GetSegment());
-			// The box in place shows it, so the typing focus stays (Mono drops it with a new box).
+			// The box in place shows it, so the typing focus stays (this runtime drops it with a new box).
 			Assert.Same(box, pane.TargetSegmentEditor.TextControl.BoxView);
 
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
@@ -537,34 +537,6 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void FindWalksThePagesAndReplaceAllChangesEveryPage() {
-			var editor = Open(MakeProject(150));
-			var find = new FindAndReplaceContext { Phrase = "Segment 120" };
-			FindSelection found = editor.Find(find);
-			Assert.NotNull(found);
-			Assert.Equal(1, editor.CurrentPage);
-			Assert.True(editor.SourceSegmentTable.Rows[19].Selected);
-			Assert.False(found.CanReplace);
-			// The next match is the copy in the target, which can be replaced.
-			found = editor.Find(find);
-			Assert.True(found.CanReplace);
-			find.ReplacePhrase = "Satz 120";
-			editor.Replace(find);
-			Assert.Equal("Satz 120", Cell(editor.TargetSegmentTable, "Translation", 19));
-			Assert.Equal("Segment 120", Cell(editor.SourceSegmentTable, "Source", 19));
-
-			// Replace all on every page saves the file; the source stays.
-			Answer(DialogResult.Yes);
-			var all = new FindAndReplaceContext { Phrase = "Segment", ReplacePhrase = "Abschnitt" };
-			Assert.Equal(149, editor.ReplaceAll(all));
-			Assert.Equal(0, editor.Modified);
-			string xlf = Xliff(Target);
-			Assert.Equal(149, xlf.Split(new[] { ">Abschnitt " }, StringSplitOptions.None).Length - 1);
-			Assert.Contains(">Satz 120</target>", xlf);
-			Assert.Equal(150, xlf.Split(new[] { "<source>Segment " }, StringSplitOptions.None).Length - 1);
-		}
-
-		[Fact]
 		public void TheFindPaneFindsReplacesAllAcrossPagesAndFindsInTheProjectsFiles() {
 			IUrl project = MakeProject(150);
 			string dir = Path.Combine(mDir, "P.lingo");
@@ -578,16 +550,27 @@ namespace Tests {
 			// As when the user works in the file's grid.
 			FindAndReplacePaneViews.CurrentFindAndReplaceable = editor;
 			pane.FindBox.Text = "Segment 120";
-			Assert.NotNull(pane.FindNext());
+			Assert.False(pane.FindNext().CanReplace);
 			Assert.Equal(1, editor.CurrentPage);
 			Assert.True(editor.SourceSegmentTable.Rows[19].Selected);
+			// The next match is the copy in the target, which can be replaced.
+			Assert.True(pane.FindNext().CanReplace);
+			pane.ReplaceBox.Text = "Satz 120";
+			pane.Replace();
+			Assert.Equal("Satz 120", Cell(editor.TargetSegmentTable, "Translation", 19));
+			Assert.Equal("Segment 120", Cell(editor.SourceSegmentTable, "Source", 19));
 
+			// Replace all on every page saves the file; the source stays.
 			Answer(DialogResult.Yes);
 			pane.FindBox.Text = "Segment";
 			pane.ReplaceBox.Text = "Abschnitt";
-			Assert.Equal(150, pane.ReplaceAll());
-			Assert.Contains("150", pane.StatusText);
-			Assert.Equal(150, Xliff(Target).Split(new[] { ">Abschnitt " }, StringSplitOptions.None).Length - 1);
+			Assert.Equal(149, pane.ReplaceAll());
+			Assert.Contains("149", pane.StatusText);
+			Assert.Equal(0, editor.Modified);
+			string xlf = Xliff(Target);
+			Assert.Equal(149, xlf.Split(new[] { ">Abschnitt " }, StringSplitOptions.None).Length - 1);
+			Assert.Contains(">Satz 120</target>", xlf);
+			Assert.Equal(150, xlf.Split(new[] { "<source>Segment " }, StringSplitOptions.None).Length - 1);
 
 			pane.FindBox.Text = "Segment 42";
 			pane.FindInFiles();

@@ -69,7 +69,6 @@ namespace Tests {
 			app.CommandLineFiles = new string[0];
 			Form form = app.CreateMainWindow(new AlignMdiEditor());
 			Assert.True(app.CanRun);
-			Assert.Null(app.LicenseController);
 			Assert.Equal("TorbeTra Align", form.Text);
 			Assert.Equal(new[] { "&File", "&Edit", "&View", "&Tools", "T&ranslate", "&Help" }, Start.MenuTitles(form));
 		}

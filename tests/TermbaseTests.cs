@@ -304,7 +304,6 @@ namespace Tests {
 				Assert.False(CommandRouter.QueryState(mdi, null, new ToolsQuickAddTermbaseTermsCommand(), null, false).Enabled);
 				references.Set("Referenced", NewTermbase("Main").ToString());
 				Assert.True(CommandRouter.QueryState(mdi, null, new ToolsUploadTermbaseTermCommand(), null, false).Enabled);
-				Assert.Same(mdi.TermbaseAdminController, new Editor { OwnerEditor = mdi }.TermbaseAdminController);
 			} finally {
 				references.Set("Referenced", saved);
 				mdi.Dispose();

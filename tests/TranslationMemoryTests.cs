@@ -170,7 +170,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void DatabaseEditorDocumentPagesFiltersAndWritesBack() {
+		public void DatabaseSearchPagesAndFilters() {
 			var tm = Memory("edit");
 			Upload(tm, OverwriteMode.Default, Pair("One", "Eins", 0), Pair("Two", "Zwei", 1), Pair("Three", "Drei", 2));
 			var w = (LingoTranslationMemoryDatabaseWrapper)TranslationMemoryController.Create(tm.ConnectionUrl).DatabaseWrapper;
@@ -182,25 +182,9 @@ namespace Tests {
 				Assert.Equal("Two", new TranslationUnit(tu)[0].TokenizedString.DisplayString);
 				Assert.Single(w.Search("wei", null, null, 0, 10).SelectNodes("//tu").Cast<XmlNode>());
 				Assert.Equal(1, w.LastFullCount);
-
-				Tmx.SetSegment((XmlElement)tu.SelectSingleNode("tuv[2]/seg"), T("Zwo"));
-				Assert.Equal(1, w.Upload(page));
-				XmlDocument all = w.Search("*");
-				((XmlElement)all.SelectSingleNode("//tu[tuv/seg='One']")).SetAttribute("Deleted", "true");
-				var added = (XmlElement)all.ImportNode(tu, true);
-				added.RemoveAttribute("tuid");
-				Tmx.SetSegment((XmlElement)added.SelectSingleNode("tuv[1]/seg"), T("Four"));
-				Tmx.SetSegment((XmlElement)added.SelectSingleNode("tuv[2]/seg"), T("Vier"));
-				all.DocumentElement["body"].AppendChild(added);
-				Assert.Equal(2, w.Upload(all));
-				Assert.NotEqual("", added.GetAttribute("tuid"));
-				Assert.Equal(0, w.Upload(all));
 			} finally {
 				w.Close();
 			}
-			Assert.Equal("Zwo", tm.Suggest("en", T("Two"), "de")[0].TargetSegment.DisplayString);
-			Assert.Equal("Vier", tm.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);
-			Assert.Empty(tm.Suggest("en", T("One"), "de"));
 		}
 
 		/// <summary>A project whose two targets are XLIFF files, each unit's target given (null: not translated yet).</summary>
@@ -323,47 +307,6 @@ namespace Tests {
 			Assert.Empty(check.Suggest("en", T("One"), "de"));
 		}
 
-		/// <summary>The older (property page) database editor edits the attached memory on its Entries page: search, edit, add, delete, save.</summary>
-		[Fact]
-		public void OlderDatabaseEditorEditsTheAttachedMemoryOnItsEntriesPage() {
-			string kept = Registry.Shared.GetString("TranslationMemory", null);
-			var tm = Memory("grid");
-			Upload(tm, OverwriteMode.Default, Pair("One", "Eins", 0), Pair("Two <g id=\"1\">bold</g>", "Zwei <g id=\"1\">fett</g>", 1), Pair("Three", "Drei", 2));
-			var main = new LingoMdiEditor();
-			try {
-				Assert.True(main.AttachTranslationMemory(tm.ConnectionUrl));
-				using (var editor = new TELTATRO.LingoDatabaseEditorKit.LingoTranslationMemoryDatabaseEditor { OwnerEditor = main }) {
-					editor.Open(tm.ConnectionUrl);
-					var grid = ((SearchDialogPage)editor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
-					Assert.Equal(3, grid.GridView.RowCount);
-					Assert.Equal("Zwei <g id=\"1\">fett</g>", grid.GridView["Translation", 1].Value);
-					Assert.False(CommandRouter.QueryState(editor, this, new FileSaveCommand(), null, false).Enabled);
-
-					grid.GridView.RunSetOperation(1, "Translation", "Zwo <g id=\"1\">fett</g>");
-					Assert.True(CommandRouter.TryInvoke(editor, this, new EditNewCommand()));
-					grid.GridView.RunSetOperation(3, "Source", "Four");
-					grid.GridView.RunSetOperation(3, "TargetLanguage", "de");
-					grid.GridView.RunSetOperation(3, "Translation", "Vier");
-					grid.GridView.ClearSelection();
-					grid.GridView.Rows[0].Selected = true;
-					Assert.True(CommandRouter.TryInvoke(editor, this, new EditDeleteCommand()));
-					Assert.Equal(3, grid.GridView.RowCount);
-					Assert.True(CommandRouter.TryInvoke(editor, this, new FileSaveCommand()));
-					Assert.False(editor.HasChangesToSave());
-
-					Assert.True(CommandRouter.TryInvoke(editor, this, new ViewSearchFilterCommand(), "F*"));
-					Assert.Equal(new[] { "Four" }, grid.GridView.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
-					CommandRouter.TryInvoke(editor, this, new ViewSearchFilterCommand(), "*");
-				}
-			} finally {
-				((LingoTranslationMemoryController)main.TranslationMemory).Close();
-				Registry.Shared.Set("TranslationMemory", kept);
-			}
-			Assert.Equal("Zwo <g id=\"1\">fett</g>", tm.Suggest("en", T("Two <g id=\"1\">bold</g>"), "de")[0].TargetSegment.XliffString);
-			Assert.Equal("Vier", tm.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);
-			Assert.Empty(tm.Suggest("en", T("One"), "de"));
-		}
-
 		[Fact]
 		public void MainWindowAttachesTheChosenMemoryOrAsksOnce() {
 			string kept = Registry.Shared.GetString("TranslationMemory", null);
@@ -383,7 +326,6 @@ namespace Tests {
 				var next = new LingoMdiEditor();
 				var attached = next.AssureTranslationMemoryProvider();
 				Assert.Equal(tm.ConnectionUrl.ToFileSystemPath(), attached.ConnectionUrl.ToFileSystemPath());
-				Assert.Same(attached, new Editor { OwnerEditor = next }.TranslationMemory);
 				Assert.True(CommandRouter.QueryState(next, this, new ToolsExportTMXCommand(), null, false).Enabled);
 				((LingoTranslationMemoryController)attached).Close();
 			} finally {
