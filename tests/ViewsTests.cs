@@ -319,7 +319,7 @@ namespace Tests {
 			Assert.Equal(new[] { "Install", "Setup" }, Column(concepts.SourceSegmentTable, "Source"));
 		}
 
-		/// <summary>Clicks the link to href in a page shown as text (this runtime's browser renders nothing).</summary>
+		/// <summary>Clicks the link to href in a page shown as text (Mono's browser renders nothing).</summary>
 		static void ClickLink(Control view, string href) {
 			foreach (LinkLabel label in All(view).OfType<LinkLabel>())
 				foreach (LinkLabel.Link link in label.Links)
@@ -386,7 +386,7 @@ namespace Tests {
 			}
 		}
 
-		/// <summary>Answers the next file dialog with a file name (this runtime's file dialog is a form of the program).</summary>
+		/// <summary>Answers the next file dialog with a file name (Mono's file dialog is a form of the program).</summary>
 		static void AnswerFileDialog(string fileName) {
 			var timer = new Timer { Interval = 200 };
 			timer.Tick += (s, e) => {

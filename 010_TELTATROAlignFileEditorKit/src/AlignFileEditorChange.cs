@@ -173,7 +173,7 @@ namespace TELTATRO.AlignFileEditorKit
 				int col = cell1.ColumnIndex;
 				System.Diagnostics.Debug.Assert(col == cell2.ColumnIndex);
 
-				// The cells' contents change places, not the cells: this runtime's row.Cells["Name"] fails
+				// The cells' contents change places, not the cells: Mono's row.Cells["Name"] fails
 				// on a row whose cell was moved in from another row.
 				object value = cell1.Value, tag = cell1.Tag;
 				cell1.Value = cell2.Value;

@@ -11,7 +11,7 @@ namespace TELTATRO.LingoControlsKit
 {
 	/// <summary>
 	/// Last page of Save for Review: writes the review copies chosen on the files page when it is
-	/// shown, and lists them. Word-processor copies need the office suite, which is checked for first.
+	/// shown, and lists them. Word copies need the office suite, which is checked for first.
 	/// </summary>
 	public class GenerateOutputDialogPage : Dialog
 	{

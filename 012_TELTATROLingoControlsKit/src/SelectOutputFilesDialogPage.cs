@@ -13,7 +13,7 @@ namespace TELTATRO.LingoControlsKit
 {
 	/// <summary>
 	/// First page of Save for Review: the project files to save (all checked, or those the wizard was
-	/// given), the kind of review copy (PDF or word-processor document) and the folder it goes to.
+	/// given), the kind of review copy (PDF or Word) and the folder it goes to.
 	/// </summary>
 	public class SelectOutputFilesDialogPage : Dialog
 	{
@@ -45,7 +45,7 @@ namespace TELTATRO.LingoControlsKit
 			get { return mFiles.CheckedIndices.Cast<int>().Select(i => mUrls[i]).ToList(); }
 		}
 
-		/// <summary>The extension of the review copies: pdf, or docx for a word-processor document.</summary>
+		/// <summary>The extension of the review copies: pdf, or docx for Word.</summary>
 		public string OutputExtension
 		{
 			get { return mKind.SelectedIndex == 1 ? WordExtension : ReviewCopyController.PdfExtension; }
@@ -125,7 +125,7 @@ namespace TELTATRO.LingoControlsKit
 			this.label2.Text = "Save as:";
 			this.mKind.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
 			this.mKind.DropDownStyle = ComboBoxStyle.DropDownList;
-			this.mKind.Items.AddRange(new object[] { "PDF document (*.pdf)", "Word-processor document (*.docx)" });
+			this.mKind.Items.AddRange(new object[] { "PDF document (*.pdf)", "Word document (*.docx)" });
 			this.mKind.Location = new Point(90, 195);
 			this.mKind.Name = "mKind";
 			this.mKind.Size = new Size(220, 21);

@@ -108,7 +108,7 @@ namespace TELTATRO.AppKit {
 			Invalidate();
 		}
 
-		/// <summary>A style set without font or colours takes the grid's, as the desktop framework gives them.</summary>
+		/// <summary>A style set without font or colours takes the grid's, as the framework on Windows gives them.</summary>
 		protected override void OnDefaultCellStyleChanged(EventArgs e) {
 			DataGridViewCellStyle style = DefaultCellStyle;
 			if (style.Font == null)

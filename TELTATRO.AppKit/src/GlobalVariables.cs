@@ -19,7 +19,7 @@ namespace TELTATRO.AppKit {
 			get { return true; }
 		}
 
-		/// <summary>True when the embedded database engine (one in-process file engine here) can open a database.</summary>
+		/// <summary>True when the embedded database engine (SQLite here) can open a database.</summary>
 		public static bool CheckSqlServerCompactAvailable() {
 			try {
 				using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=:memory:")) {

@@ -11,7 +11,7 @@ using TELTATRO.CoreKit;
 namespace TELTATRO.AppKit {
 	/// <summary>
 	/// Shows an (X)HTML page as text, links and images, where the system has no browser engine
-	/// (the runtime's WebBrowser renders nothing here). A link clicked raises LinkClicked with its address.
+	/// (Mono's WebBrowser renders nothing). A link clicked raises LinkClicked with its address.
 	/// </summary>
 	internal class HtmlTextView : FlowLayoutPanel {
 		static readonly string[] BlockElements = { "p", "div", "h1", "h2", "h3", "h4", "h5", "h6", "li", "tr", "table", "title", "br", "pre", "dt", "dd", "caption", "blockquote" };
@@ -30,7 +30,7 @@ namespace TELTATRO.AppKit {
 		/// <summary>The address a link points at, made absolute against the page shown.</summary>
 		public event Action<Uri> LinkClicked;
 
-		/// <summary>Only true browser engines render; this runtime's WebBrowser does not.</summary>
+		/// <summary>Only true browser engines render; Mono's WebBrowser does not.</summary>
 		public static bool IsBrowserAvailable {
 			get { return Type.GetType("Mono.Runtime") == null; }
 		}

@@ -276,7 +276,7 @@ namespace TELTATRO.AppKit {
 					return false;
 			if (!editor.PerformClose())
 				return false;
-			// Another tab is selected first: this runtime's tab control otherwise reads the removed tab's
+			// Another tab is selected first: Mono's tab control otherwise reads the removed tab's
 			// index when the focus leaves the page.
 			int index = mDocuments.TabPages.IndexOf(page);
 			if (mDocuments.SelectedTab == page && mDocuments.TabCount > 1)

@@ -56,7 +56,7 @@ namespace TELTATRO.CoreKit {
 			return new Url(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "." + extension));
 		}
 
-		/// <summary>A system folder; one the system lacks (Program Files elsewhere) is the shared data folder.</summary>
+		/// <summary>A system folder; one the system lacks (Program Files on Linux) is the shared data folder.</summary>
 		public Url(Environment.SpecialFolder folder) : this(Environment.GetFolderPath(folder).Length > 0
 			? Environment.GetFolderPath(folder) : Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) {
 		}

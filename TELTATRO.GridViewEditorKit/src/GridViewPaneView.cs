@@ -75,13 +75,13 @@ namespace TELTATRO.GridViewEditorKit {
 		}
 
 		/// <summary>
-		/// A row that tells whether it is in view from the grid's layout: this runtime marks a row displayed
+		/// A row that tells whether it is in view from the grid's layout: Mono marks a row displayed
 		/// only once it has painted it, and the editors scroll until the selected row is displayed.
 		/// </summary>
 		class GridViewRow : DataGridViewRow {
 			/// <summary>
 			/// The height the text of the shown cells needs in their column's width, at least the
-			/// minimum (this runtime measures hidden cells too, by the grid's font, and sets the height past
+			/// minimum (Mono measures hidden cells too, by the grid's font, and sets the height past
 			/// the minimum).
 			/// </summary>
 			public override int GetPreferredHeight(int rowIndex, DataGridViewAutoSizeRowMode autoSizeRowMode, bool fixedWidth) {
@@ -121,7 +121,7 @@ namespace TELTATRO.GridViewEditorKit {
 		}
 
 		/// <summary>
-		/// Rows are at least as high as the cell font needs: this runtime draws no text at all in a row too
+		/// Rows are at least as high as the cell font needs: Mono draws no text at all in a row too
 		/// low for its font, and sizes rows to their text by the grid's own font.
 		/// </summary>
 		protected override void OnDefaultCellStyleChanged(EventArgs e) {
@@ -138,7 +138,7 @@ namespace TELTATRO.GridViewEditorKit {
 				base.OnSelectionChanged(e);
 		}
 
-		/// <summary>Rows loaded by code come unselected (this runtime selects the first row added to a shown grid).</summary>
+		/// <summary>Rows loaded by code come unselected (Mono selects the first row added to a shown grid).</summary>
 		protected override void OnRowsAdded(DataGridViewRowsAddedEventArgs e) {
 			base.OnRowsAdded(e);
 			if (InSetSelection > 0 && SelectedCells.Count > 0)

@@ -9,7 +9,7 @@ using TELTATRO.CoreKit;
 namespace TELTATRO.LingoProjectKit {
 	/// <summary>
 	/// Writes a review copy of each given project file into a folder: a PDF listing every segment's
-	/// source and translation, for a reviewer to read and mark. (Word-processor documents are made by the office
+	/// source and translation, for a reviewer to read and mark. (Word documents are made by the office
 	/// suite, which the caller checks for first.)
 	/// </summary>
 	public class ReviewCopyController : Controller {

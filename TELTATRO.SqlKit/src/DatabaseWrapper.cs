@@ -12,8 +12,8 @@ using TELTATRO.CoreKit;
 namespace TELTATRO.SqlKit {
 	/// <summary>
 	/// A connection to one database file, which the program's stores (dictionaries, translation
-	/// memories, termbases) query through. Written for a database server and an in-process engine;
-	/// here every store is a file of the runtime's embedded engine. Throughout, GUIDs
+	/// memories, termbases) query through. Written for SQL Server Express and SQL Server Compact;
+	/// here every store is an SQLite file, reached through Mono.Data.Sqlite. Throughout, GUIDs
 	/// are stored as text ("D" format, lower case), dates as ISO-8601 text and booleans as 0/1.
 	/// </summary>
 	public class DatabaseWrapper : IDatabaseWrapper {
@@ -28,7 +28,7 @@ namespace TELTATRO.SqlKit {
 
 		public string ServerName { get; private set; }
 		public string User { get; set; }
-		/// <summary>Kept for the caller; the database files are not encrypted.</summary>
+		/// <summary>Kept for the caller; the SQLite files are not encrypted.</summary>
 		public string Password { get; set; }
 		public int MaxSearchCount { get; set; }
 

@@ -2,7 +2,7 @@ using TELTATRO.CoreKit;
 using TELTATRO.SqlKit;
 
 namespace TELTATRO.SqlServerCompactKit {
-	/// <summary>A database in a single file of its own, opened in-process (a file of the embedded engine here).</summary>
+	/// <summary>A database in a single file of its own, opened in-process (an SQLite file here).</summary>
 	public class SqlServerCompactDatabaseWrapper : DatabaseWrapper {
 		public SqlServerCompactDatabaseWrapper(IUrl databaseUrl)
 			: base(null, databaseUrl) {

@@ -691,7 +691,7 @@ namespace TELTATRO.XmlTextKit {
 			if (view != null && view.Document != doc) {
 				// The view in place shows the new document, also when the old one was disposed:
 				// replacing it would drop the keyboard focus while the user types from segment to
-				// segment (this runtime loses it for good).
+				// segment (Mono loses it for good).
 				if (view.Layout != null)
 					view.Layout.BoxViews.Remove(view);
 				BoxLayout layout = doc.GetLayout(mLayoutSettings.Clone());
