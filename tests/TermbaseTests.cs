@@ -224,6 +224,27 @@ namespace Tests {
 			Assert.Equal("Maus", tb.Lookup("the mouse").Single().Value.Terms[0].Text);
 		}
 
+		/// <summary>The Delete key in the Lingo window's termbase editor deletes the selected entry: after Save the termbase no longer holds it.</summary>
+		[Fact]
+		public void TheDeleteKeyInTheTermbaseEditorDeletesTheEntryOnSave() {
+			IUrl url = NewTermbase("Delete");
+			Termbase tb = Open(url);
+			Add(tb, "printer", "Drucker");
+			Add(tb, "screen", "Bildschirm");
+			Add(tb, "mouse", "Maus");
+			using (var lingo = new LingoWindow(mDir, "x")) {
+				lingo.Main.OpenEditorForUrl(url);
+				var termbaseEditor = (LingoTermbaseDatabaseEditor)lingo.Main.FindContainedEditor(url);
+				LingoDatabaseGridViewEditor entries = ((SearchDialogPage)termbaseEditor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+				entries.GridView.ClearSelection();
+				entries.GridView.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Terms_1"].Value == "screen").Selected = true;
+				Message key = Message.Create(entries.GridView.Handle, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
+				entries.GridView.PreProcessMessage(ref key);
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new FileSaveCommand()));
+			}
+			Assert.Equal(new[] { "mouse", "printer" }, Tbx.TermEntries(tb.TermbaseDatabaseWrapper.Search("*")).Select(e => e.SelectSingleNode("langSet/tig/term").InnerText).OrderBy(t => t));
+		}
+
 		[Fact]
 		public void ATermbaseExportedToTbxImportsIntoANewOne() {
 			Termbase tb = Open(NewTermbase("Source"));

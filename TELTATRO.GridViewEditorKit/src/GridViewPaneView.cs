@@ -68,8 +68,9 @@ namespace TELTATRO.GridViewEditorKit {
 		public object CutSelection { get; set; }
 		public object DoubleClickedColumn { get; set; }
 
-		/// <summary>Every grid keeps the XML a row was loaded from in a hidden first column, SourceNode.</summary>
+		/// <summary>Every grid keeps the XML a row was loaded from in a hidden first column, SourceNode; rows are deleted through the editor.</summary>
 		public GridViewPaneView() {
+			AllowUserToDeleteRows = false;
 			Columns.Add(new DataGridViewTextBoxColumn { Name = "SourceNode", HeaderText = "", Visible = false, ReadOnly = true });
 			RowTemplate = new GridViewRow();
 		}
@@ -340,6 +341,13 @@ namespace TELTATRO.GridViewEditorKit {
 		public void Delete() {
 			foreach (DataGridViewRow row in SelectedRows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).OrderByDescending(r => r.Index).ToList())
 				Editor.DeleteRow(row.Index);
+		}
+
+		/// <summary>The Delete key runs Delete (the editor's), not the grid's own row deletion, which would leave the entries in the document.</summary>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData) {
+			if (keyData == Keys.Delete && !IsCurrentCellInEditMode && CommandRouter.TryInvoke(this, this, new EditDeleteCommand()))
+				return true;
+			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
 		/// <summary>What the selection gives the clipboard in a format; the grid's own text by default.</summary>
