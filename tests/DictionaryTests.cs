@@ -292,6 +292,19 @@ namespace Tests {
 				Assert.Equal(new[] { "Auto", "Strauch" }, Rights(dictionary.Search("*")));
 		}
 
+		/// <summary>Setup Dictionaries makes a dictionary and opens it in the Lingo window; New there adds the first pair's row.</summary>
+		[Fact]
+		public void NewInANewEmptyDictionaryAddsARow() {
+			using (var lingo = new LingoWindow(mFolder, "The house.")) {
+				UserAgent.Responder = (message, buttons) => DialogResult.Yes;
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new ToolsSetupDictionariesCommand()));
+				var editor = lingo.Main.ContainedEditors.OfType<TELTATRO.LingoEditorKit.LingoDictionaryDatabaseEditor>().Single();
+				Assert.True(CommandRouter.TryInvoke(editor, this, new EditNewCommand()));
+				Assert.Equal(1, editor.TargetSegmentTable.RowCount);
+				Assert.True(editor.SourceSegmentTable.Rows[0].Selected);
+			}
+		}
+
 		static BaseLingoEditorPaneView FindPane(Control c) {
 			foreach (Control child in c.Controls) {
 				var found = child as BaseLingoEditorPaneView ?? FindPane(child);

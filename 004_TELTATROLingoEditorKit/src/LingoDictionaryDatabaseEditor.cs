@@ -106,10 +106,13 @@ namespace TELTATRO.LingoEditorKit
             return "<Word><Left/><Right/></Word>";
         }
 
+        /// <summary>The pair's row goes into both tables; they stay quiet until both have it.</summary>
         public override void AddRow(System.Xml.XmlNode node)
         {
             ++SourceSegmentTable.DisableOperations;
             ++TargetSegmentTable.DisableOperations;
+            ++SourceSegmentTable.InSetSelection;
+            ++TargetSegmentTable.InSetSelection;
             try
             {
                 Rows.Add(node);
@@ -127,6 +130,8 @@ namespace TELTATRO.LingoEditorKit
             {
                 --SourceSegmentTable.DisableOperations;
                 --TargetSegmentTable.DisableOperations;
+                --SourceSegmentTable.InSetSelection;
+                --TargetSegmentTable.InSetSelection;
             }
         }
 
