@@ -305,6 +305,29 @@ namespace Tests {
 			}
 		}
 
+		/// <summary>A pair added and saved, then its translation changed and saved again: the dictionary holds the pair once, with the new translation.</summary>
+		[Fact]
+		public void ASavedPairChangedAndSavedAgainIsStoredOnce() {
+			using (var dictionary = NewDictionary(null))
+				dictionary.Upload(Pairs("house", "Haus", null));
+			var filter = new TELTATRO.CoreKit.Registry(TELTATRO.CoreKit.Registry.Shared, "LingoDictionaryDatabaseEditor");
+			filter.Set("Filter", null);
+			using (var lingo = new LingoWindow(mFolder, "The house.")) {
+				lingo.Main.OpenEditorForUrl(new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb")));
+				var editor = lingo.Main.ContainedEditors.OfType<TELTATRO.LingoEditorKit.LingoDictionaryDatabaseEditor>().Single();
+				Assert.True(CommandRouter.TryInvoke(editor, this, new EditNewCommand()));
+				int added = editor.TargetSegmentTable.RowCount - 1;
+				editor.SourceSegmentTable.RunSetOperation(added, "Source", "car");
+				editor.TargetSegmentTable.RunSetOperation(added, "Translation", "Auto");
+				Assert.True(CommandRouter.TryInvoke(editor, this, new FileSaveCommand()));
+				int car = editor.SourceSegmentTable.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Source"].Value == "car").Index;
+				editor.TargetSegmentTable.RunSetOperation(car, "Translation", "Wagen");
+				Assert.True(CommandRouter.TryInvoke(editor, this, new FileSaveCommand()));
+			}
+			using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf"))))
+				Assert.Equal(new[] { "Haus", "Wagen" }, Rights(dictionary.Search("*")));
+		}
+
 		static BaseLingoEditorPaneView FindPane(Control c) {
 			foreach (Control child in c.Controls) {
 				var found = child as BaseLingoEditorPaneView ?? FindPane(child);

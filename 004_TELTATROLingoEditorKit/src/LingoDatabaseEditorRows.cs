@@ -21,12 +21,17 @@ namespace TELTATRO.LingoEditorKit
             }
         }
 
-        /// <summary>The edits go to the database, not to a file: the page's entries are written, new ones added, deleted ones removed.</summary>
+        /// <summary>
+        /// The edits go to the database, not to a file: the page's entries are written, new ones added, deleted ones removed.
+        /// The rows are then read back as stored (new entries take their ids), and the undo history starts over.
+        /// </summary>
         public override bool SaveTo(IUrl url)
         {
             if (DatabaseWrapper == null || DatabaseDocument == null)
                 return false;
             DatabaseWrapper.Upload(DatabaseDocument);
+            SearchAndLoad();
+            OperationManager.Clear();
             return true;
         }
 
