@@ -297,7 +297,10 @@ namespace Tests {
 				try {
 					Assert.False(main.CloseEditor(editor));
 					answer = DialogResult.No;
+					// The last tab closes while its Name box has the focus; the window stays.
+					Assert.True(Find<TextBox>(editor, "sync_prop_name").Focus());
 					Assert.True(main.CloseEditor(editor));
+					Assert.True(main.FindForm().Visible);
 					Assert.NotNull(main.GetCurrentProject());
 					Assert.True(CommandRouter.TryInvoke(main, main, new ProjectPropertiesCommand()));
 					answer = DialogResult.Yes;

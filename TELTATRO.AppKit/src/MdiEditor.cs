@@ -276,11 +276,11 @@ namespace TELTATRO.AppKit {
 					return false;
 			if (!editor.PerformClose())
 				return false;
-			// Another tab is selected first: Mono's tab control otherwise reads the removed tab's
-			// index when the focus leaves the page.
+			// Another tab, or none when this is the last, is selected first: Mono's tab control
+			// otherwise reads the removed tab's index when the focus leaves the page.
 			int index = mDocuments.TabPages.IndexOf(page);
-			if (mDocuments.SelectedTab == page && mDocuments.TabCount > 1)
-				mDocuments.SelectedIndex = index == 0 ? 1 : index - 1;
+			if (mDocuments.SelectedTab == page)
+				mDocuments.SelectedIndex = mDocuments.TabCount == 1 ? -1 : index == 0 ? 1 : index - 1;
 			mDocuments.TabPages.Remove(page);
 			editor.OwnerEditor = null;
 			page.Dispose();
