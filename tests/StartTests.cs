@@ -51,11 +51,15 @@ namespace Tests {
 			string reported = null;
 			UserAgent.Responder = (message, buttons) => { reported = message; return DialogResult.OK; };
 			try {
-				SetTrialStart(DateTime.Today.AddDays(-31));
-				var app = new LingoApplication();
-				app.StartUpShared();
-				Assert.False(app.CanRun);
-				Assert.Contains("trial", reported);
+				// Over 30 days ago, or after today (a start date moved ahead does not lengthen the trial).
+				foreach (DateTime start in new[] { DateTime.Today.AddDays(-31), DateTime.Today.AddDays(1) }) {
+					reported = null;
+					SetTrialStart(start);
+					var app = new LingoApplication();
+					app.StartUpShared();
+					Assert.False(app.CanRun);
+					Assert.Contains("trial", reported);
+				}
 			} finally {
 				UserAgent.Responder = null;
 				SetTrialStart(DateTime.Today);

@@ -48,8 +48,12 @@ namespace B3.LicensingKit {
 			}
 		}
 
+		/// <summary>Days of the trial left; none when the trial start lies after today.</summary>
 		public int TrialDaysLeft {
-			get { return Math.Max(0, TrialLength - (int)(DateTime.Today - TrialStart).TotalDays); }
+			get {
+				int days = (int)(DateTime.Today - TrialStart).TotalDays;
+				return days < 0 ? 0 : Math.Max(0, TrialLength - days);
+			}
 		}
 
 		public bool IsLicensed {
