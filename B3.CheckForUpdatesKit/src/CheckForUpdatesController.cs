@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Threading;
+using System.Windows.Forms;
 
 using Microsoft.Win32;
 
@@ -18,8 +19,14 @@ namespace B3.CheckForUpdatesKit {
 		/// <summary>The newer version the server named at the last check, or null.</summary>
 		public string NewerVersion { get; private set; }
 
-		public void CheckInBackground(string currentVersion) {
-			new Thread(() => Check(currentVersion)) { IsBackground = true }.Start();
+		/// <summary>Checks on another thread; a newer version is handed to found on the calling thread's message loop.</summary>
+		public void CheckInBackground(string currentVersion, Action<string> found) {
+			var context = new WindowsFormsSynchronizationContext();
+			new Thread(() => {
+				Check(currentVersion);
+				if (NewerVersion != null)
+					context.Post(state => found(NewerVersion), null);
+			}) { IsBackground = true }.Start();
 		}
 
 		public void Check(string currentVersion) {

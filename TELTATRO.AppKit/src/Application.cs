@@ -70,7 +70,7 @@ namespace TELTATRO.AppKit {
 				if (LicenseController != null)
 					CanRun = LicenseController.Check(this);
 				if (CanRun && CheckForUpdatesController != null)
-					CheckForUpdatesController.CheckInBackground(Version);
+					CheckForUpdatesController.CheckInBackground(Version, ReportNewerVersion);
 			} finally {
 				if (splash != null)
 					splash.Close();
@@ -79,6 +79,11 @@ namespace TELTATRO.AppKit {
 
 		public string Version {
 			get { return Assembly.GetEntryAssembly() == null ? "5.0" : Assembly.GetEntryAssembly().GetName().Version.ToString(); }
+		}
+
+		/// <summary>Tells the user of the newer version the update check found.</summary>
+		void ReportNewerVersion(string version) {
+			new UserAgent().ConfirmOK(string.Format("A newer version of {0} is available: {1}.", Title, version));
 		}
 
 		Form ShowSplash() {
