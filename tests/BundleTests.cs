@@ -198,6 +198,28 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void UpdatingOneTopicOfATwoTopicProjectMarksItsChangedSegments() {
+			string orig = Path.Combine(mDir, "orig");
+			Directory.CreateDirectory(orig);
+			File.WriteAllText(Path.Combine(orig, "intro.htm"), "<html><body><p>One. Two.</p></body></html>");
+			File.WriteAllText(Path.Combine(orig, "tools.htm"), "<html><body><p>Rake.</p></body></html>");
+			File.WriteAllText(Path.Combine(orig, "notes.txt"), "Note.\n");
+			var generate = new GenerateDialog("en", "de", new UrlList { new Url(Path.Combine(orig, "intro.htm")), new Url(Path.Combine(orig, "tools.htm")), new Url(Path.Combine(orig, "notes.txt")) }, mDir, "Garden");
+			RunToEnd(generate);
+			File.WriteAllText(Path.Combine(orig, "intro.htm"), "<html><body><p>One. Two changed. Three.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(generate.NewProjectUrl), new Url(Path.Combine(orig, "intro.htm")), null);
+			RunToEnd(dialog);
+			Assert.False(dialog.Failed);
+			Assert.Equal(1, dialog.DiffFiles);
+			LingoProject project = LingoProject.Create(generate.NewProjectUrl);
+			string target = File.ReadAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "intro.htm"));
+			Assert.Contains("DiffStatus=\"New\">Two changed.", target);
+			Assert.Contains("DiffStatus=\"New\">Three.", target);
+			Assert.Equal(3, project.Files.Single(f => f.Source.Name == "intro.htm").SegmentCount);
+		}
+
+		[Fact]
 		public void UpdateTopicsWritesTheTranslatedKeywordsIntoTheTopics() {
 			string dir = Path.Combine(mDir, "T.lingo");
 			string topic = "<html><body><keyword term=\"Printing;Paper\"/><concept term=\"Output\"/><p><segment>Print.</segment></p></body></html>";

@@ -402,6 +402,9 @@ namespace TELTATRO.LingoProjectKit {
 				doc.Load(topic);
 			} catch (XmlException) {
 				yield break;
+			} catch (IOException) {
+				// A topic not on disk (the update's temporary project holds only the updated file) has no terms.
+				yield break;
 			}
 			foreach (XmlNode n in doc.SelectNodes("//*[local-name()='" + elementName + "']"))
 				foreach (string term in n.GetAttributeString("term", "").Split(';'))

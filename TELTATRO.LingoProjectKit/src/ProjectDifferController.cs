@@ -14,7 +14,7 @@ namespace TELTATRO.LingoProjectKit {
 	/// current one, file by file for the files the update holds anew: a unit or topic segment whose
 	/// source the current project has takes its translation and state, any other is marked new
 	/// (DiffStatus). The XLIFF stays beside the updated source for ProjectDiffApplierController; a
-	/// topic's merged translation goes straight to the updated project's target.
+	/// topic's merged translation goes straight to the updated project's target, with its segment count.
 	/// </summary>
 	public class ProjectDifferController : Controller {
 		public ProjectDifferController(LingoProject current, LingoProject updated) {
@@ -98,7 +98,9 @@ namespace TELTATRO.LingoProjectKit {
 			if (!string.IsNullOrEmpty(Updated.Language))
 				doc.DocumentElement.SetAttribute("xml:lang", Updated.Language);
 			bool changed = false;
-			foreach (XmlNode segment in ProjectSegmenterController.SegmentNodes(doc).ToList()) {
+			List<XmlNode> segments = ProjectSegmenterController.SegmentNodes(doc).ToList();
+			Updated.SetFileProperty(file.Target, "segmentCount", segments.Count);
+			foreach (XmlNode segment in segments) {
 				Queue<XmlNode> q;
 				if (old.TryGetValue(segment.InnerText, out q) && q.Count > 0) {
 					XmlNode was = q.Dequeue();
