@@ -197,22 +197,30 @@ namespace Tests {
 			Assert.Contains("DiffStatus=\"New\">Two changed.", File.ReadAllText(target));
 		}
 
+		/// <summary>Writes the originals (pairs of name and text) into a folder and makes a project of them.</summary>
+		IUrl Generate(string name, params string[] namesAndTexts) {
+			var files = new UrlList();
+			Directory.CreateDirectory(Path.Combine(mDir, "orig"));
+			for (int i = 0; i < namesAndTexts.Length; i += 2) {
+				File.WriteAllText(Path.Combine(mDir, "orig", namesAndTexts[i]), namesAndTexts[i + 1]);
+				files.Add(new Url(Path.Combine(mDir, "orig", namesAndTexts[i])));
+			}
+			var generate = new GenerateDialog("en", "de", files, mDir, name);
+			RunToEnd(generate);
+			return generate.NewProjectUrl;
+		}
+
 		[Fact]
 		public void UpdatingOneTopicOfATwoTopicProjectMarksItsChangedSegments() {
-			string orig = Path.Combine(mDir, "orig");
-			Directory.CreateDirectory(orig);
-			File.WriteAllText(Path.Combine(orig, "intro.htm"), "<html><body><p>One. Two.</p></body></html>");
-			File.WriteAllText(Path.Combine(orig, "tools.htm"), "<html><body><p>Rake.</p></body></html>");
-			File.WriteAllText(Path.Combine(orig, "notes.txt"), "Note.\n");
-			var generate = new GenerateDialog("en", "de", new UrlList { new Url(Path.Combine(orig, "intro.htm")), new Url(Path.Combine(orig, "tools.htm")), new Url(Path.Combine(orig, "notes.txt")) }, mDir, "Garden");
-			RunToEnd(generate);
-			File.WriteAllText(Path.Combine(orig, "intro.htm"), "<html><body><p>One. Two changed. Three.</p></body></html>");
+			IUrl url = Generate("Garden", "intro.htm", "<html><body><p>One. Two.</p></body></html>", "tools.htm", "<html><body><p>Rake.</p></body></html>", "notes.txt", "Note.\n");
+			string intro = Path.Combine(mDir, "orig", "intro.htm");
+			File.WriteAllText(intro, "<html><body><p>One. Two changed. Three.</p></body></html>");
 
-			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(generate.NewProjectUrl), new Url(Path.Combine(orig, "intro.htm")), null);
+			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(url), new Url(intro), null);
 			RunToEnd(dialog);
 			Assert.False(dialog.Failed);
 			Assert.Equal(1, dialog.DiffFiles);
-			LingoProject project = LingoProject.Create(generate.NewProjectUrl);
+			LingoProject project = LingoProject.Create(url);
 			string target = File.ReadAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "intro.htm"));
 			Assert.Contains("DiffStatus=\"New\">Two changed.", target);
 			Assert.Contains("DiffStatus=\"New\">Three.", target);
@@ -362,6 +370,73 @@ namespace Tests {
 				GlobalVariables.InTrial = true;
 			}
 			Assert.Equal("Hallo Welt.", File.ReadAllLines(Path.Combine(mDir, "Out2", "a.txt"))[0]);
+		}
+
+		/// <summary>Exports the project through the export dialog into the test's folder under the name.</summary>
+		void Export(LingoProject project, string name) {
+			using (var dialog = new ExportProjectDialog { Project = project }) {
+				dialog.Show();
+				dialog.Controls.Find("mTarget", true)[0].Text = mDir;
+				dialog.Controls.Find("mName", true)[0].Text = name;
+				((Button)dialog.AcceptButton).PerformClick();
+				Assert.Equal(DialogResult.OK, dialog.DialogResult);
+			}
+		}
+
+		[Fact]
+		public void ExportInTrialScramblesEveryTranslatedTextWhateverItsStatus() {
+			LingoProject project = LingoProject.Create(Generate("G", "intro.htm", "<html><body><h1>Garden</h1><p>Dig here. Plant there.</p><keyword term=\"Soil;Seed\"/></body></html>", "notes.txt", "Note.\n"));
+			// A title filled from the memory, a translation typed but not accepted, an accepted one; a keyword written by Update Topics.
+			string accepted = string.Concat(Enumerable.Repeat("Pflanze dort. ", 40)).Trim();
+			string[] texts = { "Garten", "Grabe hier.", accepted };
+			SegmentStatus[] states = { SegmentStatus.Fuzzy, SegmentStatus.Untranslated, SegmentStatus.Finalized };
+			string topic = Path.Combine(project.TargetFolder.ToFileSystemPath(), "intro.htm");
+			XmlDocument doc = new XmlDocument();
+			doc.Load(topic);
+			var segments = ProjectSegmenterController.SegmentNodes(doc).ToList();
+			for (int i = 0; i < 3; i++) {
+				segments[i].InnerText = texts[i];
+				LingoFile.SetStatusForSegment(segments[i], states[i]);
+			}
+			((XmlElement)doc.SelectSingleNode("//keyword")).SetAttribute("term", "Erde;Seed");
+			doc.Save(topic);
+			string xliff = XliffFile.XliffUrlFor(project.TargetFolder.AddFile("notes.txt")).ToFileSystemPath();
+			File.WriteAllText(xliff, File.ReadAllText(xliff).Replace("needs-translation\">Note.", "needs-translation\">Notiz."));
+
+			Export(project, "Out");
+			doc.Load(Path.Combine(mDir, "Out", "intro.htm"));
+			var exported = ProjectSegmenterController.SegmentNodes(doc).Select(n => n.InnerText).ToList();
+			Assert.Matches("^[A-Z][a-z]{5}$", exported[0]);
+			Assert.Matches("^[A-Z][a-z]{4} [a-z]{4}\\.$", exported[1]);
+			Assert.Equal(accepted.Length, exported[2].Length);
+			Assert.DoesNotContain(exported, texts.Contains);
+			// Each letter is drawn at random: some keep their own.
+			Assert.Contains(Enumerable.Range(0, accepted.Length), i => char.IsLetter(accepted[i]) && exported[2][i] == accepted[i]);
+			string[] terms = ((XmlElement)doc.SelectSingleNode("//keyword")).GetAttribute("term").Split(';');
+			Assert.Matches("^[A-Z][a-z]{3}$", terms[0]);
+			Assert.NotEqual("Erde", terms[0]);
+			Assert.Equal("Seed", terms[1]);
+			string note = File.ReadAllLines(Path.Combine(mDir, "Out", "notes.txt"))[0];
+			Assert.Matches("^[A-Z][a-z]{4}\\.$", note);
+			Assert.NotEqual("Notiz.", note);
+		}
+
+		[Fact]
+		public void AnExportedPictureIsItsTargetImage() {
+			string image = Path.Combine(mDir, "shot.png");
+			using (var bmp = new System.Drawing.Bitmap(120, 40))
+				bmp.Save(image, System.Drawing.Imaging.ImageFormat.Png);
+			File.WriteAllText(image + ".props", "<ImageProperties><TextLayer X='4' Y='4'>Click here</TextLayer></ImageProperties>");
+			var generate = new GenerateDialog("en", "de", new UrlList { new Url(image) }, mDir, "Pic");
+			RunToEnd(generate);
+			LingoProject project = LingoProject.Create(generate.NewProjectUrl);
+			Translate(XliffFile.XliffUrlFor(Target(project, "shot.png")).ToFileSystemPath(), "1", "Hier klicken");
+
+			Export(project, "Out");
+			using (var exported = new System.Drawing.Bitmap(Path.Combine(mDir, "Out.png"))) {
+				Assert.Equal(120, exported.Width);
+				Assert.Equal(40, exported.Height);
+			}
 		}
 
 		[Fact]

@@ -16,7 +16,8 @@ namespace TELTATRO.LingoProjectKit {
 	/// Writes a project's translations back in the form of its originals: a text or XML file gets
 	/// the targets of its XLIFF in place of its source text, a topic is its translated copy. Several
 	/// files go into a folder (keeping their place below Target), a single file to the destination
-	/// itself. In trial mode the letters of the translated text are scrambled at random.
+	/// itself. A picture is its target image. In trial mode the letters of every translated text
+	/// (a text that is not its source's), whatever its status, are scrambled at random.
 	/// </summary>
 	public class ExportProjectController : Controller, IThreadController {
 		static readonly Random sRandom = new Random();
@@ -53,6 +54,10 @@ namespace TELTATRO.LingoProjectKit {
 			FileSystem.Shared.CreateDirectory(output.ToFolder());
 			XliffFile xliff = XliffFile.GetXliff(target, Project.SourceLanguage, Project.Language);
 			IUrl source = Project.GetSourceUrl(target);
+			if (xliff != null && target.HasExtensionIn(LingoProject.ImageExtensionList)) {
+				WritePicture(xliff, target, output);
+				return;
+			}
 			if (xliff != null && source != null && source.DoesFileExist()) {
 				List<string> units = xliff.TranslationUnits.Select(tu => Translation(tu)).ToList();
 				if (source.HasExtensionIn("xml"))
@@ -64,38 +69,63 @@ namespace TELTATRO.LingoProjectKit {
 			if (target.HasExtensionIn(LingoProject.TopicExtensionList) && GlobalVariables.InTrial) {
 				XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 				doc.Load(target);
-				foreach (XmlNode segment in ProjectSegmenterController.SegmentNodes(doc).Where(LingoProject.IsTranslated))
-					foreach (XmlNode text in segment.SelectNodes(".//text()"))
-						text.Value = Scramble(text.Value);
+				List<XmlNode> segments = ProjectSegmenterController.SegmentNodes(doc).ToList();
+				IList<ProjectSegment> pairs = Project.GetSegments(target);
+				for (int i = 0; i < segments.Count; i++)
+					if (i >= pairs.Count || pairs[i].Target != pairs[i].Source)
+						foreach (XmlNode text in segments[i].SelectNodes(".//text()"))
+							text.Value = Scramble(text.Value);
+				// The index keywords and concepts that are not the source topic's own.
+				HashSet<string> terms = new HashSet<string>(LingoProject.Terms(source, "keyword").Concat(LingoProject.Terms(source, "concept")));
+				foreach (XmlAttribute term in doc.SelectNodes("//*[local-name()='keyword' or local-name()='concept']/@term"))
+					term.Value = string.Join(";", term.Value.Split(';').Select(t => terms.Contains(t.Trim()) ? t : Scramble(t)));
 				doc.Save(output.ToFileSystemPath());
 				return;
 			}
 			FileSystem.Shared.CopyFile(target, output);
 		}
 
-		/// <summary>A unit's target text; scrambled in trial mode when translated.</summary>
+		/// <summary>A unit's target text; scrambled in trial mode unless it is the source's, whatever its state.</summary>
 		static string Translation(TranslationUnit tu) {
 			string text = string.Join(" ", tu.Target.Segments.Select(s => s.DisplayString));
-			TargetState state = tu.Target.State;
-			bool translated = state != TargetState.Neutral && state != TargetState.NeedsTranslation;
+			bool translated = text != string.Join(" ", tu.Source.Segments.Select(s => s.DisplayString));
 			return translated && GlobalVariables.InTrial ? Scramble(text) : text;
 		}
 
-		/// <summary>Replaces each letter by a random letter of the same case.</summary>
+		/// <summary>Replaces each letter by a random letter of the same case (which may be the letter itself).</summary>
 		public static string Scramble(string text) {
 			StringBuilder sb = new StringBuilder(text);
 			lock (sRandom) {
 				for (int i = 0; i < sb.Length; i++) {
-					if (!char.IsLetter(sb[i]))
-						continue;
-					char c;
-					do
-						c = (char)((char.IsUpper(sb[i]) ? 'A' : 'a') + sRandom.Next(26));
-					while (c == sb[i]);
-					sb[i] = c;
+					if (char.IsLetter(sb[i]))
+						sb[i] = (char)((char.IsUpper(sb[i]) ? 'A' : 'a') + sRandom.Next(26));
 				}
 			}
 			return sb.ToString();
+		}
+
+		/// <summary>
+		/// The picture's target image. In trial mode it is drawn anew, in a temporary folder, from a
+		/// copy of its XLIFF whose targets are scrambled.
+		/// </summary>
+		void WritePicture(XliffFile xliff, IUrl target, IUrl output) {
+			if (!GlobalVariables.InTrial) {
+				FileSystem.Shared.CopyFile(target, output);
+				return;
+			}
+			IUrl work = Url.GenerateTemporaryDirectory("LINGOEXPORT");
+			try {
+				FileSystem.Shared.CopyFileToFolder(xliff.Url, work);
+				FileSystem.Shared.CopyFileToFolder(xliff.Skeleton, work);
+				XliffFile copy = XliffFile.GetXliff(work.AddFile(target.Name), Project.SourceLanguage, Project.Language);
+				foreach (TranslationUnit tu in copy.TranslationUnits)
+					tu.Target.Element.InnerText = Translation(tu);
+				copy.Save();
+				copy.Restore();
+				FileSystem.Shared.CopyFile(work.AddFile(target.Name), output);
+			} finally {
+				FileSystem.Shared.DeleteFolder(work, true);
+			}
 		}
 
 		/// <summary>The lines of the text with each non-blank line, in order, replaced by the next unit.</summary>

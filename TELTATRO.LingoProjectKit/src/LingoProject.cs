@@ -396,7 +396,7 @@ namespace TELTATRO.LingoProjectKit {
 			Save();
 		}
 
-		static IEnumerable<string> Terms(IUrl topic, string elementName) {
+		internal static IEnumerable<string> Terms(IUrl topic, string elementName) {
 			XmlDocument doc = new XmlDocument();
 			try {
 				doc.Load(topic);
