@@ -358,7 +358,7 @@ namespace Tests {
 		[Fact]
 		public void GettingStartedOffersAUniqueSampleProjectAndRemembersItsLaunchBox() {
 			string folder = Path.Combine(mDir, "Samples");
-			Directory.CreateDirectory(Path.Combine(folder, "SampleProject"));
+			Directory.CreateDirectory(Path.Combine(folder, "SampleProject.lingo"));
 			var wizard = new GettingStartedWizardDialog(new UrlList());
 			wizard.Registry.Set("Folder", folder);
 			wizard.Registry.Set("Name", null);

@@ -72,12 +72,12 @@ public class GettingStartedWizardDialog : WizardDialog
     if(string.IsNullOrEmpty(name)) name = "SampleProject";
 
     Url folder = new Url(path);
-    IUrl uniname = folder.AddFolder(name);
+    IUrl uniname = folder.AddFolder(name).AddExtension(TELTATRO.LingoProjectKit.LingoProject.FolderExtension);
     // The name is made unique within the folder so the default does not point at an existing
-    // project. Only the name changes; the folder path is kept.
+    // project (its folder <name>.lingo). Only the name changes; the folder path is kept.
     uniname = FileSystem.Shared.GenerateUniqueUrl(uniname);
 
-    name = uniname.Name;
+    name = uniname.NameWithoutExtension;
 
     string action = Registry.GetString("Action", null);
     // Defaults to "Create" only when the value is absent; an empty stored string is kept.
