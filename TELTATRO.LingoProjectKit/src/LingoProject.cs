@@ -396,11 +396,14 @@ namespace TELTATRO.LingoProjectKit {
 			Save();
 		}
 
-		static IEnumerable<string> Terms(IUrl topic, string elementName) {
+		internal static IEnumerable<string> Terms(IUrl topic, string elementName) {
 			XmlDocument doc = new XmlDocument();
 			try {
 				doc.Load(topic);
 			} catch (XmlException) {
+				yield break;
+			} catch (IOException) {
+				// A topic not on disk (the update's temporary project holds only the updated file) has no terms.
 				yield break;
 			}
 			foreach (XmlNode n in doc.SelectNodes("//*[local-name()='" + elementName + "']"))
