@@ -242,6 +242,71 @@ namespace Tests {
 			Assert.Empty(tm.Suggest("en", T("Same"), "de"));
 		}
 
+		/// <summary>Upload Entire Project, and Upload this file in the topic's editor, store the translated segments of a topic, not those still a copy of their source.</summary>
+		[Fact]
+		public void TopicUploadsStoreTheTranslatedSegmentsOnly() {
+			string dir = Path.Combine(mDir, "T.lingo");
+			string topic = "<html xmlns:MadCap='" + TELTATRO.XmlKit.XmlDocumentWrapper.MadCapURI + "'><body><p><MadCap:segment>{0}</MadCap:segment> <MadCap:segment>Close it.</MadCap:segment></p></body></html>";
+			Directory.CreateDirectory(Path.Combine(dir, "Source"));
+			Directory.CreateDirectory(Path.Combine(dir, "Target"));
+			File.WriteAllText(Path.Combine(dir, "Source", "t.htm"), string.Format(topic, "Open the <b>file</b>."));
+			File.WriteAllText(Path.Combine(dir, "Target", "t.htm"), string.Format(topic, "Öffnen Sie die <b>Datei</b>."));
+			File.WriteAllText(Path.Combine(dir, "T.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'><ProjectFile Source='Source/t.htm' Target='Target/t.htm' segmentCount='2'/></LingoProject>");
+			Action<ITranslationMemoryController> translatedOnly = tm => {
+				Assert.Equal("Öffnen Sie die Datei.", tm.Suggest("en", TokenizedString.CreateFromTagged("Open the <b>file</b>."), "de")[0].TargetSegment.DisplayString);
+				Assert.Empty(tm.Suggest("en", T("Close it."), "de"));
+			};
+			var project = Memory("project");
+			var upload = new SelectionUploadController(LingoProject.Create(new Url(Path.Combine(dir, "T.liproj"))), project, null);
+			upload.Process();
+			Assert.Equal(1, upload.UploadedTranslations);
+			translatedOnly(project);
+
+			string kept = Registry.Shared.GetString("TranslationMemory", null);
+			var main = new LingoMdiEditor();
+			var form = new Form();
+			UserAgent.Responder = (m, b) => DialogResult.OK;
+			try {
+				main.Dock = DockStyle.Fill;
+				form.Controls.Add(main);
+				form.Show();
+				Assert.True(main.AttachTranslationMemory(new Url(Path.Combine(mDir, "file.lidb"))));
+				main.OpenEditorForUrl(new Url(Path.Combine(dir, "T.liproj")));
+				main.OpenEditorForUrl(new Url(Path.Combine(dir, "Target", "t.htm")));
+				var editor = main.ContainedEditors.OfType<TELTATRO.LingoEditorKit.LingoEditor>().Single();
+				Assert.True(CommandRouter.TryInvoke(editor, this, new ToolsUploadAllStringsCommand()));
+				translatedOnly(main.TranslationMemory);
+			} finally {
+				((LingoTranslationMemoryController)main.TranslationMemory).Close();
+				form.Dispose();
+				UserAgent.Responder = null;
+				Registry.Shared.Set("TranslationMemory", kept);
+			}
+		}
+
+		/// <summary>Edit > Retrieve Suggestion, which gives no row, puts the selected suggestion into the translation.</summary>
+		[Fact]
+		public void RetrieveSuggestionFromTheMenuTakesTheSelectedSuggestion() {
+			var tm = Memory("retrieve");
+			Upload(tm, OverwriteMode.Default, Pair("Open the file.", "Öffnen Sie die Datei.", 0));
+			string kept = Registry.Shared.GetString("TranslationMemory", null);
+			Registry.Shared.Set("TranslationMemory", tm.ConnectionUrl.ToFileSystemPath());
+			using (var lingo = new LingoWindow(mDir, "Open the file.")) {
+				try {
+					lingo.Select(0);
+					lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
+					var retrieve = new EditRetrieveSuggestionCommand();
+					LingoWindow.WaitFor(() => CommandRouter.QueryState(lingo.Main, this, retrieve, null, false).Enabled);
+					lingo.Pane.NewTranslation = T("Datei");
+					Assert.True(CommandRouter.TryInvoke(lingo.Main, this, retrieve));
+					Assert.Equal("Öffnen Sie die Datei.", lingo.Pane.NewTranslation.DisplayString);
+				} finally {
+					((LingoTranslationMemoryController)lingo.Main.TranslationMemory).Close();
+					Registry.Shared.Set("TranslationMemory", kept);
+				}
+			}
+		}
+
 		/// <summary>Upload Entire Project fills the memory from one project, Apply TM to Project leverages it in another (the Translate menu's dialogs).</summary>
 		[Fact]
 		public void ProjectUploadAndLeverageRunInTheirProgressDialogs() {

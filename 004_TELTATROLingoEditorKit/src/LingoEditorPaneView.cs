@@ -667,7 +667,9 @@ namespace TELTATRO.LingoEditorKit
                 cc.Enabled = mSuggestions != null && mSuggestions.RowCount > 0;
                 return true;
             }
-            int i = (int)cc.Argument;
+            // The argument is a row of the suggestions (the Edit menu gives none: the selected
+            // suggestion, else the first).
+            int i = cc.Argument is int ? (int)cc.Argument : (mSuggestions.CurrentCell == null ? 0 : mSuggestions.CurrentCell.RowIndex);
             // Holding Ctrl appends the suggestion. Without it, the suggestion replaces the
             // translation.
             RetrieveSuggestion(i, (Control.ModifierKeys & Keys.Control) == Keys.Control);

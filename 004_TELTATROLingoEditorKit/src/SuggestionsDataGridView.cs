@@ -131,6 +131,15 @@ public class SuggestionsDataGridView : CustomDataGridView {
             // No command
         return false;
     } // end of OnEditDeleteCommand()
+
+    /// <summary>
+    /// The Delete key runs the context menu's Delete, whose shortcut it shows.
+    /// </summary>
+    protected override bool ProcessCmdKey (ref Message msg, Keys keyData) {
+        if (keyData == Keys.Delete && CommandRouter.TryInvoke (this, this, new EditDeleteSuggestionCommand ()))
+            return true;
+        return base.ProcessCmdKey (ref msg, keyData);
+    }
     /// <summary>
     /// Built once; a menu already present is kept.
     /// </summary>

@@ -74,7 +74,8 @@ namespace TELTATRO.LingoDatabaseEditorKit
 				cc.Enabled = mTable != null && this.mTable.RowCount > 0;
 				return true;
 			}
-			int index = (int)cc.Argument;
+			// The Edit menu gives no row: the selected suggestion, else the first.
+			int index = cc.Argument is int ? (int)cc.Argument : (mTable.CurrentCell == null ? 0 : mTable.CurrentCell.RowIndex);
 			RetrieveSuggestion(index, ((ModifierKeys & Keys.Control) == Keys.Control));
 			return true;
 		}

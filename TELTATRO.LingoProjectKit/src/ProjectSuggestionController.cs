@@ -91,15 +91,18 @@ namespace TELTATRO.LingoProjectKit {
 			return changed;
 		}
 
-		void ApplyToTopic(IUrl url) {
-			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+		/// <summary>
+		/// Reads the topic into doc: its segments, each with the segment at its place in the topic's
+		/// source (itself when the source is missing); null when the topic is no XML (logged).
+		/// </summary>
+		internal static List<KeyValuePair<XmlNode, XmlNode>> LoadTopicSegments(LingoProject project, IUrl url, XmlDocument doc, ExecContext log) {
 			try {
 				doc.Load(url);
 			} catch (XmlException e) {
-				ExecContext.LogException(string.Format("{0}: {1}", url.ToUIString(), e.Message));
-				return;
+				log.LogException(string.Format("{0}: {1}", url.ToUIString(), e.Message));
+				return null;
 			}
-			IUrl sourceUrl = mProject.GetSourceUrl(url);
+			IUrl sourceUrl = project.GetSourceUrl(url);
 			XmlDocument sourceDoc = null;
 			if (sourceUrl != null && sourceUrl.DoesFileExist()) {
 				sourceDoc = new XmlDocument { PreserveWhitespace = true };
@@ -107,16 +110,24 @@ namespace TELTATRO.LingoProjectKit {
 			}
 			List<XmlNode> targets = ProjectSegmenterController.SegmentNodes(doc).ToList();
 			List<XmlNode> sources = sourceDoc == null ? targets : ProjectSegmenterController.SegmentNodes(sourceDoc).ToList();
+			return sources.Zip(targets, (s, t) => new KeyValuePair<XmlNode, XmlNode>(s, t)).ToList();
+		}
+
+		void ApplyToTopic(IUrl url) {
+			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+			List<KeyValuePair<XmlNode, XmlNode>> segments = LoadTopicSegments(mProject, url, doc, ExecContext);
+			if (segments == null)
+				return;
 			bool changed = false;
-			for (int i = 0; i < targets.Count && i < sources.Count; i++) {
-				if (LingoFile.GetStatusForSegment(targets[i]) != SegmentStatus.Empty)
+			foreach (KeyValuePair<XmlNode, XmlNode> pair in segments) {
+				if (LingoFile.GetStatusForSegment(pair.Value) != SegmentStatus.Empty)
 					continue;
-				ITokenizedString source = TokenizedString.CreateFromTagged(sources[i].InnerXml);
+				ITokenizedString source = TokenizedString.CreateFromTagged(pair.Key.InnerXml);
 				ITranslationSuggestion best = Lookup(source);
 				if (best == null)
 					continue;
-				targets[i].InnerXml = best.TargetSegment.TaggedString;
-				LingoFile.SetStatusForSegment(targets[i], best.Rank >= 100 ? SegmentStatus.Exact : SegmentStatus.Fuzzy);
+				pair.Value.InnerXml = best.TargetSegment.TaggedString;
+				LingoFile.SetStatusForSegment(pair.Value, best.Rank >= 100 ? SegmentStatus.Exact : SegmentStatus.Fuzzy);
 				Count(source);
 				changed = true;
 			}

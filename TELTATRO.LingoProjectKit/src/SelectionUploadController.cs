@@ -6,6 +6,7 @@ using System.Xml;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
+using TELTATRO.TextUtilitiesKit;
 using TELTATRO.XliffKit;
 using TranslationUnit = TELTATRO.XliffKit.TranslationUnit;
 
@@ -43,17 +44,24 @@ namespace TELTATRO.LingoProjectKit {
 					ExecContext.LogException(string.Format("{0}: {1}", file.ToUIString(), e.Message));
 					continue;
 				}
-				if (xliff == null)
+				// The segment pairs of an XLIFF's units, or of a topic and its source.
+				var segments = new List<KeyValuePair<ITokenizedString, ITokenizedString>>();
+				if (xliff != null) {
+					foreach (TranslationUnit tu in xliff.TranslationUnits)
+						foreach (var pair in Segment.AlignSegments(tu.Source.Segments, tu.Target.Segments))
+							segments.Add(new KeyValuePair<ITokenizedString, ITokenizedString>(pair.Key.TokenizedString, pair.Value.TokenizedString));
+				} else if (file.HasExtensionIn(LingoProject.TopicExtensionList) && file.DoesFileExist()) {
+					var topic = ProjectSuggestionController.LoadTopicSegments(mProject, file, new XmlDocument { PreserveWhitespace = true }, ExecContext);
+					if (topic == null)
+						continue;
+					foreach (var pair in topic)
+						segments.Add(new KeyValuePair<ITokenizedString, ITokenizedString>(TokenizedString.CreateFromTagged(pair.Key.InnerXml), TokenizedString.CreateFromTagged(pair.Value.InnerXml)));
+				} else
 					continue;
-				// A segment not translated yet holds a copy of its source: it is not a translation.
 				var pairs = new List<ITranslationSuggestion>();
-				foreach (TranslationUnit tu in xliff.TranslationUnits)
-					foreach (var pair in Segment.AlignSegments(tu.Source.Segments, tu.Target.Segments)) {
-						ITokenizedString source = pair.Key.TokenizedString;
-						ITokenizedString target = pair.Value.TokenizedString;
-						if (!source.IsEmpty && !target.IsEmpty && !source.Equals(target))
-							pairs.Add(new TranslationSuggestion(source, target, pairs.Count));
-					}
+				foreach (var pair in segments)
+					if (TranslationSuggestion.IsTranslation(pair.Key, pair.Value))
+						pairs.Add(new TranslationSuggestion(pair.Key, pair.Value, pairs.Count));
 				var uploader = new BatchUploadController(mProject.SourceLanguage, mProject.Language, mTranslationMemory, OverwriteMode.Default);
 				uploader.TranslationsToUpload = pairs;
 				uploader.Upload();

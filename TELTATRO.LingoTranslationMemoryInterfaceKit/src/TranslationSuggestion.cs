@@ -27,6 +27,11 @@ namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
 			return (SourceSegment == null ? 0 : SourceSegment.GetHashCode()) * 31 + (TargetSegment == null ? 0 : TargetSegment.GetHashCode());
 		}
 
+		/// <summary>Whether a pair is a translation: both sides hold text, and the target is no copy of its source (as a segment not translated yet holds).</summary>
+		public static bool IsTranslation(ITokenizedString source, ITokenizedString target) {
+			return source != null && target != null && !source.IsEmpty && !target.IsEmpty && !source.Equals(target);
+		}
+
 		public override string ToString() {
 			return string.Format("{0}% {1} = {2}", Rank, SourceSegment == null ? "" : SourceSegment.DisplayString, TargetSegment == null ? "" : TargetSegment.DisplayString);
 		}
