@@ -87,7 +87,8 @@ namespace TELTATRO.LingoDatabaseEditorKit
 				cc.Enabled = view != null && view.Table != null && view.Table.RowCount > 0;
 				return true;
 			}
-			int index = (int)cc.Argument;
+			// The Edit menu gives no entry: the dictionary pane's selected one.
+			int index = cc.Argument is int ? (int)cc.Argument : (view.Table.CurrentCell == null ? 0 : view.Table.CurrentCell.RowIndex);
 			TranslatedXml.TextControl.BoxView.CurrentWord = view[index];
 			return true;
 		}
