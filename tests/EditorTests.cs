@@ -512,19 +512,7 @@ namespace Tests {
 			Assert.Contains("<source>Segment 2 Segment 3</source>", Xliff(Target));
 
 			// Split at the point chosen in the dialog: the right part goes to the row below, the rows below move down.
-			Select(editor, 1);
-			UserAgent.Responder = null;
-			var timer = new Timer { Interval = 50 };
-			timer.Tick += (s, e) => {
-				foreach (SplitSegmentDialog dialog in System.Windows.Forms.Application.OpenForms.OfType<SplitSegmentDialog>().ToList()) {
-					timer.Stop();
-					dialog.SplitPoint = 10;
-					dialog.DialogResult = DialogResult.OK;
-				}
-			};
-			timer.Start();
-			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditSplitSegmentCommand()));
-			timer.Dispose();
+			Split(editor, 1, 10);
 			string[] Column(DataGridView grid, string name) => grid.Rows.Cast<DataGridViewRow>().Select(r => Cell(grid, name, r.Index)).ToArray();
 			Assert.Equal(new[] { "Segment 1", "Segment 2", "Segment 3", "Segment 4" }, Column(editor.SourceSegmentTable, "Source"));
 			Assert.Equal(new[] { "Segment 1", "Segment 2 Segment 3", "", "Segment 4" }, Column(editor.TargetSegmentTable, "Translation"));
@@ -534,6 +522,63 @@ namespace Tests {
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
 			Assert.Contains("<source>Segment 3</source>", Xliff(Target));
 			Assert.Contains("<source>Segment 4</source>", Xliff(Target));
+		}
+
+		/// <summary>Edit > Split on a row, split at the point given in the dialog.</summary>
+		void Split(LingoEditor editor, int row, int point) {
+			Select(editor, row);
+			var responder = UserAgent.Responder;
+			UserAgent.Responder = null;
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) => {
+				foreach (SplitSegmentDialog dialog in System.Windows.Forms.Application.OpenForms.OfType<SplitSegmentDialog>().ToList()) {
+					timer.Stop();
+					dialog.SplitPoint = point;
+					dialog.DialogResult = DialogResult.OK;
+				}
+			};
+			timer.Start();
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditSplitSegmentCommand()));
+			timer.Dispose();
+			UserAgent.Responder = responder;
+		}
+
+		/// <summary>The saved units of the file, in order: "source|target|state".</summary>
+		List<string> Units() {
+			var doc = new XmlDocument();
+			doc.LoadXml(Xliff(Target));
+			return doc.GetElementsByTagName("trans-unit").Cast<XmlElement>().Select(u => u["source"].InnerText + "|" + (u["target"] == null ? "" : u["target"].InnerText + "|" + u["target"].GetAttribute("state"))).ToList();
+		}
+
+		/// <summary>A project whose segment n is translated as "Done" and accepted.</summary>
+		IUrl MakeProjectAccepting(int count, int n) {
+			IUrl project = MakeProject(count);
+			string xlf = Target.ToFileSystemPath() + ".xlf";
+			File.WriteAllText(xlf, File.ReadAllText(xlf).Replace("<source>Segment " + n + "</source>", "<source>Segment " + n + "</source><target state=\"needs-review-translation\">Done</target>"));
+			return project;
+		}
+
+		[Fact]
+		public void ASplitSegmentsPartsStandInItsPlaceAndTheStatusesStayWithTheirSegments() {
+			var editor = Open(MakeProjectAccepting(150, 2));
+			Split(editor, 0, 8);
+			Assert.Equal("Segment", Pane(editor).SourceSegmentEditor.TextControl.GetSegment().TrimEnd());
+			Assert.Equal(SegmentStatus.Approved, Pane(editor).RowStatusByColor(editor.TargetSegmentTable.Rows[2]));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			var units = Units();
+			Assert.Equal(new[] { "Segment |Segment 1|", "1||", "Segment 2|Done|needs-review-translation", "Segment 3|Segment 3|needs-translation" }, units.Take(4));
+			Assert.Equal(Enumerable.Range(2, 149).Select(i => "Segment " + i), units.Skip(2).Select(u => u.Split('|')[0]));
+		}
+
+		[Fact]
+		public void JoinedSegmentsLeaveNoUnitAndTheStatusesStayWithTheirSegments() {
+			var editor = Open(MakeProjectAccepting(4, 3));
+			Select(editor, 0);
+			editor.SourceSegmentTable.Rows[1].Selected = true;
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditJoinSegmentsCommand()));
+			Assert.Equal(SegmentStatus.Approved, Pane(editor).RowStatusByColor(editor.TargetSegmentTable.Rows[1]));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Equal(new[] { "Segment 1 Segment 2|Segment 1 Segment 2|", "Segment 3|Done|needs-review-translation", "Segment 4|Segment 4|needs-translation" }, Units());
 		}
 
 		[Fact]

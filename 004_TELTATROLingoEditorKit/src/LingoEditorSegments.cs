@@ -40,14 +40,20 @@ namespace TELTATRO.LingoEditorKit
 					DataGridViewRow[] rows = mRemovedRows.Pop();
 					SourceSegmentTable.Rows.Add(rows[0]);
 					TargetSegmentTable.Rows.Add(rows[1]);
+					LoadBlankRow(rows[0], rows[1]);
 					continue;
 				}
 				LoadBlankRow(SpawnNewRow(SourceSegmentTable), SpawnNewRow(TargetSegmentTable));
 			}
 		}
 
-		/// <summary>Gives a blank row added at the end its place in the file.</summary>
+		/// <summary>Gives a blank row added at the end its place in the file (a row removed before, the place it had).</summary>
 		protected virtual void LoadBlankRow(DataGridViewRow sourceRow, DataGridViewRow targetRow)
+		{
+		}
+
+		/// <summary>Takes a blank row removed from the end out of the file.</summary>
+		protected virtual void UnloadBlankRow(DataGridViewRow sourceRow, DataGridViewRow targetRow)
 		{
 		}
 
@@ -58,9 +64,11 @@ namespace TELTATRO.LingoEditorKit
 			while (SourceSegmentTable.RowCount > 0 && SourceSegmentTable.RowCount == TargetSegmentTable.RowCount
 				&& IsBlank(SourceSegmentTable.Rows[SourceSegmentTable.RowCount - 1]) && IsBlank(TargetSegmentTable.Rows[TargetSegmentTable.RowCount - 1]))
 			{
-				mRemovedRows.Push(new[] { SourceSegmentTable.Rows[SourceSegmentTable.RowCount - 1], TargetSegmentTable.Rows[TargetSegmentTable.RowCount - 1] });
+				DataGridViewRow[] rows = { SourceSegmentTable.Rows[SourceSegmentTable.RowCount - 1], TargetSegmentTable.Rows[TargetSegmentTable.RowCount - 1] };
+				mRemovedRows.Push(rows);
 				SourceSegmentTable.Rows.RemoveAt(SourceSegmentTable.RowCount - 1);
 				TargetSegmentTable.Rows.RemoveAt(TargetSegmentTable.RowCount - 1);
+				UnloadBlankRow(rows[0], rows[1]);
 				removed++;
 			}
 			return removed;
@@ -124,6 +132,8 @@ namespace TELTATRO.LingoEditorKit
 				op.AddChange(new RemoveBlankAlignFileEditorChange(new List<System.Windows.Forms.DataGridCell>(), SourceSegmentTable));
 			}
 			op.Run();
+			// The source box shows the row's left part.
+			Original = (ITokenizedString)GetRowColumn(row, "Source", null);
 			return true;
 		}
 	}

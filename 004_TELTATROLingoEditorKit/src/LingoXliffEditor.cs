@@ -279,7 +279,10 @@ namespace TELTATRO.LingoEditorKit
 			return SegmentStatus.Untranslated;
 		}
 
-		/// <summary>A blank row added at the end (a split pushing segments down) gets a new unit of the file.</summary>
+		/// <summary>
+		/// A blank row added at the end (a split pushing segments down) gets a unit of the file, new
+		/// or the one it had, right after the unit of the row above it, so the file keeps the rows' order.
+		/// </summary>
 		protected override void LoadBlankRow(DataGridViewRow sourceRow, DataGridViewRow targetRow)
 		{
 			if ( XliffFile == null )
@@ -287,11 +290,32 @@ namespace TELTATRO.LingoEditorKit
 				return;
 			}
 
-			TranslationUnit tu = XliffFile.AddTranslationUnit();
+			TranslationUnit above = sourceRow.Index > 0 ? SourceSegmentTable.Rows[sourceRow.Index - 1].Tag as TranslationUnit : null;
+			TranslationUnit tu = sourceRow.Tag as TranslationUnit;
+			if ( tu != null )
+			{
+				if ( above != null )
+				{
+					above.Element.ParentNode.InsertAfter(tu.Element, above.Element);
+				}
+				return;
+			}
+
+			tu = XliffFile.AddTranslationUnit(above);
 			sourceRow.Tag = tu;
 			targetRow.Tag = tu;
 			sourceRow.Cells["Source"].Tag = tu.Source.Segments[0];
 			targetRow.Cells["Translation"].Tag = tu.Target.Segments[0];
+		}
+
+		/// <summary>A blank row removed from the end takes its unit out of the file, unless another row shows that unit.</summary>
+		protected override void UnloadBlankRow(DataGridViewRow sourceRow, DataGridViewRow targetRow)
+		{
+			TranslationUnit tu = sourceRow.Tag as TranslationUnit;
+			if ( tu != null && tu.Element.ParentNode != null && ! SourceSegmentTable.Rows.Cast<DataGridViewRow>().Any(row => row.Tag == tu) )
+			{
+				tu.Element.ParentNode.RemoveChild(tu.Element);
+			}
 		}
 
 		void LoadSegment(Segment seg, DataGridViewRow row, string columnName, TargetState state)

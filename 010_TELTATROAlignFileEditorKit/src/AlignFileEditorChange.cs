@@ -111,9 +111,9 @@ namespace TELTATRO.AlignFileEditorKit
 			for (int i = 0; i < GridView.ColumnCount; i++)
 			{
 				// SortOrder keeps its row numbering and never moves with the content; hidden
-				// columns and a status column (an enum) stay with their row too.
+				// columns stay with their row too. A status column moves with its row's text.
 				DataGridViewColumn column = GridView.Columns[i];
-				if (i == GridView.Columns["SortOrder"].Index || !column.Visible || (column.ValueType != null && column.ValueType.IsEnum))
+				if (i == GridView.Columns["SortOrder"].Index || !column.Visible)
 					continue; // skip it
 
 				DataGridCell fromCell = new DataGridCell(ReferenceRow, i);

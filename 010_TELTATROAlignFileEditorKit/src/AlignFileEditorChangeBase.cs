@@ -49,6 +49,10 @@ namespace TELTATRO.AlignFileEditorKit
 
 		protected void SetCell(DataGridCell cell, object value)
 		{
+			// An emptied status cell (an enum column) gets the status-less value.
+			Type type = GridView.Columns[cell.ColumnNumber].ValueType;
+			if (type != null && type.IsEnum && string.Empty.Equals(value))
+				value = Activator.CreateInstance(type);
 			GridViewPaneView pv = GridView as GridViewPaneView;
 			if (pv != null && pv.Editor != null)
 			{
@@ -201,9 +205,7 @@ namespace TELTATRO.AlignFileEditorKit
 			foreach (DataGridViewCell c in cells)
 			{
 				GridView = c.DataGridView as CustomDataGridView;
-				// Text is joined; the sort order and a status column (an enum) are not.
-				bool status = c.OwningColumn.ValueType != null && c.OwningColumn.ValueType.IsEnum;
-				if (c.OwningColumn.Name != "SortOrder" && c.Visible && !status)
+				if (c.OwningColumn.Name != "SortOrder" && c.Visible)
 					addresses.Add(ComputeAddress(c));
 			}
 			foreach (var column in addresses.GroupBy(c => c.ColumnNumber))
@@ -211,7 +213,11 @@ namespace TELTATRO.AlignFileEditorKit
 				var ordered = column.OrderBy(c => c.RowNumber).ToList();
 				if (ordered.Count < 2)
 					continue;
-				mTargets.Add(ordered[0]);
+				// Text is joined; a status column (an enum) is not: the top row keeps its status, and
+				// the statuses of the rows below move up with their text.
+				Type type = GridView.Columns[column.Key].ValueType;
+				if (type == null || !type.IsEnum)
+					mTargets.Add(ordered[0]);
 				mCellsToDelete.AddRange(ordered.Skip(1));
 			}
 			mCellsToDelete.GridView = GridView;

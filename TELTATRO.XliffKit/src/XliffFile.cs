@@ -116,9 +116,9 @@ namespace TELTATRO.XliffKit {
 			}
 		}
 
-		/// <summary>Adds an empty unit at the end of the last file's body, numbered after the others.</summary>
-		public TranslationUnit AddTranslationUnit() {
-			XmlElement file = Files.Last();
+		/// <summary>Adds an empty unit after a unit (without one, at the end of the last file's body), numbered after the others of its file.</summary>
+		public TranslationUnit AddTranslationUnit(TranslationUnit after) {
+			XmlElement file = after == null ? Files.Last() : Files.First(f => Descendants(f, "trans-unit").Contains(after.Element));
 			XmlElement body = Descendants(file, "body").FirstOrDefault() ?? file;
 			int id = 0;
 			foreach (XmlElement u in Descendants(file, "trans-unit")) {
@@ -129,7 +129,10 @@ namespace TELTATRO.XliffKit {
 			XmlElement tu = mDocument.CreateElement("trans-unit", file.NamespaceURI);
 			tu.SetAttribute("id", (id + 1).ToString());
 			tu.AppendChild(mDocument.CreateElement("source", file.NamespaceURI));
-			body.AppendChild(tu);
+			if (after == null)
+				body.AppendChild(tu);
+			else
+				after.Element.ParentNode.InsertAfter(tu, after.Element);
 			return new TranslationUnit(tu, file.GetAttribute("target-language"));
 		}
 
