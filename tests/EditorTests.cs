@@ -582,6 +582,34 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void FindNextStopsAtEachHitOfASegmentAndFindInFilesSearchesEveryPage() {
+			var editor = Open(MakeProject(150, i => i == 2 ? "The dog runs in the park." : i == 142 ? "In the house number 142 today." : "Segment " + i));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new EditFindCommand()));
+			var pane = (FindAndReplacePaneView)mMain.FindPaneView(FindAndReplacePaneView.PaneName);
+			FindAndReplacePaneViews.CurrentFindAndReplaceable = editor;
+			pane.FindBox.Text = "the";
+			// Both hits in the source segment, then both in its translation (a copy of the source).
+			foreach (var box in new[] { Pane(editor).SourceSegmentEditor, Pane(editor).TargetSegmentEditor }.Select(e => e.TextControl.BoxView))
+				foreach (int start in new[] { 0, 16 }) {
+					Assert.NotNull(pane.FindNext());
+					Assert.True(editor.SourceSegmentTable.Rows[1].Selected);
+					Assert.Equal(start, box.SelectionStart);
+				}
+			Assert.NotNull(pane.FindNext());
+			Assert.Equal(1, editor.CurrentPage);
+			Assert.True(editor.SourceSegmentTable.Rows[41].Selected);
+
+			pane.FindBox.Text = "number 142 ";
+			pane.FindInFiles();
+			Assert.Equal(new[] { "a.txt Source 142", "a.txt Translation 142" }, pane.Results.Items.Cast<ListViewItem>().Select(i => i.Text + " " + i.SubItems[1].Text).ToArray());
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigateFirstPageCommand()));
+			pane.Results.Items[1].Selected = true;
+			pane.OpenSelected();
+			Assert.Equal(1, editor.CurrentPage);
+			Assert.True(editor.TargetSegmentTable.Rows[41].Selected);
+		}
+
+		[Fact]
 		public void FindWalksThePagesAndReplaceAllChangesEveryPage() {
 			var editor = Open(MakeProject(150));
 			var find = new FindAndReplaceContext { Phrase = "Segment 120" };

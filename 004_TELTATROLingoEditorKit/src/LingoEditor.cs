@@ -1287,8 +1287,20 @@ namespace TELTATRO.LingoEditorKit
                 SourceSegmentTable.FindingInFiles = true;
                 TargetSegmentTable.FindingInFiles = true;
 
-                SourceSegmentTable.FindAll(url, context);
-                TargetSegmentTable.FindAll(url, context);
+                // Every page is searched; a hit names its row in the whole file.
+                for (int page = 0; page == 0 || page < PageCount; page++)
+                {
+                    if (page != CurrentPage)
+                    {
+                        GoToPage(page);
+                    }
+                    SourceSegmentTable.FindAll(url, context);
+                    TargetSegmentTable.FindAll(url, context);
+                    foreach (FindSelection hit in SourceSegmentTable.FindResults.Concat(TargetSegmentTable.FindResults))
+                    {
+                        hit.NodeRange.FromPath[1] += Offset;
+                    }
+                }
             }
             finally
             {
@@ -1311,6 +1323,19 @@ namespace TELTATRO.LingoEditorKit
                     tableView = SourceSegmentTable;
                 else if (topic == 2)
                     tableView = TargetSegmentTable;
+
+                // The hit's row counts in the whole file: its page is shown, and the row found on it.
+                int page = findSelection.NodeRange.FromPath[1] / RowsPerPage;
+                if (page != CurrentPage)
+                {
+                    if (!ShouldNavigateAfterCheckChanges())
+                    {
+                        return;
+                    }
+                    GoToPage(page);
+                }
+                findSelection = findSelection.Clone();
+                findSelection.NodeRange.FromPath[1] -= Offset;
 
                 DataGridViewCell cell = tableView.CellFromSelection(findSelection);
                 tableView.HighlightFindSelection(cell, findSelection);
@@ -1440,6 +1465,14 @@ namespace TELTATRO.LingoEditorKit
 
         private FindSelection FindNextInCurrentPage(FindAndReplaceContext fc)
         {
+            // A segment can hold the phrase more than once: the box of the segment found last
+            // finds its next hit before the grid moves on to the next segment.
+            if (CurrentFindGrid != null && CurrentFindGrid.GetCurrentFindSelection() != null
+                && CurrentFindGrid.SelectedSegmentControl.BoxView.Find(fc) != null)
+            {
+                return CurrentFindSelection;
+            }
+
             // Set the editor control if it's not already set.
             if (CurrentFindGrid == null)
             {
