@@ -174,6 +174,19 @@ namespace Tests {
 			tm.Close();
 		}
 
+		/// <summary>An XML file's paragraph is one unit, as the topic segmenter keeps it; its inline elements are g and x tags.</summary>
+		[Fact]
+		public void AnXmlParagraphWithInlineMarkupIsOneUnitWithItsTags() {
+			Write("help.xml", "<doc><title>Start</title><p>Press the <b>Start</b> button<br/> to begin.</p><note>A &amp; B</note></doc>");
+			new XliffGeneratorController(new Url(Path.Combine(mDir, "in")), "en", "de").Generate();
+			XmlDocument xlf = new XmlDocument();
+			xlf.Load(Path.Combine(mDir, "in", "help.xml.xlf"));
+			var ns = new XmlNamespaceManager(xlf.NameTable);
+			ns.AddNamespace("x", XliffGeneratorController.XliffNamespace);
+			Assert.Equal(new[] { "Start", "Press the <g id=\"1\">Start</g> button<x id=\"2\" /> to begin.", "A &amp; B" },
+				xlf.SelectNodes("//x:trans-unit/x:source", ns).Cast<XmlNode>().Select(n => n.InnerXml.Replace(" xmlns=\"" + XliffGeneratorController.XliffNamespace + "\"", "")));
+		}
+
 		[Fact]
 		public void AnEmptySourceListIsRefusedAndBadXmlIsLoggedWithItsPlace() {
 			using (var empty = new Generate(new UrlList(), "E", mDir)) {

@@ -54,11 +54,10 @@ namespace TELTATRO.LingoProjectKit {
 			XliffFile xliff = XliffFile.GetXliff(target, Project.SourceLanguage, Project.Language);
 			IUrl source = Project.GetSourceUrl(target);
 			if (xliff != null && source != null && source.DoesFileExist()) {
-				List<string> units = xliff.TranslationUnits.Select(tu => Translation(tu)).ToList();
 				if (source.HasExtensionIn("xml"))
-					WriteXml(source, output, units);
+					WriteXml(source, output, xliff.TranslationUnits.ToList());
 				else
-					WriteText(source, output, units);
+					WriteText(source, output, xliff.TranslationUnits.Select(tu => Translation(tu)).ToList());
 				return;
 			}
 			if (target.HasExtensionIn(LingoProject.TopicExtensionList) && GlobalVariables.InTrial) {
@@ -76,9 +75,13 @@ namespace TELTATRO.LingoProjectKit {
 		/// <summary>A unit's target text; scrambled in trial mode when translated.</summary>
 		static string Translation(TranslationUnit tu) {
 			string text = string.Join(" ", tu.Target.Segments.Select(s => s.DisplayString));
+			return Scrambles(tu) ? Scramble(text) : text;
+		}
+
+		static bool Scrambles(TranslationUnit tu) {
 			TargetState state = tu.Target.State;
 			bool translated = state != TargetState.Neutral && state != TargetState.NeedsTranslation;
-			return translated && GlobalVariables.InTrial ? Scramble(text) : text;
+			return translated && GlobalVariables.InTrial;
 		}
 
 		/// <summary>Replaces each letter by a random letter of the same case.</summary>
@@ -111,18 +114,41 @@ namespace TELTATRO.LingoProjectKit {
 			File.WriteAllLines(output.ToFileSystemPath(), lines, new UTF8Encoding(false));
 		}
 
-		/// <summary>The document with each non-blank text node, in order, replaced by the next unit.</summary>
-		static void WriteXml(IUrl source, IUrl output, List<string> units) {
+		/// <summary>
+		/// The document with each of its units (XliffGeneratorController.UnitNodes), in order, replaced
+		/// by the next unit: a text node by its text, a block element by its content, the g and x tags
+		/// standing for the block's own inline elements again.
+		/// </summary>
+		static void WriteXml(IUrl source, IUrl output, List<TranslationUnit> units) {
 			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 			doc.Load(source);
-			int next = 0;
-			foreach (XmlNode text in doc.SelectNodes("//text()").Cast<XmlNode>().ToList()) {
-				string trimmed = text.Value.Trim();
-				if (trimmed.Length == 0 || next >= units.Count)
+			List<XmlNode> nodes = XliffGeneratorController.UnitNodes(doc);
+			for (int i = 0; i < nodes.Count && i < units.Count; i++) {
+				XmlNode node = nodes[i];
+				if (!(node is XmlElement)) {
+					node.Value = node.Value.Replace(node.Value.Trim(), Translation(units[i]));
 					continue;
-				text.Value = text.Value.Replace(trimmed, units[next++]);
+				}
+				List<XmlNode> inline = node.SelectNodes(".//*").Cast<XmlNode>().ToList();
+				while (node.HasChildNodes)
+					node.RemoveChild(node.FirstChild);
+				foreach (Segment segment in units[i].Target.Segments)
+					PutInline(segment.Element, node, inline, Scrambles(units[i]));
 			}
 			doc.Save(output.ToFileSystemPath());
+		}
+
+		/// <summary>Puts XLIFF inline markup into an element of the document: text, and for each g or x tag a copy of the inline element its id names.</summary>
+		static void PutInline(XmlNode from, XmlNode to, List<XmlNode> inline, bool scramble) {
+			foreach (XmlNode child in from.ChildNodes) {
+				if (child is XmlElement) {
+					int id;
+					XmlNode original = int.TryParse(((XmlElement)child).GetAttribute("id"), out id) && id > 0 && id <= inline.Count ? inline[id - 1] : null;
+					XmlNode copy = original == null ? to : to.AppendChild(original.CloneNode(false));
+					PutInline(child, copy, inline, scramble);
+				} else if (child is XmlCharacterData && !(child is XmlComment))
+					to.AppendChild(to.OwnerDocument.CreateTextNode(scramble ? Scramble(child.Value) : child.Value));
+			}
 		}
 	}
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 
@@ -19,7 +21,9 @@ namespace TELTATRO.LingoProjectKit {
 
 	/// <summary>
 	/// Writes an XLIFF 1.2 file beside each plain text and XML file of a folder: a trans-unit per
-	/// text line (plain text) or text node (XML), its target prefilled with the source. An image with
+	/// text line (plain text) or, in XML, per innermost block element (as the topic segmenter knows
+	/// them; its inline elements become g and x tags) and per text node outside one, its target
+	/// prefilled with the source. An image with
 	/// a property file gets an XLIFF (datatype image) of its text layers and a skeleton (name.ext.skl)
 	/// that holds the background image and where each layer is drawn. The property file lists the
 	/// layers, one text each with the point where it is drawn:
@@ -69,7 +73,7 @@ namespace TELTATRO.LingoProjectKit {
 				try {
 					if (image) {
 						layers = TextLayers(file);
-						units = layers.Select(l => l.InnerText.Trim()).ToList();
+						units = layers.Select(l => SecurityElement.Escape(l.InnerText.Trim())).ToList();
 					} else
 						units = file.HasExtensionIn("xml") ? XmlUnits(file) : TextUnits(file);
 				} catch (XmlException e) {
@@ -85,13 +89,46 @@ namespace TELTATRO.LingoProjectKit {
 		}
 
 		static List<string> TextUnits(IUrl file) {
-			return File.ReadAllLines(file.ToFileSystemPath()).Select(l => l.Trim()).Where(l => l.Length > 0).ToList();
+			return File.ReadAllLines(file.ToFileSystemPath()).Select(l => l.Trim()).Where(l => l.Length > 0).Select(SecurityElement.Escape).ToList();
 		}
 
 		static List<string> XmlUnits(IUrl file) {
 			XmlDocument doc = new XmlDocument();
 			doc.Load(file);
-			return doc.SelectNodes("//text()").Cast<XmlNode>().Select(n => n.Value.Trim()).Where(s => s.Length > 0).ToList();
+			return UnitNodes(doc).Select(n => n is XmlElement ? Inline(n, new List<XmlNode>(n.SelectNodes(".//*").Cast<XmlNode>())).Trim() : SecurityElement.Escape(n.Value.Trim())).ToList();
+		}
+
+		/// <summary>
+		/// The nodes of an XML document that are its units, in order: the innermost block element
+		/// around a text, whole (as the topic segmenter segments it), else the text node itself.
+		/// </summary>
+		public static List<XmlNode> UnitNodes(XmlDocument doc) {
+			List<XmlNode> units = new List<XmlNode>();
+			foreach (XmlNode text in doc.SelectNodes("//text()")) {
+				if (text.Value.Trim().Length == 0)
+					continue;
+				XmlNode block = text.ParentNode;
+				while (block is XmlElement && !XmlSegmenter.BlockElements.Contains(block.LocalName))
+					block = block.ParentNode;
+				if (!(block is XmlElement) || block.SelectNodes(".//*").Cast<XmlNode>().Any(e => XmlSegmenter.BlockElements.Contains(e.LocalName)))
+					block = text;
+				if (!units.Contains(block))
+					units.Add(block);
+			}
+			return units;
+		}
+
+		/// <summary>The content of an element as XLIFF inline markup: an inline element is a g tag (an empty one an x tag) whose id is its place in the list of the unit's elements.</summary>
+		static string Inline(XmlNode node, List<XmlNode> inline) {
+			StringBuilder sb = new StringBuilder();
+			foreach (XmlNode child in node.ChildNodes) {
+				if (child is XmlElement) {
+					int id = inline.IndexOf(child) + 1;
+					sb.Append(child.HasChildNodes ? string.Format("<g id=\"{0}\">{1}</g>", id, Inline(child, inline)) : string.Format("<x id=\"{0}\"/>", id));
+				} else if (child is XmlCharacterData && !(child is XmlComment))
+					sb.Append(SecurityElement.Escape(child.Value));
+			}
+			return sb.ToString();
 		}
 
 		static List<XmlNode> TextLayers(IUrl image) {
@@ -135,10 +172,10 @@ namespace TELTATRO.LingoProjectKit {
 			foreach (string text in units) {
 				XmlNode tu = body.AddChild("trans-unit");
 				tu.SetAttribute("id", id++);
-				tu.AddChild("source").InnerText = text;
+				tu.AddChild("source").InnerXml = text;
 				XmlNode target = tu.AddChild("target");
 				target.SetAttribute("state", "needs-translation");
-				target.InnerText = text;
+				target.InnerXml = text;
 			}
 			doc.Save(xlf);
 		}

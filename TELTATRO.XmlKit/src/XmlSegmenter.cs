@@ -9,7 +9,7 @@ namespace TELTATRO.XmlKit {
 	/// MadCap:segment element: the units the topic editors translate.
 	/// </summary>
 	public class XmlSegmenter {
-		static readonly string[] BlockElements = { "title", "p", "li", "h1", "h2", "h3", "h4", "h5", "h6", "td", "th", "dt", "dd", "caption", "pre" };
+		internal static readonly string[] BlockElements = { "title", "p", "li", "h1", "h2", "h3", "h4", "h5", "h6", "td", "th", "dt", "dd", "caption", "pre" };
 		// Latin sentences end at a mark followed by a space, CJK ones at the full-width mark itself.
 		static readonly Regex SentenceEnd = new Regex(@"(?<=[.!?])\s+|(?<=[\u3002\uff01\uff1f])");
 
