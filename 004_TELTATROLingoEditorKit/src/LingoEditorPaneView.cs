@@ -415,6 +415,7 @@ namespace TELTATRO.LingoEditorKit
                 {
                     TargetSegmentTable.Sorted -= TargetSegments_Sorted;
                     TargetSegmentTable.Scroll-= TargetSegmentTable_Scroll;
+                    TargetSegmentTable.Paint -= TargetSegmentTable_Paint;
                     TargetSegmentTable.MouseWheel -= TargetSegmentTable_MouseWheel;
                     TargetSegmentTable.CellContentDoubleClick -= Table_CellContentDoubleClick;
                 }
@@ -512,6 +513,7 @@ namespace TELTATRO.LingoEditorKit
 
                     TargetSegmentTable.Sorted += TargetSegments_Sorted;
                     TargetSegmentTable.Scroll += TargetSegmentTable_Scroll;
+                    TargetSegmentTable.Paint += TargetSegmentTable_Paint;
                     TargetSegmentTable.MouseWheel += TargetSegmentTable_MouseWheel;
                     TargetSegmentTable.CellContentDoubleClick += Table_CellContentDoubleClick;
 
