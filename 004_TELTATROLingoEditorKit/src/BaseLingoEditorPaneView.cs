@@ -462,20 +462,6 @@ namespace TELTATRO.LingoEditorKit
             }
         }
 
-        /// <summary>
-        /// A scroll the editor makes by itself (to a find hit, an accepted row far down, Ctrl+End)
-        /// raises no Scroll event: when the target grid paints, the source grid is brought in step
-        /// as on the user's scroll. The source grid has no scroll bars of its own.
-        /// </summary>
-        protected void TargetSegmentTable_Paint(object sender, PaintEventArgs e)
-        {
-            int first = this.TargetSegmentTable.FirstDisplayedScrollingRowIndex;
-            if (first >= 0 && first < this.SourceSegmentTable.RowCount && first != this.SourceSegmentTable.FirstDisplayedScrollingRowIndex)
-            {
-                TargetSegmentTable_Scroll(sender, new ScrollEventArgs(ScrollEventType.ThumbPosition, first, ScrollOrientation.VerticalScroll));
-            }
-        }
-
         protected void Table_CellContentDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
             this.TargetSegmentEditor.SelectPrimary();

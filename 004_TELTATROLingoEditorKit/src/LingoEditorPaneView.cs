@@ -415,7 +415,6 @@ namespace TELTATRO.LingoEditorKit
                 {
                     TargetSegmentTable.Sorted -= TargetSegments_Sorted;
                     TargetSegmentTable.Scroll-= TargetSegmentTable_Scroll;
-                    TargetSegmentTable.Paint -= TargetSegmentTable_Paint;
                     TargetSegmentTable.MouseWheel -= TargetSegmentTable_MouseWheel;
                     TargetSegmentTable.CellContentDoubleClick -= Table_CellContentDoubleClick;
                 }
@@ -513,7 +512,6 @@ namespace TELTATRO.LingoEditorKit
 
                     TargetSegmentTable.Sorted += TargetSegments_Sorted;
                     TargetSegmentTable.Scroll += TargetSegmentTable_Scroll;
-                    TargetSegmentTable.Paint += TargetSegmentTable_Paint;
                     TargetSegmentTable.MouseWheel += TargetSegmentTable_MouseWheel;
                     TargetSegmentTable.CellContentDoubleClick += Table_CellContentDoubleClick;
 
