@@ -404,12 +404,9 @@ namespace Tests {
 			timer.Start();
 		}
 
-		[Fact]
-		public void PictureEditorTranslatesTheTextLayerPreviewsAndReplacesTheBackground() {
-			string image = Path.Combine(mDir, "shot.png");
-			WriteImage(image, Color.Blue);
-			File.WriteAllText(image + ".props", "<ImageProperties><TextLayer X='4' Y='4'>Click here</TextLayer></ImageProperties>");
-			var generate = new TELTATRO.LingoControlsKit.GenerateDialog("en", "de", new UrlList { new Url(image) }, mDir, "New");
+		/// <summary>Makes a project (en to de) of the file with the New Project dialog, opens it in the main window and then the file from the File List.</summary>
+		T OpenFromNewProject<T>(string file) where T : Editor {
+			var generate = new TELTATRO.LingoControlsKit.GenerateDialog("en", "de", new UrlList { new Url(file) }, mDir, "New");
 			generate.Show();
 			while (!generate.IsDisposed && ((Control)generate.CancelButton).Text != "Close")
 				System.Windows.Forms.Application.DoEvents();
@@ -420,9 +417,26 @@ namespace Tests {
 			form.Show();
 			mMain.OpenEditorForUrl(generate.NewProjectUrl);
 			var browser = ((TELTATRO.LingoFileBrowserKit.LingoFileBrowserPaneView)mMain.FindPaneView(LingoMdiEditor.FileListPaneName)).FileBrowser;
-			browser.ListView.Items.Cast<ListViewItem>().Single(i => i.Text == "shot.png").Selected = true;
+			browser.ListView.Items.Cast<ListViewItem>().Single(i => i.Text == Path.GetFileName(file)).Selected = true;
 			Assert.True(CommandRouter.TryInvoke(browser, browser, new TELTATRO.FileBrowserKit.ViewOpenSelectionCommand()));
-			var editor = mMain.ContainedEditors.OfType<LingoPictureEditor>().Single();
+			return mMain.ContainedEditors.OfType<T>().Single();
+		}
+
+		[Fact]
+		public void ANewProjectTakesAPageLayoutWhoseTargetOpensInThePageLayoutEditor() {
+			string layout = Path.Combine(mDir, "layout.flpgl");
+			File.WriteAllText(layout, "<CatapultPageLayout><Frame><html xmlns='http://www.w3.org/1999/xhtml'><body><p>Page header.</p></body></html></Frame></CatapultPageLayout>");
+			var editor = OpenFromNewProject<LingoPageLayoutEditor>(layout);
+			Assert.Equal(Path.Combine(mDir, "New.lingo", "Target", "layout.flpgl"), editor.CurrentUrl.ToFileSystemPath());
+			Assert.Equal(new[] { "Page header." }, Column(editor.SourceSegmentTable, "Source"));
+		}
+
+		[Fact]
+		public void PictureEditorTranslatesTheTextLayerPreviewsAndReplacesTheBackground() {
+			string image = Path.Combine(mDir, "shot.png");
+			WriteImage(image, Color.Blue);
+			File.WriteAllText(image + ".props", "<ImageProperties><TextLayer X='4' Y='4'>Click here</TextLayer></ImageProperties>");
+			var editor = OpenFromNewProject<LingoPictureEditor>(image);
 			string target = editor.CurrentUrl.ToFileSystemPath();
 			Assert.Equal(new[] { "Click here" }, Column(editor.SourceSegmentTable, "Source"));
 			Translate(editor, 0, "Hier klicken");

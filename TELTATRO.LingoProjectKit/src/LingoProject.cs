@@ -28,8 +28,8 @@ namespace TELTATRO.LingoProjectKit {
 		public static readonly string[] OfficeDocumentExtensionList = { "doc", "docx", "xls", "xlsx", "ppt", "pptx", "rtf" };
 		public static readonly string[] FrameDocumentExtensionList = { "fm", "book", "mif" };
 		public static readonly string[] ImageExtensionList = { "png", "jpg", "jpeg", "gif", "bmp", "tif", "tiff" };
-		/// <summary>Topic files: segmented in place rather than turned into XLIFF.</summary>
-		public static readonly string[] TopicExtensionList = { "htm", "html", "xhtml" };
+		/// <summary>Topic files and page layouts: segmented in place rather than turned into XLIFF.</summary>
+		public static readonly string[] TopicExtensionList = { "htm", "html", "xhtml", "flpgl", "blpgl" };
 		/// <summary>Files that get an XLIFF of their text.</summary>
 		public static readonly string[] XliffSourceExtensionList = { "txt", "xml" };
 
