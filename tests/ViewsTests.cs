@@ -456,7 +456,6 @@ namespace Tests {
 			WriteImage(localized, Color.Red);
 			AnswerFileDialog(localized);
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new FileReplaceBackgroundImageCommand()));
-			Assert.Contains(localized, File.ReadAllText(target + ".skl"));
 			Assert.Equal(Color.Red.ToArgb(), Pixels(target).Last());
 			Assert.Single(All(preview).OfType<PictureBox>().Where(p => p.Image != null));
 
@@ -465,6 +464,13 @@ namespace Tests {
 			AnswerFileDialog(copy);
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveToCommand()));
 			Assert.Equal(File.ReadAllText(target + ".props"), File.ReadAllText(copy + ".props"));
+
+			// The chosen background goes with the project: the picture still opens once it is gone.
+			File.Delete(localized);
+			Assert.True(mMain.CloseEditor(editor));
+			mMain.OpenEditorForUrl(new Url(target));
+			Assert.Equal(new[] { "Hier klicken" }, Column(mMain.ContainedEditors.OfType<LingoPictureEditor>().Single().TargetSegmentTable, "Translation"));
+			Assert.Equal(Color.Red.ToArgb(), Pixels(target).Last());
 		}
 
 		static int[] Pixels(string path) {

@@ -107,8 +107,7 @@ namespace TELTATRO.LingoProjectKit {
 		static void WriteSkeleton(IUrl image, IUrl xlf, List<XmlNode> layers) {
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml("<Picture><img/></Picture>");
-			doc.DocumentElement.LookupChild("img").SetAttribute("src", "data:image/" + image.Extension.ToLowerInvariant() + ";base64,"
-				+ Convert.ToBase64String(File.ReadAllBytes(image.ToFileSystemPath())));
+			doc.ReplaceBackgroundImage(image);
 			int id = 1;
 			foreach (XmlNode layer in layers) {
 				XmlNode skl = doc.DocumentElement.AddChild("TextLayer");

@@ -145,8 +145,13 @@ namespace TELTATRO.XliffKit {
 		public void Restore() {
 			mDocument = Load(Url);
 			XmlElement file = Files.FirstOrDefault();
-			if (file != null && file.GetAttribute("datatype") == "image" && Skeleton != null && Skeleton.DoesFileExist())
-				DrawPicture();
+			if (file != null && file.GetAttribute("datatype") == "image" && Skeleton != null && Skeleton.DoesFileExist()) {
+				try {
+					DrawPicture();
+				} catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException) {
+					new UserAgent().ReportWarning(string.Format("The background image of {0} is missing, so its texts are not drawn: {1}\n\nChoose it again with Replace Background Image.", Original.Name, e.Message));
+				}
+			}
 		}
 
 		void DrawPicture() {
@@ -154,7 +159,7 @@ namespace TELTATRO.XliffKit {
 			skl.Load(Skeleton.ToFileSystemPath());
 			XmlElement img = Descendants(skl.DocumentElement, "img").First();
 			string src = img.GetAttribute("src");
-			// The background is kept in the skeleton, or is the file that Replace Background Image chose.
+			// The background is kept in the skeleton; an older skeleton names the file that Replace Background Image chose.
 			byte[] background = src.StartsWith("data:") ? Convert.FromBase64String(src.Substring(src.IndexOf(',') + 1))
 				: File.ReadAllBytes(Path.IsPathRooted(src) ? src : Path.Combine(Skeleton.ToFolder().ToFileSystemPath(), src));
 			Dictionary<string, string> texts = new Dictionary<string, string>();

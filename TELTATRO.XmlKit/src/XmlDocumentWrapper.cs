@@ -95,10 +95,10 @@ namespace TELTATRO.XmlKit {
 			XmlDocumentWrapper.Save(doc, url);
 		}
 
-		/// <summary>Points the picture's image (the first img, else the root's src) at another image file.</summary>
+		/// <summary>Puts an image file into the picture's image (the first img, else the root's src), kept in the document so that it goes where the document goes.</summary>
 		public static void ReplaceBackgroundImage(this XmlDocument doc, IUrl image) {
 			XmlElement img = (doc.DocumentElement.LookupDecendant("img") as XmlElement) ?? doc.DocumentElement;
-			img.SetAttribute("src", image.ToFileSystemPath());
+			img.SetAttribute("src", "data:image/" + image.Extension.ToLowerInvariant() + ";base64," + Convert.ToBase64String(File.ReadAllBytes(image.ToFileSystemPath())));
 		}
 	}
 }
