@@ -319,6 +319,27 @@ namespace Tests {
 			Assert.Equal(new[] { "Install", "Setup" }, Column(concepts.SourceSegmentTable, "Source"));
 		}
 
+		[Fact]
+		public void ClosingTheIndexEditorWritesItsTranslationsIntoTheTopicsWhoseOpenEditorKeepsThem() {
+			string target = WriteBoth("topic.htm", TopicText.Replace("<body>", "<body><MadCap:keyword term='Printing'/>"));
+			Directory.CreateDirectory(Path.Combine(mDir, "Data"));
+			File.WriteAllText(Path.Combine(mDir, "Data", "P.liindex"), "<IndexMap><Entry><Key>Printing</Key><NewValue/></Entry></IndexMap>");
+			Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenIndexEditorCommand()));
+			var index = (LingoIndexEditor)mMain.FindActiveContainedEditor();
+			Translate(index, 0, "Drucken");
+			// Asked to save, the answer is Yes.
+			Assert.True(mMain.CloseEditor(index));
+			Assert.Contains("term=\"Drucken\"", File.ReadAllText(target));
+
+			// The topic's open editor does not write the old keyword back.
+			var topic = mMain.ContainedEditors.OfType<LingoTopicEditor>().Single();
+			Translate(topic, 1, "Eins.");
+			Assert.True(CommandRouter.TryInvoke(topic, topic, new FileSaveCommand()));
+			Assert.Contains("term=\"Drucken\"", File.ReadAllText(target));
+			Assert.Contains(">Eins.</MadCap:segment>", File.ReadAllText(target));
+		}
+
 		/// <summary>Clicks the link to href in a page shown as text (Mono's browser renders nothing).</summary>
 		static void ClickLink(Control view, string href) {
 			foreach (LinkLabel label in All(view).OfType<LinkLabel>())

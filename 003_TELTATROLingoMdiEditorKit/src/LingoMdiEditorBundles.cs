@@ -201,6 +201,11 @@ namespace TELTATRO.LingoMdiEditorKit
         cc.Enabled = mProject != null && mProject.SupportsKeywords;
         return true;
       }
+      // Open topics are saved first and opened again after, so their editors do not write the old keywords back.
+      var open = ContainedEditors.OfType<LingoEditorKit.LingoPageLayoutEditor>().ToList();
+      foreach (var editor in open)
+        if (editor.Modified > 0 && !editor.Save())
+          return true;
       var update = new UpdateTopicsController(mProject);
       Cursor cursor = Cursor.Current;
       Cursor.Current = Cursors.WaitCursor;
@@ -211,6 +216,20 @@ namespace TELTATRO.LingoMdiEditorKit
       finally
       {
         Cursor.Current = cursor;
+      }
+      if (WithinClosing == 0)
+      {
+        Editor active = FindActiveContainedEditor();
+        foreach (var editor in open)
+        {
+          IUrl url = editor.CurrentUrl;
+          if (!CloseEditor(editor))
+            continue;
+          OpenEditorForUrl(url);
+          if (active == editor)
+            active = FindActiveContainedEditor();
+        }
+        ActivateEditor(active);
       }
       UA.ConfirmOK(string.Format("The keywords and concepts of {0} topics were updated.", update.UpdatedTopics));
       return true;

@@ -226,6 +226,19 @@ namespace TELTATRO.LingoEditorKit
         }
 
         /// <summary>
+        /// Closing does what Project > Update Topics does, as the info bar says: the saved
+        /// translations are written into the topics (not when the changes were dropped).
+        /// </summary>
+        public override bool PerformClose()
+        {
+            if (!base.PerformClose())
+                return false;
+            if (Modified == 0)
+                CommandRouter.TryInvoke(RootEditor, this, new LingoMdiEditorApi.ProjectUpdateTopicsCommand());
+            return true;
+        }
+
+        /// <summary>
         /// Save with status setting
         /// </summary>
         public override System.IO.MemoryStream SaveToMemory(CoreKit.IUrl url)
