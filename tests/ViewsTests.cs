@@ -319,6 +319,27 @@ namespace Tests {
 			Assert.Equal(new[] { "Install", "Setup" }, Column(concepts.SourceSegmentTable, "Source"));
 		}
 
+		[Fact]
+		public void ClosingTheIndexEditorWritesItsTranslationsIntoTheTopicsWhoseOpenEditorKeepsThem() {
+			string target = WriteBoth("topic.htm", TopicText.Replace("<body>", "<body><MadCap:keyword term='Printing'/>"));
+			Directory.CreateDirectory(Path.Combine(mDir, "Data"));
+			File.WriteAllText(Path.Combine(mDir, "Data", "P.liindex"), "<IndexMap><Entry><Key>Printing</Key><NewValue/></Entry></IndexMap>");
+			Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenIndexEditorCommand()));
+			var index = (LingoIndexEditor)mMain.FindActiveContainedEditor();
+			Translate(index, 0, "Drucken");
+			// Asked to save, the answer is Yes.
+			Assert.True(mMain.CloseEditor(index));
+			Assert.Contains("term=\"Drucken\"", File.ReadAllText(target));
+
+			// The topic's open editor does not write the old keyword back.
+			var topic = mMain.ContainedEditors.OfType<LingoTopicEditor>().Single();
+			Translate(topic, 1, "Eins.");
+			Assert.True(CommandRouter.TryInvoke(topic, topic, new FileSaveCommand()));
+			Assert.Contains("term=\"Drucken\"", File.ReadAllText(target));
+			Assert.Contains(">Eins.</MadCap:segment>", File.ReadAllText(target));
+		}
+
 		/// <summary>Clicks the link to href in a page shown as text (Mono's browser renders nothing).</summary>
 		static void ClickLink(Control view, string href) {
 			foreach (LinkLabel label in All(view).OfType<LinkLabel>())
@@ -404,12 +425,9 @@ namespace Tests {
 			timer.Start();
 		}
 
-		[Fact]
-		public void PictureEditorTranslatesTheTextLayerPreviewsAndReplacesTheBackground() {
-			string image = Path.Combine(mDir, "shot.png");
-			WriteImage(image, Color.Blue);
-			File.WriteAllText(image + ".props", "<ImageProperties><TextLayer X='4' Y='4'>Click here</TextLayer></ImageProperties>");
-			var generate = new TELTATRO.LingoControlsKit.GenerateDialog("en", "de", new UrlList { new Url(image) }, mDir, "New");
+		/// <summary>Makes a project (en to de) of the file with the New Project dialog, opens it in the main window and then the file from the File List.</summary>
+		T OpenFromNewProject<T>(string file) where T : Editor {
+			var generate = new TELTATRO.LingoControlsKit.GenerateDialog("en", "de", new UrlList { new Url(file) }, mDir, "New");
 			generate.Show();
 			while (!generate.IsDisposed && ((Control)generate.CancelButton).Text != "Close")
 				System.Windows.Forms.Application.DoEvents();
@@ -420,9 +438,26 @@ namespace Tests {
 			form.Show();
 			mMain.OpenEditorForUrl(generate.NewProjectUrl);
 			var browser = ((TELTATRO.LingoFileBrowserKit.LingoFileBrowserPaneView)mMain.FindPaneView(LingoMdiEditor.FileListPaneName)).FileBrowser;
-			browser.ListView.Items.Cast<ListViewItem>().Single(i => i.Text == "shot.png").Selected = true;
+			browser.ListView.Items.Cast<ListViewItem>().Single(i => i.Text == Path.GetFileName(file)).Selected = true;
 			Assert.True(CommandRouter.TryInvoke(browser, browser, new TELTATRO.FileBrowserKit.ViewOpenSelectionCommand()));
-			var editor = mMain.ContainedEditors.OfType<LingoPictureEditor>().Single();
+			return mMain.ContainedEditors.OfType<T>().Single();
+		}
+
+		[Fact]
+		public void ANewProjectTakesAPageLayoutWhoseTargetOpensInThePageLayoutEditor() {
+			string layout = Path.Combine(mDir, "layout.flpgl");
+			File.WriteAllText(layout, "<CatapultPageLayout><Frame><html xmlns='http://www.w3.org/1999/xhtml'><body><p>Page header.</p></body></html></Frame></CatapultPageLayout>");
+			var editor = OpenFromNewProject<LingoPageLayoutEditor>(layout);
+			Assert.Equal(Path.Combine(mDir, "New.lingo", "Target", "layout.flpgl"), editor.CurrentUrl.ToFileSystemPath());
+			Assert.Equal(new[] { "Page header." }, Column(editor.SourceSegmentTable, "Source"));
+		}
+
+		[Fact]
+		public void PictureEditorTranslatesTheTextLayerPreviewsAndReplacesTheBackground() {
+			string image = Path.Combine(mDir, "shot.png");
+			WriteImage(image, Color.Blue);
+			File.WriteAllText(image + ".props", "<ImageProperties><TextLayer X='4' Y='4'>Click here</TextLayer></ImageProperties>");
+			var editor = OpenFromNewProject<LingoPictureEditor>(image);
 			string target = editor.CurrentUrl.ToFileSystemPath();
 			Assert.Equal(new[] { "Click here" }, Column(editor.SourceSegmentTable, "Source"));
 			Translate(editor, 0, "Hier klicken");
@@ -442,7 +477,6 @@ namespace Tests {
 			WriteImage(localized, Color.Red);
 			AnswerFileDialog(localized);
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new FileReplaceBackgroundImageCommand()));
-			Assert.Contains(localized, File.ReadAllText(target + ".skl"));
 			Assert.Equal(Color.Red.ToArgb(), Pixels(target).Last());
 			Assert.Single(All(preview).OfType<PictureBox>().Where(p => p.Image != null));
 
@@ -451,6 +485,13 @@ namespace Tests {
 			AnswerFileDialog(copy);
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveToCommand()));
 			Assert.Equal(File.ReadAllText(target + ".props"), File.ReadAllText(copy + ".props"));
+
+			// The chosen background goes with the project: the picture still opens once it is gone.
+			File.Delete(localized);
+			Assert.True(mMain.CloseEditor(editor));
+			mMain.OpenEditorForUrl(new Url(target));
+			Assert.Equal(new[] { "Hier klicken" }, Column(mMain.ContainedEditors.OfType<LingoPictureEditor>().Single().TargetSegmentTable, "Translation"));
+			Assert.Equal(Color.Red.ToArgb(), Pixels(target).Last());
 		}
 
 		static int[] Pixels(string path) {
