@@ -74,8 +74,8 @@ public class GettingStartedWizardDialog : WizardDialog
 
     Url folder = new Url(path);
     IUrl uniname = folder.AddFolder(name).AddExtension(TELTATRO.LingoProjectKit.LingoProject.FolderExtension);
-    // The name is made unique within the folder so the default does not point at an existing
-    // project (its folder <name>.lingo). Only the name changes; the folder path is kept.
+    // The name is made unique among the folder's project folders (<name>.lingo) so the default does not point at an existing
+    // project. Only the name changes; the folder path is kept.
     uniname = FileSystem.Shared.GenerateUniqueUrl(uniname);
 
     name = uniname.NameWithoutExtension;

@@ -652,8 +652,9 @@ namespace TELTATRO.LingoEditorKit
                     cc.Enabled = false;
                 return true;
             }
+            List<ITranslationSuggestion> translations = this.Editor.Translations.ToList();
             // The rows Upload Selected would take, of the whole file.
-            List<ITranslationSuggestion> translations = this.Editor.Translations.Where(t => TranslationSuggestion.IsTranslation(t.SourceSegment, t.TargetSegment)).ToList();
+            translations.RemoveAll(t => !TranslationSuggestion.IsTranslation(t.SourceSegment, t.TargetSegment));
             UploadStrings(translations, true);
             return true;
         }
