@@ -73,8 +73,9 @@ public class GettingStartedWizardDialog : WizardDialog
     if(string.IsNullOrEmpty(name)) name = "SampleProject";
 
     Url folder = new Url(path);
+    // (a project is the folder <name>.lingo)
     IUrl uniname = folder.AddFolder(name).AddExtension(TELTATRO.LingoProjectKit.LingoProject.FolderExtension);
-    // The name is made unique among the folder's project folders (<name>.lingo) so the default does not point at an existing
+    // The name is made unique within the folder so the default does not point at an existing
     // project. Only the name changes; the folder path is kept.
     uniname = FileSystem.Shared.GenerateUniqueUrl(uniname);
 
