@@ -607,6 +607,9 @@ namespace Tests {
 			pane.OpenSelected();
 			Assert.Equal(1, editor.CurrentPage);
 			Assert.True(editor.TargetSegmentTable.Rows[41].Selected);
+			// The source grid shows the rows the target grid scrolled to.
+			Assert.Equal(editor.TargetSegmentTable.VerticalScrollingOffset, editor.SourceSegmentTable.VerticalScrollingOffset);
+			Assert.Equal(editor.TargetSegmentTable.FirstDisplayedScrollingRowIndex, editor.SourceSegmentTable.FirstDisplayedScrollingRowIndex);
 		}
 
 		[Fact]

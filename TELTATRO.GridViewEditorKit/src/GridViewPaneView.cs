@@ -134,6 +134,45 @@ namespace TELTATRO.GridViewEditorKit {
 			}
 		}
 
+		/// <summary>
+		/// The first row in view. Mono's grid keeps the row it is given without scrolling to it and
+		/// does not follow a scroll: here the view is scrolled to the row, through the grid's scroll bar.
+		/// </summary>
+		public new int FirstDisplayedScrollingRowIndex {
+			get { return base.FirstDisplayedScrollingRowIndex; }
+			set {
+				base.FirstDisplayedScrollingRowIndex = value;
+				ScrollBar bar = VerticalScrollBar;
+				int offset = Math.Max(0, Math.Min(Rows.Cast<DataGridViewRow>().Take(value).Where(r => r.Visible).Sum(r => r.Height), bar.Maximum - bar.LargeChange + 1));
+				if (offset == VerticalScrollingOffset)
+					return;
+				var scroll = new ScrollEventArgs(ScrollEventType.ThumbPosition, bar.Value, offset, ScrollOrientation.VerticalScroll);
+				bar.Value = offset;
+				// The grid follows its scroll bar's Scroll event only.
+				typeof(ScrollBar).GetMethod("OnScroll", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(bar, new object[] { scroll });
+			}
+		}
+
+		/// <summary>
+		/// A vertical scroll is reported as one, by the first row in view, which the grid keeps (Mono
+		/// reports it as horizontal, by the offset in pixels, which it has already applied).
+		/// </summary>
+		protected override void OnScroll(ScrollEventArgs e) {
+			if (e.ScrollOrientation == ScrollOrientation.VerticalScroll || e.NewValue == VerticalScrollingOffset) {
+				e = new ScrollEventArgs(e.Type, RowAtOffset(e.OldValue), RowAtOffset(e.NewValue), ScrollOrientation.VerticalScroll);
+				base.FirstDisplayedScrollingRowIndex = e.NewValue;
+			}
+			base.OnScroll(e);
+		}
+
+		int RowAtOffset(int offset) {
+			int y = 0;
+			foreach (DataGridViewRow row in Rows)
+				if (row.Visible && (y += row.Height) > offset)
+					return row.Index;
+			return RowCount - 1;
+		}
+
 		protected override void OnSelectionChanged(EventArgs e) {
 			if (InSetSelection == 0)
 				base.OnSelectionChanged(e);
