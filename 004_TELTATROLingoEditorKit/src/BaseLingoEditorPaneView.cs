@@ -671,8 +671,9 @@ namespace TELTATRO.LingoEditorKit
                 cc.Enabled = (dic != null) && (dic.Table != null) && (dic.Table.RowCount > 0);
                 return true;
             }
-            // The argument is an index into the dictionary pane's entries (the Edit menu gives none:
-            // the pane's selected entry), and the chosen entry replaces the current word in the target.
+            // The argument is an index into the dictionary pane's entries, and the chosen entry
+            // replaces the current word in the target.
+            // The Edit menu gives none: the pane's selected entry.
             int i = cc.Argument is int ? (int)cc.Argument : (dic.Table.CurrentCell == null ? 0 : dic.Table.CurrentCell.RowIndex);
             this.TargetSegmentEditor.TextControl.BoxView.CurrentWord = dic[i];
             return true;
