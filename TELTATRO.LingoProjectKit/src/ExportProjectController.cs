@@ -86,13 +86,16 @@ namespace TELTATRO.LingoProjectKit {
 
 		/// <summary>A unit's target text; scrambled in trial mode unless it is the source's, whatever its state.</summary>
 		static string Translation(TranslationUnit tu) {
-			string text = string.Join(" ", tu.Target.Segments.Select(s => s.DisplayString));
+			string text = Text(tu.Target.Segments);
 			return Scrambles(tu) ? Scramble(text) : text;
 		}
 
 		static bool Scrambles(TranslationUnit tu) {
-			bool translated = string.Join(" ", tu.Target.Segments.Select(s => s.DisplayString)) != string.Join(" ", tu.Source.Segments.Select(s => s.DisplayString));
-			return translated && GlobalVariables.InTrial;
+			return GlobalVariables.InTrial && Text(tu.Target.Segments) != Text(tu.Source.Segments);
+		}
+
+		static string Text(IEnumerable<Segment> segments) {
+			return string.Join(" ", segments.Select(s => s.DisplayString));
 		}
 
 		/// <summary>Replaces each letter by a random letter of the same case (which may be the letter itself).</summary>
@@ -162,8 +165,9 @@ namespace TELTATRO.LingoProjectKit {
 				List<XmlNode> inline = node.SelectNodes(".//*").Cast<XmlNode>().ToList();
 				while (node.HasChildNodes)
 					node.RemoveChild(node.FirstChild);
+				bool scramble = Scrambles(units[i]);
 				foreach (Segment segment in units[i].Target.Segments)
-					PutInline(segment.Element, node, inline, Scrambles(units[i]));
+					PutInline(segment.Element, node, inline, scramble);
 			}
 			doc.Save(output.ToFileSystemPath());
 		}
