@@ -209,14 +209,16 @@ namespace Tests {
 				editor.SourceSegmentTable.Rows[row("house")].Selected = true;
 				Assert.True(CommandRouter.TryInvoke(editor.SourceSegmentTable, this, new EditDeleteCommand()));
 				Assert.True(CommandRouter.TryInvoke(editor, this, new EditNewCommand()));
-				int added = editor.TargetSegmentTable.RowCount - 1;
-				editor.SourceSegmentTable.RunSetOperation(added, "Source", "car");
-				editor.TargetSegmentTable.RunSetOperation(added, "Translation", "Auto");
+				// The new pair typed into its empty boxes, which show a placeholder.
+				pane.SourceSegmentEditor.TextControl.BoxView.InsertText("car");
+				box.InsertText("Auto");
 				Assert.True(CommandRouter.TryInvoke(editor, this, new FileSaveCommand()));
 			}
 			filter.Set("Filter", null);
-			using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf"))))
+			using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf")))) {
 				Assert.Equal(new[] { "Auto", "Strauch" }, Rights(dictionary.Search("*")));
+				Assert.Equal(new[] { "Auto" }, Rights(dictionary.Search("car")));
+			}
 		}
 
 		/// <summary>Setup Dictionaries makes a dictionary and opens it in the Lingo window; New there adds the first pair's row.</summary>
@@ -253,6 +255,32 @@ namespace Tests {
 			}
 			using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf"))))
 				Assert.Equal(new[] { "Haus", "Wagen" }, Rights(dictionary.Search("*")));
+		}
+
+		/// <summary>The same in the Entries page of the dictionary's Properties: saved twice, the pair is stored once; deleted and saved, it is gone.</summary>
+		[Fact]
+		public void APairChangedAndSavedTwiceInThePropertiesEntriesIsStoredOnceAndDeletedThere() {
+			NewDictionary(null).Dispose();
+			using (var lingo = new LingoWindow(mFolder, "The house.")) {
+				lingo.Main.OpenEditorForUrl(new Url(Path.Combine(mFolder, "en_de.mcddbf", "en_de.mcddb")));
+				Assert.True(CommandRouter.TryInvoke(lingo.Main.FindActiveContainedEditor(), this, new FilePropertiesCommand()));
+				var properties = (TELTATRO.LingoDatabaseEditorKit.LingoDictionaryDatabaseEditor)lingo.Main.FindActiveContainedEditor();
+				properties.PropertiesDialog.ShowPage("Entries");
+				var grid = ((SearchDialogPage)properties.PropertiesDialog.CurrentPage).GridViewEditor;
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditNewCommand()));
+				grid.GridView.RunSetOperation(0, "Left", "strap");
+				grid.GridView.RunSetOperation(0, "Right", "Riemen");
+				Assert.True(CommandRouter.TryInvoke(grid, this, new FileSaveCommand()));
+				grid.GridView.RunSetOperation(0, "Right", "Gurt");
+				Assert.True(CommandRouter.TryInvoke(grid, this, new FileSaveCommand()));
+				using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf"))))
+					Assert.Equal(new[] { "Gurt" }, Rights(dictionary.Search("*")));
+				grid.GridView.Rows[0].Selected = true;
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditDeleteCommand()));
+				Assert.True(CommandRouter.TryInvoke(grid, this, new FileSaveCommand()));
+			}
+			using (var dictionary = (LingoDictionaryDatabaseWrapper)DictionaryDatabaseWrapper.Create(new Url(Path.Combine(mFolder, "en_de.mcddbf"))))
+				Assert.Empty(Rights(dictionary.Search("*")));
 		}
 
 		static BaseLingoEditorPaneView FindPane(Control c) {

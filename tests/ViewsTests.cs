@@ -338,6 +338,18 @@ namespace Tests {
 			Assert.True(CommandRouter.TryInvoke(topic, topic, new FileSaveCommand()));
 			Assert.Contains("term=\"Drucken\"", File.ReadAllText(target));
 			Assert.Contains(">Eins.</MadCap:segment>", File.ReadAllText(target));
+
+			// Closing the project with the index editor open before it (nothing saved there) asks
+			// about the changed topic; No leaves it unsaved, and no topics are updated.
+			Assert.True(mMain.CloseEditor(topic));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenIndexEditorCommand()));
+			mMain.OpenEditorForUrl(new Url(target));
+			Translate(mMain.ContainedEditors.OfType<LingoTopicEditor>().Single(), 1, "Zwei.");
+			mSaid.Clear();
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return DialogResult.No; };
+			mMain.CloseCurrentProject();
+			Assert.Equal(new[] { "Save changes to topic.htm?" }, mSaid);
+			Assert.DoesNotContain("Zwei.", File.ReadAllText(target));
 		}
 
 		/// <summary>Clicks the link to href in a page shown as text (Mono's browser renders nothing).</summary>

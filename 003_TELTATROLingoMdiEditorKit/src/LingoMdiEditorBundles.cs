@@ -201,10 +201,11 @@ namespace TELTATRO.LingoMdiEditorKit
         cc.Enabled = mProject != null && mProject.SupportsKeywords;
         return true;
       }
-      // Open topics are saved first and opened again after, so their editors do not write the old keywords back.
+      // Open topics are saved first and opened again after, so their editors do not write the old keywords back;
+      // while the project closes they are closed first, asked to be saved as closing asks.
       var open = ContainedEditors.OfType<LingoEditorKit.LingoPageLayoutEditor>().ToList();
       foreach (var editor in open)
-        if (editor.Modified > 0 && !editor.Save())
+        if (editor.Modified > 0 && !(WithinClosing > 0 ? CloseEditor(editor) : editor.Save()))
           return true;
       var update = new UpdateTopicsController(mProject);
       Cursor cursor = Cursor.Current;

@@ -225,15 +225,24 @@ namespace TELTATRO.LingoEditorKit
             return base.Save();
         }
 
+        /// <summary>Set once the editor saved the map.</summary>
+        bool mSaved;
+
+        protected override void OnSaved()
+        {
+            base.OnSaved();
+            mSaved = true;
+        }
+
         /// <summary>
         /// Closing does what Project > Update Topics does, as the info bar says: the saved
-        /// translations are written into the topics (not when the changes were dropped).
+        /// translations are written into the topics (only when the editor saved some).
         /// </summary>
         public override bool PerformClose()
         {
             if (!base.PerformClose())
                 return false;
-            if (Modified == 0)
+            if (mSaved)
                 CommandRouter.TryInvoke(RootEditor, this, new LingoMdiEditorApi.ProjectUpdateTopicsCommand());
             return true;
         }

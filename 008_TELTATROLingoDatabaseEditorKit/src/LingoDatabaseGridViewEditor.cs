@@ -194,6 +194,13 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			OperationManager.Clear();
 		}
 
+		/// <summary>The grid saved by itself (its page in Properties) reads its rows back as well.</summary>
+		protected override void OnSaved()
+		{
+			base.OnSaved();
+			OnParentSaved();
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && DatabaseWrapper != null)

@@ -672,7 +672,8 @@ namespace TELTATRO.XmlTextKit {
 
 		public void LoadSegment(string xliff, string language, IUrl referenceUrl) {
 			ReferenceUrl = referenceUrl;
-			LoadDocument(BoxDocument.SegmentXml(xliff));
+			// The lone non-breaking space an empty segment is shown as loads as empty, so typed text does not keep it.
+			LoadDocument(BoxDocument.SegmentXml(xliff == "\u00A0" ? string.Empty : xliff));
 			if (BoxDocument != null)
 				BoxDocument.Language = language;
 		}
