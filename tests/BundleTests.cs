@@ -225,6 +225,19 @@ namespace Tests {
 			Assert.Contains("DiffStatus=\"New\">Two changed.", target);
 			Assert.Contains("DiffStatus=\"New\">Three.", target);
 			Assert.Equal(3, project.Files.Single(f => f.Source.Name == "intro.htm").SegmentCount);
+
+			// The second topic's update changes it alone.
+			string tools = Path.Combine(mDir, "orig", "tools.htm");
+			File.WriteAllText(tools, "<html><body><p>Rake. Hoe.</p></body></html>");
+			dialog = new ProjectDiffProgressDialog(project, new Url(tools), null);
+			RunToEnd(dialog);
+			Assert.Equal(1, dialog.DiffFiles);
+			project = LingoProject.Create(url);
+			Assert.Equal(new[] { "intro.htm", "tools.htm", "notes.txt" }, project.Files.Select(f => f.Source.Name));
+			Assert.Equal(project.Files.Select(f => f.Source.Name), project.Files.Select(f => f.Target.Name));
+			Assert.Equal(target, File.ReadAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "intro.htm")));
+			Assert.True(File.Exists(Path.Combine(project.SourceFolder.ToFileSystemPath(), "intro.htm")));
+			Assert.Contains("DiffStatus=\"New\">Hoe.", File.ReadAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "tools.htm")));
 		}
 
 		[Fact]
@@ -410,6 +423,32 @@ namespace Tests {
 			string note = File.ReadAllLines(Path.Combine(mDir, "Out", "notes.txt"))[0];
 			Assert.Matches("^[A-Z][a-z]{4}\\.$", note);
 			Assert.NotEqual("Notiz.", note);
+		}
+
+		/// <summary>A topic's head title is a row of its editor, and so one of the texts the project-wide jobs read.</summary>
+		[Fact]
+		public void ATranslatedTitleIsUploadedAndScrambledInATrialExport() {
+			LingoProject project = LingoProject.Create(Generate("G", "intro.htm", "<html><head><title>Garden</title></head><body><p>Dig here.</p></body></html>"));
+			string topic = Path.Combine(project.TargetFolder.ToFileSystemPath(), "intro.htm");
+			XmlDocument doc = new XmlDocument();
+			doc.Load(topic);
+			XmlNode title = ProjectSegmenterController.SegmentNodes(doc).First();
+			title.InnerText = "Garten";
+			LingoFile.SetStatusForSegment(title, SegmentStatus.Finalized);
+			doc.Save(topic);
+			var tm = (LingoTranslationMemoryController)TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
+			try {
+				new SelectionUploadController(project, tm, null).Process();
+				Assert.Equal("Garten", tm.Suggest("en", TokenizedString.Create("Garden"), "de").Single().TargetSegment.DisplayString);
+			} finally {
+				tm.Close();
+			}
+
+			Export(project, "Out");
+			doc.Load(Path.Combine(mDir, "Out.htm"));
+			string exported = doc.SelectSingleNode("//title").InnerText;
+			Assert.Matches("^[A-Z][a-z]{5}$", exported);
+			Assert.NotEqual("Garten", exported);
 		}
 
 		[Fact]

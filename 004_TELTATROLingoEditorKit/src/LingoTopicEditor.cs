@@ -42,14 +42,7 @@ namespace TELTATRO.LingoEditorKit
             {
                 // Unlike the base query, this has no "xhtml:" prefixes, and it includes a head
                 // title only when it holds no segment element.
-                return "descendant::head/title[count(child::MadCap:segment) = 0] "
-                    + "| descendant::MadCap:segment "
-                    + "| descendant::img/@alt | descendant::img/@title "
-                    + "| descendant::*[@href]/@alt | descendant::*[@href]/@title "
-                    + "| descendant::MadCap:equation/@alt | descendant::MadCap:equation/@title "
-                    + "| descendant::MadCap:qrCode/@alt | descendant::MadCap:qrCode/@title "
-                    + ""
-                    ;
+                return ProjectSegmenterController.TopicXpath;
             }
         }
 

@@ -376,9 +376,10 @@ namespace TELTATRO.LingoControlsKit
                 ExecContext.LogStandard("Copying the updated files back...");
                 ExecContext.SetStatus("Copying changes back...");
                 // Copy the sources and targets back and save the modified project.
-                SmartCopy(newProject.SourceFolder, (newProject.SourceProjectFiles).First(), Project.SourceFolder, true, false, SourceLanguage);
+                IUrl updatedSource = SourceToUpdate(newProject.SourceProjectFiles);
+                SmartCopy(newProject.SourceFolder, updatedSource, Project.SourceFolder, true, false, SourceLanguage);
                 ExecContext.IncProgress(1);
-                SmartCopy(newProject.TargetFolder, (newProject.TargetProjectFiles).First(), Project.TargetFolder, false, false, TargetLanguage);
+                SmartCopy(newProject.TargetFolder, newProject.GetTargetUrl(updatedSource), Project.TargetFolder, false, false, TargetLanguage);
                 ExecContext.IncProgress(1);
 
                 // before we write out new delta XLIFFs, update the index and concept maps
@@ -711,9 +712,9 @@ namespace TELTATRO.LingoControlsKit
             }
             else
             {
-                // Without subfolders, only the first source file and its property file are
-                // collected, so a project with several sources sees the others as deleted.
-                filter = string.Format("{0};{0}.props", Project.SourceProjectFiles.First().Name); // Limitation: Assumes only one src file. Could be made to work for multiple but would introduce considerable complexity in user control.
+                // Without subfolders, only the source file the update is for (SourceToUpdate) and
+                // its property file are collected; the other sources are left as they are.
+                filter = string.Format("{0};{0}.props", SourceToUpdate(Project.SourceProjectFiles).Name);
                 ops = FileTreeOperation.SingleDirectory;
             }
 
@@ -838,8 +839,8 @@ namespace TELTATRO.LingoControlsKit
                 return;
             }
 
-            // With several sources of that extension, only the first is replaced.
-            IUrl fileToReplace = oldSourcesOfSameExtension[0];
+            // With several sources of that extension, the one of the new source's name is replaced, else the first.
+            IUrl fileToReplace = SourceToUpdate(oldSourcesOfSameExtension);
 
             XmlDocument doc = new XmlDocument();
             // Clearing the resolver stops the load from fetching external DTDs or entities.
@@ -856,6 +857,14 @@ namespace TELTATRO.LingoControlsKit
             // update XML file
             projectFileNode.SetAttribute("Source", tempLingoProject.ToFolder(), newSource);
             doc.Save(tempLingoProject);
+        }
+
+        /// <summary>
+        /// The source the newer original updates: the one of its name, else the first.
+        /// </summary>
+        private IUrl SourceToUpdate(IEnumerable<IUrl> sources)
+        {
+            return sources.FirstOrDefault(u => u.Name == NewerOriginalFile.Name) ?? sources.First();
         }
 
         /// <summary>

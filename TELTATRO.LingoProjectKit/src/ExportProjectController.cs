@@ -72,7 +72,7 @@ namespace TELTATRO.LingoProjectKit {
 				IList<ProjectSegment> pairs = Project.GetSegments(target);
 				for (int i = 0; i < segments.Count; i++)
 					if (i >= pairs.Count || pairs[i].Target != pairs[i].Source)
-						foreach (XmlNode text in segments[i].SelectNodes(".//text()"))
+						foreach (XmlNode text in segments[i] is XmlAttribute ? segments[i].ChildNodes : segments[i].SelectNodes(".//text()"))
 							text.Value = Scramble(text.Value);
 				// The index keywords and concepts that are not the source topic's own.
 				HashSet<string> terms = new HashSet<string>(LingoProject.Terms(source, "keyword").Concat(LingoProject.Terms(source, "concept")));

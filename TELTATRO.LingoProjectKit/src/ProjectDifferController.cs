@@ -52,8 +52,10 @@ namespace TELTATRO.LingoProjectKit {
 			}
 		}
 
+		/// <summary>An attribute segment (an alt or title text) has nowhere to keep its mark.</summary>
 		static void MarkNew(XmlNode node) {
-			XmlNodeWrapper.SetAttribute(node, XmlNodeWrapper.DiffStatusAttribute, XmlDiffStatus.New);
+			if (node.Attributes != null)
+				XmlNodeWrapper.SetAttribute(node, XmlNodeWrapper.DiffStatusAttribute, XmlDiffStatus.New);
 		}
 
 		bool DiffXliff(XliffFile updated, XliffFile current) {

@@ -72,9 +72,25 @@ namespace TELTATRO.LingoProjectKit {
 							yield return s;
 		}
 
-		/// <summary>The segment elements of a segmented topic, in document order.</summary>
+		/// <summary>The texts of a topic its editor shows as rows (LingoTopicEditor), below the root; MadCap is the segments' prefix.</summary>
+		public static string TopicXpath {
+			get {
+				return "descendant::head/title[count(child::MadCap:segment) = 0] "
+					+ "| descendant::MadCap:segment "
+					+ "| descendant::img/@alt | descendant::img/@title "
+					+ "| descendant::*[@href]/@alt | descendant::*[@href]/@title "
+					+ "| descendant::MadCap:equation/@alt | descendant::MadCap:equation/@title "
+					+ "| descendant::MadCap:qrCode/@alt | descendant::MadCap:qrCode/@title "
+					+ ""
+					;
+			}
+		}
+
+		/// <summary>The texts of a segmented topic its editor shows as rows (TopicXpath), in document order: segment elements, a head title without any, alt and title attributes.</summary>
 		public static IEnumerable<XmlNode> SegmentNodes(XmlDocument doc) {
-			return doc.SelectNodes("//*[local-name()='segment']").Cast<XmlNode>();
+			XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
+			nsmgr.AddNamespace("MadCap", XmlDocumentWrapper.MadCapURI);
+			return doc.DocumentElement.SelectNodes(TopicXpath, nsmgr).Cast<XmlNode>();
 		}
 	}
 }
