@@ -9,6 +9,7 @@ using System.Xml;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LingoControlsKit;
+using TELTATRO.LingoEditorKit;
 using TELTATRO.LingoMdiEditorApi;
 using TELTATRO.LingoMdiEditorKit;
 using TELTATRO.LingoProjectKit;
@@ -410,6 +411,39 @@ namespace Tests {
 			string note = File.ReadAllLines(Path.Combine(mDir, "Out", "notes.txt"))[0];
 			Assert.Matches("^[A-Z][a-z]{4}\\.$", note);
 			Assert.NotEqual("Notiz.", note);
+		}
+
+		[Fact]
+		public void ExportAfterAJoinAndASplitKeepsEachLineAndBlockInPlace() {
+			IUrl url = Generate("J", "a.txt", "One.\nTwo.\n\nThree.\nFour.\n", "b.xml", "<doc><p>First part. Second part.</p><note>Keep.</note></doc>");
+			LingoProject project = LingoProject.Create(url);
+			var main = new LingoMdiEditor { Dock = DockStyle.Fill };
+			using (var form = new Form()) {
+				form.Controls.Add(main);
+				form.Show();
+				main.OpenEditorForUrl(url);
+				main.OpenEditorForUrl(Target(project, "a.txt"));
+				var editor = (LingoXliffEditor)main.FindActiveContainedEditor();
+				editor.SourceSegmentTable.ClearSelection();
+				editor.SourceSegmentTable.Rows[1].Selected = true;
+				editor.SourceSegmentTable.Rows[2].Selected = true;
+				Assert.True(CommandRouter.TryInvoke(editor, editor, new EditJoinSegmentsCommand()));
+				Assert.True(CommandRouter.TryInvoke(main, main, new FileSaveCommand()));
+				main.OpenEditorForUrl(Target(project, "b.xml"));
+				LingoEditorTests.Split((LingoEditor)main.FindActiveContainedEditor(), 0, 12);
+				Assert.True(CommandRouter.TryInvoke(main, main, new FileSaveCommand()));
+			}
+			// Both parts of the split paragraph translated (scrambled in trial); the untranslated texts stay as they are.
+			string xliff = XliffFile.XliffUrlFor(Target(project, "b.xml")).ToFileSystemPath();
+			Translate(xliff, "1", "Erster Teil.");
+			Translate(xliff, "2", "Zweiter Teil.");
+			Export(project, "Out");
+			Assert.Equal(new[] { "One.", "Two. Three.", "", "", "Four." }, File.ReadAllLines(Path.Combine(mDir, "Out", "a.txt")));
+			XmlDocument doc = new XmlDocument();
+			doc.Load(Path.Combine(mDir, "Out", "b.xml"));
+			Assert.Matches("^[A-Z][a-z]{5} [A-Z][a-z]{3}\\. [A-Z][a-z]{6} [A-Z][a-z]{3}\\.$", doc.SelectSingleNode("//p").InnerText);
+			Assert.Equal("Keep.", doc.SelectSingleNode("//note").InnerText);
+			Assert.Equal("de", doc.DocumentElement.GetAttribute("xml:lang"));
 		}
 
 		[Fact]

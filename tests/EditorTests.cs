@@ -522,10 +522,20 @@ namespace Tests {
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
 			Assert.Contains("<source>Segment 3</source>", Xliff(Target));
 			Assert.Contains("<source>Segment 4</source>", Xliff(Target));
+
+			// The last row as well: its right part gets a row of its own, which the undo takes off again.
+			Split(editor, 3, 8);
+			Assert.Equal(new[] { "Segment 1", "Segment 2", "Segment 3", "Segment", "4" }, Column(editor.SourceSegmentTable, "Source"));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Assert.Equal(new[] { "Segment 1", "Segment 2", "Segment 3", "Segment 4" }, Column(editor.SourceSegmentTable, "Source"));
+			Assert.Equal(4, editor.TargetSegmentTable.RowCount);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditRedoCommand()));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Equal(new[] { "Segment |Segment 4|needs-translation", "4||" }, Units().Skip(3));
 		}
 
 		/// <summary>Edit > Split on a row, split at the point given in the dialog.</summary>
-		void Split(LingoEditor editor, int row, int point) {
+		internal static void Split(LingoEditor editor, int row, int point) {
 			Select(editor, row);
 			var responder = UserAgent.Responder;
 			UserAgent.Responder = null;

@@ -117,13 +117,17 @@ namespace TELTATRO.LingoEditorKit
 				return true;
 			}
 			var op = StartOperation(cc.OperationName);
-			bool needsBlank = row == SourceSegmentTable.RowCount - 1
+			bool last = row == SourceSegmentTable.RowCount - 1;
+			bool needsBlank = last
 				|| !string.IsNullOrEmpty(Convert.ToString(SourceSegmentTable["Source", row + 1].Value))
 				|| !string.IsNullOrEmpty(Convert.ToString(TargetSegmentTable["Translation", row + 1].Value));
 			if (needsBlank)
 			{
 				op.AddChange(new AddBlankAlignFileEditorChange(1, SourceSegmentTable.Rows[row]));
-				op.AddChange(new AddBlankAlignFileEditorChange(1, TargetSegmentTable.Rows[row]));
+				// Below the last row no translation moves down: the one row added is the split's; a second,
+				// left blank in both, would be taken off with the first by the undo of this shift.
+				if (!last)
+					op.AddChange(new AddBlankAlignFileEditorChange(1, TargetSegmentTable.Rows[row]));
 			}
 			op.AddChange(new SplitAlignFileEditorChange(SourceSegmentTable["Source", row], null, splitIndex));
 			if (needsBlank)

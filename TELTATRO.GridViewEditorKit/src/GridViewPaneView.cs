@@ -144,12 +144,21 @@ namespace TELTATRO.GridViewEditorKit {
 				base.FirstDisplayedScrollingRowIndex = value;
 				ScrollBar bar = VerticalScrollBar;
 				int offset = Math.Max(0, Math.Min(Rows.Cast<DataGridViewRow>().Take(value).Where(r => r.Visible).Sum(r => r.Height), bar.Maximum - bar.LargeChange + 1));
-				if (offset == VerticalScrollingOffset)
-					return;
-				var scroll = new ScrollEventArgs(ScrollEventType.ThumbPosition, bar.Value, offset, ScrollOrientation.VerticalScroll);
-				bar.Value = offset;
-				// The grid follows its scroll bar's Scroll event only.
-				typeof(ScrollBar).GetMethod("OnScroll", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(bar, new object[] { scroll });
+				if (offset != VerticalScrollingOffset) {
+					var scroll = new ScrollEventArgs(ScrollEventType.ThumbPosition, bar.Value, offset, ScrollOrientation.VerticalScroll);
+					bar.Value = offset;
+					// The grid follows its scroll bar's Scroll event only.
+					typeof(ScrollBar).GetMethod("OnScroll", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(bar, new object[] { scroll });
+				}
+				// Mono stops where the last row is in view whole: in a grid beside one whose horizontal scroll bar makes its
+				// view lower, a row short of that one's. The row given comes first as far as a view a scroll bar lower goes.
+				System.Reflection.FieldInfo first = typeof(DataGridView).GetField("first_row_index", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				if (first != null && (int)first.GetValue(this) < value && Rows.Cast<DataGridViewRow>().Skip(value - 1).Where(r => r.Visible).Sum(r => r.Height)
+					> ClientSize.Height - (ColumnHeadersVisible ? ColumnHeadersHeight : 0) - SystemInformation.HorizontalScrollBarHeight) {
+					first.SetValue(this, value);
+					base.FirstDisplayedScrollingRowIndex = value;
+					Invalidate();
+				}
 			}
 		}
 
@@ -165,12 +174,13 @@ namespace TELTATRO.GridViewEditorKit {
 			base.OnScroll(e);
 		}
 
+		/// <summary>The row at an offset, no further than the first row of the last page, where Mono stops (a move to the last row scrolls past the rows).</summary>
 		int RowAtOffset(int offset) {
-			int y = 0;
+			int y = 0, last = RowCount - Math.Max(1, DisplayedRowCount(false));
 			foreach (DataGridViewRow row in Rows)
 				if (row.Visible && (y += row.Height) > offset)
-					return row.Index;
-			return RowCount - 1;
+					return Math.Min(row.Index, last);
+			return last;
 		}
 
 		protected override void OnSelectionChanged(EventArgs e) {

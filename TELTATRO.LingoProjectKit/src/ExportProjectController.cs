@@ -60,9 +60,9 @@ namespace TELTATRO.LingoProjectKit {
 			}
 			if (xliff != null && source != null && source.DoesFileExist()) {
 				if (source.HasExtensionIn("xml"))
-					WriteXml(source, output, xliff.TranslationUnits.ToList());
+					WriteXml(source, output, xliff.TranslationUnits.ToList(), Project.Language);
 				else
-					WriteText(source, output, xliff.TranslationUnits.Select(tu => Translation(tu)).ToList());
+					WriteText(source, output, xliff.TranslationUnits.ToList());
 				return;
 			}
 			if (target.HasExtensionIn(LingoProject.TopicExtensionList) && GlobalVariables.InTrial) {
@@ -88,6 +88,33 @@ namespace TELTATRO.LingoProjectKit {
 		static string Translation(TranslationUnit tu) {
 			string text = Text(tu.Target.Segments);
 			return Scrambles(tu) ? Scramble(text) : text;
+		}
+
+		/// <summary>The translations of a line's or block's units, one after the other.</summary>
+		static string Translation(IEnumerable<TranslationUnit> units) {
+			return string.Join(" ", units.Select(tu => Translation(tu)).Where(t => t.Length > 0));
+		}
+
+		/// <summary>
+		/// The units of each line or block (by its text), in order: a unit goes where its source begins, its letters
+		/// (spaces aside) counted on through the texts. So the parts of a split segment go together, and a joined
+		/// segment to the first of its lines or blocks, the others getting none.
+		/// </summary>
+		static List<TranslationUnit>[] UnitsOf(List<string> texts, List<TranslationUnit> units) {
+			List<TranslationUnit>[] of = texts.Select(t => new List<TranslationUnit>()).ToArray();
+			int at = 0, place = 0, end = texts.Count > 0 ? Letters(texts[0]) : 0;
+			foreach (TranslationUnit tu in units) {
+				while (place < texts.Count - 1 && at >= end)
+					end += Letters(texts[++place]);
+				if (place < texts.Count)
+					of[place].Add(tu);
+				at += Letters(Text(tu.Source.Segments));
+			}
+			return of;
+		}
+
+		static int Letters(string text) {
+			return text.Count(c => !char.IsWhiteSpace(c));
 		}
 
 		static bool Scrambles(TranslationUnit tu) {
@@ -134,41 +161,44 @@ namespace TELTATRO.LingoProjectKit {
 			}
 		}
 
-		/// <summary>The lines of the text with each non-blank line, in order, replaced by the next unit.</summary>
-		static void WriteText(IUrl source, IUrl output, List<string> units) {
-			int next = 0;
+		/// <summary>The lines of the text with each non-blank line replaced by the translation of its units (UnitsOf).</summary>
+		static void WriteText(IUrl source, IUrl output, List<TranslationUnit> units) {
 			string[] lines = File.ReadAllLines(source.ToFileSystemPath());
-			for (int i = 0; i < lines.Length && next < units.Count; i++) {
-				string trimmed = lines[i].Trim();
-				if (trimmed.Length == 0)
-					continue;
-				lines[i] = lines[i].Replace(trimmed, units[next++]);
-			}
+			List<int> texts = Enumerable.Range(0, lines.Length).Where(i => lines[i].Trim().Length > 0).ToList();
+			List<TranslationUnit>[] of = UnitsOf(texts.Select(i => lines[i]).ToList(), units);
+			for (int i = 0; i < texts.Count; i++)
+				lines[texts[i]] = lines[texts[i]].Replace(lines[texts[i]].Trim(), Translation(of[i]));
 			File.WriteAllLines(output.ToFileSystemPath(), lines, new UTF8Encoding(false));
 		}
 
 		/// <summary>
-		/// The document with each of its units (XliffGeneratorController.UnitNodes), in order, replaced
-		/// by the next unit: a text node by its text, a block element by its content, the g and x tags
-		/// standing for the block's own inline elements again.
+		/// The document in the target language with each of its units' places (XliffGeneratorController.UnitNodes)
+		/// holding the translation of its units (UnitsOf): a text node as its text, a block element as its content,
+		/// the g and x tags standing for the block's own inline elements again.
 		/// </summary>
-		static void WriteXml(IUrl source, IUrl output, List<TranslationUnit> units) {
+		static void WriteXml(IUrl source, IUrl output, List<TranslationUnit> units, string language) {
 			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 			doc.Load(source);
 			List<XmlNode> nodes = XliffGeneratorController.UnitNodes(doc);
-			for (int i = 0; i < nodes.Count && i < units.Count; i++) {
+			List<TranslationUnit>[] of = UnitsOf(nodes.Select(n => n is XmlElement ? n.InnerText : n.Value).ToList(), units);
+			for (int i = 0; i < nodes.Count; i++) {
 				XmlNode node = nodes[i];
 				if (!(node is XmlElement)) {
-					node.Value = node.Value.Replace(node.Value.Trim(), Translation(units[i]));
+					node.Value = node.Value.Replace(node.Value.Trim(), Translation(of[i]));
 					continue;
 				}
 				List<XmlNode> inline = node.SelectNodes(".//*").Cast<XmlNode>().ToList();
 				while (node.HasChildNodes)
 					node.RemoveChild(node.FirstChild);
-				bool scramble = Scrambles(units[i]);
-				foreach (Segment segment in units[i].Target.Segments)
-					PutInline(segment.Element, node, inline, scramble);
+				foreach (TranslationUnit unit in of[i].Where(u => Text(u.Target.Segments).Length > 0)) {
+					if (node.HasChildNodes)
+						node.AppendChild(doc.CreateTextNode(" "));
+					bool scramble = Scrambles(unit);
+					foreach (Segment segment in unit.Target.Segments)
+						PutInline(segment.Element, node, inline, scramble);
+				}
 			}
+			doc.DocumentElement.SetAttribute("xml:lang", language);
 			doc.Save(output.ToFileSystemPath());
 		}
 
