@@ -678,12 +678,11 @@ namespace TELTATRO.XmlTextKit {
 				BoxDocument.Language = language;
 		}
 
-		/// <summary>The segment as XLIFF inline markup; the lone non-breaking space an empty segment is loaded as reads as empty.</summary>
+		/// <summary>The segment as XLIFF inline markup.</summary>
 		public string GetSegment() {
 			if (BoxDocument == null || BoxDocument.RootNode == null)
 				return string.Empty;
-			string s = TokenizedString.CreateFromXliff(BoxDocument.RootNode.InnerXml).XliffString;
-			return s == "\u00A0" ? string.Empty : s;
+			return TokenizedString.CreateFromXliff(BoxDocument.RootNode.InnerXml).XliffString;
 		}
 
 		public virtual void LoadDocument(BoxDocument doc) {
