@@ -534,6 +534,23 @@ namespace Tests {
 			Assert.Equal(new[] { "Segment |Segment 4|needs-translation", "4||" }, Units().Skip(3));
 		}
 
+		[Fact]
+		public void UndoOfASplitLeavesTheWholeSourceInTheBox() {
+			var editor = Open(MakeProject(3));
+			Split(editor, 2, 8);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Assert.Equal("Segment 3", Pane(editor).Original.XliffString);
+		}
+
+		[Fact]
+		public void SaveIsEnabledAfterASaveAndAnUndo() {
+			var editor = Open(MakeProject(3));
+			Split(editor, 2, 8);
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Assert.True(CommandRouter.QueryState(mMain, mMain, new FileSaveCommand(), null, false).Enabled);
+		}
+
 		/// <summary>Edit > Split on a row, split at the point given in the dialog.</summary>
 		internal static void Split(LingoEditor editor, int row, int point) {
 			Select(editor, row);

@@ -273,6 +273,14 @@ namespace TELTATRO.LingoEditorKit
 				return OnEditSplitSegmentCommand(cc);
 			}
 
+			// An undone or redone operation may have changed the selected row: the boxes show it again, as selecting it does.
+			if ((cc.Command is EditUndoCommand || cc.Command is EditRedoCommand) && !cc.InUpdate && base.OnCommand(cc))
+			{
+				SourceSegments_SelectionChanged(SourceSegmentTable, EventArgs.Empty);
+				TargetSegments_SelectionChanged(TargetSegmentTable, EventArgs.Empty);
+				return true;
+			}
+
 			if (cc.Command is ToolsSuggestStringsCommand || cc.Command is ToolsVerifyStringsCommand)
 			{
 				return OnTranslationMemoryStringsCommand(cc);

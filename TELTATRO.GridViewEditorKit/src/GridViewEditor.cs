@@ -534,8 +534,9 @@ namespace TELTATRO.GridViewEditorKit {
 
 		public override bool OnCommand(CommandContext cc) {
 			if (cc.Command is FileSaveCommand) {
+				// Whenever closing would ask: an undo after a save takes the count below zero.
 				if (cc.InUpdate)
-					cc.Enabled = Modified > 0;
+					cc.Enabled = Modified != 0;
 				else if (!Save())
 					cc.Failed = true;
 				return true;
