@@ -352,6 +352,24 @@ namespace Tests {
 			Assert.DoesNotContain("Zwei.", File.ReadAllText(target));
 		}
 
+		[Fact]
+		public void ASecondUpdateTopicsWritesAChangedKeywordTranslation() {
+			string target = WriteBoth("topic.htm", TopicText.Replace("<body>", "<body><MadCap:keyword term='Login;Export'/>"));
+			Directory.CreateDirectory(Path.Combine(mDir, "Data"));
+			File.WriteAllText(Path.Combine(mDir, "Data", "P.liindex"), "<IndexMap><Entry><Key>Login</Key><NewValue>Anmeldung</NewValue></Entry>"
+				+ "<Entry><Key>Export</Key><NewValue>Ausfuhr</NewValue></Entry></IndexMap>");
+			Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ProjectUpdateTopicsCommand()));
+			Assert.Contains("term=\"Anmeldung;Ausfuhr\"", File.ReadAllText(target));
+
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenIndexEditorCommand()));
+			Translate((LingoIndexEditor)mMain.FindActiveContainedEditor(), 1, "Datenexport");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ProjectUpdateTopicsCommand()));
+			Assert.Contains("term=\"Anmeldung;Datenexport\"", File.ReadAllText(target));
+			Assert.Equal("The keywords and concepts of 1 topics were updated.", mSaid.Last());
+		}
+
 		/// <summary>Clicks the link to href in a page shown as text (Mono's browser renders nothing).</summary>
 		static void ClickLink(Control view, string href) {
 			foreach (LinkLabel label in All(view).OfType<LinkLabel>())

@@ -202,11 +202,15 @@ namespace TELTATRO.LingoMdiEditorKit
         return true;
       }
       // Open topics are saved first and opened again after, so their editors do not write the old keywords back;
-      // while the project closes they are closed first, asked to be saved as closing asks.
+      // while the project closes they are closed first, asked to be saved as closing asks; Cancel (or a failed save)
+      // aborts the command, and so the close that runs it.
       var open = ContainedEditors.OfType<LingoEditorKit.LingoPageLayoutEditor>().ToList();
       foreach (var editor in open)
         if (editor.Modified > 0 && !(WithinClosing > 0 ? CloseEditor(editor) : editor.Save()))
+        {
+          cc.Aborted = true;
           return true;
+        }
       var update = new UpdateTopicsController(mProject);
       Cursor cursor = Cursor.Current;
       Cursor.Current = Cursors.WaitCursor;

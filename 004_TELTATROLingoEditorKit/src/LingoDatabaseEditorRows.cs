@@ -23,14 +23,18 @@ namespace TELTATRO.LingoEditorKit
 
         /// <summary>
         /// The edits go to the database, not to a file: the page's entries are written, new ones added, deleted ones removed.
-        /// The rows are then read back as stored (new entries take their ids), and the undo history starts over.
+        /// The rows are then read back as stored (new entries take their ids), the row selected before (the last,
+        /// when fewer are left) is selected again so that the boxes show the row typing edits, and the undo history starts over.
         /// </summary>
         public override bool SaveTo(IUrl url)
         {
             if (DatabaseWrapper == null || DatabaseDocument == null)
                 return false;
+            int row = TargetSegmentTable.SelectedRows.Count == 1 ? TargetSegmentTable.SelectedRows[0].Index : -1;
             DatabaseWrapper.Upload(DatabaseDocument);
             SearchAndLoad();
+            if (row >= 0 && TargetSegmentTable.RowCount > 0)
+                TargetSegmentTable.Rows[System.Math.Min(row, TargetSegmentTable.RowCount - 1)].Selected = true;
             OperationManager.Clear();
             return true;
         }

@@ -236,15 +236,13 @@ namespace TELTATRO.LingoEditorKit
 
         /// <summary>
         /// Closing does what Project > Update Topics does, as the info bar says: the saved
-        /// translations are written into the topics (only when the editor saved some).
+        /// translations are written into the topics (only when the editor saved some). Cancel there keeps the editor open.
         /// </summary>
         public override bool PerformClose()
         {
             if (!base.PerformClose())
                 return false;
-            if (mSaved)
-                CommandRouter.TryInvoke(RootEditor, this, new LingoMdiEditorApi.ProjectUpdateTopicsCommand());
-            return true;
+            return !mSaved || CommandRouter.TryInvoke(RootEditor, this, new LingoMdiEditorApi.ProjectUpdateTopicsCommand());
         }
 
         /// <summary>

@@ -9,8 +9,8 @@ using TELTATRO.XmlKit;
 namespace TELTATRO.LingoProjectKit {
 	/// <summary>
 	/// Writes the translated index keywords and concepts back into the project's translated topics:
-	/// each term of a keyword or concept element's term list that its map translates is replaced by
-	/// the translation; the others stay as they are.
+	/// each term of a keyword or concept element's term list in the source topic that its map translates
+	/// is written as the translation; the others stay as they are.
 	/// </summary>
 	public class UpdateTopicsController : Controller {
 		public UpdateTopicsController(LingoProject project) {
@@ -41,17 +41,23 @@ namespace TELTATRO.LingoProjectKit {
 			foreach (IUrl topic in Project.CollectFiles().Where(u => u.HasExtensionIn(LingoProject.TopicExtensionList) && u.DoesFileExist()).ToList()) {
 				ExecContext.ThrowOnAborted();
 				XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+				XmlDocument source = new XmlDocument();
 				try {
 					doc.Load(topic);
+					source.Load(Project.GetSourceUrl(topic));
 				} catch (XmlException e) {
 					ExecContext.LogException(string.Format("{0}: {1}", topic.ToUIString(), e.Message));
 					continue;
 				}
 				bool changed = false;
 				foreach (var map in maps) {
+					// The terms are translated from the source topic's element at the same place, so that a changed
+					// translation replaces the one an earlier update wrote.
+					XmlNodeList sourceNodes = source.SelectNodes("//*[local-name()='" + map.Key + "']");
+					int i = 0;
 					foreach (XmlElement n in doc.SelectNodes("//*[local-name()='" + map.Key + "']")) {
 						string terms = n.GetAttribute("term");
-						string updated = string.Join(";", terms.Split(';').Select(t => {
+						string updated = string.Join(";", ((sourceNodes[i++] as XmlElement) ?? n).GetAttribute("term").Split(';').Select(t => {
 							string translation;
 							return map.Value.TryGetValue(t.Trim(), out translation) ? translation : t;
 						}));
