@@ -145,7 +145,7 @@ namespace TELTATRO.LingoMdiEditorKit
       CloseProject();
     }
 
-    /// <summary>Closes every open document and the File List, then the project; false when a document stays open.</summary>
+    /// <summary>Closes every open document, the Project tab last, and the File List, then the project; false when a document stays open.</summary>
     bool CloseProject()
     {
       if (mProject == null)
@@ -153,8 +153,10 @@ namespace TELTATRO.LingoMdiEditorKit
       mClosingProject++;
       try
       {
-        if (!CloseAllEditors())
-          return false;
+        // The Project tab closes last, so a Cancel at a document's question leaves the project with its tabs.
+        foreach (Editor editor in ContainedEditors.OrderBy(e => e is LingoProjectEditor))
+          if (!CloseEditor(editor))
+            return false;
         Pane pane = PaneDock.FindPane(FileListPaneName);
         if (pane != null && !pane.PerformClose())
           return false;

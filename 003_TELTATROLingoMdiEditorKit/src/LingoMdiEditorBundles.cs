@@ -206,7 +206,7 @@ namespace TELTATRO.LingoMdiEditorKit
       // aborts the command, and so the close that runs it.
       var open = ContainedEditors.OfType<LingoEditorKit.LingoPageLayoutEditor>().ToList();
       foreach (var editor in open)
-        if (editor.Modified > 0 && !(WithinClosing > 0 ? CloseEditor(editor) : editor.Save()))
+        if (editor.Modified != 0 && !(WithinClosing > 0 ? CloseEditor(editor) : editor.Save()))
         {
           cc.Aborted = true;
           return true;

@@ -218,7 +218,7 @@ namespace TELTATRO.LingoEditorKit
             // Edits live only in the shown page until they are cached. They are written back into
             // the map from Offset over Rows.Count entries before the base save runs, so they are
             // part of what is saved.
-            if (Modified > 0) {
+            if (Modified != 0) {
                 Map.CacheFromEditor(Rows, Offset, Rows.Count);
             }
 
