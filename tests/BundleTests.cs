@@ -452,6 +452,35 @@ namespace Tests {
 			Assert.NotEqual("Garten", exported);
 		}
 
+		/// <summary>
+		/// An alt or title text keeps no status: it is translated once its text is not its source's. Apply TM leaves it and does not
+		/// count it, and the statistics count it translated, but not the sentence whose image's alt text alone is translated.
+		/// </summary>
+		[Fact]
+		public void AnAltOrTitleTextIsTranslatedOnceItsTextIsNotItsSources() {
+			LingoProject project = LingoProject.Create(Generate("G", "basil.htm", "<html><body><p><img src=\"b.png\" alt=\"Basil leaves\"/> Pick the leaves before noon. <img src=\"c.png\" title=\"Full baskets\"/></p></body></html>"));
+			IUrl topic = project.TargetFolder.AddFile("basil.htm");
+			var tm = (LingoTranslationMemoryController)TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
+			try {
+				tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Basil leaves"), TokenizedString.Create("Basilikum"), 100), "de", OverwriteMode.Default);
+				tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Full baskets"), TokenizedString.Create("Volle Körbe"), 100), "de", OverwriteMode.Default);
+				var apply = new ProjectSuggestionController(project, tm, 100);
+				apply.Process();
+				Assert.Equal(2, apply.ReplacedSegmentCount);
+				// A translation typed over the alt text.
+				XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+				doc.Load(topic.ToFileSystemPath());
+				ProjectSegmenterController.SegmentNodes(doc).Single(n => n.Value == "Basilikum").Value = "Basilienblätter";
+				doc.Save(topic.ToFileSystemPath());
+				apply = new ProjectSuggestionController(project, tm, 100);
+				apply.Process();
+				Assert.Equal(0, apply.ReplacedSegmentCount);
+				Assert.Equal(new[] { "Basilienblätter", "Volle Körbe" }, project.GetSegments(topic).Where(s => s.IsTranslated).Select(s => s.Target));
+			} finally {
+				tm.Close();
+			}
+		}
+
 		[Fact]
 		public void ExportAfterAJoinAndASplitKeepsEachLineAndBlockInPlace() {
 			IUrl url = Generate("J", "a.txt", "One.\nTwo.\n\nThree.\nFour.\n", "b.xml", "<doc><p>First part. Second part.</p><note>Keep.</note></doc>");

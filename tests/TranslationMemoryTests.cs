@@ -226,15 +226,18 @@ namespace Tests {
 			Assert.Empty(tm.Suggest("en", T("Same"), "de"));
 		}
 
-		/// <summary>Upload Entire Project, and Upload this file in the topic's editor, store the translated segments of a topic, not those still a copy of their source.</summary>
+		/// <summary>
+		/// Upload Entire Project, and Upload this file in the topic's editor, store the translated segments of a topic, not those still
+		/// a copy of their source's text (as the indented one, whose image's alt text alone is translated).
+		/// </summary>
 		[Fact]
 		public void TopicUploadsStoreTheTranslatedSegmentsOnly() {
 			string dir = Path.Combine(mDir, "T.lingo");
-			string topic = "<html xmlns:MadCap='" + TELTATRO.XmlKit.XmlDocumentWrapper.MadCapURI + "'><body><p><MadCap:segment>{0}</MadCap:segment> <MadCap:segment>Close it.</MadCap:segment></p></body></html>";
+			string topic = "<html xmlns:MadCap='" + TELTATRO.XmlKit.XmlDocumentWrapper.MadCapURI + "'><body><p><MadCap:segment>{0}</MadCap:segment> <MadCap:segment>\n  <img alt='{1}'/> Close it.</MadCap:segment></p></body></html>";
 			Directory.CreateDirectory(Path.Combine(dir, "Source"));
 			Directory.CreateDirectory(Path.Combine(dir, "Target"));
-			File.WriteAllText(Path.Combine(dir, "Source", "t.htm"), string.Format(topic, "Open the <b>file</b>."));
-			File.WriteAllText(Path.Combine(dir, "Target", "t.htm"), string.Format(topic, "Öffnen Sie die <b>Datei</b>."));
+			File.WriteAllText(Path.Combine(dir, "Source", "t.htm"), string.Format(topic, "Open the <b>file</b>.", "Door"));
+			File.WriteAllText(Path.Combine(dir, "Target", "t.htm"), string.Format(topic, "Öffnen Sie die <b>Datei</b>.", "Tür"));
 			File.WriteAllText(Path.Combine(dir, "T.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'><ProjectFile Source='Source/t.htm' Target='Target/t.htm' segmentCount='2'/></LingoProject>");
 			Action<ITranslationMemoryController> translatedOnly = tm => {
 				Assert.Equal("Öffnen Sie die Datei.", tm.Suggest("en", TokenizedString.CreateFromTagged("Open the <b>file</b>."), "de")[0].TargetSegment.DisplayString);
@@ -243,7 +246,7 @@ namespace Tests {
 			var project = Memory("project");
 			var upload = new SelectionUploadController(LingoProject.Create(new Url(Path.Combine(dir, "T.liproj"))), project, null);
 			upload.Process();
-			Assert.Equal(1, upload.UploadedTranslations);
+			Assert.Equal(2, upload.UploadedTranslations);
 			translatedOnly(project);
 
 			string kept = Registry.Shared.GetString("TranslationMemory", null);

@@ -114,8 +114,9 @@ namespace TELTATRO.LingoEditorKit
             IUrl src_url = this.Project.GetSourceUrl(this.CurrentUrl);
 
             // The source document is always replaced; when the source file is absent it stays
-            // empty, with no document element.
-            this.SourceDocument = new XmlDocument();
+            // empty, with no document element. Its white space is kept, as the target's is, so a
+            // segment not translated yet holds its source's text.
+            this.SourceDocument = new XmlDocument { PreserveWhitespace = true };
             if (src_url.DoesFileExist())
             {
                 XmlDocumentWrapper.Load(this.SourceDocument, src_url);

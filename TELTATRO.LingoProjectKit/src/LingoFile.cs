@@ -36,6 +36,13 @@ namespace TELTATRO.LingoProjectKit {
 			return XmlNodeWrapper.GetAttributeEnum(target, SegmentStatusAttribute, SegmentStatus.Empty);
 		}
 
+		/// <summary>The status of a topic's row beside its source's: an attribute segment (an alt or title text) keeps none, and is translated once its text is not its source's.</summary>
+		public static SegmentStatus GetStatusForSegment(XmlNode target, XmlNode source) {
+			if (target is XmlAttribute)
+				return target.Value != source.Value ? SegmentStatus.Translated : SegmentStatus.Empty;
+			return GetStatusForSegment(target);
+		}
+
 		/// <summary>An attribute segment (an alt or title text) has nowhere to keep its status.</summary>
 		public static void SetStatusForSegment(XmlNode target, SegmentStatus status) {
 			if (target.Attributes != null)

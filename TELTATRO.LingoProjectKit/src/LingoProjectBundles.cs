@@ -85,14 +85,14 @@ namespace TELTATRO.LingoProjectKit {
 			List<XmlNode> targets = TopicSegments(target);
 			for (int i = 0; i < sources.Count; i++) {
 				XmlNode t = i < targets.Count ? targets[i] : sources[i];
-				list.Add(new ProjectSegment { Source = sources[i].InnerText, Target = t.InnerText, IsTranslated = IsTranslated(t) });
+				list.Add(new ProjectSegment { Source = sources[i].InnerText, Target = t.InnerText, IsTranslated = IsTranslated(t, sources[i]) });
 			}
 			return list;
 		}
 
-		/// <summary>A topic segment is translated once accepted, translated or reviewed (not while empty or only proposed).</summary>
-		public static bool IsTranslated(XmlNode segment) {
-			SegmentStatus status = LingoFile.GetStatusForSegment(segment);
+		/// <summary>A topic segment is translated once accepted, translated or reviewed (not while empty or only proposed); an alt or title text once its text is not its source's.</summary>
+		public static bool IsTranslated(XmlNode segment, XmlNode source = null) {
+			SegmentStatus status = LingoFile.GetStatusForSegment(segment, source ?? segment);
 			return status == SegmentStatus.Finalized || status == SegmentStatus.Translated || status == SegmentStatus.Reviewed;
 		}
 

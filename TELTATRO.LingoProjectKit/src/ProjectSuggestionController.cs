@@ -120,7 +120,7 @@ namespace TELTATRO.LingoProjectKit {
 				return;
 			bool changed = false;
 			foreach (KeyValuePair<XmlNode, XmlNode> pair in segments) {
-				if (LingoFile.GetStatusForSegment(pair.Value) != SegmentStatus.Empty)
+				if (LingoFile.GetStatusForSegment(pair.Value, pair.Key) != SegmentStatus.Empty)
 					continue;
 				ITokenizedString source = TokenizedString.CreateFromTagged(pair.Key.InnerXml);
 				ITranslationSuggestion best = Lookup(source);

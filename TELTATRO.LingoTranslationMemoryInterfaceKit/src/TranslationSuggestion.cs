@@ -27,9 +27,9 @@ namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
 			return (SourceSegment == null ? 0 : SourceSegment.GetHashCode()) * 31 + (TargetSegment == null ? 0 : TargetSegment.GetHashCode());
 		}
 
-		/// <summary>Whether a pair is a translation: both sides hold text, and the target is no copy of its source (as a segment not translated yet holds).</summary>
+		/// <summary>Whether a pair is a translation: both sides hold text, and the target's text is not its source's (a segment not translated yet holds its source's text, whatever its tags' attributes hold).</summary>
 		public static bool IsTranslation(ITokenizedString source, ITokenizedString target) {
-			return source != null && target != null && !source.IsEmpty && !target.IsEmpty && !source.Equals(target);
+			return source != null && target != null && !source.IsEmpty && !target.IsEmpty && source.DisplayString != target.DisplayString;
 		}
 
 		public override string ToString() {
