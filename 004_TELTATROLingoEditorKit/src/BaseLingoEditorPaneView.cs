@@ -617,12 +617,12 @@ namespace TELTATRO.LingoEditorKit
             {
                 // Source and translation are taken from the editor's properties for each selected
                 // row. Pairs are skipped when either side is null or empty, or when the
-                // translation equals the source. Rank is set to the row index so UpdateCache can
+                // translation's text is its source's (whatever its tags' attributes hold). Rank is set to the row index so UpdateCache can
                 // join results back to rows.
                 return SourceSegmentTable.SelectedRows.Cast<DataGridViewRow>()
                     .Select(row => new { row = row, ss = (ITokenizedString)this.Editor.TryGetProperty(new PropertyPath("row", row.Index, "attribute", "Source"), SegmentStatus.NotStarted) })
                     .Select(a => new { a = a, ts = (ITokenizedString)this.Editor.TryGetProperty(new PropertyPath("row", a.row.Index, "attribute", "Translation"), SegmentStatus.NotStarted) })
-                    .Where(a => a.a.ss != null && a.ts != null && !a.a.ss.IsEmpty && !a.ts.IsEmpty && !a.a.ss.Equals(a.ts))
+                    .Where(a => TranslationSuggestion.IsTranslation(a.a.ss, a.ts))
                     .Select(a => new TranslationSuggestion(a.a.ss, a.ts, a.a.row.Index));
             }
         }
