@@ -242,6 +242,49 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void UpdatingATopicBringsInAChangedTitleTextAndANewKeywordAndFinishesWhenAPictureIsGone() {
+			Directory.CreateDirectory(Path.Combine(mDir, "orig"));
+			File.WriteAllText(Path.Combine(mDir, "orig", "shot.png.props"), "<ImageProperties><TextLayer X='4' Y='4'>Click here</TextLayer></ImageProperties>");
+			IUrl url = Generate("Orchard", "intro.htm", "<html><body><keyword term=\"Pruning\"/><p>Prune.</p></body></html>",
+				"tools.htm", "<html><body><p>Pick the <img alt=\"Basil leaves\" title=\"Full baskets\"/> leaves.</p></body></html>", "shot.png", "png");
+			LingoProject project = LingoProject.Create(url);
+			string target = Path.Combine(project.TargetFolder.ToFileSystemPath(), "tools.htm");
+			XmlDocument doc = new XmlDocument();
+			doc.Load(target);
+			foreach (XmlNode row in ProjectSegmenterController.SegmentNodes(doc))
+				if (row is XmlAttribute)
+					row.Value = "JA " + row.Value;
+				else {
+					row.FirstChild.Value = "JA Pick the ";
+					LingoFile.SetStatusForSegment(row, SegmentStatus.Finalized);
+				}
+			doc.Save(target);
+			// Only the title text changes and a keyword comes in, in a project without concepts.
+			string tools = Path.Combine(mDir, "orig", "tools.htm");
+			File.WriteAllText(tools, "<html><body><keyword term=\"Cellar\"/><p>Pick the <img alt=\"Basil leaves\" title=\"Heavy baskets\"/> leaves.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(project, new Url(tools), null);
+			RunToEnd(dialog);
+			Assert.False(dialog.Failed);
+			Assert.Equal(1, dialog.DiffFiles);
+			Assert.Contains("JA Pick the <img alt=\"JA Basil leaves\" title=\"Heavy baskets\" /> leaves.", File.ReadAllText(target));
+			project = LingoProject.Create(url);
+			Assert.Null(project.ConceptMap);
+			Assert.Equal(new[] { "Pruning", "Cellar" }, project.IndexMap.Entries.Select(e => e.SourceTokenizedString.DisplayString));
+
+			// The topic alone in a new folder: the picture and its property file are gone from it.
+			string newer = Path.Combine(mDir, "newer");
+			Directory.CreateDirectory(newer);
+			File.WriteAllText(Path.Combine(newer, "tools.htm"), "<html><body><p>Pick the leaves. Wash them.</p></body></html>");
+			dialog = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "tools.htm")), null);
+			RunToEnd(dialog);
+			Assert.False(dialog.Failed);
+			project = LingoProject.Create(url);
+			Assert.Equal(new[] { "tools.htm", "Orchard.liindex" }, project.Files.Select(f => f.Source.Name));
+			Assert.Contains("DiffStatus=\"New\">Wash them.", File.ReadAllText(target));
+		}
+
+		[Fact]
 		public void UpdateTopicsWritesTheTranslatedKeywordsIntoTheTopics() {
 			string dir = Path.Combine(mDir, "T.lingo");
 			string topic = "<html><body><keyword term=\"Printing;Paper\"/><concept term=\"Output\"/><p><segment>Print.</segment></p></body></html>";

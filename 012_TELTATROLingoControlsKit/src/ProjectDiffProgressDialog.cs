@@ -383,8 +383,8 @@ namespace TELTATRO.LingoControlsKit
                 ExecContext.IncProgress(1);
 
                 // before we write out new delta XLIFFs, update the index and concept maps
-                // (a project whose topics hold no keywords or no concepts has no such map)
-                if (newProject.SupportsKeywords && newProject.IndexMap != null && newProject.ConceptMap != null && Project.IndexMap != null && Project.ConceptMap != null)
+                // (a project whose topics hold no keywords or no concepts has no such map; each map is updated where it exists)
+                if (newProject.SupportsKeywords)
                 {
                     ExecContext.LogStandard("Updating the keywords...");
                     ExecContext.SetStatus("Updating keywords...");
@@ -396,39 +396,45 @@ namespace TELTATRO.LingoControlsKit
                     // short-circuiting merging the maps is good for performance
                     // because it allows us to direct-copy the worker keymap map files
                     bool newFileUpdate = DetermineTotalUpdate(updateFiles, Project.CollectSourceFiles(fs).Cast<IUrl>(), newerOriginalFolder);
-                    if (newFileUpdate)
+                    if (newProject.IndexMap != null && Project.IndexMap != null)
                     {
-                        segmentCount = newProject.IndexMap.Count;
+                        if (newFileUpdate)
+                        {
+                            segmentCount = newProject.IndexMap.Count;
+                        }
+                        else
+                        {
+                            // Merging writes into the current project's map and saves it, so the live
+                            // project changes here before the project file itself is copied back.
+                            segmentCount = MergeStringMap(newProject.IndexMap, Project.IndexMap);
+                        }
+                        mNewIndexEntries = newProject.IndexMap.Entries.Where(e => e.DiffStatus == XmlDiffStatus.New).Count();
+                        if (mNewIndexEntries == 0)
+                            newProject.SetFileDiffStatus(newProject.IndexMapUrl, XmlDiffStatus.UNKNOWN); // It says OK, so it's likely UNKNOWN... weird
+                        else
+                            newProject.SetTranslationStatus(newProject.IndexMapUrl, FileTranslationStatus.StatusWithCode("untranslated"));
+                        newProject.SetFileProperty(newProject.IndexMapUrl, "segmentCount", segmentCount);
                     }
-                    else
-                    {
-                        // Merging writes into the current project's map and saves it, so the live
-                        // project changes here before the project file itself is copied back.
-                        segmentCount = MergeStringMap(newProject.IndexMap, Project.IndexMap);
-                    }
-                    mNewIndexEntries = newProject.IndexMap.Entries.Where(e => e.DiffStatus == XmlDiffStatus.New).Count();
-                    if (mNewIndexEntries == 0)
-                        newProject.SetFileDiffStatus(newProject.IndexMapUrl, XmlDiffStatus.UNKNOWN); // It says OK, so it's likely UNKNOWN... weird
-                    else
-                        newProject.SetTranslationStatus(newProject.IndexMapUrl, FileTranslationStatus.StatusWithCode("untranslated"));
-                    newProject.SetFileProperty(newProject.IndexMapUrl, "segmentCount", segmentCount);
 
-                    // oldSegmentCount is computed but not used below.
-                    int oldSegmentCount = Project.ConceptMap.Count;
-                    if (newFileUpdate)
+                    if (newProject.ConceptMap != null && Project.ConceptMap != null)
                     {
-                        segmentCount = newProject.ConceptMap.Count;
+                        // oldSegmentCount is computed but not used below.
+                        int oldSegmentCount = Project.ConceptMap.Count;
+                        if (newFileUpdate)
+                        {
+                            segmentCount = newProject.ConceptMap.Count;
+                        }
+                        else
+                        {
+                            segmentCount = MergeStringMap(newProject.ConceptMap, Project.ConceptMap);
+                        }
+                        newProject.SetFileProperty(newProject.ConceptMapUrl, "segmentCount", segmentCount);
+                        mNewConceptEntries = newProject.ConceptMap.Entries.Where(e => e.DiffStatus == XmlDiffStatus.New).Count();
+                        if (mNewConceptEntries == 0)
+                            newProject.SetFileDiffStatus(newProject.ConceptMapUrl, XmlDiffStatus.UNKNOWN); // It says OK, so it's likely UNKNOWN... weird
+                        else
+                            newProject.SetTranslationStatus(newProject.ConceptMapUrl, FileTranslationStatus.StatusWithCode("untranslated"));
                     }
-                    else
-                    {
-                        segmentCount = MergeStringMap(newProject.ConceptMap, Project.ConceptMap);
-                    }
-                    newProject.SetFileProperty(newProject.ConceptMapUrl, "segmentCount", segmentCount);
-                    mNewConceptEntries = newProject.ConceptMap.Entries.Where(e => e.DiffStatus == XmlDiffStatus.New).Count();
-                    if (mNewConceptEntries == 0)
-                        newProject.SetFileDiffStatus(newProject.ConceptMapUrl, XmlDiffStatus.UNKNOWN); // It says OK, so it's likely UNKNOWN... weird
-                    else
-                        newProject.SetTranslationStatus(newProject.ConceptMapUrl, FileTranslationStatus.StatusWithCode("untranslated"));
 
                     // it is a lot faster to just copy the cache files than it is to write them all out after the merge
                     if (newFileUpdate)
@@ -556,11 +562,12 @@ namespace TELTATRO.LingoControlsKit
 
             // Internal XLIFFs and skeletons are generated artefacts, not sources, so their absence
             // in the new folder does not mean a deletion. The result is the target-side URL of
-            // each missing source.
+            // each missing source that is a project file (a picture's property file is none).
             return currentSources.Where(u => !u.IsInternalXliff() && !u.HasExtensionIn(XliffFile.SkeletonExtension))
                        .Select(u => new { o = u, n = u.ToReplacedPrefix(Project.SourceFolder, newerOriginalFolder) })
                        .Where(a => !a.n.DoesFileExist())
-                       .Select(a => Project.GetTargetUrl(a.o));
+                       .Select(a => Project.GetTargetUrl(a.o))
+                       .Where(t => t != null);
         }
 
         private bool CopyNewOriginalToTemp(FileSystem fs, IUrl updatedOriginal, IUrl tempSource)

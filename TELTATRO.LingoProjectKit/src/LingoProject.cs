@@ -251,8 +251,8 @@ namespace TELTATRO.LingoProjectKit {
 
 		/// <summary>
 		/// The files of a newer original (under newerOriginalFolder) that are new to the project or
-		/// whose content differs from their copy in Source: the text of XML files (which the copies
-		/// carry with a language and segments), the bytes of other files.
+		/// whose content differs from their copy in Source: the text and attribute texts of XML files
+		/// (which the copies carry with a language and segments), the bytes of other files.
 		/// </summary>
 		public IEnumerable<IUrl> GetUpdateCandidates(IUrl newerOriginalFolder, IEnumerable<IUrl> relevant) {
 			foreach (IUrl u in relevant) {
@@ -277,7 +277,9 @@ namespace TELTATRO.LingoProjectKit {
 		static string Text(IUrl url) {
 			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 			doc.Load(url.ToFileSystemPath());
-			return System.Text.RegularExpressions.Regex.Replace(doc.DocumentElement.InnerText, @"\s+", " ").Trim();
+			// Alt and title texts and keywords are attributes: a change of one alone is a change too.
+			string attributes = string.Join(" ", doc.SelectNodes("//@*[name() != 'xml:lang']").Cast<XmlNode>().Select(a => a.Value));
+			return System.Text.RegularExpressions.Regex.Replace(doc.DocumentElement.InnerText + " " + attributes, @"\s+", " ").Trim();
 		}
 
 		/// <summary>Drops a file (given by its source or target) from the project and saves it.</summary>

@@ -113,6 +113,12 @@ namespace TELTATRO.LingoProjectKit {
 					changed = true;
 				}
 			}
+			// A segment that took its old markup holds its old alt and title texts: each takes what its own row found above,
+			// its translation, or its new source text when it changed.
+			List<XmlNode> rows = ProjectSegmenterController.SegmentNodes(doc).ToList();
+			for (int i = 0; i < rows.Count && rows.Count == segments.Count; i++)
+				if (rows[i] is XmlAttribute && segments[i] is XmlAttribute)
+					rows[i].Value = segments[i].Value;
 			doc.Save(file.Target.ToFileSystemPath());
 			return changed || old.Values.Any(q => q.Count > 0);
 		}
