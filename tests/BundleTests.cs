@@ -246,7 +246,7 @@ namespace Tests {
 			Directory.CreateDirectory(Path.Combine(mDir, "orig"));
 			File.WriteAllText(Path.Combine(mDir, "orig", "shot.png.props"), "<ImageProperties><TextLayer X='4' Y='4'>Click here</TextLayer></ImageProperties>");
 			IUrl url = Generate("Orchard", "intro.htm", "<html><body><keyword term=\"Pruning\"/><p>Prune.</p></body></html>",
-				"tools.htm", "<html><body><p>Pick the <img alt=\"Basil leaves\" title=\"Full baskets\"/> leaves.</p></body></html>", "shot.png", "png");
+				"tools.htm", "<html><body><p><img alt=\"Basil leaves\" title=\"Full baskets\"/> Pick the leaves.</p></body></html>", "shot.png", "png");
 			LingoProject project = LingoProject.Create(url);
 			string target = Path.Combine(project.TargetFolder.ToFileSystemPath(), "tools.htm");
 			XmlDocument doc = new XmlDocument();
@@ -255,19 +255,19 @@ namespace Tests {
 				if (row is XmlAttribute)
 					row.Value = "JA " + row.Value;
 				else {
-					row.FirstChild.Value = "JA Pick the ";
+					row.LastChild.Value = " JA Pick the leaves.";
 					LingoFile.SetStatusForSegment(row, SegmentStatus.Finalized);
 				}
 			doc.Save(target);
 			// Only the title text changes and a keyword comes in, in a project without concepts.
 			string tools = Path.Combine(mDir, "orig", "tools.htm");
-			File.WriteAllText(tools, "<html><body><keyword term=\"Cellar\"/><p>Pick the <img alt=\"Basil leaves\" title=\"Heavy baskets\"/> leaves.</p></body></html>");
+			File.WriteAllText(tools, "<html><body><keyword term=\"Cellar\"/><p><img alt=\"Basil leaves\" title=\"Heavy baskets\"/> Pick the leaves.</p></body></html>");
 
 			var dialog = new ProjectDiffProgressDialog(project, new Url(tools), null);
 			RunToEnd(dialog);
 			Assert.False(dialog.Failed);
 			Assert.Equal(1, dialog.DiffFiles);
-			Assert.Contains("JA Pick the <img alt=\"JA Basil leaves\" title=\"Heavy baskets\" /> leaves.", File.ReadAllText(target));
+			Assert.Contains("<img alt=\"JA Basil leaves\" title=\"Heavy baskets\" /> JA Pick the leaves.", File.ReadAllText(target));
 			project = LingoProject.Create(url);
 			Assert.Null(project.ConceptMap);
 			Assert.Equal(new[] { "Pruning", "Cellar" }, project.IndexMap.Entries.Select(e => e.SourceTokenizedString.DisplayString));

@@ -123,8 +123,9 @@ namespace TELTATRO.LingoProjectKit {
 			return changed || old.Values.Any(q => q.Count > 0);
 		}
 
+		/// <summary>A current topic's rows, its white space kept as the updated topic's is, so a segment that begins with a tag matches.</summary>
 		static IEnumerable<XmlNode> Segments(IUrl topic) {
-			XmlDocument doc = new XmlDocument();
+			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 			try {
 				doc.Load(topic);
 			} catch (XmlException) {
