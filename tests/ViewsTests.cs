@@ -260,6 +260,15 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void SplitAndJoinAreNotEnabledInATopic() {
+			var editor = Open<LingoTopicEditor>(WriteBoth("topic.htm", TopicText), "topic.htm");
+			editor.SourceSegmentTable.Rows[1].Selected = editor.TargetSegmentTable.Rows[1].Selected = true;
+			Assert.False(CommandRouter.QueryState(mMain, mMain, new EditSplitSegmentCommand(), null, false).Enabled);
+			editor.SourceSegmentTable.Rows[2].Selected = true;
+			Assert.False(CommandRouter.QueryState(mMain, mMain, new EditJoinSegmentsCommand(), null, false).Enabled);
+		}
+
+		[Fact]
 		public void TopicPreviewIsRefusedFromFiveHundredSegments() {
 			mSegmentCount = 500;
 			var editor = Open<LingoTopicEditor>(WriteBoth("topic.htm", TopicText), "topic.htm");

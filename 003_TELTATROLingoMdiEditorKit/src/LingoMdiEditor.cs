@@ -145,6 +145,15 @@ namespace TELTATRO.LingoMdiEditorKit
       CloseProject();
     }
 
+    /// <summary>Closes every open document, the Project tab last, so a Cancel at a document's question (at File > Exit too) leaves the project with its tabs.</summary>
+    public override bool CloseAllEditors()
+    {
+      foreach (Editor editor in ContainedEditors.OrderBy(e => e is LingoProjectEditor))
+        if (!CloseEditor(editor))
+          return false;
+      return true;
+    }
+
     /// <summary>Closes every open document, the Project tab last, and the File List, then the project; false when a document stays open.</summary>
     bool CloseProject()
     {
@@ -153,10 +162,8 @@ namespace TELTATRO.LingoMdiEditorKit
       mClosingProject++;
       try
       {
-        // The Project tab closes last, so a Cancel at a document's question leaves the project with its tabs.
-        foreach (Editor editor in ContainedEditors.OrderBy(e => e is LingoProjectEditor))
-          if (!CloseEditor(editor))
-            return false;
+        if (!CloseAllEditors())
+          return false;
         Pane pane = PaneDock.FindPane(FileListPaneName);
         if (pane != null && !pane.PerformClose())
           return false;

@@ -186,7 +186,7 @@ namespace TELTATRO.LingoEditorKit
                         target_row.Cells["Translation"].Value = tokenized_target.DisplayString.TrimEnd();
                         target_row.Cells["Translation"].Tag = tokenized_target;
 
-                        SegmentStatus target_status = LingoProjectKit.LingoFile.GetStatusForSegment(target);
+                        SegmentStatus target_status = LingoProjectKit.LingoFile.GetStatusForSegment(target, source);
                         // if there's a translation memory, then the segments may contain an empty target status.
                         if (target_status == SegmentStatus.Empty && this.TranslationMemory != null)
                         {
@@ -212,6 +212,19 @@ namespace TELTATRO.LingoEditorKit
                 this.TargetSegmentTable.InSetSelection--;
                 this.Loading--;
             }
+        }
+
+        // A row is a segment node of the document, which no split or join in the grid makes or merges.
+        protected override bool OnEditSplitSegmentCommand(CommandContext cc)
+        {
+            cc.Enabled = false;
+            return true;
+        }
+
+        protected override bool OnEditJoinSegmentsCommand(CommandContext cc)
+        {
+            cc.Enabled = false;
+            return true;
         }
 
         protected override bool OnFileReloadCommand(CommandContext cc)

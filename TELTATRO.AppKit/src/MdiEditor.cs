@@ -288,7 +288,7 @@ namespace TELTATRO.AppKit {
 		}
 
 		/// <summary>Closes every contained editor; false when one of them stays open.</summary>
-		public bool CloseAllEditors() {
+		public virtual bool CloseAllEditors() {
 			foreach (Editor editor in ContainedEditors)
 				if (!CloseEditor(editor))
 					return false;
