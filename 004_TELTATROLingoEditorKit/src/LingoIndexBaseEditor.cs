@@ -16,6 +16,9 @@ namespace TELTATRO.LingoEditorKit
     {
         public LingoStringMap Map { get; internal set; }
 
+        /// <summary>The editor's own copy of the map as saved: the rows are its entries, and Save takes them into Map.</summary>
+        LingoStringMap mEdited;
+
         public LingoIndexBaseEditor(LingoProject p) : base(p)
         {
 
@@ -42,6 +45,8 @@ namespace TELTATRO.LingoEditorKit
         protected override void OnOpened()
         {
             base.OnOpened();
+            if (Map != null)
+                mEdited = new LingoStringMap(Map.Url, Map.Document.DocumentElement.Name);
             LoadData();
         }
 
@@ -68,7 +73,7 @@ namespace TELTATRO.LingoEditorKit
 
                 // Only the current page is shown. With Offset 200 and RowsPerPage 100, map entries
                 // 200 to 299 become rows 0 to 99. A short last page just yields fewer rows.
-                foreach (LingoStringMapEntry stringMapEntry in Map.Entries.Skip(Offset).Take(RowsPerPage)) {
+                foreach (LingoStringMapEntry stringMapEntry in mEdited.Entries.Skip(Offset).Take(RowsPerPage)) {
                     var sourceRow = SpawnNewRow(SourceSegmentTable);
                     var targetRow = SpawnNewRow(TargetSegmentTable);
 
@@ -215,11 +220,11 @@ namespace TELTATRO.LingoEditorKit
         /// </summary>
         public override bool Save()
         {
-            // Edits live only in the shown page until they are cached. They are written back into
-            // the map from Offset over Rows.Count entries before the base save runs, so they are
-            // part of what is saved.
+            // Edits live only in the editor's copy until they are cached. Its entries (of every
+            // page) are written back into the map before the base save runs, so they are part of
+            // what is saved.
             if (Modified != 0) {
-                Map.CacheFromEditor(Rows, Offset, Rows.Count);
+                Map.CacheFromEditor(mEdited.Entries.Cast<object>().ToList(), 0, mEdited.Count);
             }
 
             return base.Save();
@@ -268,7 +273,7 @@ namespace TELTATRO.LingoEditorKit
                 // The running index counts over the whole map, not the current page, so a
                 // suggestion's number is its map position.
                 int i = 0;
-                foreach (var entry in Map.Entries) {
+                foreach (var entry in mEdited.Entries) {
                     var sourceSegment = entry.SourceTokenizedString;
                     var targetSegment = entry.TargetTokenizedString;
                     yield return new LingoTranslationMemoryInterfaceKit.TranslationSuggestion(sourceSegment, targetSegment, i++);

@@ -78,8 +78,8 @@ namespace TELTATRO.LingoProjectKit {
 		}
 
 		/// <summary>
-		/// Takes the entries of an editor's page (rows from offset on) back into the map. The
-		/// entries write through to the map's document, so only entries of another map are copied.
+		/// Takes the entries of an editor's copy of the map back into the map. Entries of this
+		/// map's own document are its own already and are passed over.
 		/// </summary>
 		public void CacheFromEditor(List<object> rows, int offset, int count) {
 			foreach (LingoStringMapEntry e in rows.Take(count).OfType<LingoStringMapEntry>()) {
