@@ -370,6 +370,38 @@ namespace Tests {
 			Assert.Equal("The keywords and concepts of 1 topics were updated.", mSaid.Last());
 		}
 
+		[Fact]
+		public void UpdateTopicsWritesTheSavedKeywordsAndNoDropsTheIndexEditorsEdits() {
+			string target = WriteBoth("topic.htm", TopicText.Replace("<body>", "<body><MadCap:keyword term='Login'/>"));
+			Directory.CreateDirectory(Path.Combine(mDir, "Data"));
+			File.WriteAllText(Path.Combine(mDir, "Data", "P.liindex"), "<IndexMap><Entry><Key>Login</Key><NewValue>Anmeldung</NewValue></Entry></IndexMap>");
+			Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenIndexEditorCommand()));
+			var index = (LingoIndexEditor)mMain.FindActiveContainedEditor();
+			Translate(index, 0, "Einloggen");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ProjectUpdateTopicsCommand()));
+			Assert.Contains("term=\"Anmeldung\"", File.ReadAllText(target));
+
+			UserAgent.Responder = (m, b) => { mSaid.Add(m); return DialogResult.No; };
+			Assert.True(mMain.CloseEditor(index));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ViewOpenIndexEditorCommand()));
+			Assert.Equal(new[] { "Anmeldung" }, Column(((LingoIndexEditor)mMain.FindActiveContainedEditor()).TargetSegmentTable, "Translation"));
+		}
+
+		[Fact]
+		public void UpdateTopicsPassesOverATopicWhoseSourceIsMissing() {
+			string text = TopicText.Replace("<body>", "<body><MadCap:keyword term='Login'/>");
+			WriteBoth("gone.htm", text);
+			File.Delete(Path.Combine(mDir, "Source", "gone.htm"));
+			string target = WriteBoth("topic.htm", text);
+			Directory.CreateDirectory(Path.Combine(mDir, "Data"));
+			File.WriteAllText(Path.Combine(mDir, "Data", "P.liindex"), "<IndexMap><Entry><Key>Login</Key><NewValue>Anmeldung</NewValue></Entry></IndexMap>");
+			Open<LingoTopicEditor>(target, "gone.htm", "topic.htm");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new ProjectUpdateTopicsCommand()));
+			Assert.Contains("term=\"Anmeldung\"", File.ReadAllText(target));
+			Assert.Equal("The keywords and concepts of 1 topics were updated.", mSaid.Last());
+		}
+
 		/// <summary>Clicks the link to href in a page shown as text (Mono's browser renders nothing).</summary>
 		static void ClickLink(Control view, string href) {
 			foreach (LinkLabel label in All(view).OfType<LinkLabel>())

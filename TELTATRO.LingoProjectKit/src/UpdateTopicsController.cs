@@ -45,7 +45,7 @@ namespace TELTATRO.LingoProjectKit {
 				try {
 					doc.Load(topic);
 					source.Load(Project.GetSourceUrl(topic));
-				} catch (XmlException e) {
+				} catch (Exception e) when (e is XmlException || e is System.IO.IOException) {
 					ExecContext.LogException(string.Format("{0}: {1}", topic.ToUIString(), e.Message));
 					continue;
 				}
