@@ -213,6 +213,19 @@ namespace TELTATRO.LingoEditorKit
             get { return true; }
         }
 
+        // A row is an entry of the map, which no split or join in the grid makes or merges.
+        protected override bool OnEditSplitSegmentCommand(CommandContext cc)
+        {
+            cc.Enabled = false;
+            return true;
+        }
+
+        protected override bool OnEditJoinSegmentsCommand(CommandContext cc)
+        {
+            cc.Enabled = false;
+            return true;
+        }
+
         /// <summary>
         /// To save a string map to a file, we have to ensure that everything is
         /// cached first. Here this means, that the source/translation column
