@@ -375,6 +375,43 @@ namespace Tests {
 			Assert.Empty(check.Suggest("en", T("One"), "de"));
 		}
 
+		/// <summary>Undo after a Delete brings the entry back and leaves the other entries as they were, also after an edit of the last row (issue 33).</summary>
+		[Fact]
+		public void UndoAfterADeleteLeavesTheOtherEntriesAsTheyWere() {
+			string kept = Registry.Shared.GetString("TranslationMemory", null);
+			var tm = Memory("db");
+			Upload(tm, OverwriteMode.Default, Enumerable.Range(1, 9).Select(i => Pair("Sentence number " + i, "Satz " + i, i)).ToArray());
+			tm.Close();
+			var main = new LingoMdiEditor();
+			var form = new Form { Size = new System.Drawing.Size(900, 600) };
+			try {
+				main.Dock = DockStyle.Fill;
+				form.Controls.Add(main);
+				form.Show();
+				Assert.True(main.AttachTranslationMemory(tm.ConnectionUrl));
+				Assert.True(CommandRouter.TryInvoke(main, this, new EditDatabaseCommand()));
+				var editor = (TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor)main.FindContainedEditor(tm.ConnectionUrl);
+				Action<int, string, int> editDeleteUndo = (row, text, undos) => {
+					editor.TargetSegmentTable.RunSetOperation(row, "Translation", T(text));
+					editor.SourceSegmentTable.ClearSelection();
+					editor.SourceSegmentTable.Rows[1].Selected = true;
+					Assert.True(CommandRouter.TryInvoke(editor.SourceSegmentTable, this, new EditDeleteCommand()));
+					for (int i = 0; i < undos; i++)
+						Assert.True(CommandRouter.TryInvoke(editor, this, new EditUndoCommand()));
+				};
+				editDeleteUndo(8, "Satz 9Y", 2);
+				editDeleteUndo(4, "Satz 5X", 1);
+				Assert.Equal(Enumerable.Range(1, 9).Select(i => i == 5 ? "Satz 5X" : "Satz " + i), editor.TargetSegmentTable.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Translation"].Value));
+				Assert.True(CommandRouter.TryInvoke(main, this, new FileSaveCommand()));
+			} finally {
+				((LingoTranslationMemoryController)main.TranslationMemory)?.Close();
+				form.Dispose();
+				Registry.Shared.Set("TranslationMemory", kept);
+			}
+			var check = Memory("db");
+			Assert.Equal(Enumerable.Range(1, 9).Select(i => i == 5 ? "Satz 5X" : "Satz " + i), Enumerable.Range(1, 9).Select(i => check.Suggest("en", T("Sentence number " + i), "de")[0].TargetSegment.DisplayString));
+		}
+
 		[Fact]
 		public void MainWindowAttachesTheChosenMemoryOrAsksOnce() {
 			string kept = Registry.Shared.GetString("TranslationMemory", null);

@@ -354,18 +354,54 @@ namespace TELTATRO.GridViewEditorKit {
 		public bool MarkDeleted { get; set; }
 		public bool CanDelete { get; set; }
 
-		/// <summary>Deletes the entry of a row: marks or removes its node, then takes the row off.</summary>
+		/// <summary>Deletes the entry of a row, as an undoable step.</summary>
 		public virtual void DeleteRow(int displayIndex) {
-			XmlElement node = GetNodeAt(displayIndex) as XmlElement;
-			if (node != null) {
-				if (MarkDeleted)
-					node.SetAttribute("Deleted", "true");
-				else if (node.ParentNode != null)
-					node.ParentNode.RemoveChild(node);
-				Rows.Remove(node);
+			Operation op = StartOperation("Delete");
+			op.AddChange(new DeleteRowChange(this, displayIndex));
+			op.Run();
+		}
+
+		/// <summary>
+		/// Marks or removes the node of a row, then takes the row off. Undo puts the node back and loads the rows
+		/// again, so each row stands where it stood and the steps recorded before by row index find their rows.
+		/// </summary>
+		class DeleteRowChange : Change {
+			readonly GridViewEditor mEditor;
+			readonly int mIndex;
+			readonly XmlElement mNode;
+			readonly XmlNode mParent, mNext;
+
+			public DeleteRowChange(GridViewEditor editor, int displayIndex) {
+				mEditor = editor;
+				mIndex = displayIndex;
+				mNode = (XmlElement)editor.GetNodeAt(displayIndex);
+				mParent = mNode.ParentNode;
+				mNext = mNode.NextSibling;
 			}
-			RemoveRow(displayIndex);
-			Modified++;
+
+			public override void Do() {
+				if (mEditor.MarkDeleted)
+					mNode.SetAttribute("Deleted", "true");
+				else
+					mParent.RemoveChild(mNode);
+				mEditor.Rows.Remove(mNode);
+				mEditor.RemoveRow(mIndex);
+			}
+
+			public override void Undo() {
+				if (mEditor.MarkDeleted)
+					mNode.RemoveAttribute("Deleted");
+				else
+					mParent.InsertBefore(mNode, mNext);
+				++mEditor.Loading;
+				try {
+					mEditor.Rows.Clear();
+					mEditor.GridView.Rows.Clear();
+					mEditor.LoadData();
+				} finally {
+					--mEditor.Loading;
+				}
+			}
 		}
 
 		/// <summary>The XML of a new entry; null when the editor makes none.</summary>

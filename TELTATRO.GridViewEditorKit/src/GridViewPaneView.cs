@@ -386,10 +386,12 @@ namespace TELTATRO.GridViewEditorKit {
 			get { return new GridSelection(this); }
 		}
 
-		/// <summary>Deletes the entries of the selected rows through the editor, bottom row first.</summary>
+		/// <summary>Deletes the entries of the selected rows through the editor, bottom row first, as one operation.</summary>
 		public void Delete() {
+			Operation op = Editor.StartOperation("Delete");
 			foreach (DataGridViewRow row in SelectedRows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).OrderByDescending(r => r.Index).ToList())
 				Editor.DeleteRow(row.Index);
+			op.Run();
 		}
 
 		/// <summary>The Delete key runs Delete (the editor's), not the grid's own row deletion, which would leave the entries in the document.</summary>
