@@ -551,6 +551,22 @@ namespace Tests {
 			Assert.True(CommandRouter.QueryState(mMain, mMain, new FileSaveCommand(), null, false).Enabled);
 		}
 
+		/// <summary>A new edit after Save and Undo leaves the content other than the saved one: Save stays enabled and closing asks (issue 33).</summary>
+		[Fact]
+		public void ClosingAsksAfterASaveAnUndoAndANewEdit() {
+			var editor = Open(MakeProject(6));
+			Split(editor, 4, 8);
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
+			Select(editor, 1);
+			editor.SourceSegmentTable.Rows[2].Selected = true;
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditJoinSegmentsCommand()));
+			Assert.True(CommandRouter.QueryState(mMain, mMain, new FileSaveCommand(), null, false).Enabled);
+			Answer(DialogResult.Cancel);
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileCloseCommand()));
+			Assert.Contains(mSaid, m => m.StartsWith("Save changes"));
+		}
+
 		/// <summary>Edit > Split on a row, split at the point given in the dialog.</summary>
 		internal static void Split(LingoEditor editor, int row, int point) {
 			Select(editor, row);

@@ -121,8 +121,9 @@ namespace TELTATRO.AppKit {
 				return;
 			mUndo.Add(op);
 			mRedo.Clear();
+			// Below zero, the saved state was among the redo steps just dropped: no undo may count back to it.
 			if (Owner != null)
-				Owner.Modified++;
+				Owner.Modified = Owner.Modified < 0 ? mUndo.Count + 1 : Owner.Modified + 1;
 		}
 
 		internal void Forget(Operation op) {
