@@ -375,7 +375,7 @@ namespace Tests {
 			Assert.Empty(check.Suggest("en", T("One"), "de"));
 		}
 
-		/// <summary>Undo after a Delete brings the entry back and leaves the other entries as they were, also after an edit of the last row (issue 33).</summary>
+		/// <summary>Undo after a Delete brings the entry back and leaves the other entries as they were, also after an edit of the last row, and an edit after a Delete goes to its own entry (issue 33).</summary>
 		[Fact]
 		public void UndoAfterADeleteLeavesTheOtherEntriesAsTheyWere() {
 			string kept = Registry.Shared.GetString("TranslationMemory", null);
@@ -402,6 +402,9 @@ namespace Tests {
 				editDeleteUndo(8, "Satz 9Y", 2);
 				editDeleteUndo(4, "Satz 5X", 1);
 				Assert.Equal(Enumerable.Range(1, 9).Select(i => i == 5 ? "Satz 5X" : "Satz " + i), editor.TargetSegmentTable.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Translation"].Value));
+				// An edit after a Delete goes to its own entry.
+				editDeleteUndo(0, "Satz 1", 0);
+				editor.TargetSegmentTable.RunSetOperation(4, "Translation", T("Satz 6Z"));
 				Assert.True(CommandRouter.TryInvoke(main, this, new FileSaveCommand()));
 			} finally {
 				((LingoTranslationMemoryController)main.TranslationMemory)?.Close();
@@ -409,7 +412,7 @@ namespace Tests {
 				Registry.Shared.Set("TranslationMemory", kept);
 			}
 			var check = Memory("db");
-			Assert.Equal(Enumerable.Range(1, 9).Select(i => i == 5 ? "Satz 5X" : "Satz " + i), Enumerable.Range(1, 9).Select(i => check.Suggest("en", T("Sentence number " + i), "de")[0].TargetSegment.DisplayString));
+			Assert.Equal(new[] { 1, 3, 4, 5, 6, 7, 8, 9 }.Select(i => i == 5 ? "Satz 5X" : i == 6 ? "Satz 6Z" : "Satz " + i), new[] { 1, 3, 4, 5, 6, 7, 8, 9 }.Select(i => check.Suggest("en", T("Sentence number " + i), "de")[0].TargetSegment.DisplayString));
 		}
 
 		[Fact]

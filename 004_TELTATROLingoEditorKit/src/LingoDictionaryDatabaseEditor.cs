@@ -135,23 +135,6 @@ namespace TELTATRO.LingoEditorKit
             }
         }
 
-        /// <summary>The row goes from both tables; they stay quiet until both have lost it.</summary>
-        public override void RemoveRow(int displayIndex)
-        {
-            ++SourceSegmentTable.InSetSelection;
-            ++TargetSegmentTable.InSetSelection;
-            try
-            {
-                SourceSegmentTable.Rows.RemoveAt(displayIndex);
-                TargetSegmentTable.Rows.RemoveAt(displayIndex);
-            }
-            finally
-            {
-                --SourceSegmentTable.InSetSelection;
-                --TargetSegmentTable.InSetSelection;
-            }
-        }
-
         static void ShowTerm(GridViewEditorKit.GridViewPaneView table, int index, string column, System.Xml.XmlNode term)
         {
             ITokenizedString text = TextUtilitiesKit.TokenizedString.Create(term == null ? string.Empty : term.InnerText);

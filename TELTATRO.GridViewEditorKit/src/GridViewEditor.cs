@@ -354,45 +354,48 @@ namespace TELTATRO.GridViewEditorKit {
 		public bool MarkDeleted { get; set; }
 		public bool CanDelete { get; set; }
 
-		/// <summary>Deletes the entry of a row, as an undoable step.</summary>
-		public virtual void DeleteRow(int displayIndex) {
+		/// <summary>Deletes the entries of rows, as one undoable step.</summary>
+		public virtual void DeleteRows(IEnumerable<int> displayIndexes) {
 			Operation op = StartOperation("Delete");
-			op.AddChange(new DeleteRowChange(this, displayIndex));
+			op.AddChange(new DeleteRowsChange(this, displayIndexes.Select(i => (XmlElement)GetNodeAt(i)).ToList()));
 			op.Run();
 		}
 
 		/// <summary>
-		/// Marks or removes the node of a row, then takes the row off. Undo puts the node back and loads the rows
-		/// again, so each row stands where it stood and the steps recorded before by row index find their rows.
+		/// Marks or removes the nodes of rows, then loads the rows again, as Undo does after putting the nodes back:
+		/// each row then stands at its entry's place, where the steps recorded by row index find it.
 		/// </summary>
-		class DeleteRowChange : Change {
+		class DeleteRowsChange : Change {
 			readonly GridViewEditor mEditor;
-			readonly int mIndex;
-			readonly XmlElement mNode;
-			readonly XmlNode mParent, mNext;
+			readonly List<XmlElement> mNodes;
+			readonly List<XmlNode> mParents, mNexts;
 
-			public DeleteRowChange(GridViewEditor editor, int displayIndex) {
+			public DeleteRowsChange(GridViewEditor editor, List<XmlElement> nodes) {
 				mEditor = editor;
-				mIndex = displayIndex;
-				mNode = (XmlElement)editor.GetNodeAt(displayIndex);
-				mParent = mNode.ParentNode;
-				mNext = mNode.NextSibling;
+				mNodes = nodes;
+				mParents = nodes.Select(n => n.ParentNode).ToList();
+				mNexts = nodes.Select(n => n.NextSibling).ToList();
 			}
 
 			public override void Do() {
-				if (mEditor.MarkDeleted)
-					mNode.SetAttribute("Deleted", "true");
-				else
-					mParent.RemoveChild(mNode);
-				mEditor.Rows.Remove(mNode);
-				mEditor.RemoveRow(mIndex);
+				foreach (XmlElement node in mNodes)
+					if (mEditor.MarkDeleted)
+						node.SetAttribute("Deleted", "true");
+					else
+						node.ParentNode.RemoveChild(node);
+				Reload();
 			}
 
 			public override void Undo() {
-				if (mEditor.MarkDeleted)
-					mNode.RemoveAttribute("Deleted");
-				else
-					mParent.InsertBefore(mNode, mNext);
+				for (int i = mNodes.Count - 1; i >= 0; i--)
+					if (mEditor.MarkDeleted)
+						mNodes[i].RemoveAttribute("Deleted");
+					else
+						mParents[i].InsertBefore(mNodes[i], mNexts[i]);
+				Reload();
+			}
+
+			void Reload() {
 				++mEditor.Loading;
 				try {
 					mEditor.Rows.Clear();

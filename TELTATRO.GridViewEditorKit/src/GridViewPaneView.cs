@@ -386,12 +386,9 @@ namespace TELTATRO.GridViewEditorKit {
 			get { return new GridSelection(this); }
 		}
 
-		/// <summary>Deletes the entries of the selected rows through the editor, bottom row first, as one operation.</summary>
+		/// <summary>Deletes the entries of the selected rows through the editor, as one operation.</summary>
 		public void Delete() {
-			Operation op = Editor.StartOperation("Delete");
-			foreach (DataGridViewRow row in SelectedRows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).OrderByDescending(r => r.Index).ToList())
-				Editor.DeleteRow(row.Index);
-			op.Run();
+			Editor.DeleteRows(SelectedRows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => r.Index).ToList());
 		}
 
 		/// <summary>The Delete key runs Delete (the editor's), not the grid's own row deletion, which would leave the entries in the document.</summary>
