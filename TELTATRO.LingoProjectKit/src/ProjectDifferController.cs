@@ -104,7 +104,7 @@ namespace TELTATRO.LingoProjectKit {
 			Updated.SetFileProperty(file.Target, "segmentCount", segments.Count);
 			foreach (XmlNode segment in segments) {
 				Queue<XmlNode> q;
-				if (old.TryGetValue(segment.InnerText, out q) && q.Count > 0) {
+				if (old.TryGetValue(segment.InnerText, out q) && q.Count > 0 && AttributeRows(q.Peek()) == AttributeRows(segment)) {
 					XmlNode was = q.Dequeue();
 					segment.InnerXml = was.InnerXml;
 					LingoFile.SetStatusForSegment(segment, LingoFile.GetStatusForSegment(was));
@@ -121,6 +121,13 @@ namespace TELTATRO.LingoProjectKit {
 					rows[i].Value = segments[i].Value;
 			doc.Save(file.Target.ToFileSystemPath());
 			return changed || old.Values.Any(q => q.Count > 0);
+		}
+
+		/// <summary>The alt and title rows a segment holds: one that gains or loses any cannot keep its old markup, and is new.</summary>
+		static int AttributeRows(XmlNode segment) {
+			XmlNamespaceManager nsmgr = new XmlNamespaceManager(segment.OwnerDocument.NameTable);
+			nsmgr.AddNamespace("MadCap", XmlDocumentWrapper.MadCapURI);
+			return segment.SelectNodes(ProjectSegmenterController.TopicXpath, nsmgr).Count;
 		}
 
 		/// <summary>A current topic's rows, its white space kept as the updated topic's is, so a segment that begins with a tag matches.</summary>
