@@ -285,6 +285,54 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void UpdatingSentencesWhoseAltOrTitleTextsComeOrGoKeepsTheTopicsRowsInStep() {
+			IUrl url = Generate("Herbs", "herbs.htm", "<html><body><p><img src=\"m.png\" alt=\"A mint pot\"/> Water the mint.</p><p>Read the basil page for more.</p>"
+				+ "<p><img src=\"s.png\" alt=\"Fresh green mint\" title=\"Mint\"/> Cut the stems.</p><p><a href=\"b.htm\" title=\"Basil\">Basil</a> grows fast.</p></body></html>");
+			LingoProject project = LingoProject.Create(url);
+			IUrl target = project.TargetFolder.AddFile("herbs.htm");
+			XmlDocument doc = new XmlDocument();
+			doc.Load(target.ToFileSystemPath());
+			foreach (XmlNode row in ProjectSegmenterController.SegmentNodes(doc))
+				if (row is XmlAttribute)
+					row.Value = row.Value.ToUpperInvariant();
+				else {
+					foreach (XmlNode text in row.SelectNodes(".//text()"))
+						text.Value = text.Value.ToUpperInvariant();
+					LingoFile.SetStatusForSegment(row, SegmentStatus.Finalized);
+				}
+			doc.Save(target.ToFileSystemPath());
+			// In unchanged sentences: an alt text changes, a picture comes in, a title goes and a link's title changes.
+			string herbs = Path.Combine(mDir, "orig", "herbs.htm");
+			File.WriteAllText(herbs, "<html><body><p><img src=\"m.png\" alt=\"A small mint pot\"/> Water the mint.</p><p>Read the basil page<img src=\"b.png\" alt=\"Basil sprig\"/> for more.</p>"
+				+ "<p><img src=\"s.png\" alt=\"Fresh green mint\"/> Cut the stems.</p><p><a href=\"b.htm\" title=\"Sweet basil\">Basil</a> grows fast.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(project, new Url(herbs), null);
+			RunToEnd(dialog);
+			Assert.Equal(1, dialog.DiffFiles);
+			project = LingoProject.Create(url);
+			IList<ProjectSegment> rows = project.GetSegments(target);
+			Assert.Equal(new[] { " WATER THE MINT.", "A small mint pot", "Read the basil page for more.", "Basil sprig", " Cut the stems.", "FRESH GREEN MINT", "BASIL GROWS FAST.", "Sweet basil" },
+				rows.Select(r => r.Target));
+			Assert.Equal(new[] { true, false, false, false, false, true, true, false }, rows.Select(r => r.IsTranslated));
+			Assert.Equal(rows.Count, project.Files.Single(f => f.Source.Name == "herbs.htm").SegmentCount);
+		}
+
+		[Fact]
+		public void AnUpdateBringsInTheIndexAndConceptMapsAProjectLacks() {
+			IUrl url = Generate("Herbs", "mint.htm", "<html><body><p>Mint.</p></body></html>", "basil.htm", "<html><body><p>Basil.</p></body></html>");
+			string basil = Path.Combine(mDir, "orig", "basil.htm");
+			File.WriteAllText(basil, "<html><body><keyword term=\"Herbs\"/><concept term=\"Kitchen herbs\"/><p>Basil.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(url), new Url(basil), null);
+			RunToEnd(dialog);
+			Assert.False(dialog.Failed);
+			LingoProject project = LingoProject.Create(url);
+			Assert.Equal("Herbs", project.IndexMap.Entries.Single().SourceTokenizedString.DisplayString);
+			Assert.Equal("Kitchen herbs", project.ConceptMap.Entries.Single().SourceTokenizedString.DisplayString);
+			Assert.Equal(new[] { "mint.htm", "basil.htm", "Herbs.liindex", "Herbs.liconcept" }, project.Files.Select(f => f.Source.Name));
+		}
+
+		[Fact]
 		public void UpdateTopicsWritesTheTranslatedKeywordsIntoTheTopics() {
 			string dir = Path.Combine(mDir, "T.lingo");
 			string topic = "<html><body><keyword term=\"Printing;Paper\"/><concept term=\"Output\"/><p><segment>Print.</segment></p></body></html>";

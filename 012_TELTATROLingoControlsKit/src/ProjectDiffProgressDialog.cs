@@ -383,7 +383,8 @@ namespace TELTATRO.LingoControlsKit
                 ExecContext.IncProgress(1);
 
                 // before we write out new delta XLIFFs, update the index and concept maps
-                // (a project whose topics hold no keywords or no concepts has no such map; each map is updated where it exists)
+                // (a project whose topics hold no keywords or no concepts has no such map; each map is updated where it exists,
+                // and one the updated project has and the current one lacks comes in and is listed, as a new project's is)
                 if (newProject.SupportsKeywords)
                 {
                     ExecContext.LogStandard("Updating the keywords...");
@@ -396,7 +397,7 @@ namespace TELTATRO.LingoControlsKit
                     // short-circuiting merging the maps is good for performance
                     // because it allows us to direct-copy the worker keymap map files
                     bool newFileUpdate = DetermineTotalUpdate(updateFiles, Project.CollectSourceFiles(fs).Cast<IUrl>(), newerOriginalFolder);
-                    if (newProject.IndexMap != null && Project.IndexMap != null)
+                    if (newProject.IndexMap != null)
                     {
                         if (newFileUpdate)
                         {
@@ -406,29 +407,27 @@ namespace TELTATRO.LingoControlsKit
                         {
                             // Merging writes into the current project's map and saves it, so the live
                             // project changes here before the project file itself is copied back.
-                            segmentCount = MergeStringMap(newProject.IndexMap, Project.IndexMap);
+                            segmentCount = MergeStringMap(newProject.IndexMap, Project.IndexMap ?? new LingoStringMap(Project.IndexMapUrl, "IndexMap"));
                         }
+                        newProject.AddFiles(newerOriginalFolder, new [] { new KeyValuePair<IUrl, Int32>(newProject.IndexMapUrl, segmentCount) }, null);
                         mNewIndexEntries = newProject.IndexMap.Entries.Where(e => e.DiffStatus == XmlDiffStatus.New).Count();
                         if (mNewIndexEntries == 0)
                             newProject.SetFileDiffStatus(newProject.IndexMapUrl, XmlDiffStatus.UNKNOWN); // It says OK, so it's likely UNKNOWN... weird
                         else
                             newProject.SetTranslationStatus(newProject.IndexMapUrl, FileTranslationStatus.StatusWithCode("untranslated"));
-                        newProject.SetFileProperty(newProject.IndexMapUrl, "segmentCount", segmentCount);
                     }
 
-                    if (newProject.ConceptMap != null && Project.ConceptMap != null)
+                    if (newProject.ConceptMap != null)
                     {
-                        // oldSegmentCount is computed but not used below.
-                        int oldSegmentCount = Project.ConceptMap.Count;
                         if (newFileUpdate)
                         {
                             segmentCount = newProject.ConceptMap.Count;
                         }
                         else
                         {
-                            segmentCount = MergeStringMap(newProject.ConceptMap, Project.ConceptMap);
+                            segmentCount = MergeStringMap(newProject.ConceptMap, Project.ConceptMap ?? new LingoStringMap(Project.ConceptMapUrl, "ConceptMap"));
                         }
-                        newProject.SetFileProperty(newProject.ConceptMapUrl, "segmentCount", segmentCount);
+                        newProject.AddFiles(newerOriginalFolder, new [] { new KeyValuePair<IUrl, Int32>(newProject.ConceptMapUrl, segmentCount) }, null);
                         mNewConceptEntries = newProject.ConceptMap.Entries.Where(e => e.DiffStatus == XmlDiffStatus.New).Count();
                         if (mNewConceptEntries == 0)
                             newProject.SetFileDiffStatus(newProject.ConceptMapUrl, XmlDiffStatus.UNKNOWN); // It says OK, so it's likely UNKNOWN... weird
