@@ -39,7 +39,7 @@ namespace TELTATRO.LingoProjectKit {
 		/// <summary>The status of a topic's row beside its source's: an attribute segment (an alt or title text) keeps none, and is translated once its text is not its source's.</summary>
 		public static SegmentStatus GetStatusForSegment(XmlNode target, XmlNode source) {
 			if (target is XmlAttribute)
-				return target.Value != source.Value ? SegmentStatus.Translated : SegmentStatus.Empty;
+				return target.Value != source.Value ? SegmentStatus.Finalized : SegmentStatus.Empty;
 			return GetStatusForSegment(target);
 		}
 
