@@ -390,50 +390,15 @@ namespace TELTATRO.LingoControlsKit
                     ExecContext.LogStandard("Updating the keywords...");
                     ExecContext.SetStatus("Updating keywords...");
 
-                    int segmentCount;
-
                     // a "new" file is one where the sources do not exist already,
                     // so we can assume that the keyword map is entirely new too
                     // short-circuiting merging the maps is good for performance
                     // because it allows us to direct-copy the worker keymap map files
                     bool newFileUpdate = DetermineTotalUpdate(updateFiles, Project.CollectSourceFiles(fs).Cast<IUrl>(), newerOriginalFolder);
                     if (newProject.IndexMap != null)
-                    {
-                        if (newFileUpdate)
-                        {
-                            segmentCount = newProject.IndexMap.Count;
-                        }
-                        else
-                        {
-                            // Merging writes into the current project's map and saves it, so the live
-                            // project changes here before the project file itself is copied back.
-                            segmentCount = MergeStringMap(newProject.IndexMap, Project.IndexMap ?? new LingoStringMap(Project.IndexMapUrl, "IndexMap"));
-                        }
-                        newProject.AddFiles(newerOriginalFolder, new [] { new KeyValuePair<IUrl, Int32>(newProject.IndexMapUrl, segmentCount) }, null);
-                        mNewIndexEntries = newProject.IndexMap.Entries.Where(e => e.DiffStatus == XmlDiffStatus.New).Count();
-                        if (mNewIndexEntries == 0)
-                            newProject.SetFileDiffStatus(newProject.IndexMapUrl, XmlDiffStatus.UNKNOWN); // It says OK, so it's likely UNKNOWN... weird
-                        else
-                            newProject.SetTranslationStatus(newProject.IndexMapUrl, FileTranslationStatus.StatusWithCode("untranslated"));
-                    }
-
+                        mNewIndexEntries = UpdateStringMap(newProject, newProject.IndexMap, Project.IndexMap, Project.IndexMapUrl, newFileUpdate, newerOriginalFolder);
                     if (newProject.ConceptMap != null)
-                    {
-                        if (newFileUpdate)
-                        {
-                            segmentCount = newProject.ConceptMap.Count;
-                        }
-                        else
-                        {
-                            segmentCount = MergeStringMap(newProject.ConceptMap, Project.ConceptMap ?? new LingoStringMap(Project.ConceptMapUrl, "ConceptMap"));
-                        }
-                        newProject.AddFiles(newerOriginalFolder, new [] { new KeyValuePair<IUrl, Int32>(newProject.ConceptMapUrl, segmentCount) }, null);
-                        mNewConceptEntries = newProject.ConceptMap.Entries.Where(e => e.DiffStatus == XmlDiffStatus.New).Count();
-                        if (mNewConceptEntries == 0)
-                            newProject.SetFileDiffStatus(newProject.ConceptMapUrl, XmlDiffStatus.UNKNOWN); // It says OK, so it's likely UNKNOWN... weird
-                        else
-                            newProject.SetTranslationStatus(newProject.ConceptMapUrl, FileTranslationStatus.StatusWithCode("untranslated"));
-                    }
+                        mNewConceptEntries = UpdateStringMap(newProject, newProject.ConceptMap, Project.ConceptMap, Project.ConceptMapUrl, newFileUpdate, newerOriginalFolder);
 
                     // it is a lot faster to just copy the cache files than it is to write them all out after the merge
                     if (newFileUpdate)
@@ -672,6 +637,25 @@ namespace TELTATRO.LingoControlsKit
         /// <param name="updated">Updated map.</param>
         /// <param name="current">Current project map.</param>
         /// <returns>Updated result map. 'current' will be updated and returned. 'updated' will be left alone.</returns>
+        /// <summary>
+        /// Brings an index or concept map of the updated project in: taken whole on a total update, else merged into the
+        /// current project's map (a new one at currentUrl when the project has none), then listed in the updated project
+        /// with its segment count, as a new project's map is; the number of its new entries.
+        /// </summary>
+        private int UpdateStringMap(LingoProject newProject, LingoStringMap updated, LingoStringMap current, IUrl currentUrl, bool newFileUpdate, IUrl newerOriginalFolder)
+        {
+            // Merging writes into the current project's map and saves it, so the live
+            // project changes here before the project file itself is copied back.
+            int segmentCount = newFileUpdate ? updated.Count : MergeStringMap(updated, current ?? new LingoStringMap(currentUrl, updated.Document.DocumentElement.Name));
+            newProject.AddFiles(newerOriginalFolder, new [] { new KeyValuePair<IUrl, Int32>(updated.Url, segmentCount) }, null);
+            int newEntries = updated.Entries.Where(e => e.DiffStatus == XmlDiffStatus.New).Count();
+            if (newEntries == 0)
+                newProject.SetFileDiffStatus(updated.Url, XmlDiffStatus.UNKNOWN); // It says OK, so it's likely UNKNOWN... weird
+            else
+                newProject.SetTranslationStatus(updated.Url, FileTranslationStatus.StatusWithCode("untranslated"));
+            return newEntries;
+        }
+
         private int MergeStringMap(LingoStringMap updated, LingoStringMap current)
         {
             // The current map is modified and saved; the updated map is only read. The count
