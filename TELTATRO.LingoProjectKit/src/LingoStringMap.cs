@@ -77,14 +77,9 @@ namespace TELTATRO.LingoProjectKit {
 			entry.AquireChild("NewValue");
 		}
 
-		/// <summary>
-		/// Takes the entries of an editor's copy of the map back into the map. Entries of this
-		/// map's own document are its own already and are passed over.
-		/// </summary>
+		/// <summary>Takes the entries of an editor's copy of the map back into the map.</summary>
 		public void CacheFromEditor(List<object> rows, int offset, int count) {
 			foreach (LingoStringMapEntry e in rows.Take(count).OfType<LingoStringMapEntry>()) {
-				if (e.Node.OwnerDocument == mDocument)
-					continue;
 				LingoStringMapEntry mine = Find(e.Key);
 				if (mine != null) {
 					mine.TargetTokenizedString = e.TargetTokenizedString;
