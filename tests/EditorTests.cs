@@ -773,6 +773,21 @@ namespace Tests {
 			Assert.Equal(SegmentStatus.Approved, editor.TargetSegmentTable["SegmentStatus", 0].Value);
 		}
 
+		[Fact]
+		public void AHalfTypedTagMarkDoesNotThrowAndThePairedMarksAreKept() {
+			var editor = Open(MakeProject(1, i => "Replace the <g id=\"1\">bulb</g> every winter."));
+			var pane = Pane(editor);
+			Select(editor, 0);
+			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+			// BackSpace just after </1>.
+			box.SelectText(22, 1);
+			box.InsertText("");
+			Type(pane, "Sostituisci la <1>");
+			box.InsertText("lampadina</1>.");
+			Assert.Equal("Sostituisci la <g id=\"1\">lampadina</g>.", pane.TargetSegmentEditor.TextControl.GetSegment());
+			Assert.Equal("Sostituisci la lampadina.", Cell(editor.TargetSegmentTable, "Translation", 0));
+		}
+
 		/// <summary>Suggest (Translate menu) fills the file's untranslated segments from exact matches of the memory; the editor shows them as changes to save.</summary>
 		[Fact]
 		public void SuggestFillsUntranslatedSegmentsFromExactMatches() {

@@ -269,6 +269,24 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void RetypingASentenceKeepsTheTranslatedAltAndTitleTextsOfItsElements() {
+			string target = WriteBoth("topic.htm", TopicText.Replace("<p><MadCap:segment>One.</MadCap:segment> <MadCap:segment>Two.</MadCap:segment></p><img src='logo.png' alt='Logo'/>",
+				"<p><MadCap:segment>See the <img src='t.png' alt='Tower' title='Dusk'/> tower.</MadCap:segment> <MadCap:segment>Read the <a href='r.htm' title='Rules'>rules</a>.</MadCap:segment></p>"));
+			var editor = Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.Equal(new[] { "Intro", "See the  tower.", "Tower", "Dusk", "Read the rules.", "Rules" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 2, "Torre");
+			Translate(editor, 3, "Tramonto");
+			Translate(editor, 5, "Regole");
+			Translate(editor, 1, "Vedi la <1/> torre.");
+			Translate(editor, 4, "Leggi le <1>regole</1>.");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			string saved = File.ReadAllText(target);
+			Assert.Contains("Vedi la <img src=\"t.png\" alt=\"Torre\" title=\"Tramonto\" /> torre.", saved);
+			Assert.Contains("Leggi le <a href=\"r.htm\" title=\"Regole\">regole</a>.", saved);
+			Assert.Equal(new[] { "Torre", "Tramonto", "Regole" }, Column(editor.TargetSegmentTable, "Translation").Where((t, i) => i == 2 || i == 3 || i == 5));
+		}
+
+		[Fact]
 		public void TopicPreviewIsRefusedFromFiveHundredSegments() {
 			mSegmentCount = 500;
 			var editor = Open<LingoTopicEditor>(WriteBoth("topic.htm", TopicText), "topic.htm");

@@ -281,7 +281,16 @@ namespace TELTATRO.LingoEditorKit
                 else
                 {
                     this.TargetSegmentTable[attribute, index].Tag = tokenized_target;
+                    // The alt and title texts of the segment's elements are rows of their own: their
+                    // translations stay, whatever texts the tags carry.
+                    var kept = target.SelectNodes(this.Xpath, this.NamespaceManager).OfType<XmlAttribute>().ToDictionary(a => SegmentDatum.GetXpath(a, this.NamespaceManager), a => a.Value);
                     target.InnerXml = tokenized_target.TaggedString;
+                    foreach (var a in kept)
+                    {
+                        XmlNode attr = this.Document.SelectSingleNode(a.Key, this.NamespaceManager);
+                        if (attr != null)
+                            attr.Value = a.Value;
+                    }
                     // When the edited segment is the page title, the new title text is sent to the
                     // root editor as well.
                     if (src_xpath.Contains("head[1]/title[1]"))

@@ -348,7 +348,12 @@ namespace TELTATRO.XmlTextKit {
 		void WriteBack() {
 			XmlNode root = Document == null ? null : Document.RootNode;
 			if (root != null)
-				root.InnerXml = ToXliff(DisplayText);
+				try {
+					root.InnerXml = ToXliff(DisplayText);
+				} catch (XmlException) {
+					// A tag mark whose other half is not typed yet stays text until the pair is complete.
+					root.InnerText = DisplayText;
+				}
 			OnContentChanged();
 		}
 
