@@ -432,6 +432,30 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void AMapsEntriesAreTheSegmentsOfItsReviewCopyAndItsStatistics() {
+			LingoProject project = LingoProject.Create(Generate("Teas", "green.htm", "<html><body><keyword term=\"Sencha;Matcha\"/><p>Brew it.</p></body></html>"));
+			IUrl map = project.IndexMapUrl;
+			project.IndexMap.Entries[0].TargetTokenizedString = TokenizedString.Create("Grüntee");
+			project.IndexMap.Save();
+			IList<ProjectSegment> segments = project.GetSegments(map);
+			Assert.Equal(new[] { "Sencha", "Matcha" }, segments.Select(s => s.Source));
+			Assert.Equal(new[] { "Grüntee", "" }, segments.Select(s => s.Target));
+			Assert.Equal(new[] { true, false }, segments.Select(s => s.IsTranslated));
+			var review = new ReviewCopyController(project, new[] { map }, new Url(Path.Combine(mDir, "review")));
+			review.Process();
+			string pdf = File.ReadAllText(review.WrittenFiles.Single().ToFileSystemPath(), System.Text.Encoding.GetEncoding(28591));
+			Assert.Contains("(1. Sencha) Tj T*\n(    Grüntee) Tj", pdf);
+			Assert.Contains("(2. Matcha) Tj T*\n(    [not translated] ) Tj", pdf);
+
+			new GatherStatisticsController(project, null).Process();
+			using (var dialog = new NewBundleStatisticsDialog(project) { FilesForStatistics = new[] { map } }) {
+				var rows = Rows(new BundleStatisticsDataGridView(dialog));
+				Assert.Equal(new[] { 2, 2 }, rows["total"]);
+				Assert.Equal(new[] { 1, 1 }, rows["is_translated"]);
+			}
+		}
+
+		[Fact]
 		public void ExportWritesTheTargetsInTheOriginalsFormScrambledInTrial() {
 			LingoProject project = LingoProject.Create(MakeProject());
 			Translate(XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath(), "1", "Hallo Welt.");

@@ -52,12 +52,12 @@ namespace TELTATRO.LingoMdiEditorKit
       if (browser == null)
         return null;
       List<IUrl> chosen = browser.SelectedUrls.ToList();
-      return mProject.Files.Where(f => f.Target != null && chosen.Any(u => Names(u, f))).Select(f => f.Target).ToList();
+      return mProject.Files.Where(f => chosen.Any(u => Names(u, f))).Select(f => f.Target ?? f.Source).ToList();
     }
 
     static bool Names(IUrl chosen, LingoProjectFile file)
     {
-      foreach (IUrl u in new[] { file.Source, file.Target, file.Target.AddExtension(TELTATRO.XliffKit.XliffFile.Extension) })
+      foreach (IUrl u in new[] { file.Source, file.Target, file.Target == null ? null : file.Target.AddExtension(TELTATRO.XliffKit.XliffFile.Extension) })
       {
         if (u != null && (u.Equals(chosen) || u.ToFileSystemPath().StartsWith(chosen.ToFileSystemPath().TrimEnd('/', '\\') + Path.DirectorySeparatorChar)))
           return true;

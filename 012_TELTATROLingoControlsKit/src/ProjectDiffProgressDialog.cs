@@ -632,12 +632,6 @@ namespace TELTATRO.LingoControlsKit
         }
 
         /// <summary>
-        /// Merge two string maps.
-        /// </summary>
-        /// <param name="updated">Updated map.</param>
-        /// <param name="current">Current project map.</param>
-        /// <returns>Updated result map. 'current' will be updated and returned. 'updated' will be left alone.</returns>
-        /// <summary>
         /// Brings an index or concept map of the updated project in: taken whole on a total update, else merged into the
         /// current project's map (a new one at currentUrl when the project has none), then listed in the updated project
         /// with its segment count, as a new project's map is; the number of its new entries.
@@ -656,6 +650,12 @@ namespace TELTATRO.LingoControlsKit
             return newEntries;
         }
 
+        /// <summary>
+        /// Merge two string maps.
+        /// </summary>
+        /// <param name="updated">Updated map.</param>
+        /// <param name="current">Current project map.</param>
+        /// <returns>Updated result map. 'current' will be updated and returned. 'updated' will be left alone.</returns>
         private int MergeStringMap(LingoStringMap updated, LingoStringMap current)
         {
             // The current map is modified and saved; the updated map is only read. The count

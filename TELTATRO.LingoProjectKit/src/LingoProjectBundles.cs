@@ -63,8 +63,9 @@ namespace TELTATRO.LingoProjectKit {
 		}
 
 		/// <summary>
-		/// The segments of a project file (its target): the units of its XLIFF, else the sentences of
-		/// its target topic paired with those of its source.
+		/// The segments of a project file (its target): the units of its XLIFF, the entries of an index
+		/// or concept map (translated once they have a translation), else the sentences of its target
+		/// topic paired with those of its source.
 		/// </summary>
 		public IList<ProjectSegment> GetSegments(IUrl target) {
 			List<ProjectSegment> list = new List<ProjectSegment>();
@@ -76,6 +77,11 @@ namespace TELTATRO.LingoProjectKit {
 					foreach (var pair in Segment.AlignSegments(tu.Source.Segments, tu.Target.Segments))
 						list.Add(new ProjectSegment { Source = pair.Key.DisplayString, Target = pair.Value.DisplayString, IsTranslated = translated });
 				}
+				return list;
+			}
+			if (target.HasExtensionIn(LingoIndexStringMap.Extension, LingoConceptStringMap.Extension) && target.DoesFileExist()) {
+				foreach (LingoStringMapEntry e in new LingoStringMap(target, null).Entries)
+					list.Add(new ProjectSegment { Source = e.Key, Target = e.TargetTokenizedString.DisplayString, IsTranslated = e.TargetTokenizedString.DisplayString.Length > 0 });
 				return list;
 			}
 			IUrl source = GetSourceUrl(target);
