@@ -94,6 +94,11 @@ namespace Tests {
 			Select(editor, "Target:2");
 			Assert.True(Run(editor, new EditAlignShiftUpCommand()));
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new FileSaveCommand()));
+			// an Undo after the Save leaves the grid other than the file: Save stays enabled, the title has its "*" (issue 37)
+			Assert.True(Run(editor, new EditUndoCommand()));
+			Assert.True(Enabled(editor, new FileSaveCommand()));
+			Assert.EndsWith("*", editor.Title);
+			Assert.True(Run(editor, new EditRedoCommand()));
 			mMain.CloseCurrentProject();
 			Assert.Empty(mMain.ContainedEditors);
 

@@ -245,6 +245,34 @@ namespace Tests {
 			Assert.Equal(new[] { "mouse", "printer" }, Tbx.TermEntries(tb.TermbaseDatabaseWrapper.Search("*")).Select(e => e.SelectSingleNode("langSet/tig/term").InnerText).OrderBy(t => t));
 		}
 
+		/// <summary>Closing the termbase editor with a deleted entry not saved asks: its title has the "*", Cancel keeps it open, Yes saves (issue 37).</summary>
+		[Fact]
+		public void ClosingTheTermbaseEditorWithADeletedEntryAsks() {
+			IUrl url = NewTermbase("Close");
+			Termbase tb = Open(url);
+			Add(tb, "printer", "Drucker");
+			Add(tb, "screen", "Bildschirm");
+			var said = new List<string>();
+			DialogResult answer = DialogResult.Cancel;
+			using (var lingo = new LingoWindow(mDir, "x")) {
+				UserAgent.Responder = (m, b) => { said.Add(m); return answer; };
+				lingo.Main.OpenEditorForUrl(url);
+				var termbaseEditor = (LingoTermbaseDatabaseEditor)lingo.Main.FindContainedEditor(url);
+				LingoDatabaseGridViewEditor entries = ((SearchDialogPage)termbaseEditor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+				entries.GridView.ClearSelection();
+				entries.GridView.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Terms_1"].Value == "screen").Selected = true;
+				Assert.True(CommandRouter.TryInvoke(entries, this, new EditDeleteCommand()));
+				Assert.EndsWith("*", termbaseEditor.Title);
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new FileCloseCommand()));
+				Assert.Contains(said, m => m.StartsWith("Save changes"));
+				Assert.Same(termbaseEditor, lingo.Main.FindContainedEditor(url));
+				answer = DialogResult.Yes;
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new FileCloseCommand()));
+				Assert.Null(lingo.Main.FindContainedEditor(url));
+			}
+			Assert.Equal("printer", Tbx.TermEntries(tb.TermbaseDatabaseWrapper.Search("*")).Single().SelectSingleNode("langSet/tig/term").InnerText);
+		}
+
 		[Fact]
 		public void ATermbaseExportedToTbxImportsIntoANewOne() {
 			Termbase tb = Open(NewTermbase("Source"));

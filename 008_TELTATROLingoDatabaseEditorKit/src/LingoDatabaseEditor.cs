@@ -202,7 +202,7 @@ namespace TELTATRO.LingoDatabaseEditorKit
             string title = CurrentUrl.NameWithoutExtension;
             // A trailing "*" marks unsaved changes. Only the file name without its extension is
             // shown.
-            if (Modified != 0)
+            if (HasChangesToSave())
                 title += "*";
             return title;
         }

@@ -60,7 +60,7 @@ namespace TELTATRO.AlignFileEditorKit
 
 		public override string Title
 		{
-			get { return SourceFile.Url.Name + " - " + TargetFile.Url.Name + (Modified > 0 ? " *" : ""); }
+			get { return SourceFile.Url.Name + " - " + TargetFile.Url.Name + (Modified != 0 ? " *" : ""); }
 		}
 
 		/// <summary>Shows the pair's segments; the undo history starts over.</summary>
@@ -134,7 +134,7 @@ namespace TELTATRO.AlignFileEditorKit
 			if (cc.Command is FileSaveCommand)
 			{
 				if (cc.InUpdate)
-					cc.Enabled = Modified > 0;
+					cc.Enabled = Modified != 0;
 				else if (!Save())
 					cc.Failed = true;
 				return true;
