@@ -381,12 +381,13 @@ namespace Tests {
 				+ "<file original=\"a.txt\" source-language=\"en\" target-language=\"de\" datatype=\"plaintext\"><body>" + units + "</body></file></xliff>");
 			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'><ProjectFile Source='Source/a.txt' Target='Target/a.txt' segmentCount='"
 				+ segments.Length + "'/></LingoProject>");
-			// background lookups report back to this thread, which the test pumps
 			mSynchronizationContext = System.Threading.SynchronizationContext.Current;
-			System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			Main.Dock = DockStyle.Fill;
 			mForm.Controls.Add(Main);
 			mForm.Show();
+			// background lookups report back to this thread, which the test pumps, through its window
+			// (Mono's WindowsFormsSynchronizationContext posts to the thread that first made one)
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowContext(mForm));
 			Main.OpenEditorForUrl(new Url(Path.Combine(dir, "P.liproj")));
 			Main.OpenEditorForUrl(new Url(Path.Combine(dir, "Target", "a.txt")));
 			Editor = (LingoEditor)Main.ContainedEditors.Single(e => e is LingoEditor);
@@ -437,6 +438,18 @@ namespace Tests {
 			UserAgent.Responder = null;
 			mForm.Dispose();
 			System.Threading.SynchronizationContext.SetSynchronizationContext(mSynchronizationContext);
+		}
+
+		sealed class WindowContext : System.Threading.SynchronizationContext {
+			readonly Control mWindow;
+			public WindowContext(Control window) { mWindow = window; }
+			public override void Post(System.Threading.SendOrPostCallback d, object state) {
+				try {
+					mWindow.BeginInvoke(d, new[] { state });
+				} catch (InvalidOperationException) {
+					// the test is over and its window gone: nothing waits for the report
+				}
+			}
 		}
 	}
 }
