@@ -117,6 +117,27 @@ namespace Tests {
 			}
 		}
 
+		[Fact]
+		public void MergingACompletedBundleCarriesTheTranslationOfAMapEntry() {
+			IUrl url = Generate("Herbs", "basil.htm", "<html><body><keyword term=\"Sweet basil;Thai basil\"/><p>Basil.</p></body></html>");
+			var creator = new NewBundleController(LingoProject.Create(url), null);
+			creator.Process();
+			string work = Path.Combine(mDir, "translator");
+			ZipFile.ExtractToDirectory(creator.Bundle.ToFileSystemPath(), work);
+			string map = Path.Combine(work, "Data", "Herbs.liindex");
+			File.WriteAllText(map, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(map), "(Sweet basil</Key>\\s*)<NewValue />", "$1<NewValue>Suiito bajiru</NewValue>"));
+			string completed = Path.Combine(mDir, "completed.zip");
+			ZipFile.CreateFromDirectory(work, completed);
+
+			LingoProject project = LingoProject.Create(url);
+			using (var merge = new BundleMergerProgressDialog(project, null, new Url(completed))) {
+				Assert.Equal(DialogResult.OK, merge.ShowDialog());
+				Assert.Contains(project.IndexMapUrl.Name, merge.Merger.MergedFiles.Select(u => u.Name));
+			}
+			var entries = LingoProject.Create(url).IndexMap.Entries;
+			Assert.Equal(new[] { "Suiito bajiru", "" }, entries.Select(e => e.TargetTokenizedString.DisplayString));
+		}
+
 		/// <summary>Shows a progress dialog until its task ends; it closes itself unless it logged errors.</summary>
 		static void RunToEnd(GenerateDialog dialog) {
 			dialog.Show();

@@ -16,9 +16,9 @@ namespace TELTATRO.LingoProjectKit {
 	/// <summary>
 	/// Merges a completed translation bundle back into its project: in each XLIFF of the bundle
 	/// that the project has, the translated units (same id and source) replace the project's; other
-	/// files of the bundle replace the project's target of the same path. Merged translations are
-	/// uploaded to the translation memory when there is one. Entries outside the Target folder are
-	/// left alone.
+	/// files of the bundle replace the project's target of the same path; the translated entries of its
+	/// index and concept maps come into the project's maps. Merged translations are uploaded to the
+	/// translation memory when there is one. Other entries outside the Target folder are left alone.
 	/// </summary>
 	public class BundleMergerController : Controller {
 		public BundleMergerController(LingoProject project, ITranslationMemoryController tm, IUrl completedBundle) {
@@ -44,7 +44,8 @@ namespace TELTATRO.LingoProjectKit {
 					if (entry.FullName.EndsWith("/"))
 						continue;
 					IUrl local = new Url(Path.GetFullPath(Path.Combine(Project.BaseUrl.ToFileSystemPath(), entry.FullName.Replace('\\', '/'))));
-					if (!local.ToFileSystemPath().StartsWith(Project.TargetFolder.ToFileSystemPath().TrimEnd('/', '\\') + Path.DirectorySeparatorChar)) {
+					LingoStringMap map = IsFile(local, Project.IndexMapUrl) ? Project.IndexMap : IsFile(local, Project.ConceptMapUrl) ? Project.ConceptMap : null;
+					if (map == null && !local.ToFileSystemPath().StartsWith(Project.TargetFolder.ToFileSystemPath().TrimEnd('/', '\\') + Path.DirectorySeparatorChar)) {
 						ExecContext.LogStandard(string.Format("{0} is not a file of the project's translation; skipped.", entry.FullName));
 						continue;
 					}
@@ -53,8 +54,10 @@ namespace TELTATRO.LingoProjectKit {
 						continue;
 					}
 					ExecContext.SetStatus2(local.Name);
-					if (local.HasExtensionIn(XliffFile.ExtensionList))
-						MergeXliff(entry, local);
+					if (map != null)
+						Extracted(entry, temp => MergeMap(new LingoStringMap(temp, "Map"), map));
+					else if (local.HasExtensionIn(XliffFile.ExtensionList))
+						Extracted(entry, temp => MergeXliff(temp, local));
 					else
 						entry.ExtractToFile(local.ToFileSystemPath(), true);
 					MergedFiles.Add(local);
@@ -63,29 +66,45 @@ namespace TELTATRO.LingoProjectKit {
 			}
 		}
 
-		void MergeXliff(ZipArchiveEntry entry, IUrl local) {
-			IUrl temp = new Url(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "." + XliffFile.Extension));
+		static bool IsFile(IUrl local, IUrl url) {
+			return local.ToFileSystemPath() == Path.GetFullPath(url.ToFileSystemPath());
+		}
+
+		/// <summary>Hands an entry of the bundle, extracted to a temporary file, to a merge.</summary>
+		static void Extracted(ZipArchiveEntry entry, Action<IUrl> merge) {
+			IUrl temp = new Url(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(entry.Name)));
 			try {
 				entry.ExtractToFile(temp.ToFileSystemPath(), true);
-				XliffFile completed = XliffFile.GetXliff(temp, Project.SourceLanguage, Project.Language);
-				XliffFile current = XliffFile.GetXliff(local, Project.SourceLanguage, Project.Language);
-				Dictionary<string, TranslationUnit> units = current.TranslationUnits.GroupBy(u => u.ID).ToDictionary(g => g.Key, g => g.First());
-				foreach (TranslationUnit done in completed.TranslationUnits) {
-					TranslationUnit unit;
-					TargetState state = done.Target.State;
-					if (state == TargetState.Neutral || state == TargetState.NeedsTranslation || !units.TryGetValue(done.ID, out unit))
-						continue;
-					if (unit.Source.Element.InnerXml != done.Source.Element.InnerXml)
-						continue;
-					unit.Target.Element.InnerXml = done.Target.Element.InnerXml;
-					unit.Target.State = state;
-					MergedSegments++;
-					Upload(unit);
-				}
-				current.Save();
+				merge(temp);
 			} finally {
 				FileSystem.Shared.TryDeleteFile(temp);
 			}
+		}
+
+		/// <summary>The translated entries of a completed map replace those of the same key in the project's map.</summary>
+		void MergeMap(LingoStringMap completed, LingoStringMap map) {
+			List<object> translated = completed.Entries.Where(e => e.TargetTokenizedString.DisplayString.Length > 0).Cast<object>().ToList();
+			map.CacheFromEditor(translated, 0, translated.Count);
+			map.Save();
+		}
+
+		void MergeXliff(IUrl temp, IUrl local) {
+			XliffFile completed = XliffFile.GetXliff(temp, Project.SourceLanguage, Project.Language);
+			XliffFile current = XliffFile.GetXliff(local, Project.SourceLanguage, Project.Language);
+			Dictionary<string, TranslationUnit> units = current.TranslationUnits.GroupBy(u => u.ID).ToDictionary(g => g.Key, g => g.First());
+			foreach (TranslationUnit done in completed.TranslationUnits) {
+				TranslationUnit unit;
+				TargetState state = done.Target.State;
+				if (state == TargetState.Neutral || state == TargetState.NeedsTranslation || !units.TryGetValue(done.ID, out unit))
+					continue;
+				if (unit.Source.Element.InnerXml != done.Source.Element.InnerXml)
+					continue;
+				unit.Target.Element.InnerXml = done.Target.Element.InnerXml;
+				unit.Target.State = state;
+				MergedSegments++;
+				Upload(unit);
+			}
+			current.Save();
 		}
 
 		void Upload(TranslationUnit unit) {
