@@ -273,6 +273,41 @@ namespace Tests {
 			Assert.Equal("printer", Tbx.TermEntries(tb.TermbaseDatabaseWrapper.Search("*")).Single().SelectSingleNode("langSet/tig/term").InnerText);
 		}
 
+		/// <summary>Undo of an Edit Term puts the entry back in the grid, in the dialog and in what Save writes; Redo does the edit again (issue 41).</summary>
+		[Fact]
+		public void UndoOfAnEditTermLeavesTheEntryAsBeforeOnSave() {
+			IUrl url = NewTermbase("Undo");
+			Termbase tb = Open(url);
+			Add(tb, "board", "Brett");
+			Add(tb, "knife", "Messer");
+			using (var lingo = new LingoWindow(mDir, "x")) {
+				lingo.Main.OpenEditorForUrl(url);
+				var termbaseEditor = (LingoTermbaseDatabaseEditor)lingo.Main.FindContainedEditor(url);
+				LingoDatabaseGridViewEditor entries = ((SearchDialogPage)termbaseEditor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+				Func<string, string, string> edit = (term, to) => {
+					entries.GridView.ClearSelection();
+					entries.GridView.Rows.Cast<DataGridViewRow>().Single(r => ((string)r.Cells["Terms_1"].Value).EndsWith(term)).Selected = true;
+					string shown = null;
+					WhenShown<AddTermDialog>(dlg => {
+						shown = Find<TextBox>(dlg, "Terms1").Text;
+						Find<TextBox>(dlg, "Terms1").Text = to ?? shown;
+						((Button)(to == null ? dlg.CancelButton : dlg.AcceptButton)).PerformClick();
+					});
+					Assert.True(CommandRouter.TryInvoke(entries, this, new TELTATRO.FileBrowserKit.EditPropertiesCommand()));
+					return shown;
+				};
+				edit("board", "cutting board");
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new EditUndoCommand()));
+				Assert.Equal("board", edit("board", null));
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new EditRedoCommand()));
+				Assert.Equal("cutting board", edit("board", null));
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new EditUndoCommand()));
+				edit("knife", "kitchen knife");
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new FileSaveCommand()));
+			}
+			Assert.Equal(new[] { "board", "kitchen knife" }, Tbx.TermEntries(tb.TermbaseDatabaseWrapper.Search("*")).Select(e => e.SelectSingleNode("langSet/tig/term").InnerText).OrderBy(t => t));
+		}
+
 		[Fact]
 		public void ATermbaseExportedToTbxImportsIntoANewOne() {
 			Termbase tb = Open(NewTermbase("Source"));

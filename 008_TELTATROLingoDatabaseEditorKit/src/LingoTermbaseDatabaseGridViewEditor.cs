@@ -63,6 +63,10 @@ namespace TELTATRO.LingoDatabaseEditorKit
                 // Language cell's Tag to create a missing langSet.
                 GridView.RunSetOperation(index, "Language1", dlg.Language1);
                 GridView.RunSetOperation(index, "Language2", dlg.Language2);
+                // EntryContents replaces the whole entry's InnerXml before the Terms columns, so
+                // Undo, run backwards, puts the entry's own XML back last; the Terms columns then
+                // only show their terms (their Tags hold the replaced langSets).
+                GridView.RunSetOperation(index, "EntryContents", dlg.EntryNode.InnerXml);
                 string terms = string.Empty;
                 // Every langSet with the Language 1 code is joined into one string, so duplicate
                 // langSets for a language are merged into a single Terms value.
@@ -81,9 +85,6 @@ namespace TELTATRO.LingoDatabaseEditorKit
                         terms += child.InnerXml;
                 }
                 GridView.RunSetOperation(index, "Terms_2", terms);
-                // EntryContents replaces the whole entry's InnerXml last, overwriting the
-                // per-language writes with the dialog's full result.
-                GridView.RunSetOperation(index, "EntryContents", dlg.EntryNode.InnerXml);
                 // complete the operation
                 op.Run();
             }
