@@ -788,6 +788,22 @@ namespace Tests {
 			Assert.Equal("Sostituisci la lampadina.", Cell(editor.TargetSegmentTable, "Translation", 0));
 		}
 
+		/// <summary>A tag mark whose other half is typed after the row was left and selected again pairs up into the row's tag.</summary>
+		[Fact]
+		public void ATagMarkCompletedAfterTheRowWasLeftIsATag() {
+			var editor = Open(MakeProject(2, i => "Replace the <g id=\"1\">bulb</g> every winter."));
+			var pane = Pane(editor);
+			Select(editor, 0);
+			Type(pane, "Cambia la <1>lampadina");
+			Select(editor, 1);
+			Select(editor, 0);
+			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
+			box.SelectText(box.DisplayText.Length, 0);
+			box.InsertText("</1> ogni anno.");
+			Assert.Equal("Cambia la <g id=\"1\">lampadina</g> ogni anno.", pane.TargetSegmentEditor.TextControl.GetSegment());
+			Assert.Equal("Cambia la lampadina ogni anno.", Cell(editor.TargetSegmentTable, "Translation", 0));
+		}
+
 		/// <summary>Suggest (Translate menu) fills the file's untranslated segments from exact matches of the memory; the editor shows them as changes to save.</summary>
 		[Fact]
 		public void SuggestFillsUntranslatedSegmentsFromExactMatches() {

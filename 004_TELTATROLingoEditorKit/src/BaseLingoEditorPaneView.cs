@@ -102,6 +102,8 @@ namespace TELTATRO.LingoEditorKit
                 this.SourceSegmentEditor.Tag = s;
                 if (this.SourceSegmentEditor.TextControl.BoxView != null)
                     this.SourceSegmentEditor.TextControl.BoxView.BackColor = Color.LightGray;
+                if (this.TargetSegmentEditor.TextControl.BoxView != null)
+                    this.TargetSegmentEditor.TextControl.BoxView.SetSourceTags(x);
             }
         }
         protected string Restype {
@@ -141,6 +143,7 @@ namespace TELTATRO.LingoEditorKit
                 if (this.TargetSegmentEditor.TextControl.BoxView != null && this.TargetSegmentEditor.TextControl.BoxView.OperationManager != null)
                     this.TargetSegmentEditor.TextControl.BoxView.OperationManager.Clear();
                 this.TargetSegmentEditor.TextControl.LoadSegment(x, this.TargetLanguage, this.Editor.CurrentUrl.AddExtension(TELTATRO.XliffKit.XliffFile.Extension));
+                this.TargetSegmentEditor.TextControl.BoxView.SetSourceTags(this.Original.XliffString);
                 // Runs the content-changed handler once right away, so the editor records the
                 // freshly loaded translation before any typing.
                 BoxView_ContentChanged(null, null);

@@ -173,6 +173,7 @@ namespace TELTATRO.XmlTextKit {
 
 		readonly RichTextBox mText;
 		readonly Dictionary<string, TagToken> mTags = new Dictionary<string, TagToken>();
+		readonly Dictionary<string, TagToken> mSourceTags = new Dictionary<string, TagToken>();
 		readonly OperationManager mOperations = new OperationManager(null);
 		int mLoading;
 		bool mShowSpaces;
@@ -325,13 +326,23 @@ namespace TELTATRO.XmlTextKit {
 			mOperations.Clear();
 		}
 
+		/// <summary>
+		/// The tags of the row's source: a mark the segment shown has no tag for stands for the
+		/// source's tag, so that it still pairs up after the row was left with it written as text.
+		/// </summary>
+		public void SetSourceTags(string xliff) {
+			mSourceTags.Clear();
+			foreach (TagToken tag in ((TokenizedString)TokenizedString.CreateFromXliff(xliff)).Tags)
+				mSourceTags[MarkFor(tag)] = tag;
+		}
+
 		/// <summary>The text with its marks turned back into XLIFF markup.</summary>
 		string ToXliff(string text) {
 			StringBuilder sb = new StringBuilder();
 			int pos = 0;
 			foreach (Match m in sMark.Matches(text)) {
 				TagToken tag;
-				if (!mTags.TryGetValue(m.Value, out tag))
+				if (!mTags.TryGetValue(m.Value, out tag) && !mSourceTags.TryGetValue(m.Value, out tag))
 					continue;
 				sb.Append(Escape(text.Substring(pos, m.Index - pos)));
 				sb.Append(tag.Xliff);
@@ -351,7 +362,8 @@ namespace TELTATRO.XmlTextKit {
 				try {
 					root.InnerXml = ToXliff(DisplayText);
 				} catch (XmlException) {
-					// A tag mark whose other half is not typed yet stays text until the pair is complete.
+					// A tag mark whose other half is not typed yet stays text until the pair is complete
+					// (the source's tags pair it up also after the row was left).
 					root.InnerText = DisplayText;
 				}
 			OnContentChanged();
