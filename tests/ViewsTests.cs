@@ -287,6 +287,24 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void RetypingASentenceWithItsMarksReorderedKeepsEachElementsAltAndTitleTexts() {
+			string target = WriteBoth("topic.htm", TopicText.Replace("<p><MadCap:segment>One.</MadCap:segment> <MadCap:segment>Two.</MadCap:segment></p><img src='logo.png' alt='Logo'/>",
+				"<p><MadCap:segment>See the <a href='times.htm' title='Winter times'>timetable</a> and the <a href='fares.htm' title='Ticket fares'>fares</a> first.</MadCap:segment></p>"));
+			var editor = Open<LingoTopicEditor>(target, "topic.htm");
+			Assert.Equal(new[] { "Intro", "See the timetable and the fares first.", "Winter times", "Ticket fares" }, Column(editor.SourceSegmentTable, "Source"));
+			Translate(editor, 2, "Orari invernali");
+			Translate(editor, 3, "Tariffe dei biglietti");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Translate(editor, 1, "Guarda prima le <2>tariffe</2> e l'<1>orario</1>.");
+			// A title row edited afterwards reaches its own link.
+			Translate(editor, 2, "Orario invernale");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains("Guarda prima le <a href=\"fares.htm\" title=\"Tariffe dei biglietti\">tariffe</a> e l'<a href=\"times.htm\" title=\"Orario invernale\">orario</a>.", File.ReadAllText(target));
+			Assert.Equal(new[] { "Orario invernale", "Tariffe dei biglietti" }, Column(editor.TargetSegmentTable, "Translation").Skip(2));
+			Assert.Equal(new[] { "Orario invernale", "Tariffe dei biglietti" }, Column(Open<LingoTopicEditor>(target, "topic.htm").TargetSegmentTable, "Translation").Skip(2));
+		}
+
+		[Fact]
 		public void TopicPreviewIsRefusedFromFiveHundredSegments() {
 			mSegmentCount = 500;
 			var editor = Open<LingoTopicEditor>(WriteBoth("topic.htm", TopicText), "topic.htm");

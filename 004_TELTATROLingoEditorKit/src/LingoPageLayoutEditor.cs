@@ -244,7 +244,17 @@ namespace TELTATRO.LingoEditorKit
         public override object GetNodeAt(int index)
         {
             string xpath = this.Rows[index] as string;
-            return this.Document.SelectSingleNode(xpath, NamespaceManager);
+            return this.TargetNodeFor(this.SourceDocument.SelectSingleNode(xpath, NamespaceManager));
+        }
+
+        private HashSet<XmlNode> mSourceSegments;
+
+        // The target node of a source node, also where a translation's marks moved its element.
+        private XmlNode TargetNodeFor(XmlNode source)
+        {
+            if (this.mSourceSegments == null)
+                this.mSourceSegments = new HashSet<XmlNode>(this.SourceDocument.DocumentElement.SelectNodes(this.Xpath, this.NamespaceManager).Cast<XmlNode>());
+            return SegmentDatum.GetTargetNode(source, this.mSourceSegments, this.Document, this.NamespaceManager);
         }
 
         protected override object SetRowColumn(int index, string attribute, PropertyPath rootpath, object value)
@@ -282,12 +292,13 @@ namespace TELTATRO.LingoEditorKit
                 {
                     this.TargetSegmentTable[attribute, index].Tag = tokenized_target;
                     // The alt and title texts of the segment's elements are rows of their own: their
-                    // translations stay, whatever texts the tags carry.
-                    var kept = target.SelectNodes(this.Xpath, this.NamespaceManager).OfType<XmlAttribute>().ToDictionary(a => SegmentDatum.GetXpath(a, this.NamespaceManager), a => a.Value);
+                    // translations stay, whatever texts the tags carry and wherever the marks put them.
+                    var kept = this.SourceDocument.SelectSingleNode(src_xpath, this.NamespaceManager).SelectNodes(this.Xpath, this.NamespaceManager).OfType<XmlAttribute>()
+                        .Select(a => new { Source = a, Target = this.TargetNodeFor(a) }).Where(a => a.Target != null).ToDictionary(a => a.Source, a => a.Target.Value);
                     target.InnerXml = tokenized_target.TaggedString;
                     foreach (var a in kept)
                     {
-                        XmlNode attr = this.Document.SelectSingleNode(a.Key, this.NamespaceManager);
+                        XmlNode attr = this.TargetNodeFor(a.Key);
                         if (attr != null)
                             attr.Value = a.Value;
                     }

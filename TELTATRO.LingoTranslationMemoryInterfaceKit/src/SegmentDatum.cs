@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -7,7 +8,7 @@ namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
 	/// <summary>
 	/// A translatable node of a file's source version with the node at the same place in its
 	/// target version. The place is the source node's path from the root ("/html[1]/body[1]/p[2]"),
-	/// which selects the target node in the target document.
+	/// which selects the target node in the target document (see GetTargetNode).
 	/// </summary>
 	public class SegmentDatum {
 		public SegmentDatum(XmlNode source, XmlNode target, string sourceXpath) {
@@ -34,9 +35,10 @@ namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
 			IsMisaligned = sources.Count != targets.Count;
 			var data = new List<SegmentDatum>();
 			var matched = new HashSet<XmlNode>();
+			var segments = new HashSet<XmlNode>(sources);
 			foreach (XmlNode source in sources) {
 				string path = GetXpath(source, nsmgr);
-				XmlNode target = target_root == null ? null : target_root.OwnerDocument.SelectSingleNode(path, nsmgr);
+				XmlNode target = target_root == null ? null : GetTargetNode(source, segments, target_root.OwnerDocument, nsmgr);
 				if (target != null && !targets.Contains(target))
 					target = null;
 				if (target != null)
@@ -46,6 +48,28 @@ namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
 			foreach (XmlNode target in targets.Where(t => !matched.Contains(t)))
 				data.Add(new SegmentDatum(null, target, GetXpath(target, nsmgr)));
 			return data;
+		}
+
+		/// <summary>
+		/// The node of the target version that stands for a source node: the node at its path, but for
+		/// an attribute of an element inside one of the segments, which a translation's marks may have
+		/// moved, the same attribute of the target segment's element of like name and untranslated
+		/// attributes, of the same rank among its likes.
+		/// </summary>
+		public static XmlNode GetTargetNode(XmlNode source, ICollection<XmlNode> segments, XmlDocument target, XmlNamespaceManager nsmgr) {
+			XmlAttribute attribute = source as XmlAttribute;
+			XmlElement element = attribute == null ? null : attribute.OwnerElement;
+			XmlNode segment = element == null ? null : element.ParentNode;
+			while (segment != null && !segments.Contains(segment))
+				segment = segment.ParentNode;
+			if (segment == null)
+				return target.SelectSingleNode(GetXpath(source, nsmgr), nsmgr);
+			Func<XmlNode, bool> like = e => e.LocalName == element.LocalName && e.NamespaceURI == element.NamespaceURI
+				&& element.Attributes.Cast<XmlAttribute>().All(a => segments.Contains(a) || ((XmlElement)e).GetAttribute(a.LocalName, a.NamespaceURI) == a.Value);
+			int rank = segment.SelectNodes("descendant::*").Cast<XmlNode>().Where(like).ToList().IndexOf(element);
+			XmlNode target_segment = target.SelectSingleNode(GetXpath(segment, nsmgr), nsmgr);
+			XmlElement moved = target_segment == null ? null : target_segment.SelectNodes("descendant::*").Cast<XmlElement>().Where(e => like(e)).ElementAtOrDefault(rank);
+			return moved == null ? null : moved.GetAttributeNode(attribute.LocalName, attribute.NamespaceURI);
 		}
 
 		/// <summary>The node's path from the document: a position among like-named siblings per step, "@name" for an attribute.</summary>
