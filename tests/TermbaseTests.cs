@@ -67,9 +67,7 @@ namespace Tests {
 				try {
 					IUrl url = new Url(Path.Combine(mDir, "Project.litdb"));
 					lingo.Main.TermbaseAdminController.CreateTermbase(url);
-					lingo.Main.OpenEditorForUrl(url);
-					var termbaseEditor = (LingoTermbaseDatabaseEditor)lingo.Main.FindContainedEditor(url);
-					LingoDatabaseGridViewEditor entries = ((SearchDialogPage)termbaseEditor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+					LingoDatabaseGridViewEditor entries = OpenEntries(lingo, url);
 					Assert.Equal(0, entries.GridView.RowCount);
 					lingo.Main.ActivateEditor(lingo.Editor);
 					BaseLingoEditorPaneView pane = lingo.Pane;
@@ -224,6 +222,18 @@ namespace Tests {
 			Assert.Equal("Maus", tb.Lookup("the mouse").Single().Value.Terms[0].Text);
 		}
 
+		/// <summary>Opens a termbase in the Lingo window; its editor's Entries grid.</summary>
+		static LingoDatabaseGridViewEditor OpenEntries(LingoWindow lingo, IUrl url) {
+			lingo.Main.OpenEditorForUrl(url);
+			var termbaseEditor = (LingoTermbaseDatabaseEditor)lingo.Main.FindContainedEditor(url);
+			return ((SearchDialogPage)termbaseEditor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+		}
+
+		static void Select(LingoDatabaseGridViewEditor entries, string term) {
+			entries.GridView.ClearSelection();
+			entries.GridView.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Terms_1"].Value == term).Selected = true;
+		}
+
 		/// <summary>The Delete key in the Lingo window's termbase editor deletes the selected entry: after Save the termbase no longer holds it.</summary>
 		[Fact]
 		public void TheDeleteKeyInTheTermbaseEditorDeletesTheEntryOnSave() {
@@ -233,11 +243,8 @@ namespace Tests {
 			Add(tb, "screen", "Bildschirm");
 			Add(tb, "mouse", "Maus");
 			using (var lingo = new LingoWindow(mDir, "x")) {
-				lingo.Main.OpenEditorForUrl(url);
-				var termbaseEditor = (LingoTermbaseDatabaseEditor)lingo.Main.FindContainedEditor(url);
-				LingoDatabaseGridViewEditor entries = ((SearchDialogPage)termbaseEditor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
-				entries.GridView.ClearSelection();
-				entries.GridView.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Terms_1"].Value == "screen").Selected = true;
+				LingoDatabaseGridViewEditor entries = OpenEntries(lingo, url);
+				Select(entries, "screen");
 				Message key = Message.Create(entries.GridView.Handle, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
 				entries.GridView.PreProcessMessage(ref key);
 				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new FileSaveCommand()));
@@ -256,11 +263,9 @@ namespace Tests {
 			DialogResult answer = DialogResult.Cancel;
 			using (var lingo = new LingoWindow(mDir, "x")) {
 				UserAgent.Responder = (m, b) => { said.Add(m); return answer; };
-				lingo.Main.OpenEditorForUrl(url);
-				var termbaseEditor = (LingoTermbaseDatabaseEditor)lingo.Main.FindContainedEditor(url);
-				LingoDatabaseGridViewEditor entries = ((SearchDialogPage)termbaseEditor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
-				entries.GridView.ClearSelection();
-				entries.GridView.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Terms_1"].Value == "screen").Selected = true;
+				LingoDatabaseGridViewEditor entries = OpenEntries(lingo, url);
+				var termbaseEditor = lingo.Main.FindContainedEditor(url);
+				Select(entries, "screen");
 				Assert.True(CommandRouter.TryInvoke(entries, this, new EditDeleteCommand()));
 				Assert.EndsWith("*", termbaseEditor.Title);
 				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new FileCloseCommand()));
@@ -273,7 +278,7 @@ namespace Tests {
 			Assert.Equal("printer", Tbx.TermEntries(tb.TermbaseDatabaseWrapper.Search("*")).Single().SelectSingleNode("langSet/tig/term").InnerText);
 		}
 
-		/// <summary>Undo of an Edit Term puts the entry back in the grid, in the dialog and in what Save writes; Redo does the edit again (issue 41).</summary>
+		/// <summary>Undo of an Edit Term puts the entry back in the grid, in the dialog and in what Save writes; Redo does the edit again.</summary>
 		[Fact]
 		public void UndoOfAnEditTermLeavesTheEntryAsBeforeOnSave() {
 			IUrl url = NewTermbase("Undo");
@@ -281,12 +286,9 @@ namespace Tests {
 			Add(tb, "board", "Brett");
 			Add(tb, "knife", "Messer");
 			using (var lingo = new LingoWindow(mDir, "x")) {
-				lingo.Main.OpenEditorForUrl(url);
-				var termbaseEditor = (LingoTermbaseDatabaseEditor)lingo.Main.FindContainedEditor(url);
-				LingoDatabaseGridViewEditor entries = ((SearchDialogPage)termbaseEditor.PropertiesDialog.FindPage("Entries")).GridViewEditor;
+				LingoDatabaseGridViewEditor entries = OpenEntries(lingo, url);
 				Func<string, string, string> edit = (term, to) => {
-					entries.GridView.ClearSelection();
-					entries.GridView.Rows.Cast<DataGridViewRow>().Single(r => ((string)r.Cells["Terms_1"].Value).EndsWith(term)).Selected = true;
+					Select(entries, term);
 					string shown = null;
 					WhenShown<AddTermDialog>(dlg => {
 						shown = Find<TextBox>(dlg, "Terms1").Text;
@@ -300,7 +302,7 @@ namespace Tests {
 				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new EditUndoCommand()));
 				Assert.Equal("board", edit("board", null));
 				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new EditRedoCommand()));
-				Assert.Equal("cutting board", edit("board", null));
+				Assert.Equal("cutting board", edit("cutting board", null));
 				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new EditUndoCommand()));
 				edit("knife", "kitchen knife");
 				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new FileSaveCommand()));
