@@ -227,14 +227,14 @@ namespace Tests {
 		}
 
 		/// <summary>Types a translation into a row's segment box and accepts it.</summary>
-		static void Translate(LingoEditor editor, int row, string text) {
+		static void Translate(LingoEditor editor, int row, string text, bool accepted = true) {
 			editor.SourceSegmentTable.ClearSelection();
 			editor.SourceSegmentTable.Rows[row].Selected = true;
 			var pane = All(editor).OfType<BaseLingoEditorPaneView>().First();
 			BoxView box = pane.TargetSegmentEditor.TextControl.BoxView;
 			box.SelectText(0, box.DisplayText.Length);
 			box.InsertText(text);
-			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
+			Assert.Equal(accepted, CommandRouter.TryInvoke(pane, pane, new EditInsertTranslationMoveDownCommand()));
 		}
 
 		const string TopicText = "<html xmlns:MadCap='" + XmlDocumentWrapper.MadCapURI + "'><head><title>Intro</title></head><body>"
@@ -304,6 +304,51 @@ namespace Tests {
 			Assert.Equal(new[] { "Orario invernale", "Tariffe dei biglietti" }, Column(Open<LingoTopicEditor>(target, "topic.htm").TargetSegmentTable, "Translation").Skip(2));
 		}
 
+		const string Links = "See the <a href='times.htm' title='Winter times'>timetable</a> and the <a href='fares.htm' title='Ticket fares'>fares</a> first.";
+
+		/// <summary>A topic of the given sentences, one segment each, with an img-led sentence last.</summary>
+		string WriteTopic(string sentence, int fillers, string target) {
+			string body = "<p>" + string.Concat(new[] { sentence }.Concat(Enumerable.Range(1, fillers).Select(i => "Line " + i + ".")).Select(t => "<MadCap:segment>" + t + "</MadCap:segment>"))
+				+ "<MadCap:segment>Today compare <img src='new.png' alt='New quay'/> and <img src='old.png' alt='Old quay'/>.</MadCap:segment></p>";
+			string path = WriteBoth("topic.htm", TopicText.Replace("<p><MadCap:segment>One.</MadCap:segment> <MadCap:segment>Two.</MadCap:segment></p><img src='logo.png' alt='Logo'/>", body));
+			if (target != null)
+				File.WriteAllText(path, File.ReadAllText(path).Replace(sentence, target));
+			return path;
+		}
+
+		[Fact]
+		public void MarksReorderedAfterAPageTurnKeepEachElementsAltAndTitleTexts() {
+			string target = WriteTopic(Links, 100, null);
+			mSegmentCount = 107;
+			var editor = Open<LingoTopicEditor>(target, "topic.htm");
+			Translate(editor, 2, "Orari invernali");
+			Translate(editor, 3, "Tariffe dei biglietti");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigateNextPageCommand()));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigateFirstPageCommand()));
+			Translate(editor, 1, "Guarda prima le <2>tariffe</2> e l'<1>orario</1>.");
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigateNextPageCommand()));
+			Translate(editor, 4, "Oggi confronta <2/> e <1/>.");
+			Translate(editor, 5, "Molo nuovo");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			string saved = File.ReadAllText(target);
+			Assert.Contains("Guarda prima le <a href=\"fares.htm\" title=\"Tariffe dei biglietti\">tariffe</a> e l'<a href=\"times.htm\" title=\"Orari invernali\">orario</a>.", saved);
+			Assert.Contains("Oggi confronta <img src=\"old.png\" alt=\"Old quay\" /> e <img src=\"new.png\" alt=\"Molo nuovo\" />.", saved);
+		}
+
+		/// <summary>In a reopened row whose marks a translation reordered, a mark means the source's element, also when it is completed after the row was left.</summary>
+		[Fact]
+		public void AReopenedReorderedRowsMarksStandForTheSourcesElements() {
+			string target = WriteTopic(Links, 0, "Guarda prima le <a href='fares.htm' title='Tariffe dei biglietti'>tariffe</a> e l'<a href='times.htm' title='Orari invernali'>orario</a>.");
+			var editor = Open<LingoTopicEditor>(target, "topic.htm");
+			Translate(editor, 1, "Guarda le <2>tariffe</2>.", false);
+			editor.SourceSegmentTable.ClearSelection();
+			editor.SourceSegmentTable.Rows[4].Selected = true;
+			Translate(editor, 1, "Guarda le <2>tariffe</2> e l'<1>orario</1>.");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains("Guarda le <a href=\"fares.htm\" title=\"Tariffe dei biglietti\">tariffe</a> e l'<a href=\"times.htm\" title=\"Orari invernali\">orario</a>.", File.ReadAllText(target));
+		}
+
 		[Fact]
 		public void TopicPreviewIsRefusedFromFiveHundredSegments() {
 			mSegmentCount = 500;
@@ -331,15 +376,17 @@ namespace Tests {
 		[Fact]
 		public void PageLayoutEditorTranslatesItsSegmentsAndImageTexts() {
 			string target = WriteBoth("layout.flpgl", "<CatapultPageLayout xmlns:MadCap='" + XmlDocumentWrapper.MadCapURI + "'><Frame>"
-				+ "<html xmlns='http://www.w3.org/1999/xhtml'><body><p><MadCap:segment>Page header</MadCap:segment></p><img src='a.png' alt='Logo' title='Company'/></body></html></Frame></CatapultPageLayout>");
+				+ "<html xmlns='http://www.w3.org/1999/xhtml'><body><p><MadCap:segment>Page header <img src='a.png' alt='Logo' title='Company'/></MadCap:segment></p></body></html></Frame></CatapultPageLayout>");
+			// A localized picture in the target keeps its rows.
+			File.WriteAllText(target, File.ReadAllText(target).Replace("a.png", "a_de.png"));
 			var editor = Open<LingoPageLayoutEditor>(target, "layout.flpgl");
 			Assert.Equal(new[] { "Page header", "Logo", "Company" }, Column(editor.SourceSegmentTable, "Source"));
-			Translate(editor, 0, "Kopfzeile");
+			Translate(editor, 0, "Kopfzeile <1/>");
 			Translate(editor, 1, "Firmenlogo");
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
 			string saved = File.ReadAllText(target);
-			Assert.Contains(">Kopfzeile</MadCap:segment>", saved);
-			Assert.Contains("alt=\"Firmenlogo\"", saved);
+			Assert.Contains(">Kopfzeile <img", saved);
+			Assert.Contains("src=\"a_de.png\" alt=\"Firmenlogo\"", saved);
 		}
 
 		[Fact]

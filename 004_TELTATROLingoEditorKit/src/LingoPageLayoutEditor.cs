@@ -21,6 +21,7 @@ namespace TELTATRO.LingoEditorKit
 
 
     using TELTATRO.TextUtilitiesKit;
+    using TELTATRO.XmlTextApi;
 
 
     public class LingoPageLayoutEditor : LingoEditor
@@ -92,7 +93,7 @@ namespace TELTATRO.LingoEditorKit
                     if (source != null && target != null)
                     {
                         ITokenizedString stoke = TokenizedString.CreateFromTagged(source.InnerXml);
-                        ITokenizedString ttoke = TokenizedString.CreateFromTagged(target.InnerXml);
+                        ITokenizedString ttoke = this.TokenizeTarget(source, target, stoke);
                         yield return new TranslationSuggestion(stoke, ttoke, count++);
                     }
                 }
@@ -120,6 +121,12 @@ namespace TELTATRO.LingoEditorKit
             if (src_url.DoesFileExist())
             {
                 XmlDocumentWrapper.Load(this.SourceDocument, src_url);
+            }
+            // Segment data found already is found again in the new source document (and the target as edited), with no second warning.
+            this.mSourceSegments = null;
+            if (this.FoundSegmentData != null)
+            {
+                this.FoundSegmentData = SegmentDatum.GetSegmentData(this.Xpath, this.NamespaceManager, this.SourceDocument.DocumentElement, this.Document.DocumentElement).ToList();
             }
 
             this.LoadNodes();
@@ -152,7 +159,7 @@ namespace TELTATRO.LingoEditorKit
                 }
                 else
                 {
-                    // Segment data is computed once per editor and reused across pages; only that
+                    // Segment data is computed once per editor and found again for each page (LoadData); only that
                     // first computation can raise the misalignment warning.
                     datum = this.FoundSegmentData = SegmentDatum.GetSegmentData(this.Xpath, this.NamespaceManager, source_root, target_root).ToList();
                     warn = SegmentDatum.IsMisaligned;
@@ -182,7 +189,7 @@ namespace TELTATRO.LingoEditorKit
                         source_row.Cells["Source"].Value = tokenized_source.DisplayString.TrimEnd();
                         source_row.Cells["Source"].Tag = tokenized_source;
 
-                        var tokenized_target = TokenizedString.CreateFromTagged(target.InnerXml);
+                        var tokenized_target = this.TokenizeTarget(source, target, tokenized_source);
                         target_row.Cells["Translation"].Value = tokenized_target.DisplayString.TrimEnd();
                         target_row.Cells["Translation"].Tag = tokenized_target;
 
@@ -249,12 +256,33 @@ namespace TELTATRO.LingoEditorKit
 
         private HashSet<XmlNode> mSourceSegments;
 
+        // The segment nodes of the source document loaded last.
+        private HashSet<XmlNode> SourceSegments
+        {
+            get
+            {
+                if (this.mSourceSegments == null)
+                    this.mSourceSegments = new HashSet<XmlNode>(this.SourceDocument.DocumentElement.SelectNodes(this.Xpath, this.NamespaceManager).Cast<XmlNode>());
+                return this.mSourceSegments;
+            }
+        }
+
         // The target node of a source node, also where a translation's marks moved its element.
         private XmlNode TargetNodeFor(XmlNode source)
         {
-            if (this.mSourceSegments == null)
-                this.mSourceSegments = new HashSet<XmlNode>(this.SourceDocument.DocumentElement.SelectNodes(this.Xpath, this.NamespaceManager).Cast<XmlNode>());
-            return SegmentDatum.GetTargetNode(source, this.mSourceSegments, this.Document, this.NamespaceManager);
+            return SegmentDatum.GetTargetNode(source, this.SourceSegments, this.Document, this.NamespaceManager);
+        }
+
+        // The target's tagged text with each element marked by the number of the source element it stands
+        // for (numbers past the source's for the others), so that a mark means one element in both boxes.
+        private ITokenizedString TokenizeTarget(XmlNode source, XmlNode target, ITokenizedString tokenized_source)
+        {
+            var pairs = SegmentDatum.GetElementPairs(source, target, this.SourceSegments).ToDictionary(p => p.Value, p => p.Key);
+            var elements = source.SelectNodes("descendant::*").Cast<XmlNode>().ToList();
+            var numbers = ((TokenizedString)tokenized_source).Tags.Where(t => t.Type != TagType.Close).Cast<ISubTagToken>().Select(t => t.ID).ToList();
+            int next = numbers.DefaultIfEmpty(0).Max();
+            var ids = target.SelectNodes("descendant::*").Cast<XmlElement>().Select(e => pairs.ContainsKey(e) ? numbers[elements.IndexOf(pairs[e])] : ++next).ToList();
+            return TokenizedString.CreateFromTagged(target.InnerXml, ids);
         }
 
         protected override object SetRowColumn(int index, string attribute, PropertyPath rootpath, object value)

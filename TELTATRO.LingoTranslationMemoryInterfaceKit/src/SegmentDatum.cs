@@ -53,8 +53,7 @@ namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
 		/// <summary>
 		/// The node of the target version that stands for a source node: the node at its path, but for
 		/// an attribute of an element inside one of the segments, which a translation's marks may have
-		/// moved, the same attribute of the target segment's element of like name and untranslated
-		/// attributes, of the same rank among its likes.
+		/// moved, the same attribute of the target segment's element that stands for its element (see GetElementPairs).
 		/// </summary>
 		public static XmlNode GetTargetNode(XmlNode source, ICollection<XmlNode> segments, XmlDocument target, XmlNamespaceManager nsmgr) {
 			XmlAttribute attribute = source as XmlAttribute;
@@ -64,12 +63,31 @@ namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
 				segment = segment.ParentNode;
 			if (segment == null)
 				return target.SelectSingleNode(GetXpath(source, nsmgr), nsmgr);
-			Func<XmlNode, bool> like = e => e.LocalName == element.LocalName && e.NamespaceURI == element.NamespaceURI
-				&& element.Attributes.Cast<XmlAttribute>().All(a => segments.Contains(a) || ((XmlElement)e).GetAttribute(a.LocalName, a.NamespaceURI) == a.Value);
-			int rank = segment.SelectNodes("descendant::*").Cast<XmlNode>().Where(like).ToList().IndexOf(element);
-			XmlNode target_segment = target.SelectSingleNode(GetXpath(segment, nsmgr), nsmgr);
-			XmlElement moved = target_segment == null ? null : target_segment.SelectNodes("descendant::*").Cast<XmlElement>().Where(e => like(e)).ElementAtOrDefault(rank);
+			XmlElement moved;
+			GetElementPairs(segment, target.SelectSingleNode(GetXpath(segment, nsmgr), nsmgr), segments).TryGetValue(element, out moved);
 			return moved == null ? null : moved.GetAttributeNode(attribute.LocalName, attribute.NamespaceURI);
+		}
+
+		/// <summary>
+		/// The elements of a target segment that stand for those of its source segment: the element of
+		/// like name and untranslated attributes (those that are not segments), of the same rank among
+		/// its likes; the elements left, such as one whose picture was localized, pair up in their order.
+		/// </summary>
+		public static Dictionary<XmlElement, XmlElement> GetElementPairs(XmlNode segment, XmlNode target_segment, ICollection<XmlNode> segments) {
+			List<XmlElement> sources = segment.SelectNodes("descendant::*").Cast<XmlElement>().ToList();
+			List<XmlElement> targets = target_segment == null ? new List<XmlElement>() : target_segment.SelectNodes("descendant::*").Cast<XmlElement>().ToList();
+			var pairs = new Dictionary<XmlElement, XmlElement>();
+			foreach (XmlElement element in sources) {
+				Func<XmlElement, bool> like = e => e.LocalName == element.LocalName && e.NamespaceURI == element.NamespaceURI
+					&& element.Attributes.Cast<XmlAttribute>().All(a => segments.Contains(a) || e.GetAttribute(a.LocalName, a.NamespaceURI) == a.Value);
+				XmlElement moved = targets.Where(like).ElementAtOrDefault(sources.Where(like).ToList().IndexOf(element));
+				if (moved != null && !pairs.ContainsValue(moved))
+					pairs[element] = moved;
+			}
+			var left = targets.Where(e => !pairs.ContainsValue(e)).ToList();
+			foreach (var pair in sources.Where(e => !pairs.ContainsKey(e)).Zip(left, (s, t) => new { s, t }).ToList())
+				pairs[pair.s] = pair.t;
+			return pairs;
 		}
 
 		/// <summary>The node's path from the document: a position among like-named siblings per step, "@name" for an attribute.</summary>

@@ -43,6 +43,11 @@ namespace TELTATRO.TextUtilitiesKit {
 			return Parse(tagged);
 		}
 
+		/// <summary>Tagged text whose elements, in their order, take the given numbers instead of their rank.</summary>
+		public static ITokenizedString CreateFromTagged(string tagged, IEnumerable<int> numbers) {
+			return Parse(tagged, numbers);
+		}
+
 		public static ITokenizedString CreateFromXliff(string xliff) {
 			return Parse(xliff);
 		}
@@ -68,7 +73,7 @@ namespace TELTATRO.TextUtilitiesKit {
 			return new TokenizedString(lead.Concat(new object[] { text.DisplayString }).Concat(trail));
 		}
 
-		static ITokenizedString Parse(string s) {
+		static ITokenizedString Parse(string s, IEnumerable<int> numbers = null) {
 			if (string.IsNullOrEmpty(s))
 				return new TokenizedString((string)null);
 			XmlDocument doc = new XmlDocument();
@@ -82,8 +87,9 @@ namespace TELTATRO.TextUtilitiesKit {
 			int nextId = 1;
 			foreach (XmlNode n in doc.DocumentElement.ChildNodes)
 				CollectIds(n, ref nextId);
+			IEnumerator<int> ids = (numbers ?? Enumerable.Empty<int>()).GetEnumerator();
 			foreach (XmlNode n in doc.DocumentElement.ChildNodes)
-				ts.ReadNode(n, ref nextId);
+				ts.ReadNode(n, ref nextId, ids);
 			return ts;
 		}
 
@@ -98,7 +104,7 @@ namespace TELTATRO.TextUtilitiesKit {
 				CollectIds(c, ref nextId);
 		}
 
-		void ReadNode(XmlNode n, ref int nextId) {
+		void ReadNode(XmlNode n, ref int nextId, IEnumerator<int> ids) {
 			switch (n.NodeType) {
 				case XmlNodeType.Text:
 				case XmlNodeType.CDATA:
@@ -131,7 +137,7 @@ namespace TELTATRO.TextUtilitiesKit {
 						}
 						AddToken(new TagToken(id, TagType.Open, open, open));
 						foreach (XmlNode c in e.ChildNodes)
-							ReadNode(c, ref nextId);
+							ReadNode(c, ref nextId, ids);
 						AddToken(new TagToken(id, TagType.Close, close, close));
 						return;
 					}
@@ -157,7 +163,7 @@ namespace TELTATRO.TextUtilitiesKit {
 					}
 			}
 			// Any other element is native code: wrap it.
-			int nid = nextId++;
+			int nid = ids.MoveNext() ? ids.Current : nextId++;
 			if (!e.HasChildNodes) {
 				AddToken(new TagToken(nid, TagType.Empty2, string.Format("<ph id=\"{0}\">{1}</ph>", nid, Escape(ElementXml(e))), ElementXml(e)));
 				return;
@@ -166,7 +172,7 @@ namespace TELTATRO.TextUtilitiesKit {
 			string nclose = "</" + e.Name + ">";
 			AddToken(new TagToken(nid, TagType.Open, string.Format("<bpt id=\"{0}\">{1}</bpt>", nid, Escape(nopen)), nopen));
 			foreach (XmlNode c in e.ChildNodes)
-				ReadNode(c, ref nextId);
+				ReadNode(c, ref nextId, ids);
 			AddToken(new TagToken(nid, TagType.Close, string.Format("<ept id=\"{0}\">{1}</ept>", nid, Escape(nclose)), nclose));
 		}
 
