@@ -278,6 +278,26 @@ namespace Tests {
 			Assert.Equal("printer", Tbx.TermEntries(tb.TermbaseDatabaseWrapper.Search("*")).Single().SelectSingleNode("langSet/tig/term").InnerText);
 		}
 
+		/// <summary>A reload of the termbase editor (as after Add New Term) drops its edits and its undo history: Undo has nothing from before it (issue 47).</summary>
+		[Fact]
+		public void AfterAReloadOfTheTermbaseEditorUndoHasNothingFromBeforeIt() {
+			IUrl url = NewTermbase("Reload");
+			Add(Open(url), "rake", "Rechen");
+			using (var lingo = new LingoWindow(mDir, "x")) {
+				LingoDatabaseGridViewEditor entries = OpenEntries(lingo, url);
+				Select(entries, "rake");
+				WhenShown<AddTermDialog>(dlg => {
+					Find<TextBox>(dlg, "Terms1").Text = "garden rake";
+					((Button)dlg.AcceptButton).PerformClick();
+				});
+				Assert.True(CommandRouter.TryInvoke(entries, this, new TELTATRO.FileBrowserKit.EditPropertiesCommand()));
+				Assert.True(CommandRouter.QueryState(lingo.Main, null, new EditUndoCommand(), null, false).Enabled);
+				Assert.True(CommandRouter.TryInvoke(lingo.Main.FindContainedEditor(url), this, new FileReloadCommand()));
+				Assert.Equal("rake", entries.GridView["Terms_1", 0].Value);
+				Assert.False(CommandRouter.QueryState(lingo.Main, null, new EditUndoCommand(), null, false).Enabled);
+			}
+		}
+
 		/// <summary>Undo of an Edit Term puts the entry back in the grid, in the dialog and in what Save writes; Redo does the edit again.</summary>
 		[Fact]
 		public void UndoOfAnEditTermLeavesTheEntryAsBeforeOnSave() {

@@ -420,6 +420,9 @@ namespace TELTATRO.LingoMdiEditorKit
           dialog.DestinationTermbase.Add(new TermbaseTerm(dialog.Language1, TokenizedString.CreateFromTagged(dialog.SourceTerms[i]).DisplayString, null),
             new TermbaseTerm(dialog.Language2, TokenizedString.CreateFromTagged(dialog.TargetTerms[i]).DisplayString, null));
         }
+        // an open editor of the termbase is reloaded to show them, as after Add New Term
+        Editor de = FindContainedEditor(dialog.DestinationTermbase.DatabaseWrapper.SourceUrl);
+        if (de != null) CommandRouter.TryInvoke(de, this, new FileReloadCommand());
       }
       return true;
     }

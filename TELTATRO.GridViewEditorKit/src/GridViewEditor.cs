@@ -688,7 +688,7 @@ namespace TELTATRO.GridViewEditorKit {
 		protected virtual void Search() {
 		}
 
-		/// <summary>Searches the database again and loads the rows found.</summary>
+		/// <summary>Searches the database again and loads the rows found; the undo history starts over.</summary>
 		public virtual void SearchAndLoad() {
 			++Loading;
 			try {
@@ -700,6 +700,7 @@ namespace TELTATRO.GridViewEditorKit {
 			} finally {
 				--Loading;
 			}
+			OperationManager.Clear();
 			Modified = 0;
 		}
 
