@@ -354,6 +354,23 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void UpdatingAProjectsOnlyTopicKeepsTheTranslationsOfItsStandingKeywords() {
+			IUrl url = Generate("Solo", "oolong.htm", "<html><body><keyword term=\"Oolong;Tea\"/><p>Oolong is a tea.</p></body></html>");
+			LingoProject project = LingoProject.Create(url);
+			project.IndexMap.Entries.First().TargetTokenizedString = TokenizedString.Create("Uuroncha");
+			project.IndexMap.Save();
+			string oolong = Path.Combine(mDir, "orig", "oolong.htm");
+			File.WriteAllText(oolong, "<html><body><keyword term=\"Oolong;Tea;Black dragon\"/><p>Oolong is a dark tea.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(project, new Url(oolong), null);
+			RunToEnd(dialog);
+			Assert.Equal(1, dialog.DiffFiles);
+			project.Reload();
+			Assert.Equal(new[] { "Uuroncha", "", "" }, project.IndexMap.Entries.Select(e => e.TargetTokenizedString.DisplayString));
+			Assert.Equal("Black dragon", project.IndexMap.Entries.Last().SourceTokenizedString.DisplayString);
+		}
+
+		[Fact]
 		public void UpdateTopicsWritesTheTranslatedKeywordsIntoTheTopics() {
 			string dir = Path.Combine(mDir, "T.lingo");
 			string topic = "<html><body><keyword term=\"Printing;Paper\"/><concept term=\"Output\"/><p><segment>Print.</segment></p></body></html>";

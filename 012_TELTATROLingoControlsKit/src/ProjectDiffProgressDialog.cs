@@ -394,7 +394,7 @@ namespace TELTATRO.LingoControlsKit
                     // so we can assume that the keyword map is entirely new too
                     // short-circuiting merging the maps is good for performance
                     // because it allows us to direct-copy the worker keymap map files
-                    bool newFileUpdate = DetermineTotalUpdate(updateFiles, Project.CollectSourceFiles(fs).Cast<IUrl>(), newerOriginalFolder);
+                    bool newFileUpdate = DetermineTotalUpdate(newFiles.Keys, Project.CollectSourceFiles(fs).Cast<IUrl>(), tempSource);
                     if (newProject.IndexMap != null)
                         mNewIndexEntries = UpdateStringMap(newProject, newProject.IndexMap, Project.IndexMap, Project.IndexMapUrl, newFileUpdate, newerOriginalFolder);
                     if (newProject.ConceptMap != null)
@@ -503,13 +503,13 @@ namespace TELTATRO.LingoControlsKit
 
         private bool DetermineTotalUpdate(IEnumerable<IUrl> relevant, IEnumerable<IUrl> oldSources, IUrl relevantBase)
         {
-            // Updated paths are mapped onto the project's source folder, so they can be compared
-            // with the old sources that already live there.
+            // The new files' staged paths are mapped onto the project's source folder, so they can be
+            // compared with the old sources that already live there.
             IEnumerable<IUrl> relevantSources = relevant.Where(r => r.CouldHaveKeywordsOrConcepts())
                 .Select(r => r.ToReplacedPrefix(relevantBase, Project.SourceFolder));
             IEnumerable<IUrl> oldSrcs = oldSources.Where(o => o.CouldHaveKeywordsOrConcepts());
-            // An old keyword-capable source missing from the updated set means existing map
-            // entries would be lost by a plain replacement. Note that an empty old set also yields
+            // An old keyword-capable source missing from the new set (a changed one too) means existing
+            // map entries and their translations would be lost by a plain replacement. Note that an empty old set also yields
             // true.
             return oldSrcs.Except(relevantSources).Count() == 0;
         }

@@ -38,9 +38,10 @@ namespace TELTATRO.LingoProjectKit {
 			mDocument.Load(url);
 		}
 
-		/// <summary>Reads the project file again, as after its editor saved it.</summary>
+		/// <summary>Reads the project file again, as after its editor saved it or an update; the maps are read again when next asked for.</summary>
 		public void Reload() {
 			mDocument.Load(SourceUrl);
+			mIndexMap = mConceptMap = null;
 		}
 
 		/// <summary>Opens the project file at url.</summary>
