@@ -310,6 +310,37 @@ namespace Tests {
 			Assert.Equal(new[] { "board", "kitchen knife" }, Tbx.TermEntries(tb.TermbaseDatabaseWrapper.Search("*")).Select(e => e.SelectSingleNode("langSet/tig/term").InnerText).OrderBy(t => t));
 		}
 
+		/// <summary>In an Entries grid sorted by Terms 1, Edit Term and Delete change the entry of the row chosen, and so do their Undo and Redo after another sort (issue 47).</summary>
+		[Fact]
+		public void EditTermAndDeleteInASortedGridChangeTheChosenEntry() {
+			IUrl url = NewTermbase("Sorted");
+			Termbase tb = Open(url);
+			Add(tb, "basket", "Korb");
+			Add(tb, "ladder", "Leiter");
+			Add(tb, "pear", "Birne");
+			Add(tb, "board", "Brett");
+			using (var lingo = new LingoWindow(mDir, "x")) {
+				LingoDatabaseGridViewEditor entries = OpenEntries(lingo, url);
+				Action<System.ComponentModel.ListSortDirection> sort = d => entries.GridView.Sort(entries.GridView.Columns["Terms_1"], d);
+				sort(System.ComponentModel.ListSortDirection.Ascending);
+				Select(entries, "ladder");
+				WhenShown<AddTermDialog>(dlg => {
+					Find<TextBox>(dlg, "Terms1").Text = "step " + Find<TextBox>(dlg, "Terms1").Text;
+					((Button)dlg.AcceptButton).PerformClick();
+				});
+				Assert.True(CommandRouter.TryInvoke(entries, this, new TELTATRO.FileBrowserKit.EditPropertiesCommand()));
+				Select(entries, "board");
+				Assert.True(CommandRouter.TryInvoke(entries, this, new EditDeleteCommand()));
+				foreach (Command command in new Command[] { new EditUndoCommand(), new EditUndoCommand(), new EditRedoCommand(), new EditRedoCommand() }) {
+					sort(System.ComponentModel.ListSortDirection.Descending);
+					Assert.True(CommandRouter.TryInvoke(lingo.Main, this, command));
+				}
+				Assert.True(CommandRouter.TryInvoke(lingo.Main, this, new FileSaveCommand()));
+			}
+			Assert.Equal(new[] { "basket:Korb", "pear:Birne", "step ladder:Leiter" }, Tbx.TermEntries(tb.TermbaseDatabaseWrapper.Search("*"))
+				.Select(e => string.Join(":", e.SelectNodes("langSet/tig/term").Cast<XmlNode>().Select(t => t.InnerText))).OrderBy(t => t));
+		}
+
 		[Fact]
 		public void ATermbaseExportedToTbxImportsIntoANewOne() {
 			Termbase tb = Open(NewTermbase("Source"));

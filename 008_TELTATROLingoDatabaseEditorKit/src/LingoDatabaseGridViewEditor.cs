@@ -94,6 +94,12 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			}
 		}
 
+		/// <summary>Rows holds the entry of each row, in the order loaded, whatever the sort.</summary>
+		public override bool UseRowNodes
+		{
+			get { return true; }
+		}
+
 		public override void AddRow(XmlNode node)
 		{
 			Rows.Add(node);
@@ -111,6 +117,7 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			XmlNode node = GetNodeAt(index) as XmlNode;
 			if (node != null)
 				SetColumn(node, attribute, Convert.ToString(value));
+			index = GridView.SourceIndex2DisplayIndex(index);
 			GridView[attribute, index].Value = node == null ? value : GetDisplayColumn(node, attribute);
 			return GridView[attribute, index].Value;
 		}
@@ -128,10 +135,11 @@ namespace TELTATRO.LingoDatabaseEditorKit
 				return;
 			string column = GridView.Columns[e.ColumnIndex].Name;
 			object value = GridView[e.ColumnIndex, e.RowIndex].Value;
-			XmlNode node = GetNodeAt(e.RowIndex) as XmlNode;
+			int row = GridView.DisplayIndex2SrcIndex(e.RowIndex);
+			XmlNode node = GetNodeAt(row) as XmlNode;
 			if (node != null && Equals(Convert.ToString(GetDisplayColumn(node, column)), Convert.ToString(value)))
 				return;
-			GridView.RunSetOperation(e.RowIndex, column, value);
+			GridView.RunSetOperation(row, column, value);
 		}
 
 		public override bool OnCommand(CommandContext cc)

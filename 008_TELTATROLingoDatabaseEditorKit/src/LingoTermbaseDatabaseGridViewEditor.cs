@@ -296,10 +296,9 @@ namespace TELTATRO.LingoDatabaseEditorKit
             {
                 XmlNode node = GetNodeAt(index) as XmlNode;
                 node.InnerXml = value as string;
-                string lang0 = GridView["Language1", displayIndex].Tag as string;
-                string lang1 = GridView["Language2", displayIndex].Tag as string;
-                // The summary excludes the two languages already shown in their own columns.
-                return node.ToTbxTermEntrySummary(new XmlLanguage[] { XmlLanguageManager.Shared[lang0], XmlLanguageManager.Shared[lang1] });
+                // The summary excludes the two languages already shown in their own columns, as the
+                // entry's XML has them: on Undo the Language cells are put back only afterwards.
+                return GetDisplayColumn(node, attribute);
             }
             return base.SetRowColumn(index, attribute, rootpath, value);
         }

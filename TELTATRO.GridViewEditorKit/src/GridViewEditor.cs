@@ -357,7 +357,7 @@ namespace TELTATRO.GridViewEditorKit {
 		/// <summary>Deletes the entries of rows, as one undoable step.</summary>
 		public virtual void DeleteRows(IEnumerable<int> displayIndexes) {
 			Operation op = StartOperation("Delete");
-			op.AddChange(new DeleteRowsChange(this, displayIndexes.Select(i => (XmlElement)GetNodeAt(i)).ToList()));
+			op.AddChange(new DeleteRowsChange(this, displayIndexes.Select(i => (XmlElement)GetNodeAt(GridView.DisplayIndex2SrcIndex(i))).ToList()));
 			op.Run();
 		}
 

@@ -80,6 +80,9 @@ namespace TELTATRO.GridViewEditorKit {
 		/// only once it has painted it, and the editors scroll until the selected row is displayed.
 		/// </summary>
 		class GridViewRow : DataGridViewRow {
+			/// <summary>The row's place as loaded, which a sort does not change.</summary>
+			public int SourceIndex;
+
 			/// <summary>
 			/// The height the text of the shown cells needs in their column's width, at least the
 			/// minimum (Mono measures hidden cells too, by the grid's font, and sets the height past
@@ -191,6 +194,8 @@ namespace TELTATRO.GridViewEditorKit {
 		/// <summary>Rows loaded by code come unselected (Mono selects the first row added to a shown grid).</summary>
 		protected override void OnRowsAdded(DataGridViewRowsAddedEventArgs e) {
 			base.OnRowsAdded(e);
+			for (int i = e.RowIndex; i < e.RowIndex + e.RowCount; i++)
+				((GridViewRow)Rows[i]).SourceIndex = i;
 			if (InSetSelection > 0 && SelectedCells.Count > 0)
 				ClearSelection();
 		}
@@ -215,21 +220,24 @@ namespace TELTATRO.GridViewEditorKit {
 			return mSearchable.Contains(column.Name);
 		}
 
+		/// <summary>The place as loaded (the editor's row index) of the row shown at a place, whatever the sort.</summary>
 		public virtual int DisplayIndex2SrcIndex(int displayrow) {
-			return displayrow;
+			return ((GridViewRow)Rows[displayrow]).SourceIndex;
 		}
 
 		public virtual int SourceIndex2DisplayIndex(int srcrow) {
-			return srcrow;
+			DataGridViewRow row = Rows.Cast<DataGridViewRow>().FirstOrDefault(r => ((GridViewRow)r).SourceIndex == srcrow);
+			return row == null ? srcrow : row.Index;
 		}
 
-		/// <summary>Shows a value the editor holds at a "row/N/attribute/Name" path.</summary>
+		/// <summary>Shows a value the editor holds at a "row/N/attribute/Name" path (N the row's place as loaded).</summary>
 		public virtual void SetPath(PropertyPath path, object val) {
 			object row, attribute;
 			int index;
 			if (path.Count < 4 || !path.TryGetAt(1, out row) || !path.TryGetAt(3, out attribute) || !int.TryParse(Convert.ToString(row), out index))
 				return;
 			string column = Editor.MapPropertyToColumn(attribute.ToString());
+			index = SourceIndex2DisplayIndex(index);
 			if (Columns.Contains(column) && index >= 0 && index < RowCount)
 				this[column, index].Value = val;
 		}
