@@ -378,19 +378,7 @@ namespace Tests {
 		/// <summary>Undo after a Delete brings the entry back and leaves the other entries as they were, also after an edit of the last row, and an edit after a Delete goes to its own entry (issue 33).</summary>
 		[Fact]
 		public void UndoAfterADeleteLeavesTheOtherEntriesAsTheyWere() {
-			string kept = Registry.Shared.GetString("TranslationMemory", null);
-			var tm = Memory("db");
-			Upload(tm, OverwriteMode.Default, Enumerable.Range(1, 9).Select(i => Pair("Sentence number " + i, "Satz " + i, i)).ToArray());
-			tm.Close();
-			var main = new LingoMdiEditor();
-			var form = new Form { Size = new System.Drawing.Size(900, 600) };
-			try {
-				main.Dock = DockStyle.Fill;
-				form.Controls.Add(main);
-				form.Show();
-				Assert.True(main.AttachTranslationMemory(tm.ConnectionUrl));
-				Assert.True(CommandRouter.TryInvoke(main, this, new EditDatabaseCommand()));
-				var editor = (TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor)main.FindContainedEditor(tm.ConnectionUrl);
+			var check = InDatabaseEditor(Enumerable.Range(1, 9).Select(i => Pair("Sentence number " + i, "Satz " + i, i)).ToArray(), (main, editor) => {
 				Action<int, string, int> editDeleteUndo = (row, text, undos) => {
 					editor.TargetSegmentTable.RunSetOperation(row, "Translation", T(text));
 					editor.SourceSegmentTable.ClearSelection();
@@ -405,14 +393,54 @@ namespace Tests {
 				// An edit after a Delete goes to its own entry.
 				editDeleteUndo(0, "Satz 1", 0);
 				editor.TargetSegmentTable.RunSetOperation(4, "Translation", T("Satz 6Z"));
+			});
+			Assert.Equal(new[] { 1, 3, 4, 5, 6, 7, 8, 9 }.Select(i => i == 5 ? "Satz 5X" : i == 6 ? "Satz 6Z" : "Satz " + i), new[] { 1, 3, 4, 5, 6, 7, 8, 9 }.Select(i => check.Suggest("en", T("Sentence number " + i), "de")[0].TargetSegment.DisplayString));
+		}
+
+		/// <summary>In a sorted grid, a typed edit, Delete and an edit's Undo after another sort reach the unit of the row chosen, in the grid and in what Save writes (issue 50).</summary>
+		[Fact]
+		public void InASortedGridEditsDeleteAndUndoReachTheChosenUnit() {
+			string[] sources = { "Mow the lawn", "Bulbs", "Fill the can", "Rake the leaves" };
+			var check = InDatabaseEditor(sources.Select((s, i) => Pair(s, "Satz " + i, i)).ToArray(), (main, editor) => {
+				var grid = editor.SourceSegmentTable;
+				Func<string, int> row = s => grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Source"].Value == s).Index;
+				grid.Sort(grid.Columns["Source"], System.ComponentModel.ListSortDirection.Descending);
+				editor.TargetSegmentTable.RunSetOperation(row("Bulbs"), "Translation", T("Zwiebeln"));
+				grid.ClearSelection();
+				grid.Rows[row("Fill the can")].Selected = true;
+				Assert.True(CommandRouter.TryInvoke(grid, this, new EditDeleteCommand()));
+				grid.Sort(grid.Columns["Source"], System.ComponentModel.ListSortDirection.Descending);
+				editor.TargetSegmentTable.RunSetOperation(row("Mow the lawn"), "Translation", T("Mähen"));
+				grid.Sort(grid.Columns["Source"], System.ComponentModel.ListSortDirection.Ascending);
+				Assert.True(CommandRouter.TryInvoke(editor, this, new EditUndoCommand()));
+				Assert.Equal(new[] { "Satz 0", "Satz 3" }, new[] { row("Mow the lawn"), row("Rake the leaves") }.Select(i => editor.TargetSegmentTable["Translation", i].Value));
+			});
+			Assert.Empty(check.Suggest("en", T("Fill the can"), "de"));
+			Assert.Equal(new[] { "Satz 0", "Zwiebeln", "Satz 3" }, new[] { 0, 1, 3 }.Select(i => check.Suggest("en", T(sources[i]), "de")[0].TargetSegment.DisplayString));
+		}
+
+		/// <summary>Runs steps in the database editor of a memory of these pairs, opened from the main window, saves, and gives the memory as saved.</summary>
+		LingoTranslationMemoryController InDatabaseEditor(ITranslationSuggestion[] pairs, Action<LingoMdiEditor, TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor> steps) {
+			string kept = Registry.Shared.GetString("TranslationMemory", null);
+			var tm = Memory("db");
+			Upload(tm, OverwriteMode.Default, pairs);
+			tm.Close();
+			var main = new LingoMdiEditor();
+			var form = new Form { Size = new System.Drawing.Size(900, 600) };
+			try {
+				main.Dock = DockStyle.Fill;
+				form.Controls.Add(main);
+				form.Show();
+				Assert.True(main.AttachTranslationMemory(tm.ConnectionUrl));
+				Assert.True(CommandRouter.TryInvoke(main, this, new EditDatabaseCommand()));
+				steps(main, (TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor)main.FindContainedEditor(tm.ConnectionUrl));
 				Assert.True(CommandRouter.TryInvoke(main, this, new FileSaveCommand()));
 			} finally {
 				((LingoTranslationMemoryController)main.TranslationMemory)?.Close();
 				form.Dispose();
 				Registry.Shared.Set("TranslationMemory", kept);
 			}
-			var check = Memory("db");
-			Assert.Equal(new[] { 1, 3, 4, 5, 6, 7, 8, 9 }.Select(i => i == 5 ? "Satz 5X" : i == 6 ? "Satz 6Z" : "Satz " + i), new[] { 1, 3, 4, 5, 6, 7, 8, 9 }.Select(i => check.Suggest("en", T("Sentence number " + i), "de")[0].TargetSegment.DisplayString));
+			return Memory("db");
 		}
 
 		[Fact]

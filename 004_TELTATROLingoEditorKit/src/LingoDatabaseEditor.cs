@@ -76,6 +76,12 @@ namespace TELTATRO.LingoEditorKit {
         /// <summary>
         /// Open the editor on urL, buils/fetch document
         /// </summary>
+        /// <summary>Rows holds the entry of each row, in the order loaded, whatever the sort.</summary>
+        public override bool UseRowNodes
+        {
+            get { return true; }
+        }
+
         protected override void OnOpened()
         {
             try {

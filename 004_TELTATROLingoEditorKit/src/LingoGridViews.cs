@@ -69,6 +69,17 @@ namespace TELTATRO.LingoEditorKit
         .SingleOrDefault();
     }
 
+    /// <summary>Rows are set by their shown place; a change keeps their place as loaded.</summary>
+    public override int RowKey(int row)
+    {
+      return DisplayIndex2SrcIndex(row);
+    }
+
+    public override int RowOfKey(int key)
+    {
+      return SourceIndex2DisplayIndex(key);
+    }
+
     public BoxViewHostControl SelectedSegmentControl { get; set; }
     /// <summary>
     /// Handles paths of the form "row", index, "attribute", name; the attribute name is mapped to a

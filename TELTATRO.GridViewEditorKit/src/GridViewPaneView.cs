@@ -18,18 +18,18 @@ namespace TELTATRO.GridViewEditorKit {
 
 		public SetRowColumnChange(GridViewPaneView grid, int row, string attribute, object value) {
 			mGrid = grid;
-			mRow = row;
+			mRow = grid.RowKey(row);
 			mAttribute = attribute;
 			mNew = value;
 		}
 
 		public override void Do() {
-			mOld = mGrid.Editor.GetRowColumnFor(mRow, mAttribute);
-			mGrid.ApplyRowColumn(mRow, mAttribute, mNew);
+			mOld = mGrid.Editor.GetRowColumnFor(mGrid.RowOfKey(mRow), mAttribute);
+			mGrid.ApplyRowColumn(mGrid.RowOfKey(mRow), mAttribute, mNew);
 		}
 
 		public override void Undo() {
-			mGrid.ApplyRowColumn(mRow, mAttribute, mOld);
+			mGrid.ApplyRowColumn(mGrid.RowOfKey(mRow), mAttribute, mOld);
 		}
 	}
 
@@ -228,6 +228,16 @@ namespace TELTATRO.GridViewEditorKit {
 		public virtual int SourceIndex2DisplayIndex(int srcrow) {
 			DataGridViewRow row = Rows.Cast<DataGridViewRow>().FirstOrDefault(r => ((GridViewRow)r).SourceIndex == srcrow);
 			return row == null ? srcrow : row.Index;
+		}
+
+		/// <summary>What a change keeps of the row it sets, so that Undo finds the row whatever the sort since: here rows are set by their place as loaded.</summary>
+		public virtual int RowKey(int row) {
+			return row;
+		}
+
+		/// <summary>The row a change sets, from what it kept.</summary>
+		public virtual int RowOfKey(int key) {
+			return key;
 		}
 
 		/// <summary>Shows a value the editor holds at a "row/N/attribute/Name" path (N the row's place as loaded).</summary>
