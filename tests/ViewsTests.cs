@@ -377,8 +377,8 @@ namespace Tests {
 		public void PageLayoutEditorTranslatesItsSegmentsAndImageTexts() {
 			string target = WriteBoth("layout.flpgl", "<CatapultPageLayout xmlns:MadCap='" + XmlDocumentWrapper.MadCapURI + "'><Frame>"
 				+ "<html xmlns='http://www.w3.org/1999/xhtml'><body><p><MadCap:segment>Page header <img src='a.png' alt='Logo' title='Company'/></MadCap:segment></p></body></html></Frame></CatapultPageLayout>");
-			// A localized picture in the target keeps its rows.
-			File.WriteAllText(target, File.ReadAllText(target).Replace("a.png", "a_de.png"));
+			// A localized picture in the target keeps its rows, also after an element the source lacks.
+			File.WriteAllText(target, File.ReadAllText(target).Replace("a.png", "a_de.png").Replace("header <", "header <b>Jetzt</b> <"));
 			var editor = Open<LingoPageLayoutEditor>(target, "layout.flpgl");
 			Assert.Equal(new[] { "Page header", "Logo", "Company" }, Column(editor.SourceSegmentTable, "Source"));
 			Translate(editor, 0, "Kopfzeile <1/>");
@@ -604,6 +604,19 @@ namespace Tests {
 			var editor = OpenFromNewProject<LingoPageLayoutEditor>(layout);
 			Assert.Equal(Path.Combine(mDir, "New.lingo", "Target", "layout.flpgl"), editor.CurrentUrl.ToFileSystemPath());
 			Assert.Equal(new[] { "Page header." }, Column(editor.SourceSegmentTable, "Source"));
+		}
+
+		[Fact]
+		public void APageLayoutWhoseAltTextsPassAHundredRowsHasTwoPagesAndItsLastRowCanBeTranslated() {
+			string layout = Path.Combine(mDir, "layout.flpgl");
+			File.WriteAllText(layout, "<CatapultPageLayout><Frame><html xmlns='http://www.w3.org/1999/xhtml'><body><p>Pictures.</p>"
+				+ string.Concat(Enumerable.Range(1, 120).Select(i => "<img src='" + i + ".png' alt='Picture " + i + "'/>")) + "</body></html></Frame></CatapultPageLayout>");
+			var editor = OpenFromNewProject<LingoPageLayoutEditor>(layout);
+			Assert.Equal(2, editor.PageCount);
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new NavigateLastPageCommand()));
+			Translate(editor, 20, "Bild 120");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains("src=\"120.png\" alt=\"Bild 120\"", File.ReadAllText(editor.CurrentUrl.ToFileSystemPath()));
 		}
 
 		[Fact]

@@ -86,11 +86,12 @@ namespace TELTATRO.LingoProjectKit {
 			}
 		}
 
-		/// <summary>The texts of a segmented topic its editor shows as rows (TopicXpath), in document order: segment elements, a head title without any, alt and title attributes.</summary>
+		/// <summary>The texts of a segmented topic or page layout its editor shows as rows (TopicXpath, and the alt and title attributes of a page layout's imgs, which are in the XHTML namespace), in document order: segment elements, a head title without any, alt and title attributes.</summary>
 		public static IEnumerable<XmlNode> SegmentNodes(XmlDocument doc) {
 			XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
 			nsmgr.AddNamespace("MadCap", XmlDocumentWrapper.MadCapURI);
-			return doc.DocumentElement.SelectNodes(TopicXpath, nsmgr).Cast<XmlNode>();
+			nsmgr.AddNamespace("xhtml", XmlDocumentWrapper.XhtmlURI);
+			return doc.DocumentElement.SelectNodes(TopicXpath + " | descendant::xhtml:img/@alt | descendant::xhtml:img/@title", nsmgr).Cast<XmlNode>();
 		}
 	}
 }

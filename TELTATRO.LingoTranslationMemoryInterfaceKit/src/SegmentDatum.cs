@@ -71,7 +71,7 @@ namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
 		/// <summary>
 		/// The elements of a target segment that stand for those of its source segment: the element of
 		/// like name and untranslated attributes (those that are not segments), of the same rank among
-		/// its likes; the elements left, such as one whose picture was localized, pair up in their order.
+		/// its likes; the elements left, such as one whose picture was localized, pair up in their order with those left of their own name.
 		/// </summary>
 		public static Dictionary<XmlElement, XmlElement> GetElementPairs(XmlNode segment, XmlNode target_segment, ICollection<XmlNode> segments) {
 			List<XmlElement> sources = segment.SelectNodes("descendant::*").Cast<XmlElement>().ToList();
@@ -85,8 +85,11 @@ namespace TELTATRO.LingoTranslationMemoryInterfaceKit {
 					pairs[element] = moved;
 			}
 			var left = targets.Where(e => !pairs.ContainsValue(e)).ToList();
-			foreach (var pair in sources.Where(e => !pairs.ContainsKey(e)).Zip(left, (s, t) => new { s, t }).ToList())
-				pairs[pair.s] = pair.t;
+			foreach (XmlElement element in sources.Where(e => !pairs.ContainsKey(e)).ToList()) {
+				XmlElement moved = left.FirstOrDefault(e => e.LocalName == element.LocalName && e.NamespaceURI == element.NamespaceURI);
+				if (left.Remove(moved))
+					pairs[element] = moved;
+			}
 			return pairs;
 		}
 
