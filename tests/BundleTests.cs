@@ -371,6 +371,38 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void UpdatingAProjectWithASubfolderBringsInAChangedFileThereAndANewTopicWithItsKeywords() {
+			Directory.CreateDirectory(Path.Combine(mDir, "orig", "sub"));
+			IUrl url = Generate("Pair", "green.htm", "<html><body><keyword term=\"Green tea\"/><p>Green.</p></body></html>", "sub/black.htm", "<html><body><p>Black.</p></body></html>");
+			File.WriteAllText(Path.Combine(mDir, "orig", "sub", "black.htm"), "<html><body><p>Black and strong.</p></body></html>");
+			File.WriteAllText(Path.Combine(mDir, "orig", "sub", "herbal.htm"), "<html><body><keyword term=\"Herbal tea;Rooibos\"/><concept term=\"Infusions\"/><p>Herbal.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(url), new Url(Path.Combine(mDir, "orig", "green.htm")), null);
+			RunToEnd(dialog);
+			Assert.Equal(1, dialog.NewFiles);
+			LingoProject project = LingoProject.Create(url);
+			Assert.Contains("Black and strong.", File.ReadAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "sub", "black.htm")));
+			Assert.Contains("DiffStatus=\"New\">Black and strong.", File.ReadAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "sub", "black.htm")));
+			Assert.Contains("Herbal.", File.ReadAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "sub", "herbal.htm")));
+			Assert.Equal(new[] { "Green tea", "Herbal tea", "Rooibos" }, project.IndexMap.Entries.Select(e => e.SourceTokenizedString.DisplayString));
+			Assert.Equal("Infusions", project.ConceptMap.Entries.Single().SourceTokenizedString.DisplayString);
+		}
+
+		[Fact]
+		public void AnUpdateFromAFileOfAnotherNameThatFindsNothingChangedLeavesTheProjectAsItWas() {
+			IUrl url = Generate("Solo", "oolong.htm", "<html><body><p>Oolong is a tea.</p></body></html>");
+			Directory.CreateDirectory(Path.Combine(mDir, "misc"));
+			File.WriteAllText(Path.Combine(mDir, "misc", "oolong2.htm"), "<html><body><p>Oolong is a dark tea.</p></body></html>");
+
+			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(url), new Url(Path.Combine(mDir, "misc", "oolong2.htm")), null);
+			RunToEnd(dialog);
+			Assert.Contains("Unable to find any files that have changed.", mSaid);
+			LingoProject project = LingoProject.Create(url);
+			Assert.True(File.Exists(Path.Combine(project.SourceFolder.ToFileSystemPath(), "oolong.htm")));
+			Assert.Equal(Path.Combine(mDir, "orig", "oolong.htm"), project.BasisFiles.Single().ToString());
+		}
+
+		[Fact]
 		public void UpdateTopicsWritesTheTranslatedKeywordsIntoTheTopics() {
 			string dir = Path.Combine(mDir, "T.lingo");
 			string topic = "<html><body><keyword term=\"Printing;Paper\"/><concept term=\"Output\"/><p><segment>Print.</segment></p></body></html>";

@@ -130,18 +130,6 @@ namespace TELTATRO.LingoControlsKit
                 ExecContext.SetStatus("Updating project...");
                 ExecContext.LogStandard("Updating the Lingo project file to the updated source file...");
 
-                // if the original file is different than the base file, 
-                // we want the project renamed to the original file...
-                // this is so that the original can be used for the "Update Source" command
-                IUrl projectWithFilename = Project.SourceProjectFiles.Where(f => f.Name == NewerOriginalFile.Name).FirstOrDefault();
-                // The basis project is renamed only when no existing source file already carries
-                // the new file's name; if a source with that name exists, the project keeps its
-                // name.
-                if (projectWithFilename == null)
-                {
-                    Project.RenameBasisProject(NewerOriginalFile.Name);
-                }
-
                 // A false result means the new original was an FM file that produced no copy,
                 // which is reported as nothing having changed.
                 if (!CopyNewOriginalToTemp(fs, NewerOriginalFile, tempSource))
@@ -161,8 +149,6 @@ namespace TELTATRO.LingoControlsKit
                 // place and LingoProject.Create later saves over it.
                 fs.SetReadOnly(tempLingoProject, false);
                 IncProgress(1); // 9
-                // update the lingo project (which seems the most suitable approach)
-                UpdateLingoProjectFile(tempLingoProject, Project.SourceProjectFiles, tempSource.AddFileEscaped(NewerOriginalFile.Name));
                 IncProgress(1); // 10
 
                 // From this point onwards it is possible that the process has already nothing to do...
@@ -250,6 +236,8 @@ namespace TELTATRO.LingoControlsKit
                     {
                         // We have no parallel file, so we really have a new file.
                         newFiles[targetFile] = 0;
+                        // Its target copy is written there later, in a new subfolder too.
+                        fs.CreateDirectory(targetLocation.ToFolder());
                     }
 
                     translatableFiles++;
@@ -262,6 +250,23 @@ namespace TELTATRO.LingoControlsKit
                     UserAborted = true;
                     return;
                 }
+
+                // The live project changes only from here on, once the update goes on: an update that
+                // stops above leaves its basis and its source copies as they were.
+                // if the original file is different than the base file, 
+                // we want the project renamed to the original file...
+                // this is so that the original can be used for the "Update Source" command
+                IUrl projectWithFilename = Project.SourceProjectFiles.Where(f => f.Name == NewerOriginalFile.Name).FirstOrDefault();
+                // The basis project is renamed only when no existing source file already carries
+                // the new file's name; if a source with that name exists, the project keeps its
+                // name.
+                if (projectWithFilename == null)
+                {
+                    Project.RenameBasisProject(NewerOriginalFile.Name);
+                }
+
+                // update the lingo project (which seems the most suitable approach)
+                UpdateLingoProjectFile(tempLingoProject, Project.SourceProjectFiles, tempSource.AddFileEscaped(NewerOriginalFile.Name));
 
                 ExecContext.IncProgress(1); // 19 / 9
 
@@ -318,15 +323,6 @@ namespace TELTATRO.LingoControlsKit
                 // The temporary project's basis becomes the new original, so later update runs
                 // compare against this file.
                 newProject.SetBasisInformation(new IUrl[] { NewerOriginalFile } );
-                if (newProject.SupportsKeywords)
-                {
-                    // We will be doing the update in the end, so that the stringmaps are kept.
-                    foreach (IUrl srcFile in newProject.SourceProjectFiles)
-                    {
-                        newProject.UpdateIndexCache(srcFile);
-                        newProject.UpdateAlinkCache(srcFile);
-                    }
-                }
 
                 // Tags are scanned on the source files in the updated folder, so FilesWithTags
                 // keys are paths under that folder, which is why they are remapped further down.
@@ -342,7 +338,22 @@ namespace TELTATRO.LingoControlsKit
                     ExecContext.SetStatus("Adding new files...");
                     newProject.AddFiles(newerOriginalFolder, newFiles, scanner.TaggedFiles);
                     foreach (IUrl newFile in newFiles.Select(p => p.Key))
+                    {
                         newProject.SetFileDiffStatus(newFile, XmlDiffStatus.New);
+                        // As in a new project, a new file has its target copy, which the differ and the applier make.
+                        newProject.SetFileProperty(newFile, "Target", XmlNodeWrapper.MakeRelative(newProject.BaseUrl, newFile.ToReplacedPrefix(tempSource, tempTarget)));
+                    }
+                }
+
+                // The keywords and concepts are read once the new files are in the project, so a new topic's come in too.
+                if (newProject.SupportsKeywords)
+                {
+                    // We will be doing the update in the end, so that the stringmaps are kept.
+                    foreach (IUrl srcFile in newProject.SourceProjectFiles)
+                    {
+                        newProject.UpdateIndexCache(srcFile);
+                        newProject.UpdateAlinkCache(srcFile);
+                    }
                 }
 
                 // Get the difference...
@@ -376,11 +387,13 @@ namespace TELTATRO.LingoControlsKit
                 ExecContext.LogStandard("Copying the updated files back...");
                 ExecContext.SetStatus("Copying changes back...");
                 // Copy the sources and targets back and save the modified project.
-                IUrl updatedSource = SourceToUpdate(newProject.SourceProjectFiles);
-                SmartCopy(newProject.SourceFolder, updatedSource, Project.SourceFolder, true, false, SourceLanguage);
-                ExecContext.IncProgress(1);
-                SmartCopy(newProject.TargetFolder, newProject.GetTargetUrl(updatedSource), Project.TargetFolder, false, false, TargetLanguage);
-                ExecContext.IncProgress(1);
+                // Every file the update took (its source copy is in the updated project) comes back, in its subfolder too.
+                foreach (LingoProjectFile updated in newProject.Files.Where(f => f.Source != null && f.Target != null && f.Source.DoesFileExist()))
+                {
+                    SmartCopy(newProject.SourceFolder, updated.Source, Project.SourceFolder, true, false, SourceLanguage);
+                    SmartCopy(newProject.TargetFolder, updated.Target, Project.TargetFolder, false, false, TargetLanguage);
+                }
+                ExecContext.IncProgress(2);
 
                 // before we write out new delta XLIFFs, update the index and concept maps
                 // (a project whose topics hold no keywords or no concepts has no such map; each map is updated where it exists,

@@ -25,7 +25,7 @@ namespace TELTATRO.LingoProjectKit {
 		public LingoProject Current { get; private set; }
 		public LingoProject Updated { get; private set; }
 
-		/// <summary>The number of files with new or dropped segments.</summary>
+		/// <summary>The number of the current project's files with new or dropped segments.</summary>
 		public int DiffFiles { get; private set; }
 
 		public void ComputeDiff() {
@@ -44,7 +44,8 @@ namespace TELTATRO.LingoProjectKit {
 					changed = DiffTopic(file, Current.GetSourceUrl(currentTarget), currentTarget);
 				else
 					continue;
-				if (changed) {
+				// A file the current project lacks is new, as the update marked it, not changed.
+				if (changed && Current.CanTranslate(currentTarget)) {
 					DiffFiles++;
 					Updated.SetFileDiffStatus(file.Target, XmlDiffStatus.Changed);
 					ExecContext.LogStandard(string.Format("{0} has changed.", file.Source.Name));
