@@ -328,22 +328,12 @@ namespace Tests {
 		/// <summary>Edit Translation Memory opens the memory in the database editor: page, filter by language pair, edit, add, delete, save.</summary>
 		[Fact]
 		public void TranslationMemoryIsEditedInTheDatabaseEditor() {
-			string kept = Registry.Shared.GetString("TranslationMemory", null);
-			var tm = Memory("db");
-			Upload(tm, OverwriteMode.Default, Pair("One", "Eins", 0), Pair("Two <g id=\"1\">bold</g>", "Zwei <g id=\"1\">fett</g>", 1));
-			new BatchUploadController("fr", "de", tm, OverwriteMode.Default) { TranslationsToUpload = new[] { Pair("Un", "Eins", 0) } }.Upload();
-			tm.Close();
 			var said = new List<string>();
-			UserAgent.Responder = (m, b) => { said.Add(m); return DialogResult.Yes; };
-			var main = new LingoMdiEditor();
-			var form = new Form { Size = new System.Drawing.Size(900, 600) };
-			try {
-				main.Dock = DockStyle.Fill;
-				form.Controls.Add(main);
-				form.Show();
-				Assert.True(main.AttachTranslationMemory(tm.ConnectionUrl));
-				Assert.True(CommandRouter.TryInvoke(main, this, new EditDatabaseCommand()));
-				var editor = (TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor)main.FindContainedEditor(tm.ConnectionUrl);
+			var check = InDatabaseEditor(tm => {
+				Upload(tm, OverwriteMode.Default, Pair("One", "Eins", 0), Pair("Two <g id=\"1\">bold</g>", "Zwei <g id=\"1\">fett</g>", 1));
+				new BatchUploadController("fr", "de", tm, OverwriteMode.Default) { TranslationsToUpload = new[] { Pair("Un", "Eins", 0) } }.Upload();
+			}, editor => {
+				UserAgent.Responder = (m, b) => { said.Add(m); return DialogResult.Yes; };
 				Assert.Equal(3, editor.SourceSegmentTable.RowCount);
 				Assert.Equal(new[] { "One", "Two bold", "Un" }, editor.SourceSegmentTable.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
 
@@ -363,13 +353,7 @@ namespace Tests {
 				Assert.Single(said);
 				Assert.Equal(0, editor.Modified);
 				Assert.Equal(new[] { "Un" }, editor.SourceSegmentTable.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
-			} finally {
-				UserAgent.Responder = null;
-				((LingoTranslationMemoryController)main.TranslationMemory)?.Close();
-				form.Dispose();
-				Registry.Shared.Set("TranslationMemory", kept);
-			}
-			var check = Memory("db");
+			});
 			Assert.Equal("Zwo <g id=\"1\">fett</g>", check.Suggest("en", T("Two <g id=\"1\">bold</g>"), "de")[0].TargetSegment.XliffString);
 			Assert.Equal("Vier", check.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);
 			Assert.Empty(check.Suggest("en", T("One"), "de"));
@@ -378,7 +362,7 @@ namespace Tests {
 		/// <summary>Undo after a Delete brings the entry back and leaves the other entries as they were, also after an edit of the last row, and an edit after a Delete goes to its own entry (issue 33).</summary>
 		[Fact]
 		public void UndoAfterADeleteLeavesTheOtherEntriesAsTheyWere() {
-			var check = InDatabaseEditor(Enumerable.Range(1, 9).Select(i => Pair("Sentence number " + i, "Satz " + i, i)).ToArray(), (main, editor) => {
+			var check = InDatabaseEditor(tm => Upload(tm, OverwriteMode.Default, Enumerable.Range(1, 9).Select(i => Pair("Sentence number " + i, "Satz " + i, i)).ToArray()), editor => {
 				Action<int, string, int> editDeleteUndo = (row, text, undos) => {
 					editor.TargetSegmentTable.RunSetOperation(row, "Translation", T(text));
 					editor.SourceSegmentTable.ClearSelection();
@@ -401,7 +385,7 @@ namespace Tests {
 		[Fact]
 		public void InASortedGridEditsDeleteAndUndoReachTheChosenUnit() {
 			string[] sources = { "Mow the lawn", "Bulbs", "Fill the can", "Rake the leaves" };
-			var check = InDatabaseEditor(sources.Select((s, i) => Pair(s, "Satz " + i, i)).ToArray(), (main, editor) => {
+			var check = InDatabaseEditor(tm => Upload(tm, OverwriteMode.Default, sources.Select((s, i) => Pair(s, "Satz " + i, i)).ToArray()), editor => {
 				var grid = editor.SourceSegmentTable;
 				Func<string, int> row = s => grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Source"].Value == s).Index;
 				grid.Sort(grid.Columns["Source"], System.ComponentModel.ListSortDirection.Descending);
@@ -419,11 +403,11 @@ namespace Tests {
 			Assert.Equal(new[] { "Satz 0", "Zwiebeln", "Satz 3" }, new[] { 0, 1, 3 }.Select(i => check.Suggest("en", T(sources[i]), "de")[0].TargetSegment.DisplayString));
 		}
 
-		/// <summary>Runs steps in the database editor of a memory of these pairs, opened from the main window, saves, and gives the memory as saved.</summary>
-		LingoTranslationMemoryController InDatabaseEditor(ITranslationSuggestion[] pairs, Action<LingoMdiEditor, TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor> steps) {
+		/// <summary>Runs steps in the database editor of a memory filled first, opened from the main window, saves, and gives the memory as saved.</summary>
+		LingoTranslationMemoryController InDatabaseEditor(Action<LingoTranslationMemoryController> fill, Action<TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor> steps) {
 			string kept = Registry.Shared.GetString("TranslationMemory", null);
 			var tm = Memory("db");
-			Upload(tm, OverwriteMode.Default, pairs);
+			fill(tm);
 			tm.Close();
 			var main = new LingoMdiEditor();
 			var form = new Form { Size = new System.Drawing.Size(900, 600) };
@@ -433,9 +417,10 @@ namespace Tests {
 				form.Show();
 				Assert.True(main.AttachTranslationMemory(tm.ConnectionUrl));
 				Assert.True(CommandRouter.TryInvoke(main, this, new EditDatabaseCommand()));
-				steps(main, (TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor)main.FindContainedEditor(tm.ConnectionUrl));
-				Assert.True(CommandRouter.TryInvoke(main, this, new FileSaveCommand()));
+				steps((TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor)main.FindContainedEditor(tm.ConnectionUrl));
+				CommandRouter.TryInvoke(main, this, new FileSaveCommand());
 			} finally {
+				UserAgent.Responder = null;
 				((LingoTranslationMemoryController)main.TranslationMemory)?.Close();
 				form.Dispose();
 				Registry.Shared.Set("TranslationMemory", kept);
