@@ -73,15 +73,15 @@ namespace TELTATRO.LingoEditorKit {
 
         #region Base Class Overrides
 
-        /// <summary>
-        /// Open the editor on urL, buils/fetch document
-        /// </summary>
         /// <summary>Rows holds the entry of each row, in the order loaded, whatever the sort.</summary>
         public override bool UseRowNodes
         {
             get { return true; }
         }
 
+        /// <summary>
+        /// Open the editor on urL, buils/fetch document
+        /// </summary>
         protected override void OnOpened()
         {
             try {
