@@ -24,8 +24,9 @@ namespace TELTATRO.GridViewEditorKit {
 		}
 
 		public override void Do() {
-			mOld = mGrid.Editor.GetRowColumnFor(mGrid.RowOfKey(mRow), mAttribute);
-			mGrid.ApplyRowColumn(mGrid.RowOfKey(mRow), mAttribute, mNew);
+			int row = mGrid.RowOfKey(mRow);
+			mOld = mGrid.Editor.GetRowColumnFor(row, mAttribute);
+			mGrid.ApplyRowColumn(row, mAttribute, mNew);
 		}
 
 		public override void Undo() {
