@@ -311,17 +311,7 @@ namespace Tests {
 				+ "<p><img src=\"s.png\" alt=\"Fresh green mint\" title=\"Mint\"/> Cut the stems.</p><p><a href=\"b.htm\" title=\"Basil\">Basil</a> grows fast.</p></body></html>");
 			LingoProject project = LingoProject.Create(url);
 			IUrl target = project.TargetFolder.AddFile("herbs.htm");
-			XmlDocument doc = new XmlDocument();
-			doc.Load(target.ToFileSystemPath());
-			foreach (XmlNode row in ProjectSegmenterController.SegmentNodes(doc))
-				if (row is XmlAttribute)
-					row.Value = row.Value.ToUpperInvariant();
-				else {
-					foreach (XmlNode text in row.SelectNodes(".//text()"))
-						text.Value = text.Value.ToUpperInvariant();
-					LingoFile.SetStatusForSegment(row, SegmentStatus.Finalized);
-				}
-			doc.Save(target.ToFileSystemPath());
+			TranslateInCapitals(target);
 			// In unchanged sentences: an alt text changes, a picture comes in, a title goes and a link's title changes.
 			string herbs = Path.Combine(mDir, "orig", "herbs.htm");
 			File.WriteAllText(herbs, "<html><body><p><img src=\"m.png\" alt=\"A small mint pot\"/> Water the mint.</p><p>Read the basil page<img src=\"b.png\" alt=\"Basil sprig\"/> for more.</p>"
@@ -336,6 +326,42 @@ namespace Tests {
 				rows.Select(r => r.Target));
 			Assert.Equal(new[] { true, false, false, false, false, true, true, false }, rows.Select(r => r.IsTranslated));
 			Assert.Equal(rows.Count, project.Files.Single(f => f.Source.Name == "herbs.htm").SegmentCount);
+		}
+
+		/// <summary>Translates every row of a topic or page layout into its source in capitals, its sentences as finished.</summary>
+		static void TranslateInCapitals(IUrl target) {
+			XmlDocument doc = new XmlDocument();
+			doc.Load(target.ToFileSystemPath());
+			foreach (XmlNode row in ProjectSegmenterController.SegmentNodes(doc))
+				if (row is XmlAttribute)
+					row.Value = row.Value.ToUpperInvariant();
+				else {
+					foreach (XmlNode text in row.SelectNodes(".//text()"))
+						text.Value = text.Value.ToUpperInvariant();
+					LingoFile.SetStatusForSegment(row, SegmentStatus.Finalized);
+				}
+			doc.Save(target.ToFileSystemPath());
+		}
+
+		[Fact]
+		public void UpdatingAPageLayoutWhoseSentenceGainsAPictureAndWhoseAltTextChangesKeepsItsRowsInStep() {
+			const string frame = "<CatapultPageLayout><Frame><html xmlns=\"http://www.w3.org/1999/xhtml\"><body>{0}</body></html></Frame></CatapultPageLayout>";
+			IUrl url = Generate("Harbor", "dock.flpgl", string.Format(frame, "<p>Harbor office.</p><p><img src=\"c.png\" alt=\"Old crane\"/> Cranes.</p><p><img src=\"b.png\" alt=\"Red boat\"/> Boats.</p>"));
+			LingoProject project = LingoProject.Create(url);
+			IUrl target = project.TargetFolder.AddFile("dock.flpgl");
+			TranslateInCapitals(target);
+			string dock = Path.Combine(mDir, "orig", "dock.flpgl");
+			File.WriteAllText(dock, string.Format(frame, "<p>Harbor <img src=\"sign.png\" alt=\"Office sign\"/>office.</p><p><img src=\"c.png\" alt=\"Rusty crane\"/> Cranes.</p><p><img src=\"b.png\" alt=\"Red boat\"/> Boats.</p>"));
+
+			var dialog = new ProjectDiffProgressDialog(project, new Url(dock), null);
+			RunToEnd(dialog);
+			Assert.Equal(1, dialog.DiffFiles);
+			project = LingoProject.Create(url);
+			IList<ProjectSegment> rows = project.GetSegments(target);
+			Assert.Equal(new[] { "Harbor office.", "Office sign", " CRANES.", "Rusty crane", " BOATS.", "RED BOAT" }, rows.Select(r => r.Target));
+			Assert.Equal(new[] { false, false, true, false, true, true }, rows.Select(r => r.IsTranslated));
+			Assert.Equal(rows.Count, project.Files.Single(f => f.Source.Name == "dock.flpgl").SegmentCount);
+			Assert.Contains("src=\"sign.png\"", File.ReadAllText(target.ToFileSystemPath()));
 		}
 
 		[Fact]

@@ -620,6 +620,16 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void ATopicInTheXhtmlNamespaceIsPagedByTheRowsItsEditorShows() {
+			string topic = Path.Combine(mDir, "berth.htm");
+			File.WriteAllText(topic, "<html xmlns='http://www.w3.org/1999/xhtml'><body><p>Berths.</p>"
+				+ string.Concat(Enumerable.Range(1, 120).Select(i => "<img src='" + i + ".png' alt='Berth " + i + "'/>")) + "</body></html>");
+			var editor = OpenFromNewProject<LingoTopicEditor>(topic);
+			Assert.Equal(new[] { "Berths." }, Column(editor.SourceSegmentTable, "Source"));
+			Assert.Equal(1, editor.PageCount);
+		}
+
+		[Fact]
 		public void PictureEditorTranslatesTheTextLayerPreviewsAndReplacesTheBackground() {
 			string image = Path.Combine(mDir, "shot.png");
 			WriteImage(image, Color.Blue);

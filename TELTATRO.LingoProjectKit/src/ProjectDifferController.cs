@@ -126,9 +126,7 @@ namespace TELTATRO.LingoProjectKit {
 
 		/// <summary>The alt and title rows a segment holds: one that gains or loses any cannot keep its old markup, and is new.</summary>
 		static int AttributeRows(XmlNode segment) {
-			XmlNamespaceManager nsmgr = new XmlNamespaceManager(segment.OwnerDocument.NameTable);
-			nsmgr.AddNamespace("MadCap", XmlDocumentWrapper.MadCapURI);
-			return segment.SelectNodes(ProjectSegmenterController.TopicXpath, nsmgr).Count;
+			return ProjectSegmenterController.SegmentNodes(segment).Count();
 		}
 
 		/// <summary>A current topic's rows, its white space kept as the updated topic's is, so a segment that begins with a tag matches.</summary>

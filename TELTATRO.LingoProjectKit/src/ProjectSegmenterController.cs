@@ -86,12 +86,20 @@ namespace TELTATRO.LingoProjectKit {
 			}
 		}
 
-		/// <summary>The texts of a segmented topic or page layout its editor shows as rows (TopicXpath, and the alt and title attributes of a page layout's imgs, which are in the XHTML namespace), in document order: segment elements, a head title without any, alt and title attributes.</summary>
+		/// <summary>The texts of a segmented topic or page layout its editor shows as rows, in document order: segment elements, a head title without any, alt and title attributes.</summary>
 		public static IEnumerable<XmlNode> SegmentNodes(XmlDocument doc) {
-			XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
+			return SegmentNodes(doc.DocumentElement);
+		}
+
+		/// <summary>The rows below a node of a topic (TopicXpath) or of a page layout, whose root is no html element and whose frames' imgs, in the XHTML namespace, have alt and title rows too.</summary>
+		public static IEnumerable<XmlNode> SegmentNodes(XmlNode node) {
+			XmlNamespaceManager nsmgr = new XmlNamespaceManager(node.OwnerDocument.NameTable);
 			nsmgr.AddNamespace("MadCap", XmlDocumentWrapper.MadCapURI);
 			nsmgr.AddNamespace("xhtml", XmlDocumentWrapper.XhtmlURI);
-			return doc.DocumentElement.SelectNodes(TopicXpath + " | descendant::xhtml:img/@alt | descendant::xhtml:img/@title", nsmgr).Cast<XmlNode>();
+			string xpath = TopicXpath;
+			if (node.OwnerDocument.DocumentElement.LocalName != "html")
+				xpath += " | descendant::xhtml:img/@alt | descendant::xhtml:img/@title";
+			return node.SelectNodes(xpath, nsmgr).Cast<XmlNode>();
 		}
 	}
 }
