@@ -37,19 +37,19 @@ namespace Tests {
 			Directory.Delete(mDir, true);
 		}
 
-		/// <summary>A project of two text files, their targets and XLIFFs made by the project's controllers.</summary>
-		IUrl MakeProject() {
+		/// <summary>A project of two text files (the second at path b below Source), their targets and XLIFFs made by the project's controllers.</summary>
+		IUrl MakeProject(string b = "b.txt") {
 			string dir = Path.Combine(mDir, "P.lingo");
-			Directory.CreateDirectory(Path.Combine(dir, "Source"));
+			Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, "Source", b)));
 			File.WriteAllText(Path.Combine(dir, "Source", "a.txt"), "Hello world.\n\nGood bye.\n");
-			File.WriteAllText(Path.Combine(dir, "Source", "b.txt"), "Open the file.\nOpen the file.\nClose it now please.\n");
+			File.WriteAllText(Path.Combine(dir, "Source", b), "Open the file.\nOpen the file.\nClose it now please.\n");
 			IUrl baseUrl = new Url(dir);
-			var files = new UrlList { baseUrl.AddFolder("Source").AddFile("a.txt"), baseUrl.AddFolder("Source").AddFile("b.txt") };
+			var files = new UrlList { baseUrl.AddFolder("Source").AddFile("a.txt"), baseUrl.AddFolder("Source").AddFile(b) };
 			new CopyProjectController(baseUrl.AddFolder("Source"), files, baseUrl.AddFolder("Target"), "de").Copy();
 			new XliffGeneratorController(baseUrl.AddFolder("Target"), "en", "de", null).Generate();
 			File.WriteAllText(Path.Combine(dir, "P.liproj"), "<LingoProject xml:lang='de' SourceLanguage='en'>" +
 				"<ProjectFile Source='Source/a.txt' Target='Target/a.txt' segmentCount='2'/>" +
-				"<ProjectFile Source='Source/b.txt' Target='Target/b.txt' segmentCount='3'/></LingoProject>");
+				"<ProjectFile Source='Source/" + b + "' Target='Target/" + b + "' segmentCount='3'/></LingoProject>");
 			return baseUrl.AddFile("P.liproj");
 		}
 
@@ -152,15 +152,18 @@ namespace Tests {
 
 		[Fact]
 		public void UpdatingFromANewerOriginalKeepsTheTranslationsOfUnchangedSegments() {
-			IUrl url = MakeProject();
+			// A project with a subfolder: an update takes in the whole folder of the newer original.
+			IUrl url = MakeProject("sub/b.txt");
 			LingoProject project = LingoProject.Create(url);
 			string xliff = XliffFile.XliffUrlFor(Target(project, "a.txt")).ToFileSystemPath();
 			Translate(xliff, "1", "Hallo Welt.");
 			Translate(xliff, "2", "Auf Wiedersehen.");
 			string newer = Path.Combine(mDir, "newer");
-			Directory.CreateDirectory(newer);
+			Directory.CreateDirectory(Path.Combine(newer, "sub"));
 			File.WriteAllText(Path.Combine(newer, "a.txt"), "Hello world.\n\nGood night.\n");
-			File.Copy(Path.Combine(project.SourceFolder.ToFileSystemPath(), "b.txt"), Path.Combine(newer, "b.txt"));
+			File.Copy(Path.Combine(project.SourceFolder.ToFileSystemPath(), "sub", "b.txt"), Path.Combine(newer, "sub", "b.txt"));
+			// A new file that repeats the memory's sentence gets its translation as well.
+			File.WriteAllText(Path.Combine(newer, "c.txt"), "Good night.\n");
 			var tm = TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
 			tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Good night."), TokenizedString.Create("Gute Nacht."), 100), "de", OverwriteMode.Default);
 			try {
@@ -168,7 +171,7 @@ namespace Tests {
 				RunToEnd(dialog);
 				Assert.False(dialog.Failed);
 				Assert.Equal(1, dialog.DiffFiles);
-				Assert.Equal(0, dialog.NewFiles);
+				Assert.Equal(1, dialog.NewFiles);
 			} finally {
 				((LingoTranslationMemoryController)tm).Close();
 			}
@@ -179,7 +182,8 @@ namespace Tests {
 			Assert.Equal(new[] { "Hallo Welt.", "Gute Nacht." }, segments.Select(x => x.Target));
 			Assert.Contains("DiffStatus=\"New\"", File.ReadAllText(xliff));
 			Assert.Equal(Path.Combine(newer, "a.txt"), project.BasisFiles.Single().ToString());
-			Assert.Equal(2, project.Files.Count());
+			Assert.Equal(3, project.Files.Count());
+			Assert.Equal("Gute Nacht.", project.GetSegments(Target(project, "c.txt")).Single().Target);
 
 			// The same original again: nothing has changed.
 			var again = new ProjectDiffProgressDialog(project, new Url(Path.Combine(newer, "a.txt")), null);

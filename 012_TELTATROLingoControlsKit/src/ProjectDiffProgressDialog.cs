@@ -487,6 +487,8 @@ namespace TELTATRO.LingoControlsKit
                 // Move back lingo project and cache...
                 fs.CopyFile(tempLingoProject, Project.SourceUrl);
                 fs.CopyFile(tempCache, Project.CacheUrl);
+                // The live project reads its file list again, so the memory step below sees the files the update brought in.
+                Project.Reload();
 
                 ExecContext.IncProgress(1); // 29 / 18
 
