@@ -670,27 +670,34 @@ namespace Tests {
 		/// <summary>
 		/// An alt or title text keeps no status: it is translated once its text is not its source's. Apply TM leaves it and does not
 		/// count it, and the statistics count it translated, but not the sentence whose image's alt text alone is translated.
+		/// The alt text of an image in a sentence that the same pass fills is written too.
 		/// </summary>
 		[Fact]
 		public void AnAltOrTitleTextIsTranslatedOnceItsTextIsNotItsSources() {
-			LingoProject project = LingoProject.Create(Generate("G", "basil.htm", "<html><body><p><img src=\"b.png\" alt=\"Basil leaves\"/> Pick the leaves before noon. <img src=\"c.png\" title=\"Full baskets\"/></p></body></html>"));
+			LingoProject project = LingoProject.Create(Generate("G", "basil.htm", "<html><body><p><img src=\"b.png\" alt=\"Basil leaves\"/> Pick the leaves before noon. <img src=\"c.png\" title=\"Full baskets\"/></p>"
+				+ "<p>Tie the <img src=\"rope.png\" alt=\"Blue rope\"/> to the ring.</p></body></html>"));
 			IUrl topic = project.TargetFolder.AddFile("basil.htm");
+			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+			doc.Load(topic.ToFileSystemPath());
+			string tie = ProjectSegmenterController.SegmentNodes(doc).Single(n => n.InnerText.StartsWith("Tie")).InnerXml;
 			var tm = (LingoTranslationMemoryController)TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
 			try {
 				tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Basil leaves"), TokenizedString.Create("Basilikum"), 100), "de", OverwriteMode.Default);
 				tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Full baskets"), TokenizedString.Create("Volle Körbe"), 100), "de", OverwriteMode.Default);
+				tm.Upload("en", new TranslationSuggestion(TokenizedString.CreateFromTagged(tie), TokenizedString.CreateFromTagged(tie.Replace("Tie the", "Binde das").Replace("to the ring.", "an den Ring.")), 100), "de", OverwriteMode.Default);
+				tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Blue rope"), TokenizedString.Create("Blaues Seil"), 100), "de", OverwriteMode.Default);
 				var apply = new ProjectSuggestionController(project, tm, 100);
 				apply.Process();
-				Assert.Equal(2, apply.ReplacedSegmentCount);
-				// A translation typed over the alt text.
-				XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+				Assert.Equal(4, apply.ReplacedSegmentCount);
 				doc.Load(topic.ToFileSystemPath());
+				Assert.Equal("Blaues Seil", doc.SelectSingleNode("//img[@src='rope.png']/@alt").Value);
+				// A translation typed over the alt text.
 				ProjectSegmenterController.SegmentNodes(doc).Single(n => n.Value == "Basilikum").Value = "Basilienblätter";
 				doc.Save(topic.ToFileSystemPath());
 				apply = new ProjectSuggestionController(project, tm, 100);
 				apply.Process();
 				Assert.Equal(0, apply.ReplacedSegmentCount);
-				Assert.Equal(new[] { "Basilienblätter", "Volle Körbe" }, project.GetSegments(topic).Where(s => s.IsTranslated).Select(s => s.Target));
+				Assert.Equal(new[] { "Basilienblätter", "Volle Körbe", "Binde das  an den Ring.", "Blaues Seil" }, project.GetSegments(topic).Where(s => s.IsTranslated).Select(s => s.Target));
 			} finally {
 				tm.Close();
 			}

@@ -119,17 +119,22 @@ namespace TELTATRO.LingoProjectKit {
 			if (segments == null)
 				return;
 			bool changed = false;
-			foreach (KeyValuePair<XmlNode, XmlNode> pair in segments) {
-				if (LingoFile.GetStatusForSegment(pair.Value, pair.Key) != SegmentStatus.Empty)
-					continue;
-				ITokenizedString source = TokenizedString.CreateFromTagged(pair.Key.InnerXml);
-				ITranslationSuggestion best = Lookup(source);
-				if (best == null)
-					continue;
-				pair.Value.InnerXml = best.TargetSegment.TaggedString;
-				LingoFile.SetStatusForSegment(pair.Value, best.Rank >= 100 ? SegmentStatus.Exact : SegmentStatus.Fuzzy);
-				Count(source);
-				changed = true;
+			// The sentences first, then the alt and title texts taken again: the imgs of a filled sentence are new elements.
+			foreach (bool attributes in new[] { false, true }) {
+				if (attributes)
+					segments = segments.Select(p => p.Key).Zip(ProjectSegmenterController.SegmentNodes(doc), (s, t) => new KeyValuePair<XmlNode, XmlNode>(s, t)).ToList();
+				foreach (KeyValuePair<XmlNode, XmlNode> pair in segments) {
+					if (pair.Value is XmlAttribute != attributes || LingoFile.GetStatusForSegment(pair.Value, pair.Key) != SegmentStatus.Empty)
+						continue;
+					ITokenizedString source = TokenizedString.CreateFromTagged(pair.Key.InnerXml);
+					ITranslationSuggestion best = Lookup(source);
+					if (best == null)
+						continue;
+					pair.Value.InnerXml = best.TargetSegment.TaggedString;
+					LingoFile.SetStatusForSegment(pair.Value, best.Rank >= 100 ? SegmentStatus.Exact : SegmentStatus.Fuzzy);
+					Count(source);
+					changed = true;
+				}
 			}
 			if (changed)
 				doc.Save(url);
