@@ -403,12 +403,13 @@ namespace Tests {
 		[Fact]
 		public void UpdatingAProjectWithASubfolderBringsInAChangedFileThereAndANewTopicWithItsKeywords() {
 			Directory.CreateDirectory(Path.Combine(mDir, "orig", "sub"));
-			IUrl url = Generate("Pair", "green.htm", "<html><body><keyword term=\"Green tea\"/><p>Green.</p></body></html>", "sub/black.htm", "<html><body><p>Black.</p></body></html>");
+			IUrl url = Generate("Pair", "green.htm", "<html><body><keyword term=\"Green tea\"/><p>Green.</p></body></html>", "sub/black.htm", "<html><body><p>Black.</p></body></html>", "sub/blank.htm", "");
 			File.WriteAllText(Path.Combine(mDir, "orig", "sub", "black.htm"), "<html><body><p>Black and strong.</p></body></html>");
 			File.WriteAllText(Path.Combine(mDir, "orig", "sub", "herbal.htm"), "<html><body><keyword term=\"Herbal tea;Rooibos\"/><concept term=\"Infusions\"/><p>Herbal.</p></body></html>");
 
 			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(url), new Url(Path.Combine(mDir, "orig", "green.htm")), null);
 			RunToEnd(dialog);
+			Assert.False(dialog.Failed);
 			Assert.Equal(1, dialog.NewFiles);
 			LingoProject project = LingoProject.Create(url);
 			Assert.Contains("Black and strong.", File.ReadAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "sub", "black.htm")));
@@ -670,26 +671,31 @@ namespace Tests {
 		/// <summary>
 		/// An alt or title text keeps no status: it is translated once its text is not its source's. Apply TM leaves it and does not
 		/// count it, and the statistics count it translated, but not the sentence whose image's alt text alone is translated.
-		/// The alt text of an image in a sentence that the same pass fills is written too.
+		/// The alt text of an image in a sentence that the same pass fills is written too, and a translation without a sentence's
+		/// image leaves the rows after it in step.
 		/// </summary>
 		[Fact]
 		public void AnAltOrTitleTextIsTranslatedOnceItsTextIsNotItsSources() {
-			LingoProject project = LingoProject.Create(Generate("G", "basil.htm", "<html><body><p><img src=\"b.png\" alt=\"Basil leaves\"/> Pick the leaves before noon. <img src=\"c.png\" title=\"Full baskets\"/></p>"
+			LingoProject project = LingoProject.Create(Generate("G", "basil.htm", "<html><body><p>Follow the <img src=\"path.png\" alt=\"Red path\" title=\"Path map\"/> to the pier.</p><p><img src=\"b.png\" alt=\"Basil leaves\"/> Pick the leaves before noon. <img src=\"c.png\" title=\"Full baskets\"/></p>"
 				+ "<p>Tie the <img src=\"rope.png\" alt=\"Blue rope\"/> to the ring.</p></body></html>"));
 			IUrl topic = project.TargetFolder.AddFile("basil.htm");
 			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 			doc.Load(topic.ToFileSystemPath());
 			string tie = ProjectSegmenterController.SegmentNodes(doc).Single(n => n.InnerText.StartsWith("Tie")).InnerXml;
+			string follow = ProjectSegmenterController.SegmentNodes(doc).Single(n => n.InnerText.StartsWith("Follow")).InnerXml;
 			var tm = (LingoTranslationMemoryController)TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
 			try {
+				tm.Upload("en", new TranslationSuggestion(TokenizedString.CreateFromTagged(follow), TokenizedString.Create("Folge dem Weg zum Steg."), 100), "de", OverwriteMode.Default);
+				tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Red path"), TokenizedString.Create("Roter Weg"), 100), "de", OverwriteMode.Default);
 				tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Basil leaves"), TokenizedString.Create("Basilikum"), 100), "de", OverwriteMode.Default);
 				tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Full baskets"), TokenizedString.Create("Volle Körbe"), 100), "de", OverwriteMode.Default);
 				tm.Upload("en", new TranslationSuggestion(TokenizedString.CreateFromTagged(tie), TokenizedString.CreateFromTagged(tie.Replace("Tie the", "Binde das").Replace("to the ring.", "an den Ring.")), 100), "de", OverwriteMode.Default);
 				tm.Upload("en", new TranslationSuggestion(TokenizedString.Create("Blue rope"), TokenizedString.Create("Blaues Seil"), 100), "de", OverwriteMode.Default);
 				var apply = new ProjectSuggestionController(project, tm, 100);
 				apply.Process();
-				Assert.Equal(4, apply.ReplacedSegmentCount);
+				Assert.Equal(5, apply.ReplacedSegmentCount);
 				doc.Load(topic.ToFileSystemPath());
+				Assert.Equal("Basilikum", doc.SelectSingleNode("//img[@src='b.png']/@alt").Value);
 				Assert.Equal("Blaues Seil", doc.SelectSingleNode("//img[@src='rope.png']/@alt").Value);
 				// A translation typed over the alt text.
 				ProjectSegmenterController.SegmentNodes(doc).Single(n => n.Value == "Basilikum").Value = "Basilienblätter";
@@ -697,7 +703,7 @@ namespace Tests {
 				apply = new ProjectSuggestionController(project, tm, 100);
 				apply.Process();
 				Assert.Equal(0, apply.ReplacedSegmentCount);
-				Assert.Equal(new[] { "Basilienblätter", "Volle Körbe", "Binde das  an den Ring.", "Blaues Seil" }, project.GetSegments(topic).Where(s => s.IsTranslated).Select(s => s.Target));
+				Assert.Equal(new[] { "Folge dem Weg zum Steg.", "Basilienblätter", "Volle Körbe", "Binde das  an den Ring.", "Blaues Seil" }, project.GetSegments(topic).Where(s => s.IsTranslated).Select(s => s.Target));
 			} finally {
 				tm.Close();
 			}

@@ -69,9 +69,11 @@ namespace TELTATRO.LingoProjectKit {
 				XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 				doc.Load(target);
 				List<XmlNode> segments = ProjectSegmenterController.SegmentNodes(doc).ToList();
-				IList<ProjectSegment> pairs = Project.GetSegments(target);
+				XmlDocument sourceDoc = LingoProject.LoadTopic(source);
+				var sources = sourceDoc == null ? new Dictionary<XmlNode, XmlNode>()
+					: ProjectSegmenterController.SegmentPairs(sourceDoc, doc).Where(p => p.Value != null).ToDictionary(p => p.Value, p => p.Key);
 				for (int i = 0; i < segments.Count; i++)
-					if (i >= pairs.Count || pairs[i].Target != pairs[i].Source)
+					if (!sources.ContainsKey(segments[i]) || segments[i].InnerText != sources[segments[i]].InnerText)
 						foreach (XmlNode text in segments[i] is XmlAttribute ? segments[i].ChildNodes : segments[i].SelectNodes(".//text()"))
 							text.Value = Scramble(text.Value);
 				// The index keywords and concepts that are not the source topic's own.

@@ -87,12 +87,12 @@ namespace TELTATRO.LingoProjectKit {
 			IUrl source = GetSourceUrl(target);
 			if (!target.HasExtensionIn(TopicExtensionList) || source == null || !source.DoesFileExist() || !target.DoesFileExist())
 				return list;
-			List<XmlNode> sources = TopicSegments(source);
-			List<XmlNode> targets = TopicSegments(target);
-			for (int i = 0; i < sources.Count; i++) {
-				XmlNode t = i < targets.Count ? targets[i] : sources[i];
-				list.Add(new ProjectSegment { Source = sources[i].InnerText, Target = t.InnerText, IsTranslated = IsTranslated(t, sources[i]) });
-			}
+			XmlDocument sourceDoc = LoadTopic(source, null, false);
+			if (sourceDoc != null)
+				foreach (var pair in ProjectSegmenterController.SegmentPairs(sourceDoc, LoadTopic(target, null, false))) {
+					XmlNode t = pair.Value ?? pair.Key;
+					list.Add(new ProjectSegment { Source = pair.Key.InnerText, Target = t.InnerText, IsTranslated = IsTranslated(t, pair.Key) });
+				}
 			return list;
 		}
 
@@ -102,14 +102,19 @@ namespace TELTATRO.LingoProjectKit {
 			return status == SegmentStatus.Finalized || status == SegmentStatus.Translated || status == SegmentStatus.Reviewed;
 		}
 
-		static List<XmlNode> TopicSegments(IUrl topic) {
-			XmlDocument doc = new XmlDocument();
+		/// <summary>A topic, its white space kept unless told otherwise; null when it is missing or no XML (logged when there is a log).</summary>
+		internal static XmlDocument LoadTopic(IUrl topic, ExecContext log = null, bool preserveWhitespace = true) {
+			if (topic == null || !topic.DoesFileExist())
+				return null;
+			XmlDocument doc = new XmlDocument { PreserveWhitespace = preserveWhitespace };
 			try {
 				doc.Load(topic);
-			} catch (XmlException) {
-				return new List<XmlNode>();
+			} catch (XmlException e) {
+				if (log != null)
+					log.LogException(string.Format("{0}: {1}", topic.ToUIString(), e.Message));
+				return null;
 			}
-			return ProjectSegmenterController.SegmentNodes(doc).ToList();
+			return doc;
 		}
 	
 		#region Updating from a newer original

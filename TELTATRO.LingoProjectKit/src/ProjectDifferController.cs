@@ -86,18 +86,18 @@ namespace TELTATRO.LingoProjectKit {
 
 		bool DiffTopic(LingoProjectFile file, IUrl currentSource, IUrl currentTarget) {
 			var old = new Dictionary<string, Queue<XmlNode>>();
-			if (currentSource != null && currentSource.DoesFileExist() && currentTarget.DoesFileExist()) {
-				List<XmlNode> sources = Segments(currentSource).ToList();
-				List<XmlNode> targets = Segments(currentTarget).ToList();
-				for (int i = 0; i < sources.Count && i < targets.Count; i++) {
+			XmlDocument currentSourceDoc = LingoProject.LoadTopic(currentSource), currentTargetDoc = LingoProject.LoadTopic(currentTarget);
+			if (currentSourceDoc != null && currentTargetDoc != null) {
+				foreach (var pair in ProjectSegmenterController.SegmentPairs(currentSourceDoc, currentTargetDoc).Where(p => p.Value != null)) {
 					Queue<XmlNode> q;
-					if (!old.TryGetValue(sources[i].InnerText, out q))
-						old[sources[i].InnerText] = q = new Queue<XmlNode>();
-					q.Enqueue(targets[i]);
+					if (!old.TryGetValue(pair.Key.InnerText, out q))
+						old[pair.Key.InnerText] = q = new Queue<XmlNode>();
+					q.Enqueue(pair.Value);
 				}
 			}
-			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
-			doc.Load(file.Source);
+			XmlDocument doc = LingoProject.LoadTopic(file.Source, ExecContext);
+			if (doc == null)
+				return false;
 			if (!string.IsNullOrEmpty(Updated.Language))
 				doc.DocumentElement.SetAttribute("xml:lang", Updated.Language);
 			bool changed = false;
@@ -127,17 +127,6 @@ namespace TELTATRO.LingoProjectKit {
 		/// <summary>The alt and title rows a segment holds: one that gains or loses any cannot keep its old markup, and is new.</summary>
 		static int AttributeRows(XmlNode segment) {
 			return ProjectSegmenterController.SegmentNodes(segment).Count();
-		}
-
-		/// <summary>A current topic's rows, its white space kept as the updated topic's is, so a segment that begins with a tag matches.</summary>
-		static IEnumerable<XmlNode> Segments(IUrl topic) {
-			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
-			try {
-				doc.Load(topic);
-			} catch (XmlException) {
-				return Enumerable.Empty<XmlNode>();
-			}
-			return ProjectSegmenterController.SegmentNodes(doc);
 		}
 	}
 }

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 
 using TELTATRO.CoreKit;
+using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.XmlKit;
 
 namespace TELTATRO.LingoProjectKit {
@@ -93,13 +94,29 @@ namespace TELTATRO.LingoProjectKit {
 
 		/// <summary>The rows below a node of a topic (TopicXpath) or of a page layout, whose root is no html element and whose frames' imgs, in the XHTML namespace, have alt and title rows too.</summary>
 		public static IEnumerable<XmlNode> SegmentNodes(XmlNode node) {
-			XmlNamespaceManager nsmgr = new XmlNamespaceManager(node.OwnerDocument.NameTable);
+			XmlNamespaceManager nsmgr;
+			return node.SelectNodes(RowXpath(node.OwnerDocument, out nsmgr), nsmgr).Cast<XmlNode>();
+		}
+
+		/// <summary>
+		/// The rows of a topic's source, each with the node that stands for it in the target as its editor
+		/// pairs them (SegmentDatum): null where the target has none, or where there is no target.
+		/// </summary>
+		public static List<KeyValuePair<XmlNode, XmlNode>> SegmentPairs(XmlDocument source, XmlDocument target) {
+			XmlNamespaceManager nsmgr;
+			string xpath = RowXpath(source, out nsmgr);
+			return SegmentDatum.GetSegmentData(xpath, nsmgr, source.DocumentElement, target == null ? null : target.DocumentElement)
+				.Where(d => d.SourceNode != null).Select(d => new KeyValuePair<XmlNode, XmlNode>(d.SourceNode, d.TargetNode)).ToList();
+		}
+
+		static string RowXpath(XmlDocument doc, out XmlNamespaceManager nsmgr) {
+			nsmgr = new XmlNamespaceManager(doc.NameTable);
 			nsmgr.AddNamespace("MadCap", XmlDocumentWrapper.MadCapURI);
 			nsmgr.AddNamespace("xhtml", XmlDocumentWrapper.XhtmlURI);
 			string xpath = TopicXpath;
-			if (node.OwnerDocument.DocumentElement.LocalName != "html")
+			if (doc.DocumentElement.LocalName != "html")
 				xpath += " | descendant::xhtml:img/@alt | descendant::xhtml:img/@title";
-			return node.SelectNodes(xpath, nsmgr).Cast<XmlNode>();
+			return xpath;
 		}
 	}
 }

@@ -92,8 +92,8 @@ namespace TELTATRO.LingoProjectKit {
 		}
 
 		/// <summary>
-		/// Reads the topic into doc: its segments, each with the segment at its place in the topic's
-		/// source (itself when the source is missing); null when the topic is no XML (logged).
+		/// Reads the topic into doc: the segments of the topic's source (itself when the source is missing),
+		/// each with the segment that stands for it in doc or null (SegmentPairs); null when the topic is no XML (logged).
 		/// </summary>
 		internal static List<KeyValuePair<XmlNode, XmlNode>> LoadTopicSegments(LingoProject project, IUrl url, XmlDocument doc, ExecContext log) {
 			try {
@@ -108,9 +108,7 @@ namespace TELTATRO.LingoProjectKit {
 				sourceDoc = new XmlDocument { PreserveWhitespace = true };
 				sourceDoc.Load(sourceUrl);
 			}
-			List<XmlNode> targets = ProjectSegmenterController.SegmentNodes(doc).ToList();
-			List<XmlNode> sources = sourceDoc == null ? targets : ProjectSegmenterController.SegmentNodes(sourceDoc).ToList();
-			return sources.Zip(targets, (s, t) => new KeyValuePair<XmlNode, XmlNode>(s, t)).ToList();
+			return ProjectSegmenterController.SegmentPairs(sourceDoc ?? doc, doc);
 		}
 
 		void ApplyToTopic(IUrl url) {
@@ -121,10 +119,10 @@ namespace TELTATRO.LingoProjectKit {
 			bool changed = false;
 			// The sentences first, then the alt and title texts taken again: the imgs of a filled sentence are new elements.
 			foreach (bool attributes in new[] { false, true }) {
-				if (attributes)
-					segments = segments.Select(p => p.Key).Zip(ProjectSegmenterController.SegmentNodes(doc), (s, t) => new KeyValuePair<XmlNode, XmlNode>(s, t)).ToList();
+				if (attributes && segments.Count > 0)
+					segments = ProjectSegmenterController.SegmentPairs(segments[0].Key.OwnerDocument, doc);
 				foreach (KeyValuePair<XmlNode, XmlNode> pair in segments) {
-					if (pair.Value is XmlAttribute != attributes || LingoFile.GetStatusForSegment(pair.Value, pair.Key) != SegmentStatus.Empty)
+					if (pair.Value == null || pair.Value is XmlAttribute != attributes || LingoFile.GetStatusForSegment(pair.Value, pair.Key) != SegmentStatus.Empty)
 						continue;
 					ITokenizedString source = TokenizedString.CreateFromTagged(pair.Key.InnerXml);
 					ITranslationSuggestion best = Lookup(source);

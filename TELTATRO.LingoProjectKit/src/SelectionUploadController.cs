@@ -54,7 +54,7 @@ namespace TELTATRO.LingoProjectKit {
 					var topic = ProjectSuggestionController.LoadTopicSegments(mProject, file, new XmlDocument { PreserveWhitespace = true }, ExecContext);
 					if (topic == null)
 						continue;
-					foreach (var pair in topic)
+					foreach (var pair in topic.Where(p => p.Value != null))
 						segments.Add(new KeyValuePair<ITokenizedString, ITokenizedString>(TokenizedString.CreateFromTagged(pair.Key.InnerXml), TokenizedString.CreateFromTagged(pair.Value.InnerXml)));
 				} else
 					continue;
