@@ -316,6 +316,8 @@ namespace Tests {
 			LingoProject project = LingoProject.Create(url);
 			IUrl target = project.TargetFolder.AddFile("herbs.htm");
 			TranslateInCapitals(target);
+			// A translation without its sentence's picture.
+			File.WriteAllText(target.ToFileSystemPath(), System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(target.ToFileSystemPath()), "\\s*<img src=\"m.png\"[^>]*>\\s*", ""));
 			// In unchanged sentences: an alt text changes, a picture comes in, a title goes and a link's title changes.
 			string herbs = Path.Combine(mDir, "orig", "herbs.htm");
 			File.WriteAllText(herbs, "<html><body><p><img src=\"m.png\" alt=\"A small mint pot\"/> Water the mint.</p><p>Read the basil page<img src=\"b.png\" alt=\"Basil sprig\"/> for more.</p>"
@@ -326,7 +328,7 @@ namespace Tests {
 			Assert.Equal(1, dialog.DiffFiles);
 			project = LingoProject.Create(url);
 			IList<ProjectSegment> rows = project.GetSegments(target);
-			Assert.Equal(new[] { " WATER THE MINT.", "A small mint pot", "Read the basil page for more.", "Basil sprig", " Cut the stems.", "FRESH GREEN MINT", "BASIL GROWS FAST.", "Sweet basil" },
+			Assert.Equal(new[] { "WATER THE MINT.", "A small mint pot", "Read the basil page for more.", "Basil sprig", " Cut the stems.", "FRESH GREEN MINT", "BASIL GROWS FAST.", "Sweet basil" },
 				rows.Select(r => r.Target));
 			Assert.Equal(new[] { true, false, false, false, false, true, true, false }, rows.Select(r => r.IsTranslated));
 			Assert.Equal(rows.Count, project.Files.Single(f => f.Source.Name == "herbs.htm").SegmentCount);
@@ -403,14 +405,18 @@ namespace Tests {
 		[Fact]
 		public void UpdatingAProjectWithASubfolderBringsInAChangedFileThereAndANewTopicWithItsKeywords() {
 			Directory.CreateDirectory(Path.Combine(mDir, "orig", "sub"));
-			IUrl url = Generate("Pair", "green.htm", "<html><body><keyword term=\"Green tea\"/><p>Green.</p></body></html>", "sub/black.htm", "<html><body><p>Black.</p></body></html>", "sub/blank.htm", "");
+			IUrl url = Generate("Pair", "green.htm", "<html><body><keyword term=\"Green tea\"/><p>Green.</p></body></html>", "sub/black.htm", "<html><body><p>Black.</p></body></html>");
 			File.WriteAllText(Path.Combine(mDir, "orig", "sub", "black.htm"), "<html><body><p>Black and strong.</p></body></html>");
 			File.WriteAllText(Path.Combine(mDir, "orig", "sub", "herbal.htm"), "<html><body><keyword term=\"Herbal tea;Rooibos\"/><concept term=\"Infusions\"/><p>Herbal.</p></body></html>");
+			// A new topic that is no XML is passed over, and comes in as it is.
+			File.WriteAllText(Path.Combine(mDir, "orig", "sub", "blank.htm"), "");
+			var tm = TranslationMemoryController.Create(new Url(Path.Combine(mDir, "tm.lidb")));
 
-			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(url), new Url(Path.Combine(mDir, "orig", "green.htm")), null);
+			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(url), new Url(Path.Combine(mDir, "orig", "green.htm")), tm);
 			RunToEnd(dialog);
+			((LingoTranslationMemoryController)tm).Close();
 			Assert.False(dialog.Failed);
-			Assert.Equal(1, dialog.NewFiles);
+			Assert.Equal(2, dialog.NewFiles);
 			LingoProject project = LingoProject.Create(url);
 			Assert.Contains("Black and strong.", File.ReadAllText(Path.Combine(project.SourceFolder.ToFileSystemPath(), "sub", "black.htm")));
 			Assert.Contains("DiffStatus=\"New\">Black and strong.", File.ReadAllText(Path.Combine(project.TargetFolder.ToFileSystemPath(), "sub", "black.htm")));

@@ -60,8 +60,9 @@ namespace TELTATRO.LingoProjectKit {
 					if (changed)
 						xliff.Save();
 				} else if (target.HasExtensionIn(LingoProject.TopicExtensionList) && target.DoesFileExist()) {
-					XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
-					doc.Load(target);
+					XmlDocument doc = LingoProject.LoadTopic(target, ExecContext);
+					if (doc == null)
+						continue;
 					bool changed = false;
 					foreach (XmlNode segment in ProjectSegmenterController.SegmentNodes(doc).Where(n => IsNew(n) && !LingoProject.IsTranslated(n)).ToList()) {
 						ITokenizedString translation = Lookup(TokenizedString.CreateFromTagged(segment.InnerXml));

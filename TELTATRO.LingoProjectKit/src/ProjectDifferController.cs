@@ -85,28 +85,35 @@ namespace TELTATRO.LingoProjectKit {
 		}
 
 		bool DiffTopic(LingoProjectFile file, IUrl currentSource, IUrl currentTarget) {
-			var old = new Dictionary<string, Queue<XmlNode>>();
+			// Each current source row's text, with the row and the target row that stands for it.
+			var old = new Dictionary<string, Queue<KeyValuePair<XmlNode, XmlNode>>>();
 			XmlDocument currentSourceDoc = LingoProject.LoadTopic(currentSource), currentTargetDoc = LingoProject.LoadTopic(currentTarget);
 			if (currentSourceDoc != null && currentTargetDoc != null) {
 				foreach (var pair in ProjectSegmenterController.SegmentPairs(currentSourceDoc, currentTargetDoc).Where(p => p.Value != null)) {
-					Queue<XmlNode> q;
+					Queue<KeyValuePair<XmlNode, XmlNode>> q;
 					if (!old.TryGetValue(pair.Key.InnerText, out q))
-						old[pair.Key.InnerText] = q = new Queue<XmlNode>();
-					q.Enqueue(pair.Value);
+						old[pair.Key.InnerText] = q = new Queue<KeyValuePair<XmlNode, XmlNode>>();
+					q.Enqueue(pair);
 				}
 			}
+			// A topic that is no XML is passed over, as the segmenter does; a new one comes in as it is.
 			XmlDocument doc = LingoProject.LoadTopic(file.Source, ExecContext);
-			if (doc == null)
+			if (doc == null) {
+				if (!file.Target.DoesFileExist())
+					FileSystem.Shared.CopyFile(file.Source, file.Target);
 				return false;
+			}
 			if (!string.IsNullOrEmpty(Updated.Language))
 				doc.DocumentElement.SetAttribute("xml:lang", Updated.Language);
 			bool changed = false;
-			List<XmlNode> segments = ProjectSegmenterController.SegmentNodes(doc).ToList();
+			// The sentences take their old markup in doc; the alt and title texts what they find in a copy of the updated source.
+			XmlDocument source = (XmlDocument)doc.Clone();
+			List<KeyValuePair<XmlNode, XmlNode>> segments = ProjectSegmenterController.SegmentPairs(source, doc);
 			Updated.SetFileProperty(file.Target, "segmentCount", segments.Count);
-			foreach (XmlNode segment in segments) {
-				Queue<XmlNode> q;
-				if (old.TryGetValue(segment.InnerText, out q) && q.Count > 0 && AttributeRows(q.Peek()) == AttributeRows(segment)) {
-					XmlNode was = q.Dequeue();
+			foreach (XmlNode segment in segments.Select(p => p.Key is XmlAttribute ? p.Key : p.Value)) {
+				Queue<KeyValuePair<XmlNode, XmlNode>> q;
+				if (old.TryGetValue(segment.InnerText, out q) && q.Count > 0 && AttributeRows(q.Peek().Key) == AttributeRows(segment)) {
+					XmlNode was = q.Dequeue().Value;
 					segment.InnerXml = was.InnerXml;
 					LingoFile.SetStatusForSegment(segment, LingoFile.GetStatusForSegment(was));
 				} else {
@@ -116,10 +123,9 @@ namespace TELTATRO.LingoProjectKit {
 			}
 			// A segment that took its old markup holds its old alt and title texts: each takes what its own row found above,
 			// its translation, or its new source text when it changed.
-			List<XmlNode> rows = ProjectSegmenterController.SegmentNodes(doc).ToList();
-			for (int i = 0; i < rows.Count && rows.Count == segments.Count; i++)
-				if (rows[i] is XmlAttribute && segments[i] is XmlAttribute)
-					rows[i].Value = segments[i].Value;
+			foreach (var pair in ProjectSegmenterController.SegmentPairs(source, doc))
+				if (pair.Key is XmlAttribute && pair.Value != null)
+					pair.Value.Value = pair.Key.Value;
 			doc.Save(file.Target.ToFileSystemPath());
 			return changed || old.Values.Any(q => q.Count > 0);
 		}
