@@ -92,16 +92,13 @@ namespace TELTATRO.LingoProjectKit {
 		}
 
 		/// <summary>
-		/// Reads the topic into doc: the segments of the topic's source (itself when the source is missing),
+		/// Reads the topic (LingoProject.LoadTopic) into doc: the segments of the topic's source (itself when the source is missing),
 		/// each with the segment that stands for it in doc or null (SegmentPairs); null when the topic is no XML (logged).
 		/// </summary>
-		internal static List<KeyValuePair<XmlNode, XmlNode>> LoadTopicSegments(LingoProject project, IUrl url, XmlDocument doc, ExecContext log) {
-			try {
-				doc.Load(url);
-			} catch (XmlException e) {
-				log.LogException(string.Format("{0}: {1}", url.ToUIString(), e.Message));
+		internal static List<KeyValuePair<XmlNode, XmlNode>> LoadTopicSegments(LingoProject project, IUrl url, out XmlDocument doc, ExecContext log) {
+			doc = LingoProject.LoadTopic(url, log);
+			if (doc == null)
 				return null;
-			}
 			IUrl sourceUrl = project.GetSourceUrl(url);
 			XmlDocument sourceDoc = null;
 			if (sourceUrl != null && sourceUrl.DoesFileExist()) {
@@ -112,8 +109,8 @@ namespace TELTATRO.LingoProjectKit {
 		}
 
 		void ApplyToTopic(IUrl url) {
-			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
-			List<KeyValuePair<XmlNode, XmlNode>> segments = LoadTopicSegments(mProject, url, doc, ExecContext);
+			XmlDocument doc;
+			List<KeyValuePair<XmlNode, XmlNode>> segments = LoadTopicSegments(mProject, url, out doc, ExecContext);
 			if (segments == null)
 				return;
 			bool changed = false;

@@ -51,7 +51,8 @@ namespace TELTATRO.LingoProjectKit {
 						foreach (var pair in Segment.AlignSegments(tu.Source.Segments, tu.Target.Segments))
 							segments.Add(new KeyValuePair<ITokenizedString, ITokenizedString>(pair.Key.TokenizedString, pair.Value.TokenizedString));
 				} else if (file.HasExtensionIn(LingoProject.TopicExtensionList) && file.DoesFileExist()) {
-					var topic = ProjectSuggestionController.LoadTopicSegments(mProject, file, new XmlDocument { PreserveWhitespace = true }, ExecContext);
+					XmlDocument doc;
+					var topic = ProjectSuggestionController.LoadTopicSegments(mProject, file, out doc, ExecContext);
 					if (topic == null)
 						continue;
 					foreach (var pair in topic.Where(p => p.Value != null))
