@@ -612,7 +612,8 @@ namespace Tests {
 
 		[Fact]
 		public void ExportInTrialScramblesEveryTranslatedTextWhateverItsStatus() {
-			LingoProject project = LingoProject.Create(Generate("G", "intro.htm", "<html><body><h1>Garden</h1><p>Dig here. Plant there.</p><keyword term=\"Soil;Seed\"/></body></html>", "notes.txt", "Note.\n"));
+			// A topic that is no XML (first in the project) is logged and passed over.
+			LingoProject project = LingoProject.Create(Generate("G", "blank.htm", "", "intro.htm", "<html><body><h1>Garden</h1><p>Dig here. Plant there.</p><keyword term=\"Soil;Seed\"/></body></html>", "notes.txt", "Note.\n"));
 			// A title filled from the memory, a translation typed but not accepted, an accepted one; a keyword written by Update Topics.
 			string accepted = string.Concat(Enumerable.Repeat("Pflanze dort. ", 40)).Trim();
 			string[] texts = { "Garten", "Grabe hier.", accepted };
@@ -646,6 +647,7 @@ namespace Tests {
 			string note = File.ReadAllLines(Path.Combine(mDir, "Out", "notes.txt"))[0];
 			Assert.Matches("^[A-Z][a-z]{4}\\.$", note);
 			Assert.NotEqual("Notiz.", note);
+			Assert.False(File.Exists(Path.Combine(mDir, "Out", "blank.htm")));
 		}
 
 		/// <summary>A topic's head title is a row of its editor, and so one of the texts the project-wide jobs read.</summary>
@@ -683,7 +685,9 @@ namespace Tests {
 		[Fact]
 		public void AnAltOrTitleTextIsTranslatedOnceItsTextIsNotItsSources() {
 			LingoProject project = LingoProject.Create(Generate("G", "basil.htm", "<html><body><p>Follow the <img src=\"path.png\" alt=\"Red path\" title=\"Path map\"/> to the pier.</p><p><img src=\"b.png\" alt=\"Basil leaves\"/> Pick the leaves before noon. <img src=\"c.png\" title=\"Full baskets\"/></p>"
-				+ "<p>Tie the <img src=\"rope.png\" alt=\"Blue rope\"/> to the ring.</p></body></html>"));
+				+ "<p>Tie the <img src=\"rope.png\" alt=\"Blue rope\"/> to the ring.</p></body></html>", "anchor.htm", "<html><body><p>Water is deep.</body></html>"));
+			// A topic whose source copy is no XML (first in the project) is logged and passed over.
+			File.WriteAllText(project.TargetFolder.AddFile("anchor.htm").ToFileSystemPath(), "<html><body><p>Water is deep.</p></body></html>");
 			IUrl topic = project.TargetFolder.AddFile("basil.htm");
 			XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
 			doc.Load(topic.ToFileSystemPath());

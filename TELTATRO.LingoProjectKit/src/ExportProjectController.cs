@@ -66,8 +66,9 @@ namespace TELTATRO.LingoProjectKit {
 				return;
 			}
 			if (target.HasExtensionIn(LingoProject.TopicExtensionList) && GlobalVariables.InTrial) {
-				XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
-				doc.Load(target);
+				XmlDocument doc = LingoProject.LoadTopic(target, ExecContext);
+				if (doc == null)
+					return;
 				List<XmlNode> segments = ProjectSegmenterController.SegmentNodes(doc).ToList();
 				XmlDocument sourceDoc = LingoProject.LoadTopic(source);
 				var sources = sourceDoc == null ? new Dictionary<XmlNode, XmlNode>()

@@ -93,19 +93,15 @@ namespace TELTATRO.LingoProjectKit {
 
 		/// <summary>
 		/// Reads the topic (LingoProject.LoadTopic) into doc: the segments of the topic's source (itself when the source is missing),
-		/// each with the segment that stands for it in doc or null (SegmentPairs); null when the topic is no XML (logged).
+		/// each with the segment that stands for it in doc or null (SegmentPairs); null when the topic or its source is no XML (logged).
 		/// </summary>
 		internal static List<KeyValuePair<XmlNode, XmlNode>> LoadTopicSegments(LingoProject project, IUrl url, out XmlDocument doc, ExecContext log) {
 			doc = LingoProject.LoadTopic(url, log);
 			if (doc == null)
 				return null;
 			IUrl sourceUrl = project.GetSourceUrl(url);
-			XmlDocument sourceDoc = null;
-			if (sourceUrl != null && sourceUrl.DoesFileExist()) {
-				sourceDoc = new XmlDocument { PreserveWhitespace = true };
-				sourceDoc.Load(sourceUrl);
-			}
-			return ProjectSegmenterController.SegmentPairs(sourceDoc ?? doc, doc);
+			XmlDocument sourceDoc = sourceUrl != null && sourceUrl.DoesFileExist() ? LingoProject.LoadTopic(sourceUrl, log) : doc;
+			return sourceDoc == null ? null : ProjectSegmenterController.SegmentPairs(sourceDoc, doc);
 		}
 
 		void ApplyToTopic(IUrl url) {
