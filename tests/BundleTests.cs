@@ -648,6 +648,7 @@ namespace Tests {
 			Assert.Matches("^[A-Z][a-z]{4}\\.$", note);
 			Assert.NotEqual("Notiz.", note);
 			Assert.False(File.Exists(Path.Combine(mDir, "Out", "blank.htm")));
+			Assert.Contains(mSaid, m => m.Contains("blank.htm: Root element is missing."));
 		}
 
 		/// <summary>A topic's head title is a row of its editor, and so one of the texts the project-wide jobs read.</summary>

@@ -13,7 +13,7 @@ namespace TELTATRO.AppKit.Controls {
 
 	/// <summary>
 	/// Runs a controller on a background thread while showing its status and progress, with a
-	/// Cancel button that stops it; it closes by itself when the job ends.
+	/// Cancel button that stops it; it closes by itself when the job ends, showing what the job logged as errors.
 	/// </summary>
 	public class ThreadProgressDialog : Dialog {
 		readonly Label mStatus = new Label { Location = new Point(12, 12), Size = new Size(360, 20), AutoEllipsis = true, Text = "Working..." };
@@ -35,6 +35,12 @@ namespace TELTATRO.AppKit.Controls {
 		}
 
 		public IThreadController Controller { get; set; }
+
+		readonly OutputTabControl mLog = new OutputTabControl();
+
+		public override IOutputControl OutputControl {
+			get { return mLog; }
+		}
 
 		/// <summary>True when the job failed with an error.</summary>
 		public bool Aborted {
@@ -75,6 +81,8 @@ namespace TELTATRO.AppKit.Controls {
 		protected override void OnBackgroundThreadFinished(EventArgs e) {
 			if (Failed && !UserAborted)
 				UA.ReportException(ErrorMessage);
+			else if (!UserAborted && mLog.ErrorPage.EntryCount > 0)
+				UA.ReportWarning(string.Join("\n", mLog.ErrorPage.Entries), Text);
 			DialogResult = Failed || UserAborted ? DialogResult.Cancel : DialogResult.OK;
 		}
 
