@@ -685,8 +685,8 @@ namespace Tests {
 		/// </summary>
 		[Fact]
 		public void AnAltOrTitleTextIsTranslatedOnceItsTextIsNotItsSources() {
-			LingoProject project = LingoProject.Create(Generate("G", "basil.htm", "<html><body><p>Follow the <img src=\"path.png\" alt=\"Red path\" title=\"Path map\"/> to the pier.</p><p><img src=\"b.png\" alt=\"Basil leaves\"/> Pick the leaves before noon. <img src=\"c.png\" title=\"Full baskets\"/></p>"
-				+ "<p>Tie the <img src=\"rope.png\" alt=\"Blue rope\"/> to the ring.</p></body></html>", "anchor.htm", "<html><body><p>Water is deep.</body></html>"));
+			LingoProject project = LingoProject.Create(Generate("G", "anchor.htm", "<html><body><p>Water is deep.</body></html>", "basil.htm", "<html><body><p>Follow the <img src=\"path.png\" alt=\"Red path\" title=\"Path map\"/> to the pier.</p><p><img src=\"b.png\" alt=\"Basil leaves\"/> Pick the leaves before noon. <img src=\"c.png\" title=\"Full baskets\"/></p>"
+				+ "<p>Tie the <img src=\"rope.png\" alt=\"Blue rope\"/> to the ring.</p></body></html>"));
 			// A topic whose source copy is no XML (first in the project) is logged and passed over.
 			File.WriteAllText(project.TargetFolder.AddFile("anchor.htm").ToFileSystemPath(), "<html><body><p>Water is deep.</p></body></html>");
 			IUrl topic = project.TargetFolder.AddFile("basil.htm");
