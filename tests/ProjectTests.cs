@@ -86,6 +86,18 @@ namespace Tests {
 				wizard.GoNext();
 				Assert.Equal("Start", wizard.CurrentPageName);
 				Assert.Contains("files to translate", warned);
+				// The first file's folder is the project's root: a file above it is refused and left as it is.
+				Directory.CreateDirectory(Path.Combine(mDir, "in", "sub"));
+				string top = Write("top.htm", "<html><body><p>Top.</p></body></html>");
+				var files = Find<ListBox>(wizard.CurrentPage, "attribute_SourceFiles").Items;
+				files.Add(Write("sub/a.htm", "<html><body><p>A.</p></body></html>"));
+				files.Add(top);
+				wizard.CurrentPage.UpdateUI(null);
+				wizard.GoNext();
+				Assert.Equal("Start", wizard.CurrentPageName);
+				Assert.Contains(top, warned);
+				Assert.Contains(Path.Combine(mDir, "in", "sub"), warned);
+				Assert.Equal("<html><body><p>Top.</p></body></html>", File.ReadAllText(top));
 			} finally {
 				UserAgent.Responder = null;
 				wizard.Dispose();

@@ -6,6 +6,7 @@ namespace TELTATRO.LingoControlsKit
   using System.Linq;
   using System.Windows.Forms;
   using TELTATRO.AppKit;
+  using TELTATRO.CoreKit;
   using TELTATRO.LingoProjectKit;
 
   /// <summary>
@@ -73,6 +74,15 @@ namespace TELTATRO.LingoControlsKit
       if (mSourceFiles.Items.Count == 0)
       {
         UA.ReportWarning("Please add the files to translate.");
+        e.Cancel = true;
+        return;
+      }
+      // The first file's folder becomes the project's root; every other file must lie in it or below it.
+      IUrl root = new Url((string)mSourceFiles.Items[0]).ToFolder();
+      string outside = mSourceFiles.Items.Cast<string>().FirstOrDefault(f => !root.IsPrefixOf(new Url(f)));
+      if (outside != null)
+      {
+        UA.ReportWarning(string.Format("{0} is neither in {1}, the folder of the first file, nor below it.", outside, root.ToFileSystemPath()));
         e.Cancel = true;
       }
     }
