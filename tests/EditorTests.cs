@@ -490,6 +490,11 @@ namespace Tests {
 			Assert.Equal(0, editor.CurrentPage);
 			Assert.Contains(">Eins</target>", Xliff(Target));
 			Assert.Equal(0, editor.Modified);
+			// Ctrl+PageDown goes to the last page, Ctrl+PageUp to the first (issue 77).
+			Assert.True(mMain.LookupAccelerator(Keys.Control | Keys.Next));
+			Assert.Equal(1, editor.CurrentPage);
+			Assert.True(mMain.LookupAccelerator(Keys.Control | Keys.Prior));
+			Assert.Equal(0, editor.CurrentPage);
 		}
 
 		[Fact]

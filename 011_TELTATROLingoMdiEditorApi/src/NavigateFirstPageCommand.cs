@@ -10,9 +10,8 @@ namespace TELTATRO.LingoMdiEditorApi {
     #region properties ///////////////////
     public override Keys ShortcutKeys {
       get {
-        // RButton (0x02) combined with Space (0x20) gives 0x22, which is Keys.Next. The result is
-        // Ctrl+PageDown.
-        return Keys.RButton | Keys.Space | Keys.Control;
+        // Ctrl+PageUp; Last Page has Ctrl+PageDown.
+        return Keys.Prior | Keys.Control;
       }
     }
 
