@@ -216,6 +216,10 @@ namespace Tests {
 			Assert.Equal(new[] { "Ouvrez le fichier.", "", "Enregistrez-le. Fermez la fenêtre.", "" }, Column(editor, "Target"));
 			Assert.True(Run(editor, new EditUndoCommand()));
 			Assert.Equal(source, Column(editor, "Source"));
+			// Redo splits the whole segment again.
+			Assert.True(Run(editor, new EditRedoCommand()));
+			Assert.Equal(new[] { "Open the ", "file.", "Save it.", "Close the window." }, Column(editor, "Source"));
+			Assert.True(Run(editor, new EditUndoCommand()));
 			Assert.True(Run(editor, new EditUndoCommand()));
 			Assert.Equal(target, Column(editor, "Target"));
 			Assert.False(Enabled(editor, new EditUndoCommand()));

@@ -360,7 +360,7 @@ namespace TELTATRO.AlignFileEditorKit
 			// If the cell below is missing or already holds text, a blank is inserted first, so
 			// the split does not overwrite the next segment. The two changes share one operation
 			// and undo together.
-			if (targetCell == null || !string.IsNullOrEmpty(targetCell.Value.ToString()))
+			if (targetCell == null || !string.IsNullOrEmpty(Convert.ToString(targetCell.Value)))
 			{
 				AddBlankAlignFileEditorChange abc = new AddBlankAlignFileEditorChange(1, cell.OwningRow);
 				op.AddChange(abc);
