@@ -52,9 +52,11 @@ namespace TELTATRO.Net3CoreKit
 
         public static string Join(this IEnumerable e, string j) {
             var sb = new StringBuilder();
+            bool first = true;
             foreach (var o in e) {
                 // The separator goes only between items, never before the first.
-                if (sb.Length > 0) sb.Append(j);
+                if (!first) sb.Append(j);
+                first = false;
                 sb.Append(o.ToString());
             }
             return sb.ToString();
