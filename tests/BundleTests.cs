@@ -440,6 +440,21 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void AnUpdateFromAnArchiveCarriesTheTagsOfItsChangedTopic() {
+			IUrl url = Generate("Zip", "oolong.htm", "<html><body><p>Oolong is a tea.</p></body></html>");
+			string zip = Path.Combine(mDir, "orig", "oolong.zip");
+			Directory.CreateDirectory(Path.Combine(mDir, "newer"));
+			File.WriteAllText(Path.Combine(mDir, "newer", "oolong.htm"), "<html><body><p>Oolong is a <b>dark</b> tea.</p></body></html>");
+			ZipFile.CreateFromDirectory(Path.Combine(mDir, "newer"), zip);
+
+			var dialog = new ProjectDiffProgressDialog(LingoProject.Create(url), new Url(zip), null);
+			RunToEnd(dialog);
+			Assert.False(dialog.Failed);
+			LingoProject project = LingoProject.Create(url);
+			Assert.Equal("b", project.TryGetConditionsForFile(project.SourceFolder.AddFile("oolong.htm")).ToString());
+		}
+
+		[Fact]
 		public void UpdateTopicsWritesTheTranslatedKeywordsIntoTheTopics() {
 			string dir = Path.Combine(mDir, "T.lingo");
 			string topic = "<html><body><keyword term=\"Printing;Paper\"/><concept term=\"Output\"/><p><segment>Print.</segment></p></body></html>";

@@ -444,10 +444,9 @@ namespace TELTATRO.LingoControlsKit
                 // Carry over the tags.
                 foreach (KeyValuePair<IUrl, StringList> kvp in FilesWithTags)
                 {
-                    // The key is remapped from the staging folder, but the tags were scanned under
-                    // newerOriginalFolder. For archive and map sources those differ, so the
-                    // remapped path may not match.
-                    IUrl newUrl = kvp.Key.ToReplacedPrefix(stagingFolder, newProject.TargetFolder);
+                    // The key is remapped from newerOriginalFolder, where the tags were scanned (the
+                    // unpack or extraction folder for archive and map sources).
+                    IUrl newUrl = kvp.Key.ToReplacedPrefix(newerOriginalFolder, newProject.TargetFolder);
                     // Only if it was not updated.
                     if (!newFiles.ContainsKey(kvp.Key) && !newFiles.ContainsKey(newUrl))
                         newProject.SetFileTagsForFile(newUrl, kvp.Value);
