@@ -117,6 +117,7 @@ namespace TELTATRO.LingoControlsKit
             IUrl newerOriginalFolder = stagingFolder.Clone();
             IUrl tempSource = temporaryFolder.AddFolder("Source");
             IUrl tempTarget = temporaryFolder.AddFolder("Target");
+            LingoProject newProject = null;
             // The context is replaced only after fs took the previous one, so the FileSystem used
             // throughout this run reports through the context that was current when Do was called.
             this.ExecContext = new ExecContext(this);
@@ -319,7 +320,7 @@ namespace TELTATRO.LingoControlsKit
                 fs.CopyFileToFolder(Project.CacheUrl, temporaryFolder);
 
                 // Create a new work project at the updates.
-                LingoProject newProject = LingoProject.Create(tempLingoProject);
+                newProject = LingoProject.Create(tempLingoProject);
                 // The temporary project's basis becomes the new original, so later update runs
                 // compare against this file.
                 newProject.SetBasisInformation(new IUrl[] { NewerOriginalFile } );
@@ -463,12 +464,12 @@ namespace TELTATRO.LingoControlsKit
                 // If the project is being actively exported, the changes need to go out immediately
                 if (newProject.ExportingFolder.DoesDirectoryExist())
                 {
-                    // Every zip in the export folder is copied to the same NewBundleUrl, so with
-                    // several zips only the last one copied remains.
+                    // Every zip in the export folder is copied under its own name, so several zips
+                    // each come across.
                     UrlList bundlesInDestination = fs.CollectFiles(newProject.ExportingFolder, "*.zip");
                     foreach (Url currentBundle in bundlesInDestination)
                     {
-                        fs.CopyFile(currentBundle, Project.NewBundleUrl);
+                        fs.CopyFileToFolder(currentBundle, Project.ExportingFolder);
                     }
 
                     UA.ReportWarning("Some of the updated files are currently out for translation." +
@@ -510,6 +511,9 @@ namespace TELTATRO.LingoControlsKit
             }
             finally
             {
+                // The temporary project is let go of on every exit, a failed or cancelled run too.
+                if (newProject != null)
+                    newProject.Dispose();
                 // Remove the temporary folder from the temp directory.
                 Cleanup(fs, newerOriginalFolder, temporaryFolder);
             }
