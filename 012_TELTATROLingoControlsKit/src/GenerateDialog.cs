@@ -387,12 +387,12 @@ namespace TELTATRO.LingoControlsKit
 			log.Description = LogDescription;
 			
 			this.mOutput.WriteToFile(log);
-			// LogLocation is read twice here, so the message can show a different name from the
-			// saved file when a second boundary passes between the two reads.
-			log.Save(LogLocation);
+			// LogLocation is read once, so the message names the file that was saved.
+			IUrl logLocation = LogLocation;
+			log.Save(logLocation);
 			
 			// Report log file save via message popup:
-			UA.ConfirmOK(String.Format("Log file saved to subfolder in project:\n\n{0}", LogLocation.Name));
+			UA.ConfirmOK(String.Format("Log file saved to subfolder in project:\n\n{0}", logLocation.Name));
 			
 			// Save is disabled after one save. It is enabled again only when a background run
 			// finishes with a project.
@@ -507,9 +507,9 @@ namespace TELTATRO.LingoControlsKit
 			{
 				foreach (Url xf in sourceFiles)
 				{
-					// Checking for abort inside the loop throws an exception. The catch below then
-					// reports and logs the cancellation like any other failure, and the finally
-					// block still runs the clean-up.
+					// Checking for abort inside the loop throws an exception. The catch below lets
+					// the cancellation through, so the run stops, and the finally block still runs
+					// the clean-up.
 					ExecContext.ThrowOnAborted();
 					
 					ExecContext.SetStatus2("Caching Index Keywords...");
@@ -519,7 +519,7 @@ namespace TELTATRO.LingoControlsKit
 					Project.UpdateAlinkCache(xf);
 				}
 			}
-			catch (Exception e)
+			catch (Exception e) when (!(e is UserAbortedException))
 			{
 				string emsg = String.Format("Failed to create index and concept maps. Index and Concept keywords can not be translated for this project.\n\n{0}", e.Message);
 				
