@@ -203,10 +203,11 @@ namespace TELTATRO.LingoControlsKit
 			mBackgroundWorker.RunWorkerCompleted += delegate
 			{
 				// The pane may have closed or been hidden while the search ran, so the result is
-				// discarded then.
+				// discarded then, and the view forgotten so the next update looks it up again.
 				if (IsDisposed || (!Visible))
 				{
 					mBackgroundWorker = null;
+					mLastView = null;
 					SetEmptyNote("(no selection available)");
 					return;
 				}
