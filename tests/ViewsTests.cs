@@ -390,6 +390,13 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void APageLayoutWhoseSourceIsMissingOpensWithNoRows() {
+			string target = WriteBoth("layout.flpgl", "<CatapultPageLayout xmlns:MadCap='" + XmlDocumentWrapper.MadCapURI + "'><Frame><html xmlns='http://www.w3.org/1999/xhtml'><body><p><MadCap:segment>Page header</MadCap:segment></p></body></html></Frame></CatapultPageLayout>");
+			File.Delete(Path.Combine(mDir, "Source", "layout.flpgl"));
+			Assert.Empty(Column(Open<LingoPageLayoutEditor>(target, "layout.flpgl").SourceSegmentTable, "Source"));
+		}
+
+		[Fact]
 		public void KeywordEditorsOpenFromTheViewMenuAndTranslateTheProjectsMaps() {
 			string target = WriteBoth("topic.htm", TopicText.Replace("<body>", "<body><MadCap:concept term='Setup'/>"));
 			Directory.CreateDirectory(Path.Combine(mDir, "Data"));

@@ -48,7 +48,7 @@ namespace TELTATRO.LingoEditorKit
                 }
                 // The namespace manager is built once from the source root when one exists, else
                 // from the target, and then cached; later documents reuse it.
-                XmlNode root = SourceDocument == null ? Document.DocumentElement : SourceDocument.DocumentElement;
+                XmlNode root = SourceDocument == null || SourceDocument.DocumentElement == null ? Document.DocumentElement : SourceDocument.DocumentElement;
                 var source_wrapper = new XmlNodeWrapper(root);
                 mNamespaceManager = source_wrapper.NamespaceManager;
                 // The "xhtml" and "MadCap" prefixes are registered here because Xpath and the
