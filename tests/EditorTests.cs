@@ -473,6 +473,7 @@ namespace Tests {
 			Assert.Equal("Segment 101", Cell(editor.SourceSegmentTable, "Source", 0));
 			Assert.Equal("Segment 101", pane.SourceSegmentEditor.TextControl.GetSegment());
 			Assert.False(CommandRouter.QueryState(editor, editor, new NavigateNextPageCommand(), null, false).Enabled);
+			Assert.False(CommandRouter.QueryState(editor, editor, new NavigateLastPageCommand(), null, false).Enabled);
 
 			// A changed page: Cancel stays, No drops the change, Yes saves it.
 			Type(pane, "Eins");
@@ -653,6 +654,16 @@ namespace Tests {
 			// The source grid shows the rows the target grid scrolled to.
 			Assert.Equal(editor.TargetSegmentTable.VerticalScrollingOffset, editor.SourceSegmentTable.VerticalScrollingOffset);
 			Assert.Equal(editor.TargetSegmentTable.FirstDisplayedScrollingRowIndex, editor.SourceSegmentTable.FirstDisplayedScrollingRowIndex);
+		}
+
+		[Fact]
+		public void FindInAFileWithNoSegmentsFindsNothing() {
+			var editor = Open(MakeProject(0));
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new EditFindCommand()));
+			var pane = (FindAndReplacePaneView)mMain.FindPaneView(FindAndReplacePaneView.PaneName);
+			FindAndReplacePaneViews.CurrentFindAndReplaceable = editor;
+			pane.FindBox.Text = "dog";
+			Assert.Null(pane.FindNext());
 		}
 
 		[Fact]

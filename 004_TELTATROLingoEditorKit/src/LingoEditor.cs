@@ -1442,7 +1442,7 @@ namespace TELTATRO.LingoEditorKit
 
             // If the selection wasn't found on the current page,
             // go to the next page in the editor.
-            CurrentFindPage = (CurrentFindPage.Value + 1) % PageCount;
+            CurrentFindPage = (CurrentFindPage.Value + 1) % Math.Max(PageCount, 1);
             while (CurrentFindPage != StartingFindPage)
             {
                 // If the user specifies not to navigate to the next page,
@@ -1662,7 +1662,7 @@ namespace TELTATRO.LingoEditorKit
 		{
 			if (cc.InUpdate)
 			{
-				cc.Enabled = (((BaseLingoEditorPaneView)PaneView).Visible) ? (this.PageCount > 1) : (false);
+				cc.Enabled = (((BaseLingoEditorPaneView)PaneView).Visible) ? (this.CurrentPage < (this.PageCount - 1)) : (false);
 				return true;
 			}
 
