@@ -99,8 +99,8 @@ public class LingoPictureEditor : LingoXliffEditor, ILingoPreviewingEditor, IOpe
 	} // end of OnFileReplaceBackgroundImageCommand()
 
 	/// <summary>
-	/// DisableUIUpdates is raised for the switch and always lowered in finally; switching back from
-	/// preview returns early and skips UpdateUI.
+	/// DisableUIUpdates is raised for the switch and always lowered in finally, where UpdateUI then
+	/// runs, also after switching back from preview.
 	/// </summary>
 	protected bool OnViewTogglePreviewModeCommand (CommandContext cc) {
 		if (cc.InUpdate) {
@@ -124,8 +124,8 @@ public class LingoPictureEditor : LingoXliffEditor, ILingoPreviewingEditor, IOpe
 			PreviewPane.Visible = true;
 		} finally {
 			DisableUIUpdates--;
+			UpdateUI ();
 		}
-		UpdateUI ();
 		return true;
 	} // end of OnViewTogglePreviewModeCommand()
 

@@ -141,9 +141,9 @@ namespace TELTATRO.LingoEditorKit
 
             if (is_source.HasValue)
             {
-                // The language attribute is set on the unsegmented document; with a segmenter,
-                // Document holds a different object.
-                XmlNodeWrapper.SetAttribute(xml.DocumentElement, "xml:lang", is_source.Value ? ((LingoFile) Project).SourceLanguage : this.Project.Language);
+                // The language attribute is set on the document kept, the segmented one when there
+                // is a segmenter.
+                XmlNodeWrapper.SetAttribute(Document.DocumentElement, "xml:lang", is_source.Value ? ((LingoFile) Project).SourceLanguage : this.Project.Language);
                 if (is_source.Value)
                 {
                     // A corrected source file is at once copied to the target location.
