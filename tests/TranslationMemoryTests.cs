@@ -325,15 +325,15 @@ namespace Tests {
 			}
 		}
 
-		/// <summary>Edit Translation Memory opens the memory in the database editor: page, filter by language pair, edit, add, delete, save.</summary>
+		/// <summary>Edit Translation Memory opens the memory in the database editor (its file name holding an ampersand): page, filter by language pair, edit, add, delete, save.</summary>
 		[Fact]
 		public void TranslationMemoryIsEditedInTheDatabaseEditor() {
 			var said = new List<string>();
+			UserAgent.Responder = (m, b) => { said.Add(m); return DialogResult.Yes; };
 			var check = InDatabaseEditor(tm => {
 				Upload(tm, OverwriteMode.Default, Pair("One", "Eins", 0), Pair("Two <g id=\"1\">bold</g>", "Zwei <g id=\"1\">fett</g>", 1));
 				new BatchUploadController("fr", "de", tm, OverwriteMode.Default) { TranslationsToUpload = new[] { Pair("Un", "Eins", 0) } }.Upload();
 			}, editor => {
-				UserAgent.Responder = (m, b) => { said.Add(m); return DialogResult.Yes; };
 				Assert.Equal(3, editor.SourceSegmentTable.RowCount);
 				Assert.Equal(new[] { "One", "Two bold", "Un" }, editor.SourceSegmentTable.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
 
@@ -347,13 +347,18 @@ namespace Tests {
 				editor.SourceSegmentTable.Rows[0].Selected = true;
 				Assert.True(CommandRouter.TryInvoke(editor.SourceSegmentTable, this, new EditDeleteCommand()));
 				Assert.Equal(3, editor.SourceSegmentTable.RowCount);
+				// The older editor of a memory opens the same file.
+				using (var twin = new LingoTranslationMemoryDatabaseEditor { OwnerEditor = editor.RootEditor }) {
+					twin.Open(editor.CurrentUrl);
+					Assert.Equal(editor.CurrentUrl.ToString(), twin.Document.DocumentElement.GetAttribute("href"));
+				}
 
 				// Changing the language filter asks to save first (Yes saves), then shows that pair's entries.
 				Assert.True(CommandRouter.TryInvoke(editor, this, new TELTATRO.LingoEditorKit.ToolsChooseLanguagePairCommand(), new LanguagePair("fr", "de")));
 				Assert.Single(said);
 				Assert.Equal(0, editor.Modified);
 				Assert.Equal(new[] { "Un" }, editor.SourceSegmentTable.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Source"].Value));
-			});
+			}, "Memory & more");
 			Assert.Equal("Zwo <g id=\"1\">fett</g>", check.Suggest("en", T("Two <g id=\"1\">bold</g>"), "de")[0].TargetSegment.XliffString);
 			Assert.Equal("Vier", check.Suggest("en", T("Four"), "de")[0].TargetSegment.DisplayString);
 			Assert.Empty(check.Suggest("en", T("One"), "de"));
@@ -404,9 +409,9 @@ namespace Tests {
 		}
 
 		/// <summary>Runs steps in the database editor of a memory filled first, opened from the main window, saves, and gives the memory as saved.</summary>
-		LingoTranslationMemoryController InDatabaseEditor(Action<LingoTranslationMemoryController> fill, Action<TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor> steps) {
+		LingoTranslationMemoryController InDatabaseEditor(Action<LingoTranslationMemoryController> fill, Action<TELTATRO.LingoEditorKit.LingoTranslationMemoryDatabaseEditor> steps, string name = "db") {
 			string kept = Registry.Shared.GetString("TranslationMemory", null);
-			var tm = Memory("db");
+			var tm = Memory(name);
 			fill(tm);
 			tm.Close();
 			var main = new LingoMdiEditor();
@@ -425,7 +430,7 @@ namespace Tests {
 				form.Dispose();
 				Registry.Shared.Set("TranslationMemory", kept);
 			}
-			return Memory("db");
+			return Memory(name);
 		}
 
 		[Fact]

@@ -123,7 +123,7 @@ namespace TELTATRO.LingoEditorKit
             // The editor document only records the location as an href; segment data is loaded
             // through the database wrapper.
             Document = new XmlDocument();
-            Document.InnerXml = string.Format("<TranslationMemory href=\"{0}\"/>", url);
+            Document.InnerXml = string.Format("<TranslationMemory href=\"{0}\"/>", System.Security.SecurityElement.Escape(url.ToString()));
         }
 		#endregion // Open1
 

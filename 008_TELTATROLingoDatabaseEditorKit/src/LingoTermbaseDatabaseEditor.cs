@@ -30,7 +30,7 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		protected override void Open1(IUrl url)
 		{
 			Document = new XmlDocument();
-			Document.InnerXml = String.Format("<Termbase href=\"{0}\"/>", url.ToString());
+			Document.InnerXml = String.Format("<Termbase href=\"{0}\"/>", System.Security.SecurityElement.Escape(url.ToString()));
 		}
 
 		protected override IDatabaseWrapper CreateDatabaseWrapper()

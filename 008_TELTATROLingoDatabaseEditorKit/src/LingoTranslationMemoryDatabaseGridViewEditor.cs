@@ -44,7 +44,7 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		protected override void Open1(IUrl url)
 		{
 			Document = new XmlDocument();
-			Document.InnerXml = String.Format("<TranslationMemory href=\"{0}\"/>", url);
+			Document.InnerXml = String.Format("<TranslationMemory href=\"{0}\"/>", System.Security.SecurityElement.Escape(url.ToString()));
 		}
 
 		protected override void LoadColumns(GridViewPaneView view)
