@@ -353,6 +353,22 @@ namespace Tests {
 					Assert.Equal(editor.CurrentUrl.ToString(), twin.Document.DocumentElement.GetAttribute("href"));
 				}
 
+				// Visiting rows keeps one content handler on the source box; a language picked with no row selected changes nothing.
+				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				var pane = (TELTATRO.LingoEditorKit.BaseLingoEditorPaneView)typeof(TELTATRO.LingoEditorKit.LingoEditor).GetProperty("PaneView", flags).GetValue(editor);
+				Func<int> handlers = () => ((Delegate)typeof(TELTATRO.XmlTextKit.BoxView).GetField("ContentChanged", flags).GetValue(pane.SourceSegmentEditor.TextControl.BoxView)).GetInvocationList().Length;
+				int before = handlers(), modified = editor.Modified;
+				for (int i = 0; i < 3; i++) {
+					editor.SourceSegmentTable.ClearSelection();
+					editor.SourceSegmentTable.Rows[i % 2].Selected = true;
+				}
+				Assert.Equal(before, handlers());
+				editor.SourceSegmentTable.ClearSelection();
+				editor.TargetSegmentTable.ClearSelection();
+				foreach (string picker in new[] { "mSourceLanguagePicker", "mTargetLanguagePicker" })
+					((ComboBox)pane.GetType().GetField(picker, flags).GetValue(pane)).SelectedIndex = 5;
+				Assert.Equal(modified, editor.Modified);
+
 				// Changing the language filter asks to save first (Yes saves), then shows that pair's entries.
 				Assert.True(CommandRouter.TryInvoke(editor, this, new TELTATRO.LingoEditorKit.ToolsChooseLanguagePairCommand(), new LanguagePair("fr", "de")));
 				Assert.Single(said);

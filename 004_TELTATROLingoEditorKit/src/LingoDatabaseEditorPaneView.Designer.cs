@@ -333,6 +333,7 @@ namespace TELTATRO.LingoEditorKit
 					this.BoxView_ContentChanged(null, null);
 				}
 				
+				this.SourceSegmentEditor.TextControl.BoxView.ContentChanged -= new EventHandler(this.BoxView_ContentChanged);
 				this.SourceSegmentEditor.TextControl.BoxView.ContentChanged += new EventHandler(this.BoxView_ContentChanged);
 			}
 		}
@@ -520,7 +521,7 @@ namespace TELTATRO.LingoEditorKit
 			
 			try {
 				this.Loading++;
-				if (this.CheckIfLanguagesMatch()) {
+				if (this.SourceSegmentTable.SelectedRows.Count == 0 || this.CheckIfLanguagesMatch()) {
 					this.mSourceLanguagePicker.SelectedItem = this.mSourceLanguage;
 					return;
 				}
@@ -540,7 +541,7 @@ namespace TELTATRO.LingoEditorKit
 			}
 			try {
 				this.Loading++;
-				if (this.CheckIfLanguagesMatch())
+				if (this.TargetSegmentTable.SelectedRows.Count == 0 || this.CheckIfLanguagesMatch())
 				{
 					this.mTargetLanguagePicker.SelectedItem = this.mTargetLanguage;
 					return;
