@@ -376,11 +376,15 @@ namespace TELTATRO.LingoEditorKit {
         {
             // The project's properties are read through reflection on the project's own type, which
             // is part of this program. SourceLanguage gives the source, and Language gives the target.
+            // A project type without them gives no pair, so all languages are shown.
             string propName = "Language";
             string propSourceName = "SourceLanguage";
             var loadedType = proj.GetType();
             PropertyInfo msourceprop = loadedType.GetProperty(propSourceName);
             PropertyInfo mtargetprop = loadedType.GetProperty(propName);
+            if (msourceprop == null || mtargetprop == null) {
+                return null;
+            }
             var mgetmethod = msourceprop.GetGetMethod();
             var sgetmethod = mtargetprop.GetGetMethod();
 
