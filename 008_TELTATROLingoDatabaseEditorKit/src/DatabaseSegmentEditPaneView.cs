@@ -180,8 +180,8 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		}
 
 		/// <summary>
-		/// The target picker is never filled here, so it shows no choices until its Items are
-		/// populated elsewhere.
+		/// The target picker is not filled here: a LanguageComboBox lists every language itself,
+		/// as InitLanguagePicker does for the source picker.
 		/// </summary>
 		protected override System.Windows.Forms.Control InitTranslationPaneTitle()
 		{
