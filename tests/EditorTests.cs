@@ -426,6 +426,11 @@ namespace Tests {
 			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 0));
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
 			Assert.Equal("Segment 1", Cell(editor.TargetSegmentTable, "Translation", 0));
+			// The menus' update pass asks the box whether Cut is enabled: its content has not changed.
+			int changed = 0;
+			box.ContentChanged += (s, e) => changed++;
+			CommandRouter.QueryState(box, box, new EditCutCommand(), null, false);
+			Assert.Equal(0, changed);
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditRedoCommand()));
 			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 0));
 

@@ -51,7 +51,7 @@ public class LingoBoxView : BoxView {
 			return true;
 		}
         var ret = base.OnEditCutCommand (cc);
-        if (ret) OnContentChanged ();
+        if (ret && !cc.InUpdate) OnContentChanged ();
         return ret;
 	}
 
