@@ -403,6 +403,10 @@ namespace Tests {
 			Assert.True(editor.TargetSegmentTable.Rows[1].Selected);
 			Assert.Equal("Segment 2", pane.SourceSegmentEditor.TextControl.GetSegment());
 			Assert.Equal("Segment 2", pane.TargetSegmentEditor.TextControl.GetSegment());
+			// Previous Segment with no row selected goes to the last row, as Next Segment goes to the first.
+			editor.SourceSegmentTable.ClearSelection();
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditMoveUpCommand()));
+			Assert.True(editor.TargetSegmentTable.Rows[2].Selected);
 		}
 
 		static void Select(LingoEditor editor, int row) {

@@ -840,7 +840,7 @@ namespace TELTATRO.LingoEditorKit
         {
             if (cc.InUpdate)
             {
-                cc.Enabled = true;
+                cc.Enabled = (this.SourceSegmentTable.RowCount > 0);
                 return true;
             }
             MoveUp();
@@ -870,13 +870,13 @@ namespace TELTATRO.LingoEditorKit
         }
 
         /// <summary>
-        /// Selects the previous row and wraps from row 0 to the last row. Requires at least one
-        /// selected row.
+        /// Selects the previous row and wraps from row 0 to the last row. With nothing selected,
+        /// the last row is chosen.
         /// </summary>
         protected virtual void MoveUp()
         {
             int j = this.SourceSegmentTable.SelectedRows.Count;
-            j = this.SourceSegmentTable.SelectedRows[0].Index;
+            j = (j == 0) ? 0 : this.SourceSegmentTable.SelectedRows[0].Index;
             int id = j - 1;
             if (id == -1)
                 id = this.SourceSegmentTable.RowCount - 1;
@@ -922,8 +922,9 @@ namespace TELTATRO.LingoEditorKit
         protected virtual void MovePrevious()
         {
             int idx = this.SourceSegmentTable.SelectedRows.Count;
-            idx = this.SourceSegmentTable.SelectedRows[0].Index;
-            // Last non-Approved row before the current one. When there is none, this is 0.
+            idx = (idx == 0) ? 0 : this.SourceSegmentTable.SelectedRows[0].Index;
+            // Last non-Approved row before the current one (no selection counts as row 0). When
+            // there is none, this is 0.
             int j = this.SourceSegmentTable.Rows.Cast<DataGridViewRow>()
                                      .Select(row => new { row = row, i = row.Index })
                                      .Where(a => a.i < idx && !(SegmentStatus.Approved == this.RowStatusByColor(a.row)))
