@@ -241,6 +241,11 @@ namespace TELTATRO.LingoEditorKit
           IList<IDictionaryTerm> terms = DictionaryManager.Lookup(text);
           mTable.LoadTerms(terms);
         }
+        else
+        {
+          // No word, no terms: the last word's terms would be taken for it.
+          mTable.LoadTerms(null);
+        }
       }
       finally
       {
