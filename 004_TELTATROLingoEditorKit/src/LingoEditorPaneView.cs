@@ -31,6 +31,7 @@ namespace TELTATRO.LingoEditorKit
         private Button mAcceptAndMoveDown;
         private LingoGridViewPaneView mSourceSegmentTable;
         private LingoGridViewPaneView mTargetSegmentTable;
+        private ToolTip mToolTip;
 
         private void InitializeComponent()
         {
@@ -403,6 +404,11 @@ namespace TELTATRO.LingoEditorKit
                     mSuggestions.Dispose();
                     mSuggestions = null;
                 }
+                if (mToolTip != null)
+                {
+                    mToolTip.Dispose();
+                    mToolTip = null;
+                }
                 if (SourceSegmentTable != null)
                 {
                     SourceSegmentTable.Resize -= SourceSegmentTable_Resize;
@@ -549,7 +555,7 @@ namespace TELTATRO.LingoEditorKit
                         mDownButton.Image = img3;
                     }
 
-                    ToolTip tt = new ToolTip();
+                    ToolTip tt = mToolTip = new ToolTip();
                     tt.AutoPopDelay = 5000;
                     tt.InitialDelay = 1000;
                     tt.ReshowDelay = 500;
