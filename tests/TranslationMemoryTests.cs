@@ -15,6 +15,7 @@ using TELTATRO.GridViewEditorKit;
 using TELTATRO.LingoProjectKit;
 using TELTATRO.LingoTranslationMemoryInterfaceKit;
 using TELTATRO.TextUtilitiesKit;
+using TELTATRO.XmlEditorKit;
 using Xunit;
 
 namespace Tests {
@@ -287,6 +288,34 @@ namespace Tests {
 					lingo.Pane.NewTranslation = T("Datei");
 					Assert.True(CommandRouter.TryInvoke(lingo.Main, this, retrieve));
 					Assert.Equal("Öffnen Sie die Datei.", lingo.Pane.NewTranslation.DisplayString);
+				} finally {
+					((LingoTranslationMemoryController)lingo.Main.TranslationMemory).Close();
+					Registry.Shared.Set("TranslationMemory", kept);
+				}
+			}
+		}
+
+		/// <summary>The Suggestions pane uploads only once it shows a segment, and its Copy tag N copies that tag alone.</summary>
+		[Fact]
+		public void SuggestionsPaneUploadsItsSegmentAndCopiesTheChosenTag() {
+			var tm = Memory("pane");
+			string kept = Registry.Shared.GetString("TranslationMemory", null);
+			Registry.Shared.Set("TranslationMemory", tm.ConnectionUrl.ToFileSystemPath());
+			using (var lingo = new LingoWindow(mDir, "Click <g id=\"1\">Save</g> now<x id=\"2\"/>")) {
+				try {
+					var pane = lingo.OpenPane<SuggestionsPaneView>(new ViewOpenSuggestionsPaneCommand(), "Suggestions");
+					Assert.False(CommandRouter.TryInvoke(pane, pane, new ToolsUploadStringsCommand()));
+					lingo.Select(0);
+					lingo.Focus(lingo.Pane.TargetSegmentEditor, 0, 0);
+					pane.InitiateUpdate();
+					var box = ((XmlControlTextEditor)typeof(SuggestionsPaneView).GetProperty("TranslatedXml", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pane)).TextControl;
+					box.BoxView.SelectText(0, box.BoxView.DisplayText.Length);
+					box.BoxView.InsertText("Jetzt speichern");
+					box.BoxView.SelectText(6, 9);
+					Assert.True(CommandRouter.TryInvoke(pane, pane, new EditRetrieveTagCommand(), 1));
+					Assert.Equal("Jetzt <g id=\"1\">speichern</g>", box.GetSegment());
+					Assert.True(CommandRouter.TryInvoke(pane, pane, new ToolsUploadStringsCommand()));
+					Assert.Equal("Jetzt speichern", Convert.ToString(lingo.Editor.TargetSegmentTable["Translation", 0].Value));
 				} finally {
 					((LingoTranslationMemoryController)lingo.Main.TranslationMemory).Close();
 					Registry.Shared.Set("TranslationMemory", kept);

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using TELTATRO.CoreKit;
@@ -51,7 +52,8 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		{
 			if (cc.InUpdate)
 			{
-				cc.Enabled = Project != null;
+				// The pane uploads the segment it shows, so it needs a view to have taken one from.
+				cc.Enabled = Project != null && LastView != null;
 				return true;
 			}
 			if (MdiEditor.AssureTranslationMemoryProvider() == null)
@@ -106,7 +108,11 @@ namespace TELTATRO.LingoDatabaseEditorKit
 				return true;
 			}
 
-			KeyValuePair<string, string> wrappers = GenerateTagWrappers(tags.Tags);
+			int id = (int)(cc.Argument ?? 1);
+			// The argument names the tag to copy (0 for the line feed, ID 10); -1, or no argument,
+			// copies all of them.
+			IEnumerable<ITagToken> chosen = (cc.Argument == null || id < 0) ? tags.Tags : tags.Tags.Where(t => ((ISubTagToken)t).ID == (id == 0 ? 10 : id));
+			KeyValuePair<string, string> wrappers = GenerateTagWrappers(chosen);
 			// When no tag produced text there is nothing to wrap, so no edit operation is
 			// recorded.
 			if (wrappers.Key.Length > 0 || wrappers.Value.Length > 0)
