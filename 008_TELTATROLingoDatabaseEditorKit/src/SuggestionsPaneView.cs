@@ -240,9 +240,9 @@ namespace TELTATRO.LingoDatabaseEditorKit
 				tagList.Sort();
 				int lastId = -1;
 
-					// Skips a tag only when its ID equals the previous one in input order, so only
-					// adjacent duplicates are dropped.
-					foreach(ITagToken it in iList) {
+					// Skips a tag whose ID equals the previous one; sorted, tags of one ID are
+					// adjacent, so each ID is kept once.
+					foreach(ITagToken it in tagList) {
 						if (((ISubTagToken)it).ID == lastId)
 							continue;
 						lastId = ((ISubTagToken)it).ID;
