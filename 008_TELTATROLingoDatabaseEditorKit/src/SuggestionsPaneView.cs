@@ -1152,7 +1152,8 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		}
 		private void mTable_SelectionChanged(object sender, EventArgs e)
 		{
-			if (InLoading > 0) return;
+			// A click on a row is taken by mTable_CellClick, so it is not taken (appended) twice.
+			if (InLoading > 0 || MouseButtons != MouseButtons.None) return;
 			SuggestionsDataGridView table = sender as SuggestionsDataGridView;
 			if (table.SelectedRows.Count < 1) return;
 			RetrieveSuggestion(table.SelectedRows[0].Index, (ModifierKeys & Keys.Control) == Keys.Control);
