@@ -403,6 +403,10 @@ namespace Tests {
 			Assert.True(editor.TargetSegmentTable.Rows[1].Selected);
 			Assert.Equal("Segment 2", pane.SourceSegmentEditor.TextControl.GetSegment());
 			Assert.Equal("Segment 2", pane.TargetSegmentEditor.TextControl.GetSegment());
+			// Previous Segment with no row selected goes to the last row, as Next Segment goes to the first.
+			editor.SourceSegmentTable.ClearSelection();
+			Assert.True(CommandRouter.TryInvoke(pane, pane, new EditMoveUpCommand()));
+			Assert.True(editor.TargetSegmentTable.Rows[2].Selected);
 		}
 
 		static void Select(LingoEditor editor, int row) {
@@ -426,6 +430,11 @@ namespace Tests {
 			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 0));
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditUndoCommand()));
 			Assert.Equal("Segment 1", Cell(editor.TargetSegmentTable, "Translation", 0));
+			// The menus' update pass asks the box whether Cut is enabled: its content has not changed.
+			int changed = 0;
+			box.ContentChanged += (s, e) => changed++;
+			CommandRouter.QueryState(box, box, new EditCutCommand(), null, false);
+			Assert.Equal(0, changed);
 			Assert.True(CommandRouter.TryInvoke(editor, editor, new EditRedoCommand()));
 			Assert.Equal("Abschnitt 1", Cell(editor.TargetSegmentTable, "Translation", 0));
 
