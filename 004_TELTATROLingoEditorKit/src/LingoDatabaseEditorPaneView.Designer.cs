@@ -477,6 +477,8 @@ namespace TELTATRO.LingoEditorKit
 				tt.ShowAlways = true;
 				tt.SetToolTip(this.mUpButton, "Move to Previous Segment (Ctrl+Up)");
 				tt.SetToolTip(this.mDownButton, "Move to Next Segment (Ctrl+Down)");
+				// The tooltip goes with the pane.
+				this.Disposed += delegate { tt.Dispose(); };
 				
 				this.SourceSegmentTable.SelectedSegmentControl = this.SourceSegmentEditor.TextControl;
 				this.TargetSegmentTable.SelectedSegmentControl = this.TargetSegmentEditor.TextControl;

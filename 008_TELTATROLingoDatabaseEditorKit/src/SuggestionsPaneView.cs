@@ -207,6 +207,10 @@ namespace TELTATRO.LingoDatabaseEditorKit
 						{
 							Command.RemoveCommand(type, owner.DropDownItems);
 						}
+						else
+						{
+							index = 0;
+						}
 
 						// Each distinct tag ID gets one "Copy tag" item; ID 10 is passed as
 						// argument 0 while the label still shows 10.
