@@ -113,6 +113,25 @@ namespace Tests {
 			Assert.True(File.Exists(Path.Combine(mFolder, "Med.en_de.mcddbf", "Med.en_de.mcddb")));
 		}
 
+		/// <summary>Setting the languages one by one loads that pair's dictionaries in place of the old ones; null unloads them until a language is set again.</summary>
+		[Fact]
+		public void ChangingALanguageLoadsThatPairsDictionariesInPlaceOfTheOld() {
+			foreach (string right in new[] { "de", "fr" })
+				LingoDictionaryDatabaseWrapper.CreateDatabase(DictionaryManager.UserDatabaseFolder, "en", right, null);
+			var manager = new DictionaryManager();
+			manager.LeftLanguage = "en";
+			manager.RightLanguage = "de";
+			Assert.Equal("de", Assert.Single(manager.Databases).RightLanguage);
+			manager.RightLanguage = "fr";
+			Assert.Equal("fr", Assert.Single(manager.Databases).RightLanguage);
+			manager.LeftLanguage = null;
+			Assert.Null(manager.LeftLanguage);
+			Assert.Empty(manager.Databases);
+			manager.LeftLanguage = "en";
+			Assert.Equal("fr", Assert.Single(manager.Databases).RightLanguage);
+			manager.LeftLanguage = null;
+		}
+
 		[Fact]
 		public void SearchListsAndCountsMatches() {
 			using (var dictionary = NewDictionary(null)) {

@@ -13,8 +13,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 		private string mRightLanguage;
 
 		/// <summary>
-		/// Setting null unloads the databases but keeps the old language value. Setting a new value
-		/// loads again without unloading first, so earlier databases stay in the list.
+		/// Setting null unloads the databases and leaves the language undefined. Setting a new value
+		/// unloads the databases and loads those of the new language pair.
 		/// </summary>
 		public virtual string LeftLanguage
 		{
@@ -25,9 +25,11 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 				{
 					// marks "undefined language"
 					UnloadDictionaries();
+					mLeftLanguage = null;
 				}
 				else if (mLeftLanguage != value)
 				{
+					UnloadDictionaries();
 					mLeftLanguage = value;
 					LoadDictionaries();
 				}
@@ -46,9 +48,11 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 				{
 					// marks "undefined language"
 					UnloadDictionaries();
+					mRightLanguage = null;
 				}
 				else if (value != mRightLanguage)
 				{
+					UnloadDictionaries();
 					mRightLanguage = value;
 					LoadDictionaries();
 				}
