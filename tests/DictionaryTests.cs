@@ -109,8 +109,32 @@ namespace Tests {
 				dictionary.Lookup("heart", found);
 				Assert.Equal(new[] { "Herz/Anatomy", "Mut/" }, found.Select(t => t.ResultTerm + "/" + t.TermClass).OrderBy(s => s).ToArray());
 				Assert.Equal("Anatomy", dictionary.CategoryDataSource.Single(c => c.Id != Guid.Empty).Name);
+
+				// two terms whose stored hashes are the same
+				Assert.Equal(2, dictionary.Upload(Pairs("glbvs", "eins", null, "yacxa", "zwei", null)));
+				found.Clear();
+				dictionary.Lookup("yacxa", found);
+				Assert.Equal("zwei", Assert.Single(found).ResultTerm);
 			}
 			Assert.True(File.Exists(Path.Combine(mFolder, "Med.en_de.mcddbf", "Med.en_de.mcddb")));
+		}
+
+		/// <summary>A pair added to a second, new category, then deleted as the search lists it in the first: it stays in the second.</summary>
+		[Fact]
+		public void APairAddedToASecondCategoryAndDeletedInTheFirstStaysInTheSecond() {
+			using (var dictionary = NewDictionary(null)) {
+				dictionary.Upload(Pairs("heart", "Herz", "Anatomy", "heart", "Herz", "Med"));
+				var doc = dictionary.Search("heart");
+				foreach (XmlElement word in doc.DocumentElement.ChildNodes.Cast<XmlElement>().ToList())
+					if (word.GetAttribute("Category") == "Anatomy")
+						word.SetAttribute("Deleted", "true");
+					else
+						doc.DocumentElement.RemoveChild(word);
+				dictionary.Upload(doc);
+				var found = new List<IDictionaryTerm>();
+				dictionary.Lookup("heart", found);
+				Assert.Equal("Herz/Med", found.Select(t => t.ResultTerm + "/" + t.TermClass).Single());
+			}
 		}
 
 		/// <summary>Setting the languages one by one loads that pair's dictionaries in place of the old ones; null unloads them until a language is set again.</summary>

@@ -237,8 +237,9 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
                 // Guid.Empty stands for "no category" across this class, as with the unknown entry
                 // in FindAllDictionaryCategories. The category filter is left out then, so all
-                // categories match. A null category throws here.
-                if ( category.Id != Guid.Empty )
+                // categories match; a named category not stored yet has no pairs, so it matches
+                // none. A null category throws here.
+                if ( category.Id != Guid.Empty || !string.IsNullOrEmpty( category.Name ) )
                 {
                     command.CommandText += "AND ttc.[category_id] = @category ";
                     mInternalWrapper.AddWithValue( command, "@category", category.Id );
@@ -620,9 +621,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         }
 
         /// <summary>
-        /// Terms are matched by hash and language only, not by text. Two different terms with the
-        /// same hash resolve to whichever row the reader returns first. Returns -1 when nothing
-        /// matches.
+        /// Terms are matched by hash, language and text, so two different terms with the same hash
+        /// keep their own rows. Returns -1 when nothing matches.
         /// </summary>
         private int FindTermID( string language, string term )
         {
@@ -633,8 +633,9 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 command.Connection = Connection;
                 command.CommandType = CommandType.Text;
 
-                command.CommandText = "SELECT [id] FROM [Terms] WHERE [Hash] = @hash AND [language_id] = @language";
+                command.CommandText = "SELECT [id] FROM [Terms] WHERE [Hash] = @hash AND [language_id] = @language AND [TermText] = @text";
                 mInternalWrapper.AddWithValue( command, "@hash", StableHash( term ) );
+                mInternalWrapper.AddWithValue( command, "@text", term );
                 mInternalWrapper.AddWithValue( command, "@language", FindLanguageID( language ) );
 
                 using ( DbDataReader reader = command.ExecuteReader( ) )
@@ -1350,8 +1351,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             int syncID = XmlNodeWrapper.GetAttributeInt( termPairNode, "SyncID", -1 );
             string catString = XmlNodeWrapper.GetAttributeString( termPairNode, "Category", null );
             // FindCategory returns a category with an empty Id when the attribute is missing or
-            // empty, and the category filter below is then dropped. A name that matches no row
-            // makes FindCategory throw before anything is deleted.
+            // empty, or names no stored category, and the category filter below is then dropped.
             ITranslationCategory category = FindCategory( catString );
             int deleted = 0;
 
@@ -1374,9 +1374,10 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 deleted = command.ExecuteNonQuery( );
             }
 
-            // delete entry from translation table
+            // delete entry from translation table, unless it keeps a link to another category
             using ( DbCommand command = mInternalWrapper.CreateCommand(
-                "DELETE FROM [TermTranslations] WHERE [id] = @translationID", Connection ) )
+                "DELETE FROM [TermTranslations] WHERE [id] = @translationID AND NOT EXISTS " +
+                "(SELECT * FROM [TermTranslationsCategories] WHERE [termTranslation_id] = @translationID)", Connection ) )
             {
                 mInternalWrapper.AddWithValue( command, "translationID", syncID );
                 // The count from the first DELETE is overwritten here, so the result is only the
