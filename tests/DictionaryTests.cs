@@ -224,6 +224,37 @@ namespace Tests {
 			}
 		}
 
+		/// <summary>
+		/// A sync from a dictionary of 205 words, then of its 202 change records after a first batch of
+		/// 200 came in alone (a sync stopped there): each word arrives once, the later changes still come,
+		/// and a deleted word is deleted, not the term pair of the same id.
+		/// </summary>
+		[Fact]
+		public void ASyncBringsEachWordOnceAndTheChangesAfterAStoppedBatchAndDeletesTheDeletedWords() {
+			using (var remote = NewDictionary("Remote"))
+			using (var local = NewDictionary(null))
+			using (var sql = new SqliteConnection("Data Source=" + Path.Combine(mFolder, "Remote.en_de.mcddbf", "Remote.en_de.mdf"))) {
+				local.Upload(Pairs("a", "A", null, "b", "B", null, "c", "C", null));
+				sql.Open();
+				Action<string> run = text => new SqliteCommand("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 205) " + text, sql).ExecuteNonQuery();
+				run("INSERT INTO Word (SyncID, Word, HyphenationRule) SELECT i, 'w' || i, 'w-' || i FROM n");
+				local.ExecContext = new ExecContext();
+				local.Synchronize(remote);
+				Assert.Equal(205, local.Download(0, 1000).DocumentElement.ChildNodes.Count);
+
+				// words 3 and 4 deleted, the first and the last of the changes, 200 edits between them
+				run("INSERT INTO Change (SyncID, Change) SELECT CASE i WHEN 1 THEN 3 WHEN 202 THEN 4 ELSE i + 3 END, CASE WHEN i IN (1, 202) THEN 1 ELSE 2 END FROM n WHERE i <= 202");
+				run("DELETE FROM Word WHERE SyncID IN (3, 4)");
+				local.UploadChanges(remote.DownloadChanges(1, 200));
+				local.Synchronize(remote);
+				Assert.Equal(-1, local.LookupSyncID("w3"));
+				Assert.Equal(-1, local.LookupSyncID("w4"));
+				Assert.Equal(5, local.LookupSyncID("w5"));
+				Assert.Equal(203, local.Download(0, 1000).DocumentElement.ChildNodes.Count);
+				Assert.Equal(new[] { "A", "B", "C" }, Rights(local.Search("*")));
+			}
+		}
+
 		/// <summary>The dictionary as the Lingo window opens it: its pairs in rows, a term typed in the target box, a pair added and one deleted, saved.</summary>
 		[Fact]
 		public void TheLingoWindowsDictionaryEditorEditsAddsDeletesAndSaves() {

@@ -847,7 +847,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         /// <summary>
         /// The SyncID of the given word.
         /// </summary>
-        /// <returns>The SyncID of the given word.</returns>
+        /// <returns>The SyncID of the given word, or -1 if it is not stored.</returns>
         public int LookupSyncID( string word )
         {
             using ( DbCommand command = mInternalWrapper.CreateCommand( "SELECT SyncID FROM [Word] WHERE Word = @Word", Connection ) )
@@ -855,7 +855,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 mInternalWrapper.AddWithValue( command, "Word", word );
                 using ( DbDataReader reader = command.ExecuteReader( ) )
                 {
-                    reader.Read( );
+                    if ( !reader.Read( ) )
+                        return -1;
                     int syncId = reader.GetInt32( 0 );
                     return syncId;
                 }
@@ -1032,8 +1033,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             int maxTransfer = 200;
             // Both ends are inclusive. From local 0 to other 450 the requests are 1–200, 201–400
             // and 401–600, which ends past 450 and is harmless.
-            // The watermark each batch stores is the other side's overall last change ID, not the
-            // batch end.
+            // The watermark each batch stores is the batch end, or the other side's last change ID
+            // in the last batch.
             for ( int firstId = localID + 1; firstId <= otherID; firstId += maxTransfer )
             {
                 ExecContext.ThrowOnAborted( );
@@ -1120,8 +1121,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
                         // Each row becomes a <Hyphenation> node holding Word and Rule children
                         // with SyncID, CreationDate and ChangeDate attributes. UploadNewNode reads
-                        // this shape, apart from the ChangeDate name. A NULL word or rule becomes
-                        // empty text through the null default.
+                        // this shape. A NULL word or rule becomes empty text through the null
+                        // default.
                         XmlNode word_node = XmlNodeWrapper.AddChild( doc.DocumentElement, "Hyphenation" );
                         XmlNode wordNode = XmlNodeWrapper.AddChild( word_node, "Word" );
                         XmlNode ruleNode = XmlNodeWrapper.AddChild( word_node, "Rule" );
@@ -1192,9 +1193,9 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             }
 
             XmlNodeWrapper.SetAttribute( doc.DocumentElement, "Count", cnt );
-            // The current maximum change ID of this database goes out with every batch and becomes
-            // the receiver's watermark.
-            XmlNodeWrapper.SetAttribute( doc.DocumentElement, "LastChangeID", GetLastChangeID( ) );
+            // The batch's last ID, or this database's maximum change ID when that is lower, goes out
+            // with every batch and becomes the receiver's watermark.
+            XmlNodeWrapper.SetAttribute( doc.DocumentElement, "LastChangeID", Math.Min( lastId, GetLastChangeID( ) ) );
 
             return doc;
         }
@@ -1247,10 +1248,10 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         }
 
         /// <summary>
-        /// Applies one downloaded change record. A node marked Deleted goes to Delete. Any other
-        /// node overwrites the word, rule, change date and category of the row with the same
-        /// SyncID. Returns the rows affected, which is 0 when no local row has that SyncID, since
-        /// nothing is inserted here.
+        /// Applies one downloaded change record. A node marked Deleted deletes the word with its
+        /// SyncID. Any other node overwrites the word, rule, change date and category of the row
+        /// with the same SyncID. Returns the rows affected, which is 0 when no local row has that
+        /// SyncID, since nothing is inserted here.
         /// </summary>
         public int SyncNode( XmlNode node )
         {
@@ -1259,7 +1260,13 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             // Deletion is checked before the Word and Rule children are read, so a delete record
             // needs only its attributes.
             if ( deleted )
-                return Delete( node );
+            {
+                using ( DbCommand deleteCommand = mInternalWrapper.CreateCommand( "DELETE FROM [Word] WHERE SyncID = @SyncID", Connection ) )
+                {
+                    mInternalWrapper.AddWithValue( deleteCommand, "SyncID", syncID );
+                    return deleteCommand.ExecuteNonQuery( );
+                }
+            }
             
             DateTime changeDate = XmlNodeWrapper.GetAttributeDateTime( node, "ChangeDate", DateTime.MinValue );
             string category = XmlNodeWrapper.GetAttributeString( node, "Category", null );
