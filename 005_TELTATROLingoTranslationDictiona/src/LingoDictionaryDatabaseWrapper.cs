@@ -780,12 +780,12 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         /// </remarks>
         public int AssignSyncIds( )
         {
-            DbCommand cmd = mInternalWrapper.CreateCommand( );
+            using DbCommand cmd = mInternalWrapper.CreateCommand( );
             cmd.Connection = Connection;
             cmd.CommandText = "SELECT ID FROM [Word]";
             cmd.CommandType = CommandType.Text;
 
-            DbDataAdapter adapter = mInternalWrapper.CreateAdapter( cmd );
+            using DbDataAdapter adapter = mInternalWrapper.CreateAdapter( cmd );
             DataTable table = new DataTable( );
             adapter.Fill( table );
 
@@ -797,7 +797,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 int localId = Convert.ToInt32( row.ItemArray[0] );
                 string updateString = "UPDATE [Word] SET SyncID = @SyncID WHERE ID = @ID";
 
-                DbCommand updateCmd = mInternalWrapper.CreateCommand( updateString, Connection );
+                using DbCommand updateCmd = mInternalWrapper.CreateCommand( updateString, Connection );
                 mInternalWrapper.AddWithValue( updateCmd, "@SyncID", id++ );
                 mInternalWrapper.AddWithValue( updateCmd, "@ID", localId );
 
@@ -1216,7 +1216,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             string rule = ruleNode.InnerText;
 
 
-            DbCommand command = mInternalWrapper.CreateCommand( );
+            using DbCommand command = mInternalWrapper.CreateCommand( );
             command.Connection = Connection;
             command.CommandText = "INSERT INTO [Word] ([SyncID], [Word], [HyphenationRule], [CreationDate], [ChangeDate]) " +
                 "VALUES (@SyncID, @Word, @HyphenationRule, @CreationDate, @ChangeDate)";
@@ -1278,7 +1278,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             string word = wordNode.InnerText;
             string rule = ruleNode.InnerText;
 
-            DbCommand command = mInternalWrapper.CreateCommand( );
+            using DbCommand command = mInternalWrapper.CreateCommand( );
             command.Connection = Connection;
             command.CommandText = "UPDATE [Word] SET Word = @Word, HyphenationRule = @HyphenationRule, ChangeDate = @ChangeDate, Category = @Category " +
                 "WHERE SyncID = @SyncID";
