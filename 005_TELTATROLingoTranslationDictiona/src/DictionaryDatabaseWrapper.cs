@@ -124,7 +124,9 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 				case "lingo-service": throw new NotImplementedException();
 				case "trados": throw new NotImplementedException();
 				case "multitrans": throw new NotImplementedException();
-				case "ctddb": throw new NotImplementedException();
+				// The crossTerm database that DictionaryManager adds when the Across library says
+				// so is opened by that library too.
+				case "ctddb":
 				// This store lives in a separate library loaded at run time, so this assembly
 				// needs no reference to it.
 				case "mxdb": return LoadFrom("TELTATRO.LingoTranslationDictionaryAcrossKit", "AcrossDictionaryDatabaseWrapper");
