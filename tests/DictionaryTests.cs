@@ -109,8 +109,51 @@ namespace Tests {
 				dictionary.Lookup("heart", found);
 				Assert.Equal(new[] { "Herz/Anatomy", "Mut/" }, found.Select(t => t.ResultTerm + "/" + t.TermClass).OrderBy(s => s).ToArray());
 				Assert.Equal("Anatomy", dictionary.CategoryDataSource.Single(c => c.Id != Guid.Empty).Name);
+
+				// two terms whose stored hashes are the same
+				Assert.Equal(2, dictionary.Upload(Pairs("glbvs", "eins", null, "yacxa", "zwei", null)));
+				found.Clear();
+				dictionary.Lookup("yacxa", found);
+				Assert.Equal("zwei", Assert.Single(found).ResultTerm);
 			}
 			Assert.True(File.Exists(Path.Combine(mFolder, "Med.en_de.mcddbf", "Med.en_de.mcddb")));
+		}
+
+		/// <summary>A pair added to a second, new category, then deleted as the search lists it in the first: it stays in the second.</summary>
+		[Fact]
+		public void APairAddedToASecondCategoryAndDeletedInTheFirstStaysInTheSecond() {
+			using (var dictionary = NewDictionary(null)) {
+				dictionary.Upload(Pairs("heart", "Herz", "Anatomy", "heart", "Herz", "Med"));
+				var doc = dictionary.Search("heart");
+				foreach (XmlElement word in doc.DocumentElement.ChildNodes.Cast<XmlElement>().ToList())
+					if (word.GetAttribute("Category") == "Anatomy")
+						word.SetAttribute("Deleted", "true");
+					else
+						doc.DocumentElement.RemoveChild(word);
+				dictionary.Upload(doc);
+				var found = new List<IDictionaryTerm>();
+				dictionary.Lookup("heart", found);
+				Assert.Equal("Herz/Med", found.Select(t => t.ResultTerm + "/" + t.TermClass).Single());
+			}
+		}
+
+		/// <summary>Setting the languages one by one loads that pair's dictionaries in place of the old ones; null unloads them until a language is set again.</summary>
+		[Fact]
+		public void ChangingALanguageLoadsThatPairsDictionariesInPlaceOfTheOld() {
+			foreach (string right in new[] { "de", "fr" })
+				LingoDictionaryDatabaseWrapper.CreateDatabase(DictionaryManager.UserDatabaseFolder, "en", right, null);
+			var manager = new DictionaryManager();
+			manager.LeftLanguage = "en";
+			manager.RightLanguage = "de";
+			Assert.Equal("de", Assert.Single(manager.Databases).RightLanguage);
+			manager.RightLanguage = "fr";
+			Assert.Equal("fr", Assert.Single(manager.Databases).RightLanguage);
+			manager.LeftLanguage = null;
+			Assert.Null(manager.LeftLanguage);
+			Assert.Empty(manager.Databases);
+			manager.LeftLanguage = "en";
+			Assert.Equal("fr", Assert.Single(manager.Databases).RightLanguage);
+			manager.LeftLanguage = null;
 		}
 
 		[Fact]
@@ -178,6 +221,37 @@ namespace Tests {
 				// a second run copies nothing again
 				Assert.Equal(DialogResult.OK, page.Synchronize(remoteUrl));
 				Assert.Equal(2, local.Download(0, 100).DocumentElement.ChildNodes.Count);
+			}
+		}
+
+		/// <summary>
+		/// A sync from a dictionary of 205 words, then of its 202 change records after a first batch of
+		/// 200 came in alone (a sync stopped there): each word arrives once, the later changes still come,
+		/// and a deleted word is deleted, not the term pair of the same id.
+		/// </summary>
+		[Fact]
+		public void ASyncBringsEachWordOnceAndTheChangesAfterAStoppedBatchAndDeletesTheDeletedWords() {
+			using (var remote = NewDictionary("Remote"))
+			using (var local = NewDictionary(null))
+			using (var sql = new SqliteConnection("Data Source=" + Path.Combine(mFolder, "Remote.en_de.mcddbf", "Remote.en_de.mdf"))) {
+				local.Upload(Pairs("a", "A", null, "b", "B", null, "c", "C", null));
+				sql.Open();
+				Action<string> run = text => new SqliteCommand("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 205) " + text, sql).ExecuteNonQuery();
+				run("INSERT INTO Word (SyncID, Word, HyphenationRule) SELECT i, 'w' || i, 'w-' || i FROM n");
+				local.ExecContext = new ExecContext();
+				local.Synchronize(remote);
+				Assert.Equal(205, local.Download(0, 1000).DocumentElement.ChildNodes.Count);
+
+				// words 3 and 4 deleted, the first and the last of the changes, 200 edits between them
+				run("INSERT INTO Change (SyncID, Change) SELECT CASE i WHEN 1 THEN 3 WHEN 202 THEN 4 ELSE i + 3 END, CASE WHEN i IN (1, 202) THEN 1 ELSE 2 END FROM n WHERE i <= 202");
+				run("DELETE FROM Word WHERE SyncID IN (3, 4)");
+				local.UploadChanges(remote.DownloadChanges(1, 200));
+				local.Synchronize(remote);
+				Assert.Equal(-1, local.LookupSyncID("w3"));
+				Assert.Equal(-1, local.LookupSyncID("w4"));
+				Assert.Equal(5, local.LookupSyncID("w5"));
+				Assert.Equal(203, local.Download(0, 1000).DocumentElement.ChildNodes.Count);
+				Assert.Equal(new[] { "A", "B", "C" }, Rights(local.Search("*")));
 			}
 		}
 

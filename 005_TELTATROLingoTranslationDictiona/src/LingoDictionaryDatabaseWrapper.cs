@@ -237,8 +237,9 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
                 // Guid.Empty stands for "no category" across this class, as with the unknown entry
                 // in FindAllDictionaryCategories. The category filter is left out then, so all
-                // categories match. A null category throws here.
-                if ( category.Id != Guid.Empty )
+                // categories match; a named category not stored yet has no pairs, so it matches
+                // none. A null category throws here.
+                if ( category.Id != Guid.Empty || !string.IsNullOrEmpty( category.Name ) )
                 {
                     command.CommandText += "AND ttc.[category_id] = @category ";
                     mInternalWrapper.AddWithValue( command, "@category", category.Id );
@@ -620,9 +621,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         }
 
         /// <summary>
-        /// Terms are matched by hash and language only, not by text. Two different terms with the
-        /// same hash resolve to whichever row the reader returns first. Returns -1 when nothing
-        /// matches.
+        /// Terms are matched by hash, language and text, so two different terms with the same hash
+        /// keep their own rows. Returns -1 when nothing matches.
         /// </summary>
         private int FindTermID( string language, string term )
         {
@@ -633,8 +633,9 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 command.Connection = Connection;
                 command.CommandType = CommandType.Text;
 
-                command.CommandText = "SELECT [id] FROM [Terms] WHERE [Hash] = @hash AND [language_id] = @language";
+                command.CommandText = "SELECT [id] FROM [Terms] WHERE [Hash] = @hash AND [language_id] = @language AND [TermText] = @text";
                 mInternalWrapper.AddWithValue( command, "@hash", StableHash( term ) );
+                mInternalWrapper.AddWithValue( command, "@text", term );
                 mInternalWrapper.AddWithValue( command, "@language", FindLanguageID( language ) );
 
                 using ( DbDataReader reader = command.ExecuteReader( ) )
@@ -779,12 +780,12 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         /// </remarks>
         public int AssignSyncIds( )
         {
-            DbCommand cmd = mInternalWrapper.CreateCommand( );
+            using DbCommand cmd = mInternalWrapper.CreateCommand( );
             cmd.Connection = Connection;
             cmd.CommandText = "SELECT ID FROM [Word]";
             cmd.CommandType = CommandType.Text;
 
-            DbDataAdapter adapter = mInternalWrapper.CreateAdapter( cmd );
+            using DbDataAdapter adapter = mInternalWrapper.CreateAdapter( cmd );
             DataTable table = new DataTable( );
             adapter.Fill( table );
 
@@ -796,7 +797,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 int localId = Convert.ToInt32( row.ItemArray[0] );
                 string updateString = "UPDATE [Word] SET SyncID = @SyncID WHERE ID = @ID";
 
-                DbCommand updateCmd = mInternalWrapper.CreateCommand( updateString, Connection );
+                using DbCommand updateCmd = mInternalWrapper.CreateCommand( updateString, Connection );
                 mInternalWrapper.AddWithValue( updateCmd, "@SyncID", id++ );
                 mInternalWrapper.AddWithValue( updateCmd, "@ID", localId );
 
@@ -846,7 +847,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         /// <summary>
         /// The SyncID of the given word.
         /// </summary>
-        /// <returns>The SyncID of the given word.</returns>
+        /// <returns>The SyncID of the given word, or -1 if it is not stored.</returns>
         public int LookupSyncID( string word )
         {
             using ( DbCommand command = mInternalWrapper.CreateCommand( "SELECT SyncID FROM [Word] WHERE Word = @Word", Connection ) )
@@ -854,7 +855,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 mInternalWrapper.AddWithValue( command, "Word", word );
                 using ( DbDataReader reader = command.ExecuteReader( ) )
                 {
-                    reader.Read( );
+                    if ( !reader.Read( ) )
+                        return -1;
                     int syncId = reader.GetInt32( 0 );
                     return syncId;
                 }
@@ -1031,8 +1033,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             int maxTransfer = 200;
             // Both ends are inclusive. From local 0 to other 450 the requests are 1–200, 201–400
             // and 401–600, which ends past 450 and is harmless.
-            // The watermark each batch stores is the other side's overall last change ID, not the
-            // batch end.
+            // The watermark each batch stores is the batch end, or the other side's last change ID
+            // in the last batch.
             for ( int firstId = localID + 1; firstId <= otherID; firstId += maxTransfer )
             {
                 ExecContext.ThrowOnAborted( );
@@ -1119,8 +1121,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
                         // Each row becomes a <Hyphenation> node holding Word and Rule children
                         // with SyncID, CreationDate and ChangeDate attributes. UploadNewNode reads
-                        // this shape, apart from the ChangeDate name. A NULL word or rule becomes
-                        // empty text through the null default.
+                        // this shape. A NULL word or rule becomes empty text through the null
+                        // default.
                         XmlNode word_node = XmlNodeWrapper.AddChild( doc.DocumentElement, "Hyphenation" );
                         XmlNode wordNode = XmlNodeWrapper.AddChild( word_node, "Word" );
                         XmlNode ruleNode = XmlNodeWrapper.AddChild( word_node, "Rule" );
@@ -1191,9 +1193,9 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             }
 
             XmlNodeWrapper.SetAttribute( doc.DocumentElement, "Count", cnt );
-            // The current maximum change ID of this database goes out with every batch and becomes
-            // the receiver's watermark.
-            XmlNodeWrapper.SetAttribute( doc.DocumentElement, "LastChangeID", GetLastChangeID( ) );
+            // The batch's last ID, or this database's maximum change ID when that is lower, goes out
+            // with every batch and becomes the receiver's watermark.
+            XmlNodeWrapper.SetAttribute( doc.DocumentElement, "LastChangeID", Math.Min( lastId, GetLastChangeID( ) ) );
 
             return doc;
         }
@@ -1214,7 +1216,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             string rule = ruleNode.InnerText;
 
 
-            DbCommand command = mInternalWrapper.CreateCommand( );
+            using DbCommand command = mInternalWrapper.CreateCommand( );
             command.Connection = Connection;
             command.CommandText = "INSERT INTO [Word] ([SyncID], [Word], [HyphenationRule], [CreationDate], [ChangeDate]) " +
                 "VALUES (@SyncID, @Word, @HyphenationRule, @CreationDate, @ChangeDate)";
@@ -1246,10 +1248,10 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         }
 
         /// <summary>
-        /// Applies one downloaded change record. A node marked Deleted goes to Delete. Any other
-        /// node overwrites the word, rule, change date and category of the row with the same
-        /// SyncID. Returns the rows affected, which is 0 when no local row has that SyncID, since
-        /// nothing is inserted here.
+        /// Applies one downloaded change record. A node marked Deleted deletes the word with its
+        /// SyncID. Any other node overwrites the word, rule, change date and category of the row
+        /// with the same SyncID. Returns the rows affected, which is 0 when no local row has that
+        /// SyncID, since nothing is inserted here.
         /// </summary>
         public int SyncNode( XmlNode node )
         {
@@ -1258,7 +1260,13 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             // Deletion is checked before the Word and Rule children are read, so a delete record
             // needs only its attributes.
             if ( deleted )
-                return Delete( node );
+            {
+                using ( DbCommand deleteCommand = mInternalWrapper.CreateCommand( "DELETE FROM [Word] WHERE SyncID = @SyncID", Connection ) )
+                {
+                    mInternalWrapper.AddWithValue( deleteCommand, "SyncID", syncID );
+                    return deleteCommand.ExecuteNonQuery( );
+                }
+            }
             
             DateTime changeDate = XmlNodeWrapper.GetAttributeDateTime( node, "ChangeDate", DateTime.MinValue );
             string category = XmlNodeWrapper.GetAttributeString( node, "Category", null );
@@ -1270,7 +1278,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             string word = wordNode.InnerText;
             string rule = ruleNode.InnerText;
 
-            DbCommand command = mInternalWrapper.CreateCommand( );
+            using DbCommand command = mInternalWrapper.CreateCommand( );
             command.Connection = Connection;
             command.CommandText = "UPDATE [Word] SET Word = @Word, HyphenationRule = @HyphenationRule, ChangeDate = @ChangeDate, Category = @Category " +
                 "WHERE SyncID = @SyncID";
@@ -1350,8 +1358,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             int syncID = XmlNodeWrapper.GetAttributeInt( termPairNode, "SyncID", -1 );
             string catString = XmlNodeWrapper.GetAttributeString( termPairNode, "Category", null );
             // FindCategory returns a category with an empty Id when the attribute is missing or
-            // empty, and the category filter below is then dropped. A name that matches no row
-            // makes FindCategory throw before anything is deleted.
+            // empty, or names no stored category, and the category filter below is then dropped.
             ITranslationCategory category = FindCategory( catString );
             int deleted = 0;
 
@@ -1374,9 +1381,10 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 deleted = command.ExecuteNonQuery( );
             }
 
-            // delete entry from translation table
+            // delete entry from translation table, unless it keeps a link to another category
             using ( DbCommand command = mInternalWrapper.CreateCommand(
-                "DELETE FROM [TermTranslations] WHERE [id] = @translationID", Connection ) )
+                "DELETE FROM [TermTranslations] WHERE [id] = @translationID AND NOT EXISTS " +
+                "(SELECT * FROM [TermTranslationsCategories] WHERE [termTranslation_id] = @translationID)", Connection ) )
             {
                 mInternalWrapper.AddWithValue( command, "translationID", syncID );
                 // The count from the first DELETE is overwritten here, so the result is only the
