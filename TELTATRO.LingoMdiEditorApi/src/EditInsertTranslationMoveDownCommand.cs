@@ -29,9 +29,7 @@ namespace TELTATRO.LingoMdiEditorApi {
 
     public override Keys ShortcutKeys {
       get {
-        // Back (0x08) combined with Space (0x20) gives 0x28, which is Keys.Down. The result is
-        // Alt+Down.
-        return Keys.Back | Keys.Alt | Keys.Space;
+        return Keys.Down | Keys.Alt;
       }
     }
   }

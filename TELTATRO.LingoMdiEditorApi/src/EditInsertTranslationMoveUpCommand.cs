@@ -25,12 +25,11 @@ namespace TELTATRO.LingoMdiEditorApi {
     }
 
     /// <summary>
-    /// RButton (0x02), MButton (0x04) and Space (0x20) combine to 0x26, which is Keys.Up. The
-    /// result is Alt+Up.
+    /// Alt+Up.
     /// </summary>
     public override Keys ShortcutKeys {
       get {
-        return Keys.RButton | Keys.MButton | Keys.Alt | Keys.Space;
+        return Keys.Up | Keys.Alt;
       }
     }
   }

@@ -15,16 +15,16 @@ namespace TELTATRO.LingoMdiEditorApi {
     /// <summary>
     /// Sets only DefaultArgument and leaves Caption as the base class sets it.
     /// </summary>
-    public MenuTranslationMemoryCommand(object a) {
-      DefaultArgument = a;
+    public MenuTranslationMemoryCommand(object argument) {
+      DefaultArgument = argument;
     }
 
     /// <summary>
     /// Sets both Caption and DefaultArgument.
     /// </summary>
-    public MenuTranslationMemoryCommand(object a, string cap) {
-      Caption = cap;
-      DefaultArgument = a;
+    public MenuTranslationMemoryCommand(object argument, string caption) {
+      Caption = caption;
+      DefaultArgument = argument;
     }
     #endregion // Create /////////////////
 

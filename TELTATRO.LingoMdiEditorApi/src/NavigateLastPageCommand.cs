@@ -9,12 +9,11 @@ namespace TELTATRO.LingoMdiEditorApi {
   public class NavigateLastPageCommand : Command {
 
     /// <summary>
-    /// RButton (0x02) combined with Space (0x20) gives 0x22, which is Keys.Next. The result is
     /// Ctrl+PageDown.
     /// </summary>
     public override Keys ShortcutKeys {
       get {
-        return Keys.RButton | Keys.Space | Keys.Control;
+        return Keys.Next | Keys.Control;
       }
     }
 

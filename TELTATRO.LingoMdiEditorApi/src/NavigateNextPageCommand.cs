@@ -17,8 +17,8 @@ namespace TELTATRO.LingoMdiEditorApi {
     /// <summary>
     /// The value given is stored as DefaultArgument for the command to use when it runs.
     /// </summary>
-    public NavigateNextPageCommand(object a) {
-      DefaultArgument = a;
+    public NavigateNextPageCommand(object argument) {
+      DefaultArgument = argument;
     }
     #endregion // constructor //////////
 

@@ -12,8 +12,8 @@ namespace TELTATRO.LingoMdiEditorApi {
     /// <summary>
     /// The value given is stored as DefaultArgument. The parameterless constructor passes null.
     /// </summary>
-    public NavigatePreviousPageCommand(object a) {
-      DefaultArgument = a;
+    public NavigatePreviousPageCommand(object argument) {
+      DefaultArgument = argument;
     }
     /// <summary>
     /// Chains to the constructor above, so DefaultArgument is set to null.

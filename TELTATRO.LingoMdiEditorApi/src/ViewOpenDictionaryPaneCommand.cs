@@ -9,8 +9,7 @@ namespace TELTATRO.LingoMdiEditorApi {
 
     #region properties ///////////////////
     /// <summary>
-    /// Uses base.LoadImage explicitly. It resolves to the same inherited method as the unqualified
-    /// calls in the other files.
+    /// The image for the dictionary pane.
     /// </summary>
     public override Image Image {
       get {
