@@ -39,12 +39,12 @@ namespace TELTATRO.AlignFileEditorKit
 
 		public override void Do()
 		{
-			ITokenizedString sourceS = CellData[mOriginalCell] as ITokenizedString;
+			ITokenizedString segment = CellData[mOriginalCell] as ITokenizedString;
 
-			ITokenizedString sourceLeft = sourceS.Substring(0, mSplitIndex);
+			ITokenizedString sourceLeft = segment.Substring(0, mSplitIndex);
 			// With length 10 and index 4, the left part is characters 0–3 and the right part is
 			// the 6 characters from 4 on.
-			ITokenizedString sourceRight = sourceS.Substring(mSplitIndex, sourceS.Length - mSplitIndex);
+			ITokenizedString sourceRight = segment.Substring(mSplitIndex, segment.Length - mSplitIndex);
 
 			CellData[mOriginalCell] = sourceLeft;
 			CellData[mNewCell] = sourceRight;
@@ -59,10 +59,10 @@ namespace TELTATRO.AlignFileEditorKit
 			ITokenizedString sourceLeft = CellData[mOriginalCell] as ITokenizedString;
 			ITokenizedString sourceRight = CellData[mNewCell] as ITokenizedString;
 
-			ITokenizedString sourceS = sourceLeft.Append(sourceRight);
+			ITokenizedString segment = sourceLeft.Append(sourceRight);
 			// Kept whole again, so that a redo splits the whole segment.
-			CellData[mOriginalCell] = sourceS;
-			this.SetCell(mOriginalCell, sourceS);
+			CellData[mOriginalCell] = segment;
+			this.SetCell(mOriginalCell, segment);
 			// The lower cell is cleared but not removed; removing a blank inserted by the same
 			// operation is left to that change's own undo.
 			this.SetCell(mNewCell, string.Empty);
@@ -191,5 +191,5 @@ namespace TELTATRO.AlignFileEditorKit
 		}
 	}
 
-	public delegate string Displayer(object obj);
+	public delegate string Displayer(object value);
 }

@@ -97,10 +97,10 @@ namespace TELTATRO.AlignFileEditorKit
 			// First add SortOrder Column
 			GridView.AddStandardIntColumn("SortOrder", string.Empty);
 			// Add source column.
-			DataGridViewCellStyle style1 = new DataGridViewCellStyle();
-			style1.WrapMode = DataGridViewTriState.True;
+			DataGridViewCellStyle sourceStyle = new DataGridViewCellStyle();
+			sourceStyle.WrapMode = DataGridViewTriState.True;
 			DataGridViewTextBoxColumn sourceCol = new DataGridViewTextBoxColumn();
-			sourceCol.DefaultCellStyle = style1;
+			sourceCol.DefaultCellStyle = sourceStyle;
 			sourceCol.HeaderText = XmlLanguageManager.Shared.GetName(Editor.SourceLanguage);
 			sourceCol.Name = "Source";
 			sourceCol.Resizable = DataGridViewTriState.True;
@@ -111,10 +111,10 @@ namespace TELTATRO.AlignFileEditorKit
 			GridView.Columns.Add(sourceCol);
 
 			// Add Target Column
-			DataGridViewCellStyle style = new DataGridViewCellStyle();
-			style.WrapMode = DataGridViewTriState.True;
+			DataGridViewCellStyle targetStyle = new DataGridViewCellStyle();
+			targetStyle.WrapMode = DataGridViewTriState.True;
 			DataGridViewTextBoxColumn targetCol = new DataGridViewTextBoxColumn();
-			targetCol.DefaultCellStyle = style;
+			targetCol.DefaultCellStyle = targetStyle;
 			targetCol.HeaderText = XmlLanguageManager.Shared.GetName(Editor.TargetLanguage);
 			targetCol.Name = "Target";
 			targetCol.Resizable = DataGridViewTriState.True;
@@ -125,10 +125,10 @@ namespace TELTATRO.AlignFileEditorKit
 			GridView.Columns.Add(targetCol);
 
 			// add status column.
-			DataGridViewCellStyle style2 = new DataGridViewCellStyle();
-			style2.WrapMode = DataGridViewTriState.True;
+			DataGridViewCellStyle statusStyle = new DataGridViewCellStyle();
+			statusStyle.WrapMode = DataGridViewTriState.True;
 			DataGridViewTextBoxColumn statusCol = new DataGridViewTextBoxColumn();
-			statusCol.DefaultCellStyle = style2;
+			statusCol.DefaultCellStyle = statusStyle;
 			statusCol.HeaderText = "Status";
 			statusCol.Name = "Status";
 			statusCol.Resizable = DataGridViewTriState.True;
@@ -334,17 +334,16 @@ namespace TELTATRO.AlignFileEditorKit
 			// change creates its address one row down.
 			DataGridViewCell targetCell = cell.RowIndex == cell.DataGridView.RowCount - 1 ? null : GridView[cell.ColumnIndex, cell.RowIndex + 1];
 			int splitIndex = 0;
-			using (SplitSegmentDialog dlog = new SplitSegmentDialog())
+			using (SplitSegmentDialog dialog = new SplitSegmentDialog())
 			{
-				dlog.SourceText = cell.Tag as ITokenizedString;
-				dlog.ReferenceUrl = Editor.CurrentUrl;
-				DialogResult dr = dlog.Run(this);
-				if (dr != DialogResult.OK)
+				dialog.SourceText = cell.Tag as ITokenizedString;
+				dialog.ReferenceUrl = Editor.CurrentUrl;
+				if (dialog.Run(this) != DialogResult.OK)
 				{
 					cc.Aborted = true;
 					return true;
 				}
-				splitIndex = dlog.SplitPoint;
+				splitIndex = dialog.SplitPoint;
 			}
 
 			// A negative split point from the dialog means no location was chosen, so nothing is
@@ -362,8 +361,8 @@ namespace TELTATRO.AlignFileEditorKit
 			// and undo together.
 			if (targetCell == null || !string.IsNullOrEmpty(Convert.ToString(targetCell.Value)))
 			{
-				AddBlankAlignFileEditorChange abc = new AddBlankAlignFileEditorChange(1, cell.OwningRow);
-				op.AddChange(abc);
+				AddBlankAlignFileEditorChange addBlankChange = new AddBlankAlignFileEditorChange(1, cell.OwningRow);
+				op.AddChange(addBlankChange);
 			}
 
 			SplitAlignFileEditorChange change = new SplitAlignFileEditorChange(cell, targetCell, splitIndex);
@@ -480,9 +479,9 @@ namespace TELTATRO.AlignFileEditorKit
 			return true;
 		}
 
-		bool CheckRow(int p)
+		bool CheckRow(int rowIndex)
 		{
-			foreach (DataGridViewCell cell in GridView.Rows[p].Cells)
+			foreach (DataGridViewCell cell in GridView.Rows[rowIndex].Cells)
 			{
 				if (cell.Selected)
 					return false;
@@ -499,11 +498,10 @@ namespace TELTATRO.AlignFileEditorKit
 				{
 					// Enabled only if at least one selected row is not yet marked "Uploaded"; a
 					// row with several selected cells is counted once.
-					IEnumerable row = RowsFromCells(GridView.SelectedCells);
-					foreach (DataGridViewRow gridRow in row)
+					foreach (DataGridViewRow gridRow in RowsFromCells(GridView.SelectedCells))
 					{
-						string s = gridRow.Cells["Status"].Value as string;
-						if (s != "Uploaded")
+						string status = gridRow.Cells["Status"].Value as string;
+						if (status != "Uploaded")
 						{
 							count++;
 						}
@@ -550,8 +548,8 @@ namespace TELTATRO.AlignFileEditorKit
 				{
 					foreach (DataGridViewRow gridRow in GridView.Rows)
 					{
-						string s = gridRow.Cells["Status"].Value as string;
-						if (s != "Uploaded")
+						string status = gridRow.Cells["Status"].Value as string;
+						if (status != "Uploaded")
 						{
 							count++;
 						}
@@ -634,7 +632,7 @@ namespace TELTATRO.AlignFileEditorKit
 		{
 			// The property path addresses a single cell by row index and column name, so the
 			// change goes through the editor's property holder and can be undone.
-			DialogPropertyPath dpp = new DialogPropertyPath(new object[] { "row", row, "attribute", prop });
+			DialogPropertyPath path = new DialogPropertyPath(new object[] { "row", row, "attribute", prop });
 			string label = prop;
 			// Uses the column header for the operation label when the column exists, otherwise the
 			// raw property name.
@@ -643,7 +641,7 @@ namespace TELTATRO.AlignFileEditorKit
 
 			Operation op = OperationOriginator.StartOperation(string.Format("Mark {0}", label));
 			CoreKit.PropertyBag bag = new CoreKit.PropertyBag();
-			bag[dpp] = value;
+			bag[path] = value;
 
 			PropertyChange change = new PropertyChange(this.PropertyHolder, bag);
 			op.AddChange(change);
@@ -652,14 +650,14 @@ namespace TELTATRO.AlignFileEditorKit
 
 
 
-		protected virtual string GetDisplayString(object obj)
+		protected virtual string GetDisplayString(object value)
 		{
-			if (obj is ITokenizedString)
+			if (value is ITokenizedString)
 			{
-				return (obj as ITokenizedString).DisplayString;
+				return (value as ITokenizedString).DisplayString;
 			}
 			// Any non-tokenized value falls back to ToString, so a null value throws here.
-			return obj.ToString();
+			return value.ToString();
 		}
 		#endregion
 	}
