@@ -2,8 +2,7 @@ using System;
 using System.Diagnostics;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
-using AlignMdiEditorKit_Editor = B3.AlignMdiEditorKit.AlignMdiEditor;
-using AlignMdiEditorApi_Resources = TELTATRO.AlignMdiEditorApi.Resources;
+using B3.AlignMdiEditorKit;
 
 namespace App.Align
 {
@@ -112,7 +111,7 @@ namespace App.Align
             base.InitShared();
 
             WizardIcon = new Url(@"resources:Images/AlignWizard.ico");
-            Icon = ApplicationResources.Shared.GetSharedIcon(typeof(AlignMdiEditorApi_Resources), "Application.Icon");
+            Icon = ApplicationResources.Shared.GetSharedIcon(typeof(TELTATRO.AlignMdiEditorApi.Resources), "Application.Icon");
 
             // Application specific...
             GlobalVariables.ApplicationReleaseDate = new DateTime(2011, 8, 5);
@@ -131,12 +130,12 @@ namespace App.Align
         [STAThread]
         private static void Main()
         {
-            AlignApplication aligneApplication = new AlignApplication();
+            AlignApplication alignApplication = new AlignApplication();
             // StartUpShared must run before Shared is used, because RunEditor is called through
             // the Shared instance rather than the local variable.
-            aligneApplication.StartUpShared();
+            alignApplication.StartUpShared();
 
-            App.Align.AlignApplication.Shared.RunEditor(new AlignMdiEditorKit_Editor());
+            Shared.RunEditor(new AlignMdiEditor());
         }
     }
 }
