@@ -35,7 +35,7 @@ namespace TELTATRO.LingoMdiEditorKit
       {
         if(mMainProjectFile != null) return mMainProjectFile;
 	var enumerator = Project.TargetProjectFiles.GetEnumerator();
-	if(enumerator.MoveNext()) mMainProjectFile = enumerator.Current as IUrl;
+	if(enumerator.MoveNext()) mMainProjectFile = enumerator.Current;
 
 	return mMainProjectFile;
       }

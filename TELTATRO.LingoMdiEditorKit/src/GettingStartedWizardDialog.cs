@@ -74,16 +74,16 @@ public class GettingStartedWizardDialog : WizardDialog
 
     Url folder = new Url(path);
     // (a project is the folder <name>.lingo)
-    IUrl uniname = folder.AddFolder(name).AddExtension(TELTATRO.LingoProjectKit.LingoProject.FolderExtension);
+    IUrl uniqueUrl = folder.AddFolder(name).AddExtension(TELTATRO.LingoProjectKit.LingoProject.FolderExtension);
     // The name is made unique within the folder so the default does not point at an existing
     // project. Only the name changes; the folder path is kept.
-    uniname = FileSystem.Shared.GenerateUniqueUrl(uniname);
+    uniqueUrl = FileSystem.Shared.GenerateUniqueUrl(uniqueUrl);
 
-    name = uniname.NameWithoutExtension;
+    name = uniqueUrl.NameWithoutExtension;
 
     string action = Registry.GetString("Action", null);
     // Defaults to "Create" only when the value is absent; an empty stored string is kept.
-    if(action == null) action = "Create";
+    if(action == null) action = GettingStartedDialogPage.ActionCreate;
 
     PropertyBag = new PropertyBag(DialogPropertyPath.Delimiter);
     PropertyBag["attribute_Folder"] = path;

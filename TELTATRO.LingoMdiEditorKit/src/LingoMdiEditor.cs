@@ -421,8 +421,8 @@ namespace TELTATRO.LingoMdiEditorKit
             new TermbaseTerm(dialog.Language2, TokenizedString.CreateFromTagged(dialog.TargetTerms[i]).DisplayString, null));
         }
         // an open editor of the termbase is reloaded to show them, as after Add New Term
-        Editor de = FindContainedEditor(dialog.DestinationTermbase.DatabaseWrapper.SourceUrl);
-        if (de != null) CommandRouter.TryInvoke(de, this, new FileReloadCommand());
+        Editor editor = FindContainedEditor(dialog.DestinationTermbase.DatabaseWrapper.SourceUrl);
+        if (editor != null) CommandRouter.TryInvoke(editor, this, new FileReloadCommand());
       }
       return true;
     }
