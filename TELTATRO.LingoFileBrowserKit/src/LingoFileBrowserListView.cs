@@ -85,9 +85,7 @@ namespace TELTATRO.LingoFileBrowserKit
         /// </summary>
         public override ContextMenuStrip NewContextMenuStrip()
         {
-            var ms = base.NewContextMenuStrip();
-
-            return ms;
+            return base.NewContextMenuStrip();
         }
 
         public override void LoadSettings( Registry parentReg )

@@ -163,10 +163,10 @@ namespace TELTATRO.LingoFileBrowserKit
                 string key = path.TryGetAt( 1 );
 
                 if( Project.IsFileProperty( Url, key ) ) {
-                    string s = null;
+                    string text = null;
                     // Open editors get the value as a string, null when the value is null, while
                     // the project stores the original object.
-                    if( value != null ) { s = value.ToString(); }
+                    if( value != null ) { text = value.ToString(); }
 
                     Project.SetFileProperty( Url, key, value );
 
@@ -174,7 +174,7 @@ namespace TELTATRO.LingoFileBrowserKit
                     // documents stay in step with the project.
                     foreach( var e in FileBrowser.RootEditor.ContainedEditors ) {
                         if( e.CurrentUrl.Equals( Url ) ) {
-                            e.TryRunSetFilePropertyOperation( key, s );
+                            e.TryRunSetFilePropertyOperation( key, text );
                         }
                     }
                     return;

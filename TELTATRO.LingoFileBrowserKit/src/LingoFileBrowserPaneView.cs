@@ -33,9 +33,7 @@ namespace TELTATRO.LingoFileBrowserKit
 
         public override FileBrowserListView CreateFileBrowserListView()
         {
-            var listView = new LingoFileBrowserListView();
-
-            return listView;
+            return new LingoFileBrowserListView();
         }
     }
 }
