@@ -47,13 +47,13 @@ namespace TELTATRO.LingoProjectEditorKit
             : this(null)
         {
         }
-        public BasicDialogPage(LingoProject p)
+        public BasicDialogPage(LingoProject project)
         {
-            mProject = p; InitializeComponent();
+            mProject = project; InitializeComponent();
             // Without a project the fields show placeholder text, as with the parameterless
             // constructor.
-            mSourceLanguage.Text = (p == null) ? "Source" : XmlLanguageManager.Shared.GetFullName(Project.SourceLanguage);
-            mTargetLanguage.Text = (p == null) ? "Target" : XmlLanguageManager.Shared.GetFullName(Project.Language);
+            mSourceLanguage.Text = (project == null) ? "Source" : XmlLanguageManager.Shared.GetFullName(Project.SourceLanguage);
+            mTargetLanguage.Text = (project == null) ? "Target" : XmlLanguageManager.Shared.GetFullName(Project.Language);
             // The handler is attached once here, not in InitializeDataGridView, which reruns from
             // OnUpdateUI and would otherwise attach it again.
             mLogs.CellDoubleClick += new DataGridViewCellEventHandler(mLogs_CellDoubleClick);
@@ -88,14 +88,14 @@ namespace TELTATRO.LingoProjectEditorKit
 
            foreach (Url url in Project.LogFiles)
              {
-                 DataGridViewRow r2;
-                 r2 = mLogs.Rows[mLogs.Rows.Add()];
-                 DataGridViewCell c2;
-                 c2 = r2.Cells["Log"];
-                 c2.Value = url.Name;
+                 DataGridViewRow row;
+                 row = mLogs.Rows[mLogs.Rows.Add()];
+                 DataGridViewCell cell;
+                 cell = row.Cells["Log"];
+                 cell.Value = url.Name;
                  // The url is kept in the cell tag so a double click can open the file behind the
                  // row.
-                 c2.Tag = url;
+                 cell.Tag = url;
 
              }
         }
@@ -103,8 +103,8 @@ namespace TELTATRO.LingoProjectEditorKit
         {
             // Columns are rebuilt from scratch so repeated calls do not add a second "Log" column.
             mLogs.Columns.Clear();
-            DataGridViewTextBoxColumn c2 = mLogs.AddStandardTextColumn("Log", "Log Name");
-            c2.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            DataGridViewTextBoxColumn column = mLogs.AddStandardTextColumn("Log", "Log Name");
+            column.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
         }
 
         #region event handlers
@@ -160,8 +160,8 @@ namespace TELTATRO.LingoProjectEditorKit
         {
             // Header clicks report index -1; those and out-of-range cells are ignored.
             if (e.ColumnIndex < 0 || e.RowIndex < 0 || e.ColumnIndex >= mLogs.ColumnCount || e.RowIndex >= mLogs.RowCount) return;
-            DataGridViewCell c = mLogs[e.ColumnIndex, e.RowIndex];
-            CommandRouter.TryInvoke(FindCallerEditor(), this, new FileOpenThisFileCommand(c.Tag as IUrl));
+            DataGridViewCell cell = mLogs[e.ColumnIndex, e.RowIndex];
+            CommandRouter.TryInvoke(FindCallerEditor(), this, new FileOpenThisFileCommand(cell.Tag as IUrl));
         }
 
 

@@ -201,8 +201,7 @@ namespace TELTATRO.LingoProjectEditorKit
         }
         public override object TryGetProperty(PropertyPath path, object defValue)
         {
-            object answer = base.TryGetProperty(path, defValue);
-            return answer;
+            return base.TryGetProperty(path, defValue);
         }
         //-------------------------------------------------------------------------------
         // CommandRouting
