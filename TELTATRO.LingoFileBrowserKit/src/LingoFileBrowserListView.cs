@@ -52,26 +52,26 @@ namespace TELTATRO.LingoFileBrowserKit
             BeginUpdate();
             Items.Clear();
 
-            var lst = new List<ListViewItem>();
+            var items = new List<ListViewItem>();
 
             // Only project files that pass the browser's filter become items; an empty project or
             // no match leaves the list empty.
             foreach( var u in Project.CollectFiles().Union(Project.Files.Select(f => f.Source)).Where(u => fb.MatchesPattern(u)) ) {
-                var n = fb.CreateFileBrowserNode(null, u, false) as LingoFileBrowserNode;
-                var li = new FileBrowserListViewItem();
+                var node = fb.CreateFileBrowserNode(null, u, false) as LingoFileBrowserNode;
+                var item = new FileBrowserListViewItem();
 
                 // Tag and ListViewItem link node and item both ways, and the node gets this
                 // project before InitItem runs.
-                li.Tag = n;
-                li.Text = n.Text;
-                n.ListViewItem = li;
-                n.Project = Project;
+                item.Tag = node;
+                item.Text = node.Text;
+                node.ListViewItem = item;
+                node.Project = Project;
 
-                InitItem(li);
-                lst.Add(li);
+                InitItem(item);
+                items.Add(item);
             }
 
-            Items.AddRange(lst.ToArray());
+            Items.AddRange(items.ToArray());
             EndUpdate();
         }
 
