@@ -151,18 +151,18 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 			var tmtype = asm.GetType(assembly + "." + tmclass);
 			var ctor = tmtype.GetConstructor(new Type[] { });
 
-			DictionaryDatabaseWrapper obj = null;
+			DictionaryDatabaseWrapper wrapper = null;
 			try
 			{
 				// Any exception from the constructor is swallowed and null is returned, the same
 				// as for an unknown extension.
-				obj = (DictionaryDatabaseWrapper)ctor.Invoke(new object[] { });
+				wrapper = (DictionaryDatabaseWrapper)ctor.Invoke(new object[] { });
 			}
 			catch (Exception)
 			{
 
 			}
-			return obj;
+			return wrapper;
 		}
 
 		#region IDisposable Members

@@ -84,8 +84,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 		{
 			get
 			{
-				IUrl temp = Url.CompanyUserApplicationDataPath.AddFolder("Databases");
-				return temp;
+				return Url.CompanyUserApplicationDataPath.AddFolder("Databases");
 			}
 		}
 		
@@ -241,8 +240,8 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 				return false;
 			}
 
-			Assembly trados_library = Assembly.LoadFile(dllpath.ToFileSystemPath());
-			Type type = trados_library.GetType(assembly + "." + tmclass);
+			Assembly library = Assembly.LoadFile(dllpath.ToFileSystemPath());
+			Type type = library.GetType(assembly + "." + tmclass);
 			MethodInfo mi = type.GetMethod(method);
 
 			bool result = false;

@@ -169,9 +169,9 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
             foreach ( XmlNode termPairNode in doc.DocumentElement.ChildNodes )
             {
-                bool terpPairDeleted = XmlNodeWrapper.GetAttributeBool( termPairNode, "Deleted", false );
+                bool termPairDeleted = XmlNodeWrapper.GetAttributeBool( termPairNode, "Deleted", false );
 
-                if ( terpPairDeleted )
+                if ( termPairDeleted )
                 {
                     count += Delete( termPairNode );
                     continue;
@@ -179,7 +179,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 
                 // The SyncID is the id of the pair the node was searched as; an edited pair replaces
                 // it. New pairs get their ids from the database.
-                int terpPairSyncId = XmlNodeWrapper.GetAttributeInt( termPairNode, "SyncID", -1 );
+                int termPairSyncId = XmlNodeWrapper.GetAttributeInt( termPairNode, "SyncID", -1 );
                 string category = XmlNodeWrapper.GetAttributeString( termPairNode, "Category", null );
                 ITranslationCategory dictCategory = FindCategory( category );
 
@@ -201,7 +201,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 IList<string> results = Lookup( leftTerm, dictCategory );
                 if ( results == null || results.Count == 0 || results.Contains( rightTerm ) == false )
                 {
-                    if ( terpPairSyncId > 0 )
+                    if ( termPairSyncId > 0 )
                         Delete( termPairNode );
                     bool success = Add( leftTerm, rightTerm, dictCategory );
                     if ( success == true )
@@ -714,9 +714,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                     string name = reader.GetString( 1 );
                     string description = reader.GetString( 2 );
 
-                    TranslationCategory cat = new TranslationCategory( id, name, description );
-
-                    return cat;
+                    return new TranslationCategory( id, name, description );
                 }
             }
         }
@@ -816,18 +814,18 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         {
             string baseName = ( string.IsNullOrEmpty( category ) ? "" : category + "." ) + sourceLanguage + "_" + targetLanguage;
             string definition = baseName + ".mcddb";
-            string database = baseName + ".mcddbf";
-            string database2 = baseName + ".mdf";
+            string folderName = baseName + ".mcddbf";
+            string databaseName = baseName + ".mdf";
             string dbLog = baseName + "_log.ldf";
 
             XmlDocument doc = new XmlDocument( );
             doc.InnerXml = "<DictionaryDatabase/>";
             XmlNode node = doc.DocumentElement;
 
-            IUrl dbFolder = folder.AddFileEscaped( database );
+            IUrl dbFolder = folder.AddFileEscaped( folderName );
 
             FileSystem.Shared.CreateDirectory( dbFolder );
-            IUrl dbName = dbFolder.AddFileEscaped( database2 );
+            IUrl dbName = dbFolder.AddFileEscaped( databaseName );
             dbFolder.AddFileEscaped( dbLog );
             IUrl definitionUrl = dbFolder.AddFileEscaped( definition );
             XmlNodeWrapper.SetAttribute( node, "Database", dbName.ToRelative( dbFolder ).ToFileSystemPath( ) );
@@ -857,8 +855,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                 {
                     if ( !reader.Read( ) )
                         return -1;
-                    int syncId = reader.GetInt32( 0 );
-                    return syncId;
+                    return reader.GetInt32( 0 );
                 }
             }
         }
@@ -882,8 +879,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                     if ( reader.IsDBNull( 0 ) )
                         return 0;
 
-                    int lastId = reader.GetInt32( 0 );
-                    return lastId;
+                    return reader.GetInt32( 0 );
                 }
             }
         }
@@ -906,8 +902,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                     if ( reader.IsDBNull( 0 ) )
                         return 0;
 
-                    int lastId = reader.GetInt32( 0 );
-                    return lastId;
+                    return reader.GetInt32( 0 );
                 }
             }
         }
@@ -932,8 +927,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                     if ( reader.IsDBNull( 0 ) )
                         return -1;
 
-                    int lastId = reader.GetInt32( 0 );
-                    return lastId;
+                    return reader.GetInt32( 0 );
                 }
             }
         }
@@ -970,7 +964,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
         /// <summary>
         /// Adds the specified change for a specific SyncID to the change log.
         /// </summary>
-        /// <param name="syncId">The SyncID the chang refers to.</param>
+        /// <param name="syncId">The SyncID the change refers to.</param>
         /// <param name="change">0 = Add, 1 = Delete, 2 = Edit</param>
         protected void AddChange( int syncId, int change )
         {
@@ -1123,12 +1117,12 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                         // with SyncID, CreationDate and ChangeDate attributes. UploadNewNode reads
                         // this shape. A NULL word or rule becomes empty text through the null
                         // default.
-                        XmlNode word_node = XmlNodeWrapper.AddChild( doc.DocumentElement, "Hyphenation" );
-                        XmlNode wordNode = XmlNodeWrapper.AddChild( word_node, "Word" );
-                        XmlNode ruleNode = XmlNodeWrapper.AddChild( word_node, "Rule" );
-                        XmlNodeWrapper.SetAttribute( word_node, "SyncID", syncID );
-                        XmlNodeWrapper.SetAttribute( word_node, "CreationDate", creationDate );
-                        XmlNodeWrapper.SetAttribute( word_node, "ChangeDate", changeDate );
+                        XmlNode hyphenationNode = XmlNodeWrapper.AddChild( doc.DocumentElement, "Hyphenation" );
+                        XmlNode wordNode = XmlNodeWrapper.AddChild( hyphenationNode, "Word" );
+                        XmlNode ruleNode = XmlNodeWrapper.AddChild( hyphenationNode, "Rule" );
+                        XmlNodeWrapper.SetAttribute( hyphenationNode, "SyncID", syncID );
+                        XmlNodeWrapper.SetAttribute( hyphenationNode, "CreationDate", creationDate );
+                        XmlNodeWrapper.SetAttribute( hyphenationNode, "ChangeDate", changeDate );
 
                         wordNode.InnerText = word;
                         ruleNode.InnerText = rule;
@@ -1176,15 +1170,15 @@ namespace TELTATRO.LingoTranslationDictionaryKit
                         string rule = readerWrapper.GetString( i++, null );
                         DateTime changeDate = readerWrapper.GetDateTime( i++, DateTime.MinValue );
 
-                        XmlNode word_node = XmlNodeWrapper.AddChild( doc.DocumentElement, "Hyphenation" );
-                        XmlNode wordNode = XmlNodeWrapper.AddChild( word_node, "Word" );
-                        XmlNode ruleNode = XmlNodeWrapper.AddChild( word_node, "Rule" );
+                        XmlNode hyphenationNode = XmlNodeWrapper.AddChild( doc.DocumentElement, "Hyphenation" );
+                        XmlNode wordNode = XmlNodeWrapper.AddChild( hyphenationNode, "Word" );
+                        XmlNode ruleNode = XmlNodeWrapper.AddChild( hyphenationNode, "Rule" );
                         // Only code 1 is marked. Adds (0) and edits (2) both go to SyncNode as
                         // updates of an existing SyncID.
                         if ( change == 1 )
-                            XmlNodeWrapper.SetAttribute( word_node, "Deleted", true );
-                        XmlNodeWrapper.SetAttribute( word_node, "SyncID", syncID );
-                        XmlNodeWrapper.SetAttribute( word_node, "ChangeDate", changeDate );
+                            XmlNodeWrapper.SetAttribute( hyphenationNode, "Deleted", true );
+                        XmlNodeWrapper.SetAttribute( hyphenationNode, "SyncID", syncID );
+                        XmlNodeWrapper.SetAttribute( hyphenationNode, "ChangeDate", changeDate );
 
                         wordNode.InnerText = word;
                         ruleNode.InnerText = rule;
@@ -1243,8 +1237,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             else
                 mInternalWrapper.AddWithValue( command, "ChangeDate", changeDate );
 
-            int rowsAffected = command.ExecuteNonQuery( );
-            return rowsAffected;
+            return command.ExecuteNonQuery( );
         }
 
         /// <summary>
@@ -1300,8 +1293,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
             else
                 mInternalWrapper.AddWithValue( command, "ChangeDate", changeDate );
 
-            int rowsAffected = command.ExecuteNonQuery( );
-            return rowsAffected;
+            return command.ExecuteNonQuery( );
         }
 
         /// <summary>

@@ -31,16 +31,12 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 				throw new FileNotFoundException(filename.ToString());
 			}
 
-			IDictionary<string, IList<ITranslationSuggestion>> data = null;
-
-			
-
 			char[] tabSplitter = new char[] {'\t'};
 
-			string s = FileSystem.Shared.ReadStringFromDisk(filename);
+			string text = FileSystem.Shared.ReadStringFromDisk(filename);
 			// Only CRLF line breaks are recognised, and blank lines are discarded before the
 			// headers are counted.
-			List<string> lines = new List<string>(s.Split(new string[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries));
+			List<string> lines = new List<string>(text.Split(new string[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries));
 
 			List<string> languages = new List<string>(lines[0].Split(tabSplitter));
 
@@ -56,9 +52,7 @@ namespace TELTATRO.LingoTranslationDictionaryKit
 			lines.RemoveRange(0, 3);
 
 			// finally, do the parsing job
-			data = ParseLines(countries, lines, tabSplitter);
-
-			return data;
+			return ParseLines(countries, lines, tabSplitter);
 		}
 		
 		/// <summary>
