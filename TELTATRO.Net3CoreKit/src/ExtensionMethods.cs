@@ -28,8 +28,8 @@ namespace TELTATRO.Net3CoreKit
 
         public static DateTime ToCompact(this DateTime datetime) {
             // Rounds to the nearest 100000 ticks (10 ms), e.g. 1234567 ticks becomes 1200000.
-            long v = (long)Math.Round(datetime.Ticks / 100000.0) * 100000;
-            return new DateTime(v);
+            long ticks = (long)Math.Round(datetime.Ticks / 100000.0) * 100000;
+            return new DateTime(ticks);
         }
 
         public static String ToTmx8601(this DateTime datetime) {
@@ -50,12 +50,12 @@ namespace TELTATRO.Net3CoreKit
             }
         }
 
-        public static string Join(this IEnumerable e, string j) {
+        public static string Join(this IEnumerable e, string separator) {
             var sb = new StringBuilder();
             bool first = true;
             foreach (var o in e) {
                 // The separator goes only between items, never before the first.
-                if (!first) sb.Append(j);
+                if (!first) sb.Append(separator);
                 first = false;
                 sb.Append(o.ToString());
             }
