@@ -558,7 +558,7 @@ namespace TELTATRO.LingoControlsKit
 				throw new ApplicationException("No source files to translate, can't generate a Lingo project");
 			}
 			
-			IUrl originalFolder = null;
+			IUrl firstSourceFile = null;
 			
 			// The project folder is named after ProjectName, with the folder extension added when
 			// missing. The project file of the same name goes inside that folder.
@@ -578,15 +578,15 @@ namespace TELTATRO.LingoControlsKit
 				NewProjectUrl = NewProjectUrl.AddExtension(LingoProject.Extension);
 			}
 			
-			originalFolder = SourceFiles[0];
+			firstSourceFile = SourceFiles[0];
 			
-			SourceCopier = new CopyProjectController(originalFolder.ToFolder(), SourceFiles, newSourceFolder, this.SourceLanguage);
+			SourceCopier = new CopyProjectController(firstSourceFile.ToFolder(), SourceFiles, newSourceFolder, this.SourceLanguage);
 			// The target copier starts from the new Source folder and takes the source copier's
 			// output list as its inputs. It therefore has to be created after SourceCopier, and it
 			// only has real files to copy once SourceCopier.Copy has run.
 			TargetCopier = new CopyProjectController(newSourceFolder, SourceCopier.TargetFiles, newTargetFolder, this.TargetLanguage);
 			
-			return originalFolder;
+			return firstSourceFile;
 		}
 
 		protected void CreateProjectMain()
@@ -595,7 +595,7 @@ namespace TELTATRO.LingoControlsKit
 			// seven when the project has been built; the translation memory step adds no progress.
 			SetProgress(0, 7);
 
-			IUrl originalFolder = InitCopyControllers();
+			IUrl firstSourceFile = InitCopyControllers();
 			
 			FilesWithCounts = new Dictionary<IUrl, Int32>();
 			FilesWithTags = new Dictionary<IUrl, StringList>();
@@ -616,30 +616,30 @@ namespace TELTATRO.LingoControlsKit
 				// The Office XML file is renamed after the first source file's name, with "xml"
 				// appended, and moved into the new Source folder. This happens after the copy, so
 				// the copier does not see it.
-				IUrl target = SourceCopier.TargetFolder.AddFileEscaped(originalFolder.Name);
+				IUrl target = SourceCopier.TargetFolder.AddFileEscaped(firstSourceFile.Name);
 				target = target.AddExtension("xml");
 				FileSystem.Shared.MoveFile(office_ml_url, target);
 			}
 
 			// Foreach XML exception, we log an error.
 
-			foreach (KeyValuePair<IUrl, XmlException> tmp in SourceCopier.BadXmlFiles)
+			foreach (KeyValuePair<IUrl, XmlException> badXml in SourceCopier.BadXmlFiles)
 			{
 				ExecContext.ThrowOnAborted();
 				
 				LogEntry le = new LogEntry();
 				le.Subsystem = "Project Copier";
-				if (String.IsNullOrEmpty(tmp.Value.Message))
+				if (String.IsNullOrEmpty(badXml.Value.Message))
 				{
-					le.Message = tmp.Value.Message;
+					le.Message = badXml.Value.Message;
 				}
 				else
 				{
-					le.Message = String.Format("The XML markup in this file is invalid and may only be translated in the internal text editor. Error: {0}", tmp.Value.Message);
+					le.Message = String.Format("The XML markup in this file is invalid and may only be translated in the internal text editor. Error: {0}", badXml.Value.Message);
 				}
-				le.LineIndex = tmp.Value.LineNumber;
-				le.CharIndex = tmp.Value.LinePosition;
-				le.File = tmp.Key.ToFileSystemPath();
+				le.LineIndex = badXml.Value.LineNumber;
+				le.CharIndex = badXml.Value.LinePosition;
+				le.File = badXml.Key.ToFileSystemPath();
 
 				ExecContext.LogException(le);
 			}
@@ -658,7 +658,7 @@ namespace TELTATRO.LingoControlsKit
 
 			// Get rid of invalid XML errors now for the next stage.
 
-			Dictionary<IUrl, XmlException> tests = new Dictionary<IUrl, XmlException>();
+			Dictionary<IUrl, XmlException> copiedBadXmlFiles = new Dictionary<IUrl, XmlException>();
 
 			StringList removals = new StringList(';');
 
@@ -674,7 +674,7 @@ namespace TELTATRO.LingoControlsKit
 					// recognise them there.
 					IUrl newurl = url.ToReplacedPrefix(SourceCopier.OriginalFolder, SourceCopier.TargetFolder);
 					badFiles.Add(newurl);
-					tests[newurl] = SourceCopier.BadXmlFiles[url];
+					copiedBadXmlFiles[newurl] = SourceCopier.BadXmlFiles[url];
 				}
 
 				ProjectSegmenterController segmenter = new ProjectSegmenterController(SourceCopier.TargetFolder, SourceLanguage, badFiles);
@@ -699,7 +699,7 @@ namespace TELTATRO.LingoControlsKit
 
 			// The target copier receives the re-keyed bad-file map. When segmenting is off, this
 			// map stays empty, so the closing malformed-XML warning is never shown.
-			TargetCopier.BadXmlFiles = tests;
+			TargetCopier.BadXmlFiles = copiedBadXmlFiles;
 
 			TargetCopier.ExecContext = ExecContext;
 			TargetCopier.Copy();
@@ -720,17 +720,17 @@ namespace TELTATRO.LingoControlsKit
 
 			// The count is filed under the XLIFF's Original when that file exists; otherwise it
 			// falls back to the XLIFF's SourceUrl.
-			IEnumerable<KeyValuePair<IUrl, Int32>> tmpIEnumerableOfKVP = 
+			IEnumerable<KeyValuePair<IUrl, Int32>> xliffCounts = 
 					from xlf in xlif.GeneratedXliffs
 					select new { xlf, o = (xlf.Original.DoesFileExist() ? xlf.Original : xlf.SourceUrl) } into a
 					select new KeyValuePair<IUrl, Int32>(a.o, a.xlf.Count);
 			
-			FilesWithCounts = FilesWithCounts.Union(tmpIEnumerableOfKVP);
+			FilesWithCounts = FilesWithCounts.Union(xliffCounts);
 			
 			IncProgress(1);
 			
 			// Add the copied images that have no property file, with a count of zero.
-			IEnumerable<KeyValuePair<IUrl, Int32>> tmpIEnumerableOfKVP2 = 
+			IEnumerable<KeyValuePair<IUrl, Int32>> imageCounts = 
 						from u in TargetCopier.CopiedFiles.Where(u => (u.HasExtensionIn(LingoProject.ImageExtensionList) && !u.AddExtension(FileSystem.PropertyFileExtension).DoesFileExist()))
 						select new { o = u, t = u.ToReplacedPrefix(TargetCopier.OriginalFolder, TargetCopier.TargetFolder) } into a
 						select new KeyValuePair<IUrl, Int32>(a.t, 0);
@@ -739,7 +739,7 @@ namespace TELTATRO.LingoControlsKit
 			// an earlier stage keeps that count and is not added again with zero. The earlier
 			// unions use the pair's default equality, so the same file with two different counts
 			// would appear twice.
-			FilesWithCounts = FilesWithCounts.Union(tmpIEnumerableOfKVP2,
+			FilesWithCounts = FilesWithCounts.Union(imageCounts,
                             (a, b) => a.Key.Equals(b.Key));
 
 			ExecContext.LogStandard("Configuring project...");
@@ -797,7 +797,7 @@ namespace TELTATRO.LingoControlsKit
 			ExecContext.SetStatus("Index and Concept maps...");
 			
 			Project = LingoProject.Create(NewProjectUrl);
-			Project.SetBasisInformation(this.SourceFiles.Cast<IUrl>());
+			Project.SetBasisInformation(this.SourceFiles);
 			
 			Project.AddFiles(SourceCopier.OriginalFolder, this.FilesWithCounts, this.FilesWithTags);
 			
