@@ -383,7 +383,7 @@ namespace TELTATRO.LingoControlsKit
                 // The cancel button is disabled while files are copied back into the live project
                 // and the keyword maps are merged, so a cancel cannot leave the project
                 // half-written. Invoke is used because this runs off the UI thread.
-                Invoke(new MethodInvoker(StupidDelegateCancelDisabler));
+                Invoke(new MethodInvoker(DisableCancelButton));
 
                 ExecContext.LogStandard("Copying the updated files back...");
                 ExecContext.SetStatus("Copying changes back...");
@@ -408,7 +408,7 @@ namespace TELTATRO.LingoControlsKit
                     // so we can assume that the keyword map is entirely new too
                     // short-circuiting merging the maps is good for performance
                     // because it allows us to direct-copy the worker keymap map files
-                    bool newFileUpdate = DetermineTotalUpdate(newFiles.Keys, Project.CollectSourceFiles(fs).Cast<IUrl>(), tempSource);
+                    bool newFileUpdate = DetermineTotalUpdate(newFiles.Keys, Project.CollectSourceFiles(fs), tempSource);
                     if (newProject.IndexMap != null)
                         mNewIndexEntries = UpdateStringMap(newProject, newProject.IndexMap, Project.IndexMap, Project.IndexMapUrl, newFileUpdate, newerOriginalFolder);
                     if (newProject.ConceptMap != null)
@@ -425,7 +425,7 @@ namespace TELTATRO.LingoControlsKit
 
                 // Cancel is re-enabled once the live project writes that cannot be interrupted are
                 // done.
-                Invoke(new MethodInvoker(StupidDelegateCancelEnabler));
+                Invoke(new MethodInvoker(ReenableCancelButton));
 
                 ExecContext.SetStatus("Removing deleted files...");
                 ExecContext.SetProgress2(0, deletedFiles.Count);
@@ -498,10 +498,10 @@ namespace TELTATRO.LingoControlsKit
                     ExecContext.LogStandard("Applying the translation memory to files treated as new...");
                     ExecContext.SetStatus("Applying TM...");
                     // The TM runs on the live project after the copy back, so suggestions land in
-                    // the updated files. Given the name, 100 is likely a match threshold.
-                    DiffSuggestionController gskc = new DiffSuggestionController(Project, TranslationMemory, 100);
-                    gskc.ExecContext = ExecContext;
-                    gskc.Process();
+                    // the updated files. 100 is the match threshold.
+                    DiffSuggestionController suggester = new DiffSuggestionController(Project, TranslationMemory, 100);
+                    suggester.ExecContext = ExecContext;
+                    suggester.Process();
                 }
 
                 ExecContext.IncProgress(1); // 30 / 19
@@ -617,15 +617,14 @@ namespace TELTATRO.LingoControlsKit
 
         private IUrl SmartCopy(IUrl baseFolder, IUrl updated, IUrl newFolder, bool ignoreXliff, bool leaveExisting, string language)
         {
-            CopyProjectController pcC = new CopyProjectController(baseFolder, new Url[] {updated.ToUrl()}, newFolder, language, ignoreXliff);
-            pcC.LeaveExisting = leaveExisting;
-            pcC.ExecContext = this.ExecContext;
-            pcC.Copy();
+            CopyProjectController copier = new CopyProjectController(baseFolder, new Url[] {updated.ToUrl()}, newFolder, language, ignoreXliff);
+            copier.LeaveExisting = leaveExisting;
+            copier.ExecContext = this.ExecContext;
+            copier.Copy();
             // The first copied file with the same name or the same extension is taken, so when a
             // copy yields several files of that extension, any of them may be returned. The result
             // is null when nothing matched.
-            IUrl single = pcC.CopiedFiles.Where(f => f.Name.Equals(updated.Name) || f.HasExtensionIn(updated.Extension)).FirstOrDefault();
-            return single;
+            return copier.CopiedFiles.Where(f => f.Name.Equals(updated.Name) || f.HasExtensionIn(updated.Extension)).FirstOrDefault();
         }
 
         private void Cleanup(FileSystem fs, IUrl stagingFolder, IUrl temporaryFolder)
@@ -748,7 +747,7 @@ namespace TELTATRO.LingoControlsKit
 
             // The clone gives the evaluator a root of its own; newRoot can still be reassigned
             // through the ref parameter after this point.
-            IUrl workaround = newRoot.Clone(); // Clone to prevent reference issues
+            IUrl root = newRoot.Clone(); // Clone to prevent reference issues
             fs.Evaluator =
                 delegate(IUrl u)
                 {
@@ -761,9 +760,9 @@ namespace TELTATRO.LingoControlsKit
                     {
                         // Output and Analyzer folders are excluded only directly under the root;
                         // the regex catches deeper matches.
-                        if (u.EqualsNormalizedPlain(workaround.AddFolder("Output")))
+                        if (u.EqualsNormalizedPlain(root.AddFolder("Output")))
                             return false;
-                        if (u.EqualsNormalizedPlain(workaround.AddFolder("Analyzer")))
+                        if (u.EqualsNormalizedPlain(root.AddFolder("Analyzer")))
                             return false;
                         return true;
                     }
@@ -783,24 +782,24 @@ namespace TELTATRO.LingoControlsKit
                 IUrl contentFolderInUpdatedProject = newRoot.AddFolder("Content");
                 xmlFilesInProject.AddRange(fs.CollectFiles(contentFolderInUpdatedProject, filter, FileTreeOperation.EntireTree));
 
-                return xmlFilesInProject.Cast<IUrl>();
+                return xmlFilesInProject;
             }
 
-            return fs.CollectFiles(newRoot, filter, ops).Cast<IUrl>();
+            return fs.CollectFiles(newRoot, filter, ops);
         }
 
         private IEnumerable<IUrl> CollectMappyFiles(ref IUrl newRoot)
         {
             Url tempFolder = Url.GenerateTemporaryDirectory("MAPPYDIFF");
-            CopyProjectController pcC = new LingoProjectKit.CopyProjectController(newRoot, new Url[] {NewerOriginalFile.ToUrl()}, tempFolder, SourceLanguage);
-            pcC.LeaveExisting = true;
+            CopyProjectController copier = new LingoProjectKit.CopyProjectController(newRoot, new Url[] {NewerOriginalFile.ToUrl()}, tempFolder, SourceLanguage);
+            copier.LeaveExisting = true;
             // The language step is skipped so that the source-language map files are not rewritten
             // during extraction.
-            pcC.SkipLanguageUpdating = true; // Prevent risk of langresxing the EN-US
-            pcC.ExecContext = this.ExecContext;
-            pcC.Copy();
+            copier.SkipLanguageUpdating = true; // Prevent risk of langresxing the EN-US
+            copier.ExecContext = this.ExecContext;
+            copier.Copy();
 
-            var relevant = pcC.CopiedFiles;
+            var relevant = copier.CopiedFiles;
             // The caller's root becomes the extraction folder, so later path mapping and Cleanup
             // treat it as temporary.
             newRoot = tempFolder;
@@ -818,12 +817,12 @@ namespace TELTATRO.LingoControlsKit
             return tempFolder;
         }
 
-        private void StupidDelegateCancelDisabler()
+        private void DisableCancelButton()
         {
             EnableCancelButton(false);
         }
 
-        private void StupidDelegateCancelEnabler()
+        private void ReenableCancelButton()
         {
             EnableCancelButton(true);
         }
