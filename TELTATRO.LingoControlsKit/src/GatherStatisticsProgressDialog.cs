@@ -108,11 +108,11 @@ namespace TELTATRO.LingoControlsKit
             // Status, log and confirmation run only after Process returns, so they never claim
             // completion early.
             ExecContext.SetStatus("Done.");
-            string s = "Finished calculating statistics.";
-            ExecContext.LogStandard(s);
+            string message = "Finished calculating statistics.";
+            ExecContext.LogStandard(message);
 
             // The same text is logged and shown so the log entry matches what the user saw.
-            UA.ConfirmOK(s);
+            UA.ConfirmOK(message);
         }
     }
 }

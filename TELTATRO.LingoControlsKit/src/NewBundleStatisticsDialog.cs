@@ -71,18 +71,18 @@ namespace TELTATRO.LingoControlsKit
     {
       // The summary table is first looked up by its "summary" id; if the report has no such
       // element, the first table body under html/body is used instead.
-      var newNode = XmlNodeWrapper.LookupDecendantWithId(Project.Report.DocumentElement, "summary");
-      if (newNode == null)
+      var summary = XmlNodeWrapper.LookupDecendantWithId(Project.Report.DocumentElement, "summary");
+      if (summary == null)
       {
-          newNode = Project.Report.DocumentElement.SelectSingleNode("/html[1]/body[1]/table[1]/tbody[1]");
+          summary = Project.Report.DocumentElement.SelectSingleNode("/html[1]/body[1]/table[1]/tbody[1]");
       }
       else
       {
           // When the id is found, the rows sit in its tbody descendant, not directly under the
           // element itself.
-          newNode = XmlNodeWrapper.LookupDecendant(newNode, "tbody");
+          summary = XmlNodeWrapper.LookupDecendant(summary, "tbody");
       }
-      return newNode;
+      return summary;
     }
 
     protected override void
@@ -138,14 +138,14 @@ namespace TELTATRO.LingoControlsKit
             var row = grid.Rows.Add();
             // A row without a recognised id maps to unknown, which has no entry in Categories, so
             // the indexer below would throw for it.
-            var rt = XmlNodeWrapper.GetAttributeEnum<StatisticsRow>(stat, "id", StatisticsRow.unknown);
+            var category = XmlNodeWrapper.GetAttributeEnum<StatisticsRow>(stat, "id", StatisticsRow.unknown);
             var segs = stat.SelectSingleNode("td[1]");
             var wrds = stat.SelectSingleNode("td[2]");
 
             grid["Segments", row].Value = segs.InnerText;
             grid["Words", row].Value = wrds.InnerText;
-            grid["Category", row].Value = Categories[rt];
-            grid.Rows[row].Tag = rt;
+            grid["Category", row].Value = Categories[category];
+            grid.Rows[row].Tag = category;
         }
         return;
       }
@@ -165,19 +165,19 @@ namespace TELTATRO.LingoControlsKit
       select new {Category = rowgroup.Key, SegmentCount = seg, WordCount = word};
       foreach (var row in resultsByRow)
       {
-        var r = grid.Rows.Add();
+        var rowIndex = grid.Rows.Add();
         if (row.Category == StatisticsRow.total)
         {
-          grid["Segments", r].Value = row.SegmentCount;
-          grid["Words", r].Value = row.WordCount;
+          grid["Segments", rowIndex].Value = row.SegmentCount;
+          grid["Words", rowIndex].Value = row.WordCount;
         }
         else
         {
-          grid["Segments", r].Value = row.SegmentCount;
-          grid["Words", r].Value = row.WordCount;
+          grid["Segments", rowIndex].Value = row.SegmentCount;
+          grid["Words", rowIndex].Value = row.WordCount;
         }
-        grid["Category", r].Value = Categories[row.Category];
-        grid.Rows[r].Tag = row.Category;
+        grid["Category", rowIndex].Value = Categories[row.Category];
+        grid.Rows[rowIndex].Tag = row.Category;
       }
     } // LoadData
 

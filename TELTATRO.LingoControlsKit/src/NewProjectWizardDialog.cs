@@ -49,8 +49,7 @@ namespace TELTATRO.LingoControlsKit
       AddPage(new NewProjectSelectLanguageDialogPage(), "SelectLanguage");
       AddPage(new NewProjectFolderDialogPage(), "Folder");
       AddPage(new NewProjectFinishDialogPage(), "Finish");
-      var url = new Url("resources:Images/LingoWizard.ico");
-      WizardIcon = ExternalImageManager.Shared.GetImage(url);
+      WizardIcon = ExternalImageManager.Shared.GetImage(new Url("resources:Images/LingoWizard.ico"));
 
       WizardHeading = "Start a new Lingo project...";
       WizardSubheading = "";

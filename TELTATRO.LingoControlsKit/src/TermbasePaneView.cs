@@ -339,23 +339,23 @@ namespace TELTATRO.LingoControlsKit
 			ResetEmptyNote();
 
 			bool needToLoad = false;
-			ISelectedTextProvider nv = FindView(Win32Wrapper.FocusedControl);
+			ISelectedTextProvider view = FindView(Win32Wrapper.FocusedControl);
 
-			if (nv != null && nv != mLastView)
+			if (view != null && view != mLastView)
 			{
-				Control lastCtrl = (Control)nv;
+				Control viewControl = (Control)view;
 				// Removing before adding keeps the handler attached only once, however often the
 				// same view regains focus.
-				lastCtrl.Disposed -= LastViewDisposed;
-				lastCtrl.Disposed += LastViewDisposed;
+				viewControl.Disposed -= LastViewDisposed;
+				viewControl.Disposed += LastViewDisposed;
 				// Read-only views are not tracked, since a term could not be written into them.
-				if (nv.ReadOnly)
+				if (view.ReadOnly)
 				{
 					return;
 				}
 			}
 
-			if (nv == null)
+			if (view == null)
 			{
 				if (mLastView == null)
 				{
@@ -364,12 +364,12 @@ namespace TELTATRO.LingoControlsKit
 				return;
 			}
 
-			if (nv != mLastView)
+			if (view != mLastView)
 			{
-				mLastView = nv;
+				mLastView = view;
 				if (mLastView != null)
 				{
-					mSelectedText = GetTokenizedString(nv);
+					mSelectedText = GetTokenizedString(view);
 				}
 
 				needToLoad = true;
@@ -411,13 +411,13 @@ namespace TELTATRO.LingoControlsKit
 		/// <summary>
 		/// Walks up from the focused control to the nearest ancestor that provides selected text.
 		/// </summary>
-		private ISelectedTextProvider FindView(Control x)
+		private ISelectedTextProvider FindView(Control control)
 		{
-			while(x != null)
+			while(control != null)
 			{
-				if (x is ISelectedTextProvider)
-					return (ISelectedTextProvider)x;
-				x = x.Parent;
+				if (control is ISelectedTextProvider)
+					return (ISelectedTextProvider)control;
+				control = control.Parent;
 			}
 			return null;
 		}
