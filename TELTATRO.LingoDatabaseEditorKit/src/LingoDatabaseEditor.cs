@@ -146,8 +146,6 @@ namespace TELTATRO.LingoDatabaseEditorKit
 
         public override void SetProperty(PropertyPath path, object value)
         {
-            string attributeName = path.TryGetAt(0);
-            string attribute = path.TryGetAt(1);
             base.SetProperty(path, value);
         }
 
@@ -227,8 +225,8 @@ namespace TELTATRO.LingoDatabaseEditorKit
     }
 
     /// <summary>
-    /// Overview page. Its sync_attribute_* fields are read-only boxes whose names appear to bind
-    /// them to the editor's attribute properties.
+    /// Overview page. Its sync_attribute_* fields are read-only boxes whose names bind them to the
+    /// editor's attribute properties.
     /// </summary>
     public class LocalDictionaryDialogPage : Dialog
     {
@@ -239,8 +237,7 @@ namespace TELTATRO.LingoDatabaseEditorKit
                 // This gives null when the caller's editor is not a LingoDatabaseEditor, and
                 // Database is then null as well.
                 Editor editor = CommandRouter.FindEditor(Caller);
-                LingoDatabaseEditor pe = editor as LingoDatabaseEditor;
-                return pe;
+                return editor as LingoDatabaseEditor;
             }
         }
 

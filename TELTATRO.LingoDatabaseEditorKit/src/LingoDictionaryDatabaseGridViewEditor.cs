@@ -94,7 +94,6 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		/// </summary>
 		protected override void LoadData(XmlNode root)
 		{
-			string dbFilter = Registry.GetString("Filter", "*");
 			GridView.DisableOperations++;
 			try
 			{
@@ -106,7 +105,7 @@ namespace TELTATRO.LingoDatabaseEditorKit
 				GridView.DisableOperations--;
 			}
 
-			base.LoadData((XmlNode)DatabaseDocument.DocumentElement);
+			base.LoadData(DatabaseDocument.DocumentElement);
 		}
 		#endregion
 	}
