@@ -57,12 +57,12 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		/// </summary>
 		protected override IDatabaseWrapper CreateDatabaseWrapper()
 		{
-			TranslationMemoryController c = TranslationMemoryController.Create(TranslationMemory.ConnectionUrl);
+			TranslationMemoryController controller = TranslationMemoryController.Create(TranslationMemory.ConnectionUrl);
 			
-			if (c == null)
-				throw new ApplicationException(String.Format("Failed to connect to the Translation Memory {0}", new object[] { this.TranslationMemory.ConnectionUrl }));
+			if (controller == null)
+				throw new ApplicationException(String.Format("Failed to connect to the Translation Memory {0}", this.TranslationMemory.ConnectionUrl));
 			
-			return c.DatabaseWrapper;
+			return controller.DatabaseWrapper;
 		}
 
 		/// <summary>
@@ -95,9 +95,9 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		{
 			base.BuildStandardToolStripItems(strip);
 			Command.AddSeparatorTo(strip);
-			new ViewOpenDatabaseSegmentEditPaneCommand().AddTo((IResponder)this, strip);
-			new ToolsImportTMXCommand().AddTo((IResponder)this, strip);
-			new ToolsExportTMXCommand().AddTo((IResponder)this, strip);
+			new ViewOpenDatabaseSegmentEditPaneCommand().AddTo(this, strip);
+			new ToolsImportTMXCommand().AddTo(this, strip);
+			new ToolsExportTMXCommand().AddTo(this, strip);
 		}
 
 		protected override void OnOpened()

@@ -30,10 +30,10 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		/// <summary>The memory of the file the editor was opened on; an exception when it cannot be opened.</summary>
 		protected override IDatabaseWrapper CreateDatabaseWrapper()
 		{
-			TranslationMemoryController c = TranslationMemoryController.Create(CurrentUrl);
-			if (c == null)
+			TranslationMemoryController controller = TranslationMemoryController.Create(CurrentUrl);
+			if (controller == null)
 				throw new ApplicationException(String.Format("Failed to connect to the Translation Memory {0}", CurrentUrl));
-			return c.DatabaseWrapper;
+			return controller.DatabaseWrapper;
 		}
 
 		public override XmlNode RootDataElement
@@ -62,17 +62,17 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		{
 			TranslationUnit unit = new TranslationUnit(tu);
 			string srclang = ((XmlElement)tu).GetAttribute("srclang");
-			int s = 0;
+			int sourceIndex = 0;
 			for (int i = 0; i < unit.Count; i++)
 				if (string.Equals(unit[i].Language, srclang, StringComparison.OrdinalIgnoreCase))
 				{
-					s = i;
+					sourceIndex = i;
 					break;
 				}
 			if (source)
-				return unit.Count > 0 ? unit[s] : null;
+				return unit.Count > 0 ? unit[sourceIndex] : null;
 			for (int i = 0; i < unit.Count; i++)
-				if (i != s)
+				if (i != sourceIndex)
 					return unit[i];
 			TranslationUnitVariant added = new TranslationUnitVariant();
 			unit.Add(added);
