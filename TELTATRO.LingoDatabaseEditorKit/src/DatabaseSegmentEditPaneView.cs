@@ -134,13 +134,13 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		/// Selects the item whose value matches by string comparison. With no match, index ends
 		/// equal to Items.Count and the selection is left as it was.
 		/// </summary>
-		void SetCombo(ComboBox thing, object value)
+		void SetCombo(ComboBox comboBox, object value)
 		{
 			if (value == null)
 				return;
 			
 			int index = 0;
-			foreach (DialogItem item in thing.Items)
+			foreach (DialogItem item in comboBox.Items)
 			{
 				if (item.Value.ToString().Equals(value.ToString()))
 					break;
@@ -148,8 +148,8 @@ namespace TELTATRO.LingoDatabaseEditorKit
 				index++;
 			}
 
-			if (index < thing.Items.Count)
-				thing.SelectedIndex = index;
+			if (index < comboBox.Items.Count)
+				comboBox.SelectedIndex = index;
 		}
 
 		protected override void InitOriginalBox(BoxViewHostControl boxViewHostControl)
@@ -170,13 +170,13 @@ namespace TELTATRO.LingoDatabaseEditorKit
 
 		protected override System.Windows.Forms.Control InitSourcePaneTitle()
 		{
-			LanguageComboBox thing = new LanguageComboBox();
-			thing.Dock = DockStyle.Top;
-			thing.DropDownStyle = ComboBoxStyle.DropDownList;
-			thing.Height = thing.Font.Height + 3;
-			thing.SelectedIndexChanged += SourceLanguage_SelectedIndexChanged;
-			InitLanguagePicker(thing);
-			return thing;
+			LanguageComboBox picker = new LanguageComboBox();
+			picker.Dock = DockStyle.Top;
+			picker.DropDownStyle = ComboBoxStyle.DropDownList;
+			picker.Height = picker.Font.Height + 3;
+			picker.SelectedIndexChanged += SourceLanguage_SelectedIndexChanged;
+			InitLanguagePicker(picker);
+			return picker;
 		}
 
 		/// <summary>
@@ -185,12 +185,12 @@ namespace TELTATRO.LingoDatabaseEditorKit
 		/// </summary>
 		protected override System.Windows.Forms.Control InitTranslationPaneTitle()
 		{
-			LanguageComboBox thing = new LanguageComboBox();
-			thing.Dock = DockStyle.Top;
-			thing.DropDownStyle = ComboBoxStyle.DropDownList;
-			thing.Height = thing.Font.Height + 3;
-			thing.SelectedIndexChanged += TargetLanguage_SelectedIndexChanged;
-			return thing;
+			LanguageComboBox picker = new LanguageComboBox();
+			picker.Dock = DockStyle.Top;
+			picker.DropDownStyle = ComboBoxStyle.DropDownList;
+			picker.Height = picker.Font.Height + 3;
+			picker.SelectedIndexChanged += TargetLanguage_SelectedIndexChanged;
+			return picker;
 		}
 
 		protected override bool ReportTagMismatch()
