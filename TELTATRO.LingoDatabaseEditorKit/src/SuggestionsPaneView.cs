@@ -291,9 +291,8 @@ namespace TELTATRO.LingoDatabaseEditorKit
 			WarningCount++;
 			if (WarningCount % kMaxWarningCount == 1)
 			{
-				// 146 is 5 × 29 + 1, so 147 is a warning value: the counter restarts at 1 right
-				// after a shown warning, which keeps the cycle of one dialog per five mismatches
-				// intact.
+				// Only counts that leave 1 over five get here, and 147 leaves 2, so this never
+				// restarts the counter: it keeps counting, one dialog per five mismatches.
 				if (WarningCount == 147) { WarningCount = 1; }
 				ShowOnceDialog.RunOKDialog(this, "The tags in the translation and in the original do not match.", "TagMismatchReportDialog");
 			}
