@@ -960,11 +960,11 @@ namespace TELTATRO.LingoDatabaseEditorKit
 
 			if (view != LastView)
 			{
-				Control x = view as Control;
+				Control viewControl = view as Control;
 				// Removing before adding keeps exactly one Disposed handler on the view, however
 				// often it is refocused.
-				x.Disposed -= LastViewDisposed;
-				x.Disposed += LastViewDisposed;
+				viewControl.Disposed -= LastViewDisposed;
+				viewControl.Disposed += LastViewDisposed;
 
 				// Cancelling the accept prompt keeps the previous view and segment, so the unsaved
 				// translation stays on screen.
