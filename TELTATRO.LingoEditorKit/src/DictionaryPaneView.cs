@@ -69,7 +69,7 @@ namespace TELTATRO.LingoEditorKit
         // Reading this property has a side effect: when the current project differs from the
         // cached one, the dictionary manager is dropped so the next lookup rebuilds it for the new
         // language pair.
-        var proj = (LingoProject)((Editor)MdiEditor).GetCurrentProject();
+        var proj = (LingoProject)MdiEditor.GetCurrentProject();
         if (proj != mLastProject)
         {
           mLastProject = proj;
@@ -98,10 +98,10 @@ namespace TELTATRO.LingoEditorKit
         if (mTable == null)
           return string.Empty;
 
-        if (index < 0 || index >= ((DataGridView)mTable).RowCount)
+        if (index < 0 || index >= mTable.RowCount)
           return string.Empty;
 
-        return (((DataGridView)Table)).Rows[index].Cells["Term"].Value.ToString();
+        return Table.Rows[index].Cells["Term"].Value.ToString();
       }
     }
     #region Context Menu
@@ -140,15 +140,15 @@ namespace TELTATRO.LingoEditorKit
       LocalContextMenu = true;
 
       mTable = new DictionaryDataGridView();
-      ((DataGridView)mTable).Dock = DockStyle.Fill;
-      ((DataGridView)mTable).BorderStyle = BorderStyle.Fixed3D;
-      Controls.Add((DataGridView)mTable);
+      mTable.Dock = DockStyle.Fill;
+      mTable.BorderStyle = BorderStyle.Fixed3D;
+      Controls.Add(mTable);
 
-      ((DataGridView)mTable).CellDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(mTable_CellDoubleClick);
-      ((DataGridView)mTable).CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(mTable_CellClick);
-      ((DataGridView)mTable).SelectionChanged += new EventHandler(mTable_SelectionChanged);
+      mTable.CellDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(mTable_CellDoubleClick);
+      mTable.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(mTable_CellClick);
+      mTable.SelectionChanged += new EventHandler(mTable_SelectionChanged);
 
-      Controls.Add((DataGridView)mTable);
+      Controls.Add(mTable);
 
       mToolstrip = new CustomToolStrip();
       mToolstrip.Dock = DockStyle.Top;
@@ -164,7 +164,7 @@ namespace TELTATRO.LingoEditorKit
       Controls.Add(mToolstrip);
 
       mTable.Init();
-      (((DataGridView)mTable)).ContextMenuStrip = NewContextMenuStrip();
+      mTable.ContextMenuStrip = NewContextMenuStrip();
       BuildToolStrip(mToolstrip);
 
       ResumeLayout();
@@ -181,7 +181,7 @@ namespace TELTATRO.LingoEditorKit
     #region PaneView Overrides
     public override void SelectPrimary()
     {
-      ((Control)mTable).Select();
+      mTable.Select();
     }
     #endregion
     #region Logics
@@ -207,10 +207,10 @@ namespace TELTATRO.LingoEditorKit
           {
             // With no project, only the target language comes from the active localization editor;
             // the source stays "en".
-            var wc2 = RootEditor.FindActiveContainedEditor() as TELTATRO.LocalizationEditorKit.LocalizationEditor;
-            if (wc2 != null)
+            var localizationEditor = RootEditor.FindActiveContainedEditor() as TELTATRO.LocalizationEditorKit.LocalizationEditor;
+            if (localizationEditor != null)
             {
-              tl = wc2.TargetLanguage;
+              tl = localizationEditor.TargetLanguage;
             }
           }
 
@@ -280,7 +280,7 @@ namespace TELTATRO.LingoEditorKit
 
       if (!HasLoadedProject)
       {
-        (((DataGridView)mTable)).Rows.Clear();
+        mTable.Rows.Clear();
         SetEmptyNote("(no project loaded)");
         mDictionaryManager = null;
         return;
@@ -288,7 +288,7 @@ namespace TELTATRO.LingoEditorKit
 
       if (DictionaryManager == null)
       {
-        (((DataGridView)mTable)).Rows.Clear();
+        mTable.Rows.Clear();
         SetEmptyNote("(no dictionaries available)");
         return;
       }
