@@ -368,7 +368,7 @@ namespace TELTATRO.LingoEditorKit {
                 }
 
                 // The total count, not the page size, drives Count and so the page navigation.
-                SearchResultCount = ((SqlKit.DatabaseWrapper) lpDatabaseWrapper).LastFullCount;
+                SearchResultCount = lpDatabaseWrapper.LastFullCount;
             }
         }
 
@@ -380,16 +380,16 @@ namespace TELTATRO.LingoEditorKit {
             string propName = "Language";
             string propSourceName = "SourceLanguage";
             var loadedType = proj.GetType();
-            PropertyInfo msourceprop = loadedType.GetProperty(propSourceName);
-            PropertyInfo mtargetprop = loadedType.GetProperty(propName);
-            if (msourceprop == null || mtargetprop == null) {
+            PropertyInfo sourceProperty = loadedType.GetProperty(propSourceName);
+            PropertyInfo targetProperty = loadedType.GetProperty(propName);
+            if (sourceProperty == null || targetProperty == null) {
                 return null;
             }
-            var mgetmethod = msourceprop.GetGetMethod();
-            var sgetmethod = mtargetprop.GetGetMethod();
+            var sourceGetter = sourceProperty.GetGetMethod();
+            var targetGetter = targetProperty.GetGetMethod();
 
-            string sourcelang = (string) mgetmethod.Invoke(proj, new Object[] { });
-            string targetlang = (string) sgetmethod.Invoke(proj, new Object[] { });
+            string sourcelang = (string) sourceGetter.Invoke(proj, new Object[] { });
+            string targetlang = (string) targetGetter.Invoke(proj, new Object[] { });
 
             return new LanguagePair(sourcelang, targetlang);
         }
@@ -529,9 +529,7 @@ namespace TELTATRO.LingoEditorKit {
                     cc.Items = languagepairdialogitems;
                 }
 
-                var languagePairFilter = LanguagePairFilter;
-
-                cc.Value = languagePairFilter;
+                cc.Value = LanguagePairFilter;
                 return true;
             }
 
