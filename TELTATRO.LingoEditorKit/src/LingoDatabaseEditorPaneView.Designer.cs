@@ -319,8 +319,7 @@ namespace TELTATRO.LingoEditorKit
 		}
 		public override TELTATRO.AppKit.ITokenizedString Original {
 			get { 
-				TELTATRO.AppKit.ITokenizedString value = TELTATRO.TextUtilitiesKit.TokenizedString.Create(this.SourceSegmentEditor.TextControl.GetSegment());
-				return value;
+				return TELTATRO.TextUtilitiesKit.TokenizedString.Create(this.SourceSegmentEditor.TextControl.GetSegment());
 				
 			}
 			set { 
@@ -503,8 +502,8 @@ namespace TELTATRO.LingoEditorKit
 		{
 			using (Graphics g = this.CreateGraphics()) {
 				int width = comboBox.Width;
-				foreach (object obj in comboBox.Items) {
-					SizeF size = g.MeasureString(obj.ToString(), comboBox.Font);
+				foreach (object item in comboBox.Items) {
+					SizeF size = g.MeasureString(item.ToString(), comboBox.Font);
 					width = Math.Max(Convert.ToInt32(size.Width), width);
 				}
 				width = width + 10;
@@ -561,8 +560,8 @@ namespace TELTATRO.LingoEditorKit
 			if (TargetSegmentTable.SelectedRows.Count != 1) {
 				return;
 			}
-			int x = TargetSegmentTable.SelectedRows[0].Index;
-			this.TargetLanguage = TELTATRO.XmlKit.XmlNodeWrapper.GetAttributeString(TargetSegmentTable["TargetLanguage", x].Tag as XmlNode, "xml:lang", string.Empty);
+			int row = TargetSegmentTable.SelectedRows[0].Index;
+			this.TargetLanguage = TELTATRO.XmlKit.XmlNodeWrapper.GetAttributeString(TargetSegmentTable["TargetLanguage", row].Tag as XmlNode, "xml:lang", string.Empty);
 		}
 		
 		private void SourceSegmentTable_SelectionChanged(object sender, EventArgs e)
@@ -570,24 +569,24 @@ namespace TELTATRO.LingoEditorKit
 			if (SourceSegmentTable.SelectedRows.Count != 1) {
 				return;
 			}
-			int x = SourceSegmentTable.SelectedRows[0].Index;
-			this.SourceLanguage = TELTATRO.XmlKit.XmlNodeWrapper.GetAttributeString(SourceSegmentTable["SourceLanguage", x].Tag as XmlNode, "xml:lang", string.Empty);
+			int row = SourceSegmentTable.SelectedRows[0].Index;
+			this.SourceLanguage = TELTATRO.XmlKit.XmlNodeWrapper.GetAttributeString(SourceSegmentTable["SourceLanguage", row].Tag as XmlNode, "xml:lang", string.Empty);
 		}
 		
 		private bool CheckIfLanguagesMatch()
 		{
-			DialogItem sla = this.mSourceLanguagePicker.SelectedItem as DialogItem;
-			DialogItem tla = this.mTargetLanguagePicker.SelectedItem as DialogItem;
+			DialogItem sourceItem = this.mSourceLanguagePicker.SelectedItem as DialogItem;
+			DialogItem targetItem = this.mTargetLanguagePicker.SelectedItem as DialogItem;
 			
-			string hri = null;
-			string hri2 = null;
-			if (sla != null) {
-				hri = sla.Value as string;
+			string sourceCode = null;
+			string targetCode = null;
+			if (sourceItem != null) {
+				sourceCode = sourceItem.Value as string;
 			}
-			if (tla != null) {
-				hri2 = tla.Value as string;
+			if (targetItem != null) {
+				targetCode = targetItem.Value as string;
 			}
-			if (hri == hri2 && hri != null) {
+			if (sourceCode == targetCode && sourceCode != null) {
 				this.Editor.UA.ReportException("Source and target languages cannot match");
 				return true;
 			}
