@@ -275,8 +275,7 @@ namespace TELTATRO.LingoEditorKit
                 Project.SetTranslationStatus(url, FileTranslationStatus.StatusWithCode("in-progress"));
             }
 
-            // This cast assumes the map is a LingoFile.
-            return ((LingoFile) Map).SaveToMemory(url);
+            return Map.SaveToMemory(url);
         }
         #region
         public override IEnumerable<ITranslationSuggestion> Translations

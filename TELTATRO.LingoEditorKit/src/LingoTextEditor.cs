@@ -126,7 +126,7 @@ namespace TELTATRO.LingoEditorKit
 
             bool? is_source = this.IsSource;
             // Segmentation uses the source language even when the file is a target file.
-            XmlSegmenter seg = XmlSegmenter.Create(((LingoFile)Project).SourceLanguage);
+            XmlSegmenter seg = XmlSegmenter.Create(Project.SourceLanguage);
             if (seg != null)
             {
                 Document = seg.Segment(xml);
@@ -143,7 +143,7 @@ namespace TELTATRO.LingoEditorKit
             {
                 // The language attribute is set on the document kept, the segmented one when there
                 // is a segmenter.
-                XmlNodeWrapper.SetAttribute(Document.DocumentElement, "xml:lang", is_source.Value ? ((LingoFile) Project).SourceLanguage : this.Project.Language);
+                XmlNodeWrapper.SetAttribute(Document.DocumentElement, "xml:lang", is_source.Value ? Project.SourceLanguage : this.Project.Language);
                 if (is_source.Value)
                 {
                     // A corrected source file is at once copied to the target location.
