@@ -289,15 +289,15 @@ namespace TELTATRO.LingoEditorKit
         {
             // The display index is mapped to the source index because the table may be sorted; the
             // cell writes below still use the display index.
-            int index2 = this.TargetSegmentTable.DisplayIndex2SrcIndex(index);
-            string src_xpath = this.Rows[index2] as string;
-            XmlNode target = (XmlNode)this.GetNodeAt(index2);
+            int src_index = this.TargetSegmentTable.DisplayIndex2SrcIndex(index);
+            string src_xpath = this.Rows[src_index] as string;
+            XmlNode target = (XmlNode)this.GetNodeAt(src_index);
             if (attribute == "SegmentStatus")
             {
                 SegmentStatus status = (SegmentStatus)value;
 
                 
-                this.SetSourceRowStatus(index2, status);
+                this.SetSourceRowStatus(src_index, status);
                 this.PaneView.HighlightRowStatus(index, status);
                 this.TargetSegmentTable["SegmentStatus", index].Value = status;
                 this.TargetSegmentTable["SegmentStatus", index].Tag = status;
@@ -353,20 +353,20 @@ namespace TELTATRO.LingoEditorKit
             }
             else if (attribute == "Translation")
             {
-                string value2 = value;
+                string content = value;
                 // A null value is turned into an empty string before it is written to an element
                 // or an attribute.
                 if (String.IsNullOrEmpty(value))
                 {
-                    value2 = String.Empty;
+                    content = String.Empty;
                 }
                 if (root.NodeType == XmlNodeType.Element)
                 {
-                    root.InnerXml = value2;
+                    root.InnerXml = content;
                 }
                 else if (root.NodeType == XmlNodeType.Attribute)
                 {
-                    root.Value = value2;
+                    root.Value = content;
                 }
                 else
                 {

@@ -367,7 +367,7 @@ namespace TELTATRO.LingoEditorKit
 		{
 			// Reading srclang from the tu is what lets the language comparison below decide which
 			// tuv is the source.
-			string tuv_lang = XmlNodeWrapper.GetAttributeString(tunode, "srclang", null);
+			string srclang = XmlNodeWrapper.GetAttributeString(tunode, "srclang", null);
 			XmlNodeList tuvs = XmlNodeWrapper.LookupChildren(tunode, "tuv");
 
 			XmlNode desiredtuv = tuvs[0];
@@ -376,7 +376,7 @@ namespace TELTATRO.LingoEditorKit
 			// The condition picks the second tuv when the first tuv's language matches srclang and
 			// a target is wanted, or when it differs and the source is wanted, so a tu whose tuvs
 			// are stored target-first still maps correctly.
-			if (tuvs.Count > 1 && (attribute != "Source") == (tuv_lang == language))
+			if (tuvs.Count > 1 && (attribute != "Source") == (srclang == language))
 			{
 				// If we have more than one it could the array is backwards
 				desiredtuv = tuvs[1];

@@ -176,8 +176,7 @@ namespace TELTATRO.LingoEditorKit
 					foreach ( var pair in tuSegmentPairs.Skip(Offset).Take(RowsPerPage) )
 					{
 						TranslationUnit tu = pair.Key;
-						var segpair = pair.Value;
-						Segment srcSeg = segpair.Key;
+						Segment srcSeg = pair.Value.Key;
 						Segment tgtSeg = pair.Value.Value;
 
 						DataGridViewRow srcRow = SpawnNewRow(this.SourceSegmentTable);
