@@ -174,7 +174,7 @@ namespace TELTATRO.LingoEditorKit
 
     protected override void OnDoBackgroundThreadTask(EventArgs e)
     {
-      Syncronize();
+      Synchronize();
     }
 
     #region Updates
@@ -190,24 +190,24 @@ namespace TELTATRO.LingoEditorKit
     /// output reaches this dialog; the finally block restores the previous context even when the
     /// sync throws.
     /// </summary>
-    protected void Syncronize()
+    protected void Synchronize()
     {
-      ExecContext sc = DatabaseWrapper.ExecContext;
+      ExecContext previousContext = DatabaseWrapper.ExecContext;
       try
       {
         DatabaseWrapper.ExecContext = ExecContext;
-        Syncronize1();
+        Synchronize1();
       }
       finally
       {
-        DatabaseWrapper.ExecContext = sc;
+        DatabaseWrapper.ExecContext = previousContext;
       }
     }
 
     /// <summary>
     /// Opens the remote dictionary and brings its new words and its changes into this one.
     /// </summary>
-    protected void Syncronize1()
+    protected void Synchronize1()
     {
       ExecContext.LogStandard("Synchronizing the {0}-{1} dictionary with {2}", LeftLanguage, RightLanguage, RemoteDatabase);
       using (DictionaryDatabaseWrapper remote = DictionaryDatabaseWrapper.Create(new Url(RemoteDatabase)))
