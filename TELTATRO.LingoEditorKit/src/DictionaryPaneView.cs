@@ -383,16 +383,16 @@ namespace TELTATRO.LingoEditorKit
     /// Walks up the parent chain from the focused control, so a child control inside a word-context
     /// view still finds that view.
     /// </summary>
-    ICurrentWordContext FindView(Control x)
+    ICurrentWordContext FindView(Control control)
     {
-      while (x != null)
+      while (control != null)
       {
-        if (x is ICurrentWordContext)
+        if (control is ICurrentWordContext)
         {
-          return (ICurrentWordContext)x;
+          return (ICurrentWordContext)control;
         }
 
-        x = x.Parent;
+        control = control.Parent;
       }
 
       return null;

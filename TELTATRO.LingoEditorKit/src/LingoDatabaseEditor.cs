@@ -231,27 +231,27 @@ namespace TELTATRO.LingoEditorKit {
             dataGridCellStyle.Font = view.DefaultCellStyle.Font;
 
             if (SourceSegmentTable.Columns["SourceLanguage"] == null) {
-                DataGridViewTextBoxColumn ddc = SourceSegmentTable.AddStandardTextColumn("SourceLanguage", "Source Language", true);
-                ddc.DefaultCellStyle = dataGridCellStyle;
-                SourceSegmentTable.SetSearchable(ddc, false);
+                DataGridViewTextBoxColumn column = SourceSegmentTable.AddStandardTextColumn("SourceLanguage", "Source Language", true);
+                column.DefaultCellStyle = dataGridCellStyle;
+                SourceSegmentTable.SetSearchable(column, false);
             }
 
             if (SourceSegmentTable.Columns["Source"] == null) {
-                DataGridViewTextBoxColumn ddc = SourceSegmentTable.AddStandardTextColumn("Source", "Source", true);
-                ddc.DefaultCellStyle = dataGridCellStyle;
-                ddc.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                DataGridViewTextBoxColumn column = SourceSegmentTable.AddStandardTextColumn("Source", "Source", true);
+                column.DefaultCellStyle = dataGridCellStyle;
+                column.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             }
 
             if (TargetSegmentTable.Columns["TargetLanguage"] == null) {
-                DataGridViewTextBoxColumn ddc = TargetSegmentTable.AddStandardTextColumn("TargetLanguage", "Target Language", true);
-                ddc.DefaultCellStyle = dataGridCellStyle;
-                TargetSegmentTable.SetSearchable(ddc, false);
+                DataGridViewTextBoxColumn column = TargetSegmentTable.AddStandardTextColumn("TargetLanguage", "Target Language", true);
+                column.DefaultCellStyle = dataGridCellStyle;
+                TargetSegmentTable.SetSearchable(column, false);
             }
 
             if (TargetSegmentTable.Columns["Translation"] == null) {
-                DataGridViewTextBoxColumn ddc = TargetSegmentTable.AddStandardTextColumn("Translation", "Translation", true);
-                ddc.DefaultCellStyle = dataGridCellStyle;
-                ddc.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                DataGridViewTextBoxColumn column = TargetSegmentTable.AddStandardTextColumn("Translation", "Translation", true);
+                column.DefaultCellStyle = dataGridCellStyle;
+                column.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             }
         }
 

@@ -92,9 +92,9 @@ namespace TELTATRO.LingoEditorKit
                     // only for pairs returned, so suggestion numbers stay dense.
                     if (source != null && target != null)
                     {
-                        ITokenizedString stoke = TokenizedString.CreateFromTagged(source.InnerXml);
-                        ITokenizedString ttoke = this.TokenizeTarget(source, target, stoke);
-                        yield return new TranslationSuggestion(stoke, ttoke, count++);
+                        ITokenizedString tokenized_source = TokenizedString.CreateFromTagged(source.InnerXml);
+                        ITokenizedString tokenized_target = this.TokenizeTarget(source, target, tokenized_source);
+                        yield return new TranslationSuggestion(tokenized_source, tokenized_target, count++);
                     }
                 }
             }
