@@ -231,27 +231,27 @@ namespace TELTATRO.LingoEditorKit {
             dataGridCellStyle.Font = view.DefaultCellStyle.Font;
 
             if (SourceSegmentTable.Columns["SourceLanguage"] == null) {
-                DataGridViewTextBoxColumn ddc = SourceSegmentTable.AddStandardTextColumn("SourceLanguage", "Source Language", true);
-                ddc.DefaultCellStyle = dataGridCellStyle;
-                SourceSegmentTable.SetSearchable(ddc, false);
+                DataGridViewTextBoxColumn column = SourceSegmentTable.AddStandardTextColumn("SourceLanguage", "Source Language", true);
+                column.DefaultCellStyle = dataGridCellStyle;
+                SourceSegmentTable.SetSearchable(column, false);
             }
 
             if (SourceSegmentTable.Columns["Source"] == null) {
-                DataGridViewTextBoxColumn ddc = SourceSegmentTable.AddStandardTextColumn("Source", "Source", true);
-                ddc.DefaultCellStyle = dataGridCellStyle;
-                ddc.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                DataGridViewTextBoxColumn column = SourceSegmentTable.AddStandardTextColumn("Source", "Source", true);
+                column.DefaultCellStyle = dataGridCellStyle;
+                column.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             }
 
             if (TargetSegmentTable.Columns["TargetLanguage"] == null) {
-                DataGridViewTextBoxColumn ddc = TargetSegmentTable.AddStandardTextColumn("TargetLanguage", "Target Language", true);
-                ddc.DefaultCellStyle = dataGridCellStyle;
-                TargetSegmentTable.SetSearchable(ddc, false);
+                DataGridViewTextBoxColumn column = TargetSegmentTable.AddStandardTextColumn("TargetLanguage", "Target Language", true);
+                column.DefaultCellStyle = dataGridCellStyle;
+                TargetSegmentTable.SetSearchable(column, false);
             }
 
             if (TargetSegmentTable.Columns["Translation"] == null) {
-                DataGridViewTextBoxColumn ddc = TargetSegmentTable.AddStandardTextColumn("Translation", "Translation", true);
-                ddc.DefaultCellStyle = dataGridCellStyle;
-                ddc.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                DataGridViewTextBoxColumn column = TargetSegmentTable.AddStandardTextColumn("Translation", "Translation", true);
+                column.DefaultCellStyle = dataGridCellStyle;
+                column.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             }
         }
 
@@ -368,7 +368,7 @@ namespace TELTATRO.LingoEditorKit {
                 }
 
                 // The total count, not the page size, drives Count and so the page navigation.
-                SearchResultCount = ((SqlKit.DatabaseWrapper) lpDatabaseWrapper).LastFullCount;
+                SearchResultCount = lpDatabaseWrapper.LastFullCount;
             }
         }
 
@@ -380,16 +380,16 @@ namespace TELTATRO.LingoEditorKit {
             string propName = "Language";
             string propSourceName = "SourceLanguage";
             var loadedType = proj.GetType();
-            PropertyInfo msourceprop = loadedType.GetProperty(propSourceName);
-            PropertyInfo mtargetprop = loadedType.GetProperty(propName);
-            if (msourceprop == null || mtargetprop == null) {
+            PropertyInfo sourceProperty = loadedType.GetProperty(propSourceName);
+            PropertyInfo targetProperty = loadedType.GetProperty(propName);
+            if (sourceProperty == null || targetProperty == null) {
                 return null;
             }
-            var mgetmethod = msourceprop.GetGetMethod();
-            var sgetmethod = mtargetprop.GetGetMethod();
+            var sourceGetter = sourceProperty.GetGetMethod();
+            var targetGetter = targetProperty.GetGetMethod();
 
-            string sourcelang = (string) mgetmethod.Invoke(proj, new Object[] { });
-            string targetlang = (string) sgetmethod.Invoke(proj, new Object[] { });
+            string sourcelang = (string) sourceGetter.Invoke(proj, new Object[] { });
+            string targetlang = (string) targetGetter.Invoke(proj, new Object[] { });
 
             return new LanguagePair(sourcelang, targetlang);
         }
@@ -529,9 +529,7 @@ namespace TELTATRO.LingoEditorKit {
                     cc.Items = languagepairdialogitems;
                 }
 
-                var languagePairFilter = LanguagePairFilter;
-
-                cc.Value = languagePairFilter;
+                cc.Value = LanguagePairFilter;
                 return true;
             }
 
