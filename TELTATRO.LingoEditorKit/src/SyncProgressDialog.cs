@@ -196,7 +196,7 @@ namespace TELTATRO.LingoEditorKit
       try
       {
         DatabaseWrapper.ExecContext = ExecContext;
-        Synchronize1();
+        SynchronizeWithRemote();
       }
       finally
       {
@@ -207,7 +207,7 @@ namespace TELTATRO.LingoEditorKit
     /// <summary>
     /// Opens the remote dictionary and brings its new words and its changes into this one.
     /// </summary>
-    protected void Synchronize1()
+    protected void SynchronizeWithRemote()
     {
       ExecContext.LogStandard("Synchronizing the {0}-{1} dictionary with {2}", LeftLanguage, RightLanguage, RemoteDatabase);
       using (DictionaryDatabaseWrapper remote = DictionaryDatabaseWrapper.Create(new Url(RemoteDatabase)))
