@@ -525,8 +525,8 @@ namespace TELTATRO.LingoEditorKit
 						.Select(kvp => new { kvp, kvp.Key.Index })
 						.Select(a => new { a, matchTrans = GetRowColumn(a.Index, "Translation", new PropertyPath()) as ITokenizedString })
 						.Where(a => original.Equals(a.matchTrans))
-						.Select(a => new { a, matsav = (SegmentStatus)GetRowColumn(a.a.kvp.Key.Index, "SegmentStatus", new PropertyPath()) })
-						.Select(a => new { a.a.a.Index, a.a.matchTrans, Status = a.matsav });
+						.Select(a => new { a, matchStatus = (SegmentStatus)GetRowColumn(a.a.kvp.Key.Index, "SegmentStatus", new PropertyPath()) })
+						.Select(a => new { a.a.a.Index, a.a.matchTrans, Status = a.matchStatus });
 
 				foreach (var r in results)
 				{
@@ -1326,12 +1326,12 @@ namespace TELTATRO.LingoEditorKit
                 var findSelection = url.Tag as FindSelection;
                 // The first path element says which grid the match is in: 1 is the source grid, 2
                 // is the target grid.
-                int topic = findSelection.NodeRange.FromPath[0];
+                int grid = findSelection.NodeRange.FromPath[0];
                 GridViewPaneView tableView = null;
 
-                if (topic == 1)
+                if (grid == 1)
                     tableView = SourceSegmentTable;
-                else if (topic == 2)
+                else if (grid == 2)
                     tableView = TargetSegmentTable;
 
                 // The hit's row counts in the whole file: its page is shown, and the row found on it.
@@ -1644,7 +1644,7 @@ namespace TELTATRO.LingoEditorKit
 		{
 			if (cc.InUpdate)
 			{
-				cc.Enabled = (((BaseLingoEditorPaneView)PaneView).Visible) ? (this.CurrentPage > 0) : (false);
+				cc.Enabled = (PaneView.Visible) ? (this.CurrentPage > 0) : (false);
 				return true;
 			}
 
@@ -1662,7 +1662,7 @@ namespace TELTATRO.LingoEditorKit
 		{
 			if (cc.InUpdate)
 			{
-				cc.Enabled = (((BaseLingoEditorPaneView)PaneView).Visible) ? (this.CurrentPage < (this.PageCount - 1)) : (false);
+				cc.Enabled = (PaneView.Visible) ? (this.CurrentPage < (this.PageCount - 1)) : (false);
 				return true;
 			}
 
@@ -1682,7 +1682,7 @@ namespace TELTATRO.LingoEditorKit
 			{
 				var inud = cc.Sender as INumericUpDown;
 
-				cc.Enabled = (((BaseLingoEditorPaneView)PaneView).Visible) ? (this.PageCount > 0) : (false);
+				cc.Enabled = (PaneView.Visible) ? (this.PageCount > 0) : (false);
 				if (inud != null)
 				{
 					if (cc.Enabled)
@@ -1712,20 +1712,20 @@ namespace TELTATRO.LingoEditorKit
 				return true;
 			}
 
-			var i = TELTATRO.CoreKit.Value.GetIntValue(cc.Argument, 0);
+			var pageNumber = TELTATRO.CoreKit.Value.GetIntValue(cc.Argument, 0);
 			// The argument is a one-based page number. A value of 0 (also used when it cannot be
 			// read) or a value past the last page fails without navigating.
-			if ((i == 0) || (i > this.PageCount))
+			if ((pageNumber == 0) || (pageNumber > this.PageCount))
 			{
 				cc.Failed = true;
 				return true;
 			}
 
-			GoToPage(i - 1);
+			GoToPage(pageNumber - 1);
 			return true;
 		}
 
-        protected virtual void GoToPage(int p)
+        protected virtual void GoToPage(int page)
         {
             // Suggestion workers refer to row indices on the old page, so they are stopped before
             // the rows are reloaded.
@@ -1733,7 +1733,7 @@ namespace TELTATRO.LingoEditorKit
             // Undo steps refer to them too, and are dropped.
             this.OperationManager.Clear();
             this.mRemovedRows.Clear();
-            this.CurrentPage = p;
+            this.CurrentPage = page;
             this.LoadData();
             this.UpdateUI();
 
@@ -1754,7 +1754,7 @@ namespace TELTATRO.LingoEditorKit
 		{
 			if (cc.InUpdate)
 			{
-				cc.Enabled = ((BaseLingoEditorPaneView)PaneView).Visible;
+				cc.Enabled = PaneView.Visible;
 				cc.Caption = string.Format("of {0}", this.PageCount);
 			}
 
@@ -1765,7 +1765,7 @@ namespace TELTATRO.LingoEditorKit
 		{
 			if (cc.InUpdate)
 			{
-				cc.Enabled = (((BaseLingoEditorPaneView)PaneView).Visible) ? (this.CurrentPage > 0) : (false);
+				cc.Enabled = (PaneView.Visible) ? (this.CurrentPage > 0) : (false);
 				return true;
 			}
 
@@ -1783,7 +1783,7 @@ namespace TELTATRO.LingoEditorKit
 		{
 			if (cc.InUpdate)
 			{
-				cc.Enabled = (((BaseLingoEditorPaneView)PaneView).Visible) ? (this.CurrentPage < (this.PageCount - 1)) : (false);
+				cc.Enabled = (PaneView.Visible) ? (this.CurrentPage < (this.PageCount - 1)) : (false);
 				return true;
 			}
 
