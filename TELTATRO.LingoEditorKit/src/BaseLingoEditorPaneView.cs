@@ -93,17 +93,17 @@ namespace TELTATRO.LingoEditorKit
                 if (s.ComparisonString.Equals(this.Original.ComparisonString))
                     return; // don't clear out existing tags just because the locked tags are a little different.
 
-                string x = s.XliffString;
+                string xliff = s.XliffString;
                 // A blank or whitespace-only segment is loaded as a single non-breaking space, so
                 // the text control always receives some content.
-                if (string.IsNullOrEmpty(x.Trim()))
-                    x = "\u00A0";
-                this.SourceSegmentEditor.TextControl.LoadSegment(x, this.SourceLanguage, this.Editor.CurrentUrl.AddExtension(TELTATRO.XliffKit.XliffFile.Extension));
+                if (string.IsNullOrEmpty(xliff.Trim()))
+                    xliff = "\u00A0";
+                this.SourceSegmentEditor.TextControl.LoadSegment(xliff, this.SourceLanguage, this.Editor.CurrentUrl.AddExtension(TELTATRO.XliffKit.XliffFile.Extension));
                 this.SourceSegmentEditor.Tag = s;
                 if (this.SourceSegmentEditor.TextControl.BoxView != null)
                     this.SourceSegmentEditor.TextControl.BoxView.BackColor = Color.LightGray;
                 if (this.TargetSegmentEditor.TextControl.BoxView != null)
-                    this.TargetSegmentEditor.TextControl.BoxView.SetSourceTags(x);
+                    this.TargetSegmentEditor.TextControl.BoxView.SetSourceTags(xliff);
             }
         }
         protected string Restype {
@@ -135,14 +135,14 @@ namespace TELTATRO.LingoEditorKit
             }
             set
             {
-                string x = (value == null) ? string.Empty : value.XliffString;
-                if (string.IsNullOrEmpty(x.Trim()))
-                    x = "\u00A0";
+                string xliff = (value == null) ? string.Empty : value.XliffString;
+                if (string.IsNullOrEmpty(xliff.Trim()))
+                    xliff = "\u00A0";
                 // Clears the undo history first, so undo cannot step back into the previously
                 // loaded segment.
                 if (this.TargetSegmentEditor.TextControl.BoxView != null && this.TargetSegmentEditor.TextControl.BoxView.OperationManager != null)
                     this.TargetSegmentEditor.TextControl.BoxView.OperationManager.Clear();
-                this.TargetSegmentEditor.TextControl.LoadSegment(x, this.TargetLanguage, this.Editor.CurrentUrl.AddExtension(TELTATRO.XliffKit.XliffFile.Extension));
+                this.TargetSegmentEditor.TextControl.LoadSegment(xliff, this.TargetLanguage, this.Editor.CurrentUrl.AddExtension(TELTATRO.XliffKit.XliffFile.Extension));
                 this.TargetSegmentEditor.TextControl.BoxView.SetSourceTags(this.Original.XliffString);
                 // Runs the content-changed handler once right away, so the editor records the
                 // freshly loaded translation before any typing.
@@ -708,10 +708,10 @@ namespace TELTATRO.LingoEditorKit
                 cc.Enabled = (source != null) && !source.IsEmpty && (source.Tags.Count > 0) && this.TargetSegmentEditor != null && this.TargetSegmentEditor.TextControl != null && this.TargetSegmentEditor.TextControl.BoxView != null && this.TargetSegmentEditor.TextControl.BoxView.BoxSelection != null && this.TargetSegmentEditor.TextControl.BoxView.BoxSelection.PrimaryBlockBox != null && this.TargetSegmentEditor.TextControl.BoxView.BoxSelection.PrimaryBlockBox.SourceElement != null;
                 return true;
             }
-            int count = (int)(cc.Argument ?? 1);
+            int tagId = (int)(cc.Argument ?? 1);
             // The argument names the tag to copy (0 for the line feed, ID 10); -1, or no argument,
             // copies all of them.
-            IEnumerable<ITagToken> tags = (cc.Argument == null || count < 0) ? source.Tags : source.Tags.Where(t => ((ISubTagToken)t).ID == (count == 0 ? 10 : count));
+            IEnumerable<ITagToken> tags = (cc.Argument == null || tagId < 0) ? source.Tags : source.Tags.Where(t => ((ISubTagToken)t).ID == (tagId == 0 ? 10 : tagId));
             KeyValuePair<string, string> tagWrappers = GenerateTagWrappers(tags);
             string open = tagWrappers.Key;
             string close = tagWrappers.Value;
@@ -727,11 +727,11 @@ namespace TELTATRO.LingoEditorKit
         /// come out in reverse order. Example: tags open1, open2, close1, close2 give
         /// "&lt;open1&gt;&lt;open2&gt;" and "&lt;/close2&gt;&lt;/close1&gt;".
         /// </summary>
-        private KeyValuePair<string, string> GenerateTagWrappers(IEnumerable<ITagToken> enumerator)
+        private KeyValuePair<string, string> GenerateTagWrappers(IEnumerable<ITagToken> tags)
         {
             StringBuilder open = new StringBuilder();
             StringBuilder close = new StringBuilder();
-            foreach (ITagToken tok in enumerator)
+            foreach (ITagToken tok in tags)
             {
                 string asXliff = ((ISubTagToken)tok).Xliff;
                 switch (tok.Type)
@@ -808,18 +808,18 @@ namespace TELTATRO.LingoEditorKit
         /// Keeps the first tag of each ID. This relies on Sort placing tags with equal IDs next to
         /// each other.
         /// </summary>
-        private IEnumerable<ITagToken> UniqueById(IEnumerable<ITagToken> iList)
+        private IEnumerable<ITagToken> UniqueById(IEnumerable<ITagToken> tags)
         {
-            if (iList != null)
+            if (tags != null)
             {
-                List<ITagToken> list = new List<ITagToken>(iList);
+                List<ITagToken> list = new List<ITagToken>(tags);
                 list.Sort();
                 int lastId = -1;
-                foreach (ITagToken stag in list)
+                foreach (ITagToken tag in list)
                 {
-                    if (((ISubTagToken)stag).ID == lastId) continue;
-                    lastId = ((ISubTagToken)stag).ID;
-                    yield return stag;
+                    if (((ISubTagToken)tag).ID == lastId) continue;
+                    lastId = ((ISubTagToken)tag).ID;
+                    yield return tag;
                 }
             }
         }
@@ -971,29 +971,29 @@ namespace TELTATRO.LingoEditorKit
                 cc.Enabled = (tbm != null && tbm.Count > 0);
                 return true;
             }
-            StringList text1;
-            GenericSelection gs1 = null;
+            StringList sourceTerms;
+            GenericSelection sourceSelection = null;
             if (this.SourceSegmentEditor == null || this.SourceSegmentEditor.TextControl == null || this.SourceSegmentEditor.TextControl.BoxView == null)
             {
-                text1 = new StringList();
-                gs1 = null;
+                sourceTerms = new StringList();
+                sourceSelection = null;
             }
             else
             {
-                text1 = this.SourceSegmentEditor.TextControl.BoxView.GetMultipleSelectedText();
-                gs1 = this.SourceSegmentEditor.TextControl.BoxView.GenericSelection;
+                sourceTerms = this.SourceSegmentEditor.TextControl.BoxView.GetMultipleSelectedText();
+                sourceSelection = this.SourceSegmentEditor.TextControl.BoxView.GenericSelection;
             }
-            StringList text2;
-            GenericSelection gs2 = null;
+            StringList targetTerms;
+            GenericSelection targetSelection = null;
             if (this.TargetSegmentEditor == null || this.TargetSegmentEditor.TextControl == null || this.TargetSegmentEditor.TextControl.BoxView == null)
             {
-                text2 = new StringList();
-                gs2 = null;
+                targetTerms = new StringList();
+                targetSelection = null;
             }
             else
             {
-                text2 = this.TargetSegmentEditor.TextControl.BoxView.GetMultipleSelectedText();
-                gs2 = this.TargetSegmentEditor.TextControl.BoxView.GenericSelection;
+                targetTerms = this.TargetSegmentEditor.TextControl.BoxView.GetMultipleSelectedText();
+                targetSelection = this.TargetSegmentEditor.TextControl.BoxView.GenericSelection;
             }
             using (AddMultipleTermsDialog md = new AddMultipleTermsDialog())
             {
@@ -1002,10 +1002,10 @@ namespace TELTATRO.LingoEditorKit
                 // dialog always gets a context.
                 md.SourceContext = (this.Original.Length > 0) ? this.Original : new TokenizedString(this.SourceLanguage);
                 md.TargetContext = (this.NewTranslation.Length > 0) ? this.NewTranslation : new TokenizedString(this.TargetLanguage);
-                md.SourceSelection = gs1;
-                md.TargetSelection = gs2;
-                md.SourceTerms = text1;
-                md.TargetTerms = text2;
+                md.SourceSelection = sourceSelection;
+                md.TargetSelection = targetSelection;
+                md.SourceTerms = sourceTerms;
+                md.TargetTerms = targetTerms;
                 md.Language1 = this.SourceLanguage;
                 md.Language2 = this.TargetLanguage;
                 DialogResult result = md.Run(this);
@@ -1018,18 +1018,18 @@ namespace TELTATRO.LingoEditorKit
                 // are ignored.
                 for (int i = 0; i < md.SourceTerms.Count && i < md.TargetTerms.Count; i++)
                 {
-                    string ss1 = md.SourceTerms[i];
-                    string ss2 = md.TargetTerms[i];
-                    ITokenizedString ts1 = TokenizedString.CreateFromTagged(ss1);
-                    ITokenizedString ts2 = TokenizedString.CreateFromTagged(ss2);
-                    TermbaseTerm term1 = new TermbaseTerm(md.Language1, ts1.DisplayString, md.SourceContext.DisplayString);
-                    TermbaseTerm term2 = new TermbaseTerm(md.Language2, ts2.DisplayString, md.TargetContext.DisplayString);
-                    md.DestinationTermbase.Add(term1, term2);
+                    string sourceText = md.SourceTerms[i];
+                    string targetText = md.TargetTerms[i];
+                    ITokenizedString sourceString = TokenizedString.CreateFromTagged(sourceText);
+                    ITokenizedString targetString = TokenizedString.CreateFromTagged(targetText);
+                    TermbaseTerm sourceTerm = new TermbaseTerm(md.Language1, sourceString.DisplayString, md.SourceContext.DisplayString);
+                    TermbaseTerm targetTerm = new TermbaseTerm(md.Language2, targetString.DisplayString, md.TargetContext.DisplayString);
+                    md.DestinationTermbase.Add(sourceTerm, targetTerm);
                 }
                 // If the destination termbase is open in an editor, that editor is reloaded so it
                 // shows the new terms.
-                Editor de = this.Editor.RootEditor.FindContainedEditor(md.DestinationTermbase.DatabaseWrapper.SourceUrl);
-                if (de != null) CommandRouter.TryInvoke(de, this, new FileReloadCommand());
+                Editor termbaseEditor = this.Editor.RootEditor.FindContainedEditor(md.DestinationTermbase.DatabaseWrapper.SourceUrl);
+                if (termbaseEditor != null) CommandRouter.TryInvoke(termbaseEditor, this, new FileReloadCommand());
             }
             return true;
         }
@@ -1084,19 +1084,19 @@ namespace TELTATRO.LingoEditorKit
 
         protected void UploadStrings(IEnumerable<ITranslationSuggestion> translations, bool display)
         {
-            BatchUploadController lc = new BatchUploadController(this.SourceLanguage, this.TargetLanguage, this.Editor.TranslationMemory, this.UploadSetting);
-            lc.TranslationsToUpload = translations;
-            lc.Upload();
+            BatchUploadController uploader = new BatchUploadController(this.SourceLanguage, this.TargetLanguage, this.Editor.TranslationMemory, this.UploadSetting);
+            uploader.TranslationsToUpload = translations;
+            uploader.Upload();
 
             // Without upload info, no status is shown and the cache and suggestions are not
             // refreshed.
-            if (lc.UploadInfo == null)
+            if (uploader.UploadInfo == null)
                 return;
             string status;
-            switch (lc.UploadInfo.Status)
+            switch (uploader.UploadInfo.Status)
             {
                 case UploadStatus.Corrected:
-                    status = string.Format("Replaced \"{0}\"", lc.UploadInfo.TranslationMemorySegment.DisplayString);
+                    status = string.Format("Replaced \"{0}\"", uploader.UploadInfo.TranslationMemorySegment.DisplayString);
                     break;
                 case UploadStatus.New:
                     status = "Added to TM";
@@ -1105,13 +1105,13 @@ namespace TELTATRO.LingoEditorKit
                     status = "Updated segment";
                     break;
                 case UploadStatus.Conflict:
-                    status = string.Format("Found conflict: \"{0}\"", lc.UploadInfo.TranslationMemorySegment);
+                    status = string.Format("Found conflict: \"{0}\"", uploader.UploadInfo.TranslationMemorySegment);
                     break;
                 case UploadStatus.Duplicate:
                     status = "Already in TM";
                     break;
                 default:
-                    status = lc.UploadInfo.Status.ToString();
+                    status = uploader.UploadInfo.Status.ToString();
                     break;
             }
             // if the translation memory is open in another editor, reload it.
@@ -1125,11 +1125,11 @@ namespace TELTATRO.LingoEditorKit
             if (display)
             {
                 this.Editor.UA.Format("Uploaded {0} new segments, updated {1} segments.  Left {2} unchanged. {3} corrected from translation memory.",
-                                  lc.NewCount.ToString(), lc.UpdatedCount.ToString(), lc.UnchangedCount.ToString(), lc.CorrectedCount.ToString());
+                                  uploader.NewCount.ToString(), uploader.UpdatedCount.ToString(), uploader.UnchangedCount.ToString(), uploader.CorrectedCount.ToString());
                 this.Editor.UA.ConfirmOK();
             }
             // This updates the TranslationCache:
-            this.UpdateCache(translations, lc.Results);
+            this.UpdateCache(translations, uploader.Results);
             this.LoadSuggestions();
             this.Editor.ExecContext.SetStatus(status);
         }
@@ -1151,7 +1151,7 @@ namespace TELTATRO.LingoEditorKit
 				this.Editor.TranslationMemory == null ?
 						55 :
 						this.Editor.TranslationMemory.SuggestionThreshold;
-			FuzzyMatcher fm = new FuzzyMatcher();
+			FuzzyMatcher matcher = new FuzzyMatcher();
             foreach (var item in uploaded)
             {
                 IList<ITranslationSuggestion> list;
@@ -1175,14 +1175,14 @@ namespace TELTATRO.LingoEditorKit
 				this.Editor.TranslationCache.Remove(item.ExactMatch.SourceSegment);
 				this.Editor.TranslationCache.Add(item.ExactMatch.SourceSegment, list);
 
-				int maxWidth = item.ExactMatch.SourceSegment.Length;
+				int sourceLength = item.ExactMatch.SourceSegment.Length;
 				// Only segments of a comparable length are scored. Example: length 20 at threshold
 				// 55 gives minLength 11 and maxLength 29, so lengths 12 to 28 are compared.
-				double minLength = maxWidth * (fuzziness / 100);
-				double maxLength = maxWidth * 2 - minLength;
+				double minLength = sourceLength * (fuzziness / 100);
+				double maxLength = sourceLength * 2 - minLength;
 				// The uploaded row itself and identical source texts are excluded. A score must be
 				// strictly above the threshold to count.
-				var fuzzyMatches = this.SourceSegments.Where(src => src.Key.Index != item.RowIndex).Select(src => new { src = src, sLen = src.Value.Length }).Where(a => (a.sLen > Math.Ceiling(minLength)) && (a.src.Value.Length < Math.Floor(maxLength))).Where(a => !a.src.Value.Equals(item.ExactMatch.SourceSegment)).Select(a => new { src = a.src, sim = fm.MatchSegment(a.src.Value, item.ExactMatch.SourceSegment) }).Where(a => a.sim > fuzziness).Select(a => new { SourceRow = a.src.Key.Index, SourceSegment = a.src.Value, Suggestion = new TranslationSuggestion(item.ExactMatch.SourceSegment, item.ExactMatch.TargetSegment, a.sim) });
+				var fuzzyMatches = this.SourceSegments.Where(src => src.Key.Index != item.RowIndex).Select(src => new { src = src, sLen = src.Value.Length }).Where(a => (a.sLen > Math.Ceiling(minLength)) && (a.src.Value.Length < Math.Floor(maxLength))).Where(a => !a.src.Value.Equals(item.ExactMatch.SourceSegment)).Select(a => new { src = a.src, sim = matcher.MatchSegment(a.src.Value, item.ExactMatch.SourceSegment) }).Where(a => a.sim > fuzziness).Select(a => new { SourceRow = a.src.Key.Index, SourceSegment = a.src.Value, Suggestion = new TranslationSuggestion(item.ExactMatch.SourceSegment, item.ExactMatch.TargetSegment, a.sim) });
                 foreach (var s in fuzzyMatches)
                 {
                     if (this.Editor.TranslationCache.ContainsKey(s.SourceSegment))
