@@ -23,8 +23,8 @@ public class LingoBoxView : BoxView {
 		StopTooltipTimer ();
 		ContextMenuStrip = Command.NewContextMenuStrip (this);
 		var menu = ContextMenuStrip;
-		if (BoxSelection.PrimarySpellError is var se && se != null) {
-			BuildSpellCheckMenu (se, menu);
+		if (BoxSelection.PrimarySpellError is var spellError && spellError != null) {
+			BuildSpellCheckMenu (spellError, menu);
 		}
 		if (!ReadOnly)
 			new EditCutCommand ().AddTo (this, menu);

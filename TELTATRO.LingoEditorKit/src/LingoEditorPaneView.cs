@@ -536,23 +536,23 @@ namespace TELTATRO.LingoEditorKit
                     // The image is cast to Bitmap because MakeTransparent is defined there. With
                     // no argument it treats the colour of the bottom-left pixel as transparent. A
                     // missing image leaves the button without one rather than failing.
-                    Bitmap img = (Bitmap)AppKit.ExternalImageManager.Shared.GetImage(new Url("resources:Images/AcceptAndMoveDown.bmp"));
-                    if (img != null)
+                    Bitmap acceptImage = (Bitmap)AppKit.ExternalImageManager.Shared.GetImage(new Url("resources:Images/AcceptAndMoveDown.bmp"));
+                    if (acceptImage != null)
                     {
-                        img.MakeTransparent();
-                        mAcceptAndMoveDown.Image = img;
+                        acceptImage.MakeTransparent();
+                        mAcceptAndMoveDown.Image = acceptImage;
                     }
-                    Bitmap img2 = (Bitmap)AppKit.ExternalImageManager.Shared.GetImage(new Url("resources:Images/MoveUp.bmp"));
-                    if (img2 != null)
+                    Bitmap upImage = (Bitmap)AppKit.ExternalImageManager.Shared.GetImage(new Url("resources:Images/MoveUp.bmp"));
+                    if (upImage != null)
                     {
-                        img2.MakeTransparent();
-                        mUpButton.Image = img2;
+                        upImage.MakeTransparent();
+                        mUpButton.Image = upImage;
                     }
-                    Bitmap img3 = (Bitmap)AppKit.ExternalImageManager.Shared.GetImage(new Url("resources:Images/MoveDown.bmp"));
-                    if (img3 != null)
+                    Bitmap downImage = (Bitmap)AppKit.ExternalImageManager.Shared.GetImage(new Url("resources:Images/MoveDown.bmp"));
+                    if (downImage != null)
                     {
-                        img3.MakeTransparent();
-                        mDownButton.Image = img3;
+                        downImage.MakeTransparent();
+                        mDownButton.Image = downImage;
                     }
 
                     ToolTip tt = mToolTip = new ToolTip();
@@ -575,12 +575,12 @@ namespace TELTATRO.LingoEditorKit
         /// Subscribes to double-click before the table's Init runs, then docks the table to fill
         /// the outer splitter's lower panel.
         /// </summary>
-        protected virtual void InitSuggestionsTable(SuggestionsDataGridView v)
+        protected virtual void InitSuggestionsTable(SuggestionsDataGridView table)
         {
-            v.CellDoubleClick += mSuggestions_CellDoubleClick;
-            v.Init();
-            v.Dock = DockStyle.Fill;
-            v.BorderStyle = BorderStyle.Fixed3D;
+            table.CellDoubleClick += mSuggestions_CellDoubleClick;
+            table.Init();
+            table.Dock = DockStyle.Fill;
+            table.BorderStyle = BorderStyle.Fixed3D;
         }
         protected override void BuildContextMenu(System.Windows.Forms.ContextMenuStrip ms)
         {
@@ -605,10 +605,10 @@ namespace TELTATRO.LingoEditorKit
                 if (original != null)
                 {
                     IList<ITranslationSuggestion> suggestions;
-                    bool has = Editor.TranslationCache.TryGetValue(original, out suggestions);
+                    bool cached = Editor.TranslationCache.TryGetValue(original, out suggestions);
                     // On a cache miss or an empty list with no translation memory, only a note is
                     // shown and the method returns. The finally block still decrements Loading.
-                    if (!has || suggestions == null || suggestions.Count == 0)
+                    if (!cached || suggestions == null || suggestions.Count == 0)
                     {
                         if (Editor.TranslationMemory == null)
                         {
@@ -621,7 +621,7 @@ namespace TELTATRO.LingoEditorKit
                     // cache, at least one row loaded, the translation still equals the original
                     // (it is untouched), and the top suggestion's Rank meets AcceptFuzzyThreshold.
                     // Row 0 is taken as the best match.
-                    if (has
+                    if (cached
                         && mSuggestions.RowCount > 0
                         && original.Equals(newTranslation)
                         && suggestions[0].Rank >= AcceptFuzzyThreshold)

@@ -78,9 +78,8 @@ namespace TELTATRO.LingoEditorKit
         #region InstallPane
         private Pane InstallTermbasePane(PaneDock paneDock)
         {
-            string paneName = "Termbase";
             Pane pane = new Pane();
-            pane.Name = paneName;
+            pane.Name = "Termbase";
             pane.PaneStyle = PaneStyle.Classic;
             pane.Dock = DockStyle.Right;
             // The dictionary and termbase panes share these dock and size settings.
@@ -91,9 +90,8 @@ namespace TELTATRO.LingoEditorKit
 
         private Pane InstallDictionaryPane(PaneDock paneDock)
         {
-            string paneName = "Dictionary";
             Pane pane = new Pane();
-            pane.Name = paneName;
+            pane.Name = "Dictionary";
             pane.PaneStyle = PaneStyle.Classic;
             pane.Dock = DockStyle.Right;
             pane.Width = 320;
@@ -106,16 +104,14 @@ namespace TELTATRO.LingoEditorKit
         {
             pane.Title = "Dictionary";
             pane.Image = (new LingoMdiEditorApi.ViewOpenDictionaryPaneCommand()).Image;
-            DictionaryPaneView dpv = new DictionaryPaneView();
-            return dpv;
+            return new DictionaryPaneView();
         }
 
         protected IPaneView NewTermbasePaneView(Pane pane)
         {
             pane.Title = "Termbase";
             pane.Image = (new LingoMdiEditorApi.ViewOpenTermbasePaneCommand()).Image;
-            TermbasePaneView tpv = new TermbasePaneView();
-            return tpv;
+            return new TermbasePaneView();
         }
 
 		#region NewPaneView

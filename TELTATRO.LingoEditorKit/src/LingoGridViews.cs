@@ -103,8 +103,8 @@ namespace TELTATRO.LingoEditorKit
 
       if (rowcat == "attribute")
       {
-        string rowname = path.TryGetAt(3);
-        string colname = Editor.MapPropertyToColumn(rowname);
+        string propname = path.TryGetAt(3);
+        string colname = Editor.MapPropertyToColumn(propname);
         if (Columns.Contains(colname))
         {
           base[colname, index].Value = val;
@@ -221,7 +221,7 @@ namespace TELTATRO.LingoEditorKit
     public override object ProvideData(string format)
     {
       StringBuilder sb = new StringBuilder();
-      foreach (object o in (List<object>)Selection.Rows)
+      foreach (object o in Selection.Rows)
       {
         if (o is ITokenizedString)
         {

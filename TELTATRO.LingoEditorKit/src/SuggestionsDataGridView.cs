@@ -31,8 +31,7 @@ public class SuggestionsDataGridView : CustomDataGridView {
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             MultiSelect = false;
             AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.AllCells;
-            var ds = new DataGridViewCellStyle () { WrapMode = DataGridViewTriState.True };
-            DefaultCellStyle = ds;
+            DefaultCellStyle = new DataGridViewCellStyle () { WrapMode = DataGridViewTriState.True };
 
             var rank = new DataGridViewTextBoxColumn ();
             rank.Name = "Rank";
@@ -43,23 +42,23 @@ public class SuggestionsDataGridView : CustomDataGridView {
             rank.ReadOnly = true;
             Columns.Add (rank);
 
-            var cheight = new DataGridViewTextBoxColumn ();
-            cheight.Name = "Source";
-            cheight.HeaderText = "Source";
-            cheight.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-            cheight.Resizable = DataGridViewTriState.True;
-            cheight.SortMode = DataGridViewColumnSortMode.NotSortable;
-            cheight.ReadOnly = true;
-            Columns.Add (cheight);
+            var source = new DataGridViewTextBoxColumn ();
+            source.Name = "Source";
+            source.HeaderText = "Source";
+            source.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            source.Resizable = DataGridViewTriState.True;
+            source.SortMode = DataGridViewColumnSortMode.NotSortable;
+            source.ReadOnly = true;
+            Columns.Add (source);
 
-            var cwidth = new DataGridViewTextBoxColumn ();
-            cwidth.Name = "Translation";
-            cwidth.HeaderText = "Translation";
-            cwidth.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-            cwidth.Resizable = DataGridViewTriState.True;
-            cwidth.SortMode = DataGridViewColumnSortMode.NotSortable;
-            cwidth.ReadOnly = true;
-            Columns.Add (cwidth);
+            var translation = new DataGridViewTextBoxColumn ();
+            translation.Name = "Translation";
+            translation.HeaderText = "Translation";
+            translation.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            translation.Resizable = DataGridViewTriState.True;
+            translation.SortMode = DataGridViewColumnSortMode.NotSortable;
+            translation.ReadOnly = true;
+            Columns.Add (translation);
             BuildContextMenu ();
         } finally {
             ResumeLayout ();
@@ -156,11 +155,11 @@ public class SuggestionsDataGridView : CustomDataGridView {
     /// Clears the menu and re-adds delete only when there are suggestions, so delete never shows on
     /// an empty grid.
     /// </summary>
-    private void RebuildContextMenu (bool hasSuggesionAndCanDelete) {
+    private void RebuildContextMenu (bool hasSuggestionsAndCanDelete) {
         if (ContextMenuStrip == null)
             return;
         ContextMenuStrip.Items.Clear();
-        if (hasSuggesionAndCanDelete) {
+        if (hasSuggestionsAndCanDelete) {
             new EditDeleteSuggestionCommand ().AddTo (this, ContextMenuStrip);
         }
     }
