@@ -574,17 +574,17 @@ namespace TELTATRO.LingoEditorKit
             var destCells = destination.Cells.Cast<DataGridViewCell>().Select(c => new { ColumnName = c.OwningColumn.Name, Value = c.Value, Tag = c.Tag, BackgroundColor = c.Style.BackColor }).ToList();
             source.Tag = destination.Tag;
             destination.Tag = tag;
-            foreach (var a in sourceCells)
+            foreach (var cell in sourceCells)
             {
-                destination.Cells[a.ColumnName].Value = a.Value;
-                destination.Cells[a.ColumnName].Tag = a.Tag;
-                destination.Cells[a.ColumnName].Style.BackColor = a.BackgroundColor;
+                destination.Cells[cell.ColumnName].Value = cell.Value;
+                destination.Cells[cell.ColumnName].Tag = cell.Tag;
+                destination.Cells[cell.ColumnName].Style.BackColor = cell.BackgroundColor;
             }
-            foreach (var a in destCells)
+            foreach (var cell in destCells)
             {
-                source.Cells[a.ColumnName].Value = a.Value;
-                source.Cells[a.ColumnName].Tag = a.Tag;
-                source.Cells[a.ColumnName].Style.BackColor = a.BackgroundColor;
+                source.Cells[cell.ColumnName].Value = cell.Value;
+                source.Cells[cell.ColumnName].Tag = cell.Tag;
+                source.Cells[cell.ColumnName].Style.BackColor = cell.BackgroundColor;
             }
         }
 
@@ -995,20 +995,20 @@ namespace TELTATRO.LingoEditorKit
                 targetTerms = this.TargetSegmentEditor.TextControl.BoxView.GetMultipleSelectedText();
                 targetSelection = this.TargetSegmentEditor.TextControl.BoxView.GenericSelection;
             }
-            using (AddMultipleTermsDialog md = new AddMultipleTermsDialog())
+            using (AddMultipleTermsDialog dialog = new AddMultipleTermsDialog())
             {
-                md.TermbaseAdminController = tbm;
+                dialog.TermbaseAdminController = tbm;
                 // An empty context is replaced with an empty string carrying the language, so the
                 // dialog always gets a context.
-                md.SourceContext = (this.Original.Length > 0) ? this.Original : new TokenizedString(this.SourceLanguage);
-                md.TargetContext = (this.NewTranslation.Length > 0) ? this.NewTranslation : new TokenizedString(this.TargetLanguage);
-                md.SourceSelection = sourceSelection;
-                md.TargetSelection = targetSelection;
-                md.SourceTerms = sourceTerms;
-                md.TargetTerms = targetTerms;
-                md.Language1 = this.SourceLanguage;
-                md.Language2 = this.TargetLanguage;
-                DialogResult result = md.Run(this);
+                dialog.SourceContext = (this.Original.Length > 0) ? this.Original : new TokenizedString(this.SourceLanguage);
+                dialog.TargetContext = (this.NewTranslation.Length > 0) ? this.NewTranslation : new TokenizedString(this.TargetLanguage);
+                dialog.SourceSelection = sourceSelection;
+                dialog.TargetSelection = targetSelection;
+                dialog.SourceTerms = sourceTerms;
+                dialog.TargetTerms = targetTerms;
+                dialog.Language1 = this.SourceLanguage;
+                dialog.Language2 = this.TargetLanguage;
+                DialogResult result = dialog.Run(this);
                 if (result != DialogResult.OK)
                 {
                     // do nothing
@@ -1016,19 +1016,19 @@ namespace TELTATRO.LingoEditorKit
                 }
                 // Source and target terms are paired by position. Extra terms in the longer list
                 // are ignored.
-                for (int i = 0; i < md.SourceTerms.Count && i < md.TargetTerms.Count; i++)
+                for (int i = 0; i < dialog.SourceTerms.Count && i < dialog.TargetTerms.Count; i++)
                 {
-                    string sourceText = md.SourceTerms[i];
-                    string targetText = md.TargetTerms[i];
+                    string sourceText = dialog.SourceTerms[i];
+                    string targetText = dialog.TargetTerms[i];
                     ITokenizedString sourceString = TokenizedString.CreateFromTagged(sourceText);
                     ITokenizedString targetString = TokenizedString.CreateFromTagged(targetText);
-                    TermbaseTerm sourceTerm = new TermbaseTerm(md.Language1, sourceString.DisplayString, md.SourceContext.DisplayString);
-                    TermbaseTerm targetTerm = new TermbaseTerm(md.Language2, targetString.DisplayString, md.TargetContext.DisplayString);
-                    md.DestinationTermbase.Add(sourceTerm, targetTerm);
+                    TermbaseTerm sourceTerm = new TermbaseTerm(dialog.Language1, sourceString.DisplayString, dialog.SourceContext.DisplayString);
+                    TermbaseTerm targetTerm = new TermbaseTerm(dialog.Language2, targetString.DisplayString, dialog.TargetContext.DisplayString);
+                    dialog.DestinationTermbase.Add(sourceTerm, targetTerm);
                 }
                 // If the destination termbase is open in an editor, that editor is reloaded so it
                 // shows the new terms.
-                Editor termbaseEditor = this.Editor.RootEditor.FindContainedEditor(md.DestinationTermbase.DatabaseWrapper.SourceUrl);
+                Editor termbaseEditor = this.Editor.RootEditor.FindContainedEditor(dialog.DestinationTermbase.DatabaseWrapper.SourceUrl);
                 if (termbaseEditor != null) CommandRouter.TryInvoke(termbaseEditor, this, new FileReloadCommand());
             }
             return true;
