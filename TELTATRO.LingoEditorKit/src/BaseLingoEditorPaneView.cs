@@ -336,7 +336,7 @@ namespace TELTATRO.LingoEditorKit
             if (this.Loading > 0)
                 return;
 
-            int orders = 0;
+            int swaps = 0;
             try
             {
                 this.Loading++;
@@ -344,14 +344,14 @@ namespace TELTATRO.LingoEditorKit
                 // Sort orders listed in the source grid's display order. A missing value counts as
                 // 0.
                 List<int> newSortOrders = this.SourceSegmentTable.Rows.Cast<DataGridViewRow>().OrderBy(r => r.Index).Select(r => r.Cells["SortOrder"].Value.GetIntValue(0)).ToList();
-                orders = SortOtherTable(this.TargetSegmentTable, newSortOrders);
+                swaps = SortOtherTable(this.TargetSegmentTable, newSortOrders);
             }
             finally
             {
                 this.Loading--;
             }
             // Row heights and selection are refreshed only if at least one row actually moved.
-            if (orders > 0)
+            if (swaps > 0)
             {
                 ResizeRows();
                 this.Editor.SelectSameRowsInOtherGrid(this.SourceSegmentTable, this.TargetSegmentTable);
@@ -365,19 +365,19 @@ namespace TELTATRO.LingoEditorKit
             if (this.Loading > 0)
                 return;
 
-            int orders = 0;
+            int swaps = 0;
             try
             {
                 this.Loading++;
 
                 List<int> newSortOrders = this.TargetSegmentTable.Rows.Cast<DataGridViewRow>().OrderBy(r => r.Index).Select(r => r.Cells["SortOrder"].Value.GetIntValue(0)).ToList();
-                orders = SortOtherTable(this.SourceSegmentTable, newSortOrders);
+                swaps = SortOtherTable(this.SourceSegmentTable, newSortOrders);
             }
             finally
             {
                 this.Loading--;
             }
-            if (orders > 0)
+            if (swaps > 0)
             {
                 ResizeRows();
                 // Get the rows selected in the other table.
