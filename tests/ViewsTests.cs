@@ -383,6 +383,8 @@ namespace Tests {
 			Assert.Equal(new[] { "Page header", "Logo", "Company" }, Column(editor.SourceSegmentTable, "Source"));
 			Translate(editor, 0, "Kopfzeile <1/>");
 			Translate(editor, 1, "Firmenlogo");
+			// The alt typed after its sentence is among the pairs that Upload this file sends.
+			Assert.Contains(editor.Translations, t => t.TargetSegment.DisplayString == "Firmenlogo");
 			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
 			string saved = File.ReadAllText(target);
 			Assert.Contains(">Kopfzeile <img", saved);
@@ -657,6 +659,13 @@ namespace Tests {
 			Assert.Equal(Color.Blue.ToArgb(), Pixels(target).Last());
 			Assert.Contains(Pixels(target), p => p != Color.Blue.ToArgb());
 
+			// An edit made after the preview is switched off reaches the file at Save.
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
+			Translate(editor, 0, "Hier tippen");
+			Assert.True(CommandRouter.TryInvoke(mMain, mMain, new FileSaveCommand()));
+			Assert.Contains(">Hier tippen</target>", File.ReadAllText(target + ".xlf"));
+			Assert.True(CommandRouter.TryInvoke(editor, editor, new ViewTogglePreviewModeCommand()));
+
 			string localized = Path.Combine(mDir, "localized.png");
 			WriteImage(localized, Color.Red);
 			AnswerFileDialog(localized);
@@ -674,7 +683,7 @@ namespace Tests {
 			File.Delete(localized);
 			Assert.True(mMain.CloseEditor(editor));
 			mMain.OpenEditorForUrl(new Url(target));
-			Assert.Equal(new[] { "Hier klicken" }, Column(mMain.ContainedEditors.OfType<LingoPictureEditor>().Single().TargetSegmentTable, "Translation"));
+			Assert.Equal(new[] { "Hier tippen" }, Column(mMain.ContainedEditors.OfType<LingoPictureEditor>().Single().TargetSegmentTable, "Translation"));
 			Assert.Equal(Color.Red.ToArgb(), Pixels(target).Last());
 		}
 

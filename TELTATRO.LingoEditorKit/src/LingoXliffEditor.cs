@@ -163,6 +163,7 @@ namespace TELTATRO.LingoEditorKit
 				// With no unsaved change (opened, saved, or changes discarded) the rows come from the file.
 				if ( XliffFile != null && Modified == 0 )
 				{
+					XliffFile = XliffFile.GetXliff(XliffFile.Url, SourceLanguage, TargetLanguage);
 					XliffFile.Restore();
 				}
 

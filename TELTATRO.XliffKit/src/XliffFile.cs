@@ -141,12 +141,11 @@ namespace TELTATRO.XliffKit {
 		}
 
 		/// <summary>
-		/// Drops the changes not saved: reads the file again. A picture's XLIFF (datatype image) then
-		/// draws its texts (the source where a target is empty) over the skeleton's background at
-		/// each TextLayer's X and Y and writes the picture over its original.
+		/// Makes the original from the document as it stands, unsaved changes included: a picture's
+		/// XLIFF (datatype image) draws its texts (the source where a target is empty) over the
+		/// skeleton's background at each TextLayer's X and Y and writes the picture over its original.
 		/// </summary>
 		public void Restore() {
-			mDocument = Load(Url);
 			XmlElement file = Files.FirstOrDefault();
 			if (file != null && file.GetAttribute("datatype") == "image" && Skeleton != null && Skeleton.DoesFileExist()) {
 				try {
