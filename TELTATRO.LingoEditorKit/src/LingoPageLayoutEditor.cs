@@ -330,8 +330,10 @@ namespace TELTATRO.LingoEditorKit
                         if (attr != null)
                             attr.Value = a.Value;
                     }
-                    // The segment's elements are new nodes: the segment data is found again, so Translations reads their texts.
-                    this.FoundSegmentData = SegmentDatum.GetSegmentData(this.Xpath, this.NamespaceManager, this.SourceDocument.DocumentElement, this.Document.DocumentElement).ToList();
+                    // The segment's elements are new nodes: where they carry alt or title rows, the segment data is found
+                    // again, so Translations reads their texts.
+                    if (kept.Count > 0)
+                        this.FoundSegmentData = SegmentDatum.GetSegmentData(this.Xpath, this.NamespaceManager, this.SourceDocument.DocumentElement, this.Document.DocumentElement).ToList();
                     // When the edited segment is the page title, the new title text is sent to the
                     // root editor as well.
                     if (src_xpath.Contains("head[1]/title[1]"))
